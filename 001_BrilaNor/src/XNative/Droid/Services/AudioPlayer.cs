@@ -1,0 +1,72 @@
+using Android.Media;
+using Foundation;
+using BrilaNor.Core.Services.MetaData;
+using BrilaNor.Core.TinyIoC;
+using System;
+using System.IO;
+
+namespace BrilaNor.XNative.Droid.Services
+{
+    public class AudioPlayerFactory : IAudioPlayerFactory
+    {
+        public IAudioPlayer Create(byte[] audioData, Action<double> onPlaybackTimeChanged, Action<IAudioPlayer> onPlaybackFinished)
+        {
+            // Every player shares one fixed temp file, so creating a new player overwrites the
+            // audio of earlier ones.
+            var tempFilePath = Path.Combine(Path.GetTempPath(), "temp_playback.mp4");
+            File.WriteAllBytes(tempFilePath, audioData);
+            return new AudioPlayer(tempFilePath, onPlaybackTimeChanged, onPlaybackFinished);
+        }
+    }
+
+    public class AudioPlayer : IAudioPlayer
+    {
+        MediaPlayer mediaPlayer;
+        private readonly string path;
+        private readonly Action<double> onPlaybackTimeChanged;
+        private readonly Action<IAudioPlayer> onPlaybackFinished;
+        private readonly ILogger logger;
+
+        public AudioPlayer(string path, Action<double> onPlaybackTimeChanged, Action<IAudioPlayer> onPlaybackFinished)
+        {
+            this.path = path;
+            this.onPlaybackFinished = onPlaybackFinished;
+            this.onPlaybackTimeChanged = onPlaybackTimeChanged;
+            this.logger = CoreIocContainer.Resolve<ILogger>();
+        }
+
+        public void Play()
+        {
+            // A playing player is released before a new one is created, so only one plays at a
+            // time.
+            if (mediaPlayer?.IsPlaying ?? false) { Stop(); }
+            mediaPlayer = new MediaPlayer();
+
+            try
+            {
+                mediaPlayer.SetDataSource(path);
+                // The handler is attached before Start, so completion is always reported.
+                mediaPlayer.Completion += (s, e) => onPlaybackFinished?.Invoke(this);
+                mediaPlayer.Prepare();
+                mediaPlayer.Start();
+            }
+            catch (Exception ex)
+            {
+                // A failed set-up is only logged; the new player stays assigned.
+                logger.Error(ex, "Failed playback of audio: " + ex.Message);
+            }
+        }
+
+        public void Stop()
+        {
+            // Release frees the native player; the field is cleared so Play creates a fresh one.
+            mediaPlayer?.Release();
+            mediaPlayer = null;
+        }
+
+        public void Cleanup()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrilaNor.XNative.Droid.Viewholders
+{
+    /// <summary>
+    /// Visual variants for list cells.
+    /// </summary>
+    public enum CellStyle
+    {
+        GrayTitle
+    }
+}

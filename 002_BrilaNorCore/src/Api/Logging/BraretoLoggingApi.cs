@@ -1,0 +1,19 @@
+using System.Threading.Tasks;
+using System.Net.Http;
+using BrilaNor.Core.Api.Utils;
+using Foundation;
+
+namespace BrilaNor.Core.Api.Logging
+{
+    public class BraretoLoggingApi : ApiBase, IBraretoLoggingApi
+    {
+        public BraretoLoggingApi(
+            IHttpClientFactory httpClientFactory,
+            IAuthTokenProvider authTokenProvider,
+            ILogger logger) : base(httpClientFactory, authTokenProvider, logger, logFailureAsError: false)
+        { }
+
+        public Task PostLog(LogMessageRequest req) =>
+            Request<NoResponse>(HttpType.Post, BaseUrl + "/logs", reattemptOnAuthFailure: false, payload: req, clientName: NamedHttpClient.Default);
+    }
+}

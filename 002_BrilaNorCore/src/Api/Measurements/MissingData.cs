@@ -1,0 +1,7 @@
+namespace BrilaNor.Core.Api.Measurements
+{
+    public class MissingData
+    { 
+        public string Reason { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrilaNor.Core.Api
+{
+    /// <summary>
+    /// Response type for calls whose body is not read.
+    /// </summary>
+    public class NoResponse
+    {
+    }
+}

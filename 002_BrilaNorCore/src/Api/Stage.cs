@@ -1,0 +1,13 @@
+namespace BrilaNor.Core.Api
+{
+    /// <summary>
+    /// Backend environment the app talks to.
+    /// </summary>
+    public enum Stage
+    {
+        Sandbox,
+        Test,
+        Staging,
+        Prod,
+    }
+}

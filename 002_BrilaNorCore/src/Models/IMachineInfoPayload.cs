@@ -1,0 +1,7 @@
+namespace BrilaNor.Core.Models
+{
+    public interface IMachineInfoPayload
+    {
+        bool IsMediumSize { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+namespace BrilaNor.Core.Models.SQLite;
+
+using System;
+
+/// <summary>
+/// Tells how a stored setting value must be parsed.
+/// </summary>
+public enum ObjectTypes
+{
+    ObjectTypeInt = 0,
+    ObjectTypeString = 1,
+    ObjectTypeBinaryFile = 2,
+    ObjectTypeJson = 3,
+    /// <summary>
+    /// This is a legacy object type that will not match with the enum RouteSession. 
+    /// When we pulled the object we parsed it into the newer RouteSession-object, 
+    /// so any updates to properties wont be available when trying to deserialize the object
+    /// This problem also lies in the fact that we where serializing Routes to JSON from the Keystore
+    /// the object type no longer serves a purpose as an AppSetting-stored object.
+    /// </summary>
+    [Obsolete("Do not use")]
+    ObjectTypeRouteSession = 4,
+    /// <summary>
+    /// Value 4 stays reserved by the obsolete entry, so new entries must skip it.
+    /// </summary>
+    ObjectTypeStandAloneModeMachine = 5,
+    ObjectTypeBool = 6,
+}

@@ -1,0 +1,10 @@
+namespace BrilaNor.Core.Presenters;
+/// <summary>
+/// Downloading shows progress until the file is available.
+/// </summary>
+public enum AdditionalInfoState
+{
+	None,
+	Downloading,
+	HasAdditionalInfo
+}

@@ -1,0 +1,10 @@
+namespace BrilaNor.Core.Presenters.AssetImages;
+
+
+/// <summary>
+/// Full screen asset image.
+/// </summary>
+public interface IAssetImageView
+{
+    void SetAutomationIds(string imageViewId, string closeButtonId);
+}

@@ -1,0 +1,18 @@
+namespace BrilaNor.Core.Presenters;
+using System;
+using BrilaNor.Core.DependencyInjection;
+
+/// <summary>
+/// Start and enabled flags with callbacks for their changes.
+/// </summary>
+public interface IMainAppStart
+{
+    Action OnStarted { get; set; }
+    Action<bool> OnEnabled { get; set; }
+    bool IsStarted { get; }
+    bool IsEnabled { get; }
+
+    void SetStarted();
+    void SetEnabled(bool enabled);
+    void ResetStarted();
+}

@@ -1,0 +1,10 @@
+namespace BrilaNor.Core.Services.AssetImage.Cache
+{
+    /// <summary>
+    /// Gives the image of an asset.
+    /// </summary>
+    public interface IAssetImageProvider
+    {
+        Task<BrilaNor.Core.Services.AssetImage.AssetImage> Get(string assetId);
+    }
+}

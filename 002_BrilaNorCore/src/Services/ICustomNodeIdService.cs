@@ -1,0 +1,32 @@
+using BrilaNor.Core.Models.SQLite;
+
+namespace BrilaNor.Core.Services
+{
+    /// <summary>
+    /// Outcome of pushing a custom node id mapping to the server.
+    /// </summary>
+    public enum SyncToRemoteResult
+    {
+        Updated,
+        NotUpdated,
+        Deleted
+    }
+
+    /// <summary>
+    /// Tells which side's custom node id won, or that the mapping was deleted.
+    /// </summary>
+    public enum SetCustomNodeIdResult
+    {
+        Outdated,
+        Local,
+        Remote,
+        Deleted
+    }
+
+    public interface ICustomNodeIdService
+    {
+        Task<SyncToRemoteResult> SyncToRemote(CustomNodeIdRecord mapping);
+        Task<SetCustomNodeIdResult> SetCustomNodeId(string nodeId, string customNodeId);
+        Task<bool> IsLinked(string nodeId);
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrilaNor.Core.Zendesk
+{
+    public interface IZendeskOutboxWorker
+    {
+        /// <summary>
+        /// Starts the worker that sends queued tickets from the outbox.
+        /// </summary>
+        void Init();
+    }
+}

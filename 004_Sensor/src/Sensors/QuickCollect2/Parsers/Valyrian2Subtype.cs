@@ -1,0 +1,9 @@
+using Sensor.Sensors.QuickCollect;
+using Sensor.Sensors.QuickCollect2.Parsers.DataTypes;
+using Path = System.IO.Path;
+
+namespace Sensor.Sensors.QuickCollect2.Parsers;
+/// <summary>
+/// Standard and Atex variants of the Valyrian2 hardware.
+/// </summary>
+public enum Valyrian2Subtype{Standard, Atex}

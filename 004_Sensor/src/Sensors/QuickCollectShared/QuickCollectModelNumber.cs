@@ -1,0 +1,14 @@
+namespace Sensor.Sensors.QuickCollectShared;
+
+public enum QuickCollectModelNumber
+{
+	/// <summary>
+	/// UNKNOWN is 0, so a default value means the model was never identified.
+	/// </summary>
+	UNKNOWN = 0,
+    CMDT_390 = 1,
+    CMDT_391 = 2,
+    CMDT_391_EX = 3,
+    CMDT_392 = 4,
+    CMDT_392_EX = 5
+}

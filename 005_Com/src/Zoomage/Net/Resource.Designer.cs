@@ -1,0 +1,4 @@
+namespace Zoomage.Net {
+    public class Resource : global::_Microsoft.Android.Resource.Designer.Resource {
+    }
+}
