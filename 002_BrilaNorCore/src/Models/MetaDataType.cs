@@ -7,4 +7,5 @@ public enum MetaDataType
     Photo,
     Audio,
     Note,
+    LiveAudio,
 }

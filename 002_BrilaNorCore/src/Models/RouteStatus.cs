@@ -11,4 +11,12 @@ public enum RouteStatus
     PartiallyCompleted = 3,
     Received = 4,
     Sent = 5,
+    New = 6,
+    Unknown = 7,
+    // Progress of a route on the device, as the routes repository reports it.
+    NOT_STARTED = 8,
+    NOT_COMPLETE = 9,
+    INCOMPLETE = 10,
+    FORCE_COMPLETED = 11,
+    COMPLETE = 12,
 }

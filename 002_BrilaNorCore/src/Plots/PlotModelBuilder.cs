@@ -65,7 +65,7 @@ public class PlotModelBuilder
     /// </summary>
     public static IEnumerable<Func<Annotation>> CreateAlarmThresholdAnnotations(AlarmThreshold alarmThreshold, double roof, double floor)
     {
-        if (alarmThreshold == null || alarmThreshold.Type == ThresholdType.NO_CONDITION_SELECTED)
+        if (alarmThreshold == null || alarmThreshold.Type == ThresholdType.NONE)
         {
             yield break;
         }
@@ -282,7 +282,7 @@ public class PlotModelBuilder
     {
         double minYpointValue = points.Min(p => p.Y);
 
-        if (alarmThreshold == null || alarmThreshold.Type == ThresholdType.NO_CONDITION_SELECTED)
+        if (alarmThreshold == null || alarmThreshold.Type == ThresholdType.NONE)
         {
             return minYpointValue;
         }
@@ -307,7 +307,7 @@ public class PlotModelBuilder
     {
         double maxYpointValue = points.Max(p => p.Y);
 
-        if (alarmThreshold == null || alarmThreshold.Type == ThresholdType.NO_CONDITION_SELECTED)
+        if (alarmThreshold == null || alarmThreshold.Type == ThresholdType.NONE)
         {
             return maxYpointValue;
         }

@@ -1,4 +1,5 @@
 using System;
+using Foundation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;

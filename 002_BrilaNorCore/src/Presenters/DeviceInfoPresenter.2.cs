@@ -1,6 +1,5 @@
 namespace BrilaNor.Core.Presenters;
 using System.Collections.Generic;
-using BrilaNor.Core.DependencyInjection;
 using BrilaNor.Core.Utils;
 
 /// <summary>

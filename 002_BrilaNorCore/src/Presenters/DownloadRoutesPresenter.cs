@@ -62,7 +62,7 @@ namespace BrilaNor.Core.Presenters
             {
                 view.OnDownloadTextUpdated(GetCurrentText());
                 view.OnDownloadProgressUpdated(routesSyncService.CurrentStepDisplay, false);
-                view.OnDownloadStateUpdated(routesSyncService.IsDownloading ? SyncButtonState.SyncButtonStateBlocking : SyncButtonState.SyncButtonStateDefault);
+                view.OnDownloadStateUpdated(routesSyncService.IsDownloading ? SyncButtonState.SyncButtonStateInProgress : SyncButtonState.SyncButtonStateInitial);
             }
         }
 

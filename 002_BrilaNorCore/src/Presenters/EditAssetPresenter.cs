@@ -70,14 +70,14 @@ namespace BrilaNor.Core.Presenters
         }
 
         /// <summary>
-        /// Returns false only on exception; a DoesNotExist result still counts as success after the
+        /// Returns false only on exception; an Outdated result still counts as success after the
         /// info message.
         /// </summary>
         private async Task<bool> SetCustomAssetId(string assetNodeId, string? customAssetId)
         {
             try
             {
-                if (CustomNodeIdResult.DoesNotExist == await customNodeIdService.SetCustomNodeId(assetNodeId, customAssetId))
+                if (SetCustomNodeIdResult.Outdated == await customNodeIdService.SetCustomNodeId(assetNodeId, customAssetId))
                 {
                     view.ShowMessage(TK.Info, TK.FunctionalLocations.QRCodeAlreadyUpdated);
                 }
@@ -122,12 +122,12 @@ namespace BrilaNor.Core.Presenters
         }
 
         /// <summary>
-        /// Shows ScanNew when linked, Scan otherwise.
+        /// Shows Unlink when linked, Link otherwise.
         /// </summary>
         private async void UpdateLinkButtonState()
         {
             bool isLinked = await customNodeIdService.IsLinked(assetId);
-            view.SetLinkAction(isLinked ? LinkAction.ScanNew : LinkAction.Scan);
+            view.SetLinkAction(isLinked ? LinkAction.Unlink : LinkAction.Link);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BrilaNor.Core.Models;
+using BrilaNor.Core.Models.SQLite;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -142,7 +143,7 @@ namespace BrilaNor.Core.Presenters
             // Root ancestors are dropped and the order is reversed; ancestors A, B, Root read "B /
             // A".
             return string.Join(" / ", functionalLocation.Ancestors
-                .Where(a => a.Type != NodeType.Root)
+                .Where(a => a.Type != NodeType.Company)
                 .Select(a => a.Name)
                 .Reverse());
         }

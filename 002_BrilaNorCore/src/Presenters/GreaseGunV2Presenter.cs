@@ -6,8 +6,9 @@ using Microsoft.Maui.ApplicationModel;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Services.Users;
 using BrilaNor.Core.TinyIoC;
-using BrilaNor.Core.Utils.TK;
-using BrilaNor.Core.Utils.TK.Points;
+using BrilaNor.Core.Utils;
+using static BrilaNor.Core.Utils.TK;
+using static BrilaNor.Core.Utils.TK.Points;
 using Sensor.Sensors;
 using Sensor.Sensors.TLGB20;
 using Sensor.Sensors.TLGB20.TLGB20Models;
@@ -118,8 +119,8 @@ public class GreaseGunV2Presenter : IBluetoothSensorCallback
         // The grease type is stored in app settings keyed by the sensor ID string.
         var greaseType = settings.GetValue(sensor.ID.ToString(), null);
         view.SetGreaseType(!string.IsNullOrEmpty(greaseType)
-            ? PointsConnectedToGreaseGun.ConnectedToGreaseGunWith(greaseType)
-            : PointsConnectedToGreaseGun.NoGreaseTypeSet);
+            ? ConnectedToGreaseGunWith(greaseType)
+            : NoGreaseTypeSet);
     }
 
     /// <summary>
@@ -149,7 +150,7 @@ public class GreaseGunV2Presenter : IBluetoothSensorCallback
         // disabled until GreaseGunNotConnected or a later Ready or Done status turns it back on.
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            view.ShowProgress(Sensors.ConnectingTo(greasegunModel.Name));
+            view.ShowProgress(ConnectingTo(greasegunModel.Name));
             view.SetNavigationEnabled(false);
         });
 
@@ -166,8 +167,8 @@ public class GreaseGunV2Presenter : IBluetoothSensorCallback
     private void GreaseGunNotConnected(string name)
     {
         var errorMessage = name != null
-            ? Sensors.CouldNotConnectTo(name)
-            : Sensors.CouldNotConnectToGreaseGun;
+            ? CouldNotConnectTo(name)
+            : CouldNotConnectToGreaseGun;
 
         MainThread.BeginInvokeOnMainThread(() =>
         {
@@ -217,7 +218,7 @@ public class GreaseGunV2Presenter : IBluetoothSensorCallback
                 switch (status)
                 {
                     case LubricationStatus.Initialized:
-                        view.ShowProgress(Lubrication.SendingSettingsToDevice);
+                        view.ShowProgress(SendingSettingsToDevice);
                         view.SetNavigationEnabled(false);
                         break;
                     case LubricationStatus.Ready:
@@ -234,7 +235,7 @@ public class GreaseGunV2Presenter : IBluetoothSensorCallback
                         break;
                     case LubricationStatus.Lubricating:
                         view.SetNavigationEnabled(false);
-                        view.ShowProgress(Lubrication.Lubricating);
+                        view.ShowProgress(Lubricating);
                         break;
                     // Done finalizes the amount before navigation is re-enabled, so the save
                     // starts before the user can leave the point.
@@ -269,7 +270,7 @@ public class GreaseGunV2Presenter : IBluetoothSensorCallback
             view.SetNavigationEnabled(true);
 
             view.ShowErrorMessage(
-                Lubrication.DeviceDisconnected, 
+                DeviceDisconnected, 
                 null, 
                 TK.OKButtonTitle, 
                 null);

@@ -5,7 +5,6 @@ using BrilaNor.Core.Interfaces;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Utils;
 using BrilaNor.Core.ViewModels;
-using BrilaNor.Core.ViewModels.Notifications;
 using Sensor;
 
 /// <summary>

@@ -1,6 +1,5 @@
 namespace BrilaNor.Core.Presenters;
 using System;
-using BrilaNor.Core.DependencyInjection;
 
 /// <summary>
 /// Start and enabled flags with callbacks for their changes.

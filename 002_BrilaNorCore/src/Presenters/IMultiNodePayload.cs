@@ -11,3 +11,11 @@ public interface IMultiNodePayload
     void Populate(MultiNode multiNode);
     void Clear();
 }
+
+public interface INumericPointPayload : IMultiNodePayload { }
+
+public interface IPointSingleChoicePayload : IMultiNodePayload { }
+
+public interface IPointMultipleChoisePayload : IMultiNodePayload { }
+
+public interface ILubricationPointPayload : IMultiNodePayload { }

@@ -9,7 +9,7 @@ using BrilaNor.Core.SQLite;
 using BrilaNor.Core.TinyIoC;
 using BrilaNor.Core.Utils;
 using BrilaNor.Core.Utils.ErrorHandling.Exceptions;
-using BrilaNor.Core.Utils.TK;
+using static BrilaNor.Core.Utils.TK;
 
 namespace BrilaNor.Core.Presenters;
 

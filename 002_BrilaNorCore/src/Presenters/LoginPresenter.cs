@@ -1,16 +1,16 @@
 using System;
+using Foundation;
 using System.Threading.Tasks;
 using Microsoft.Identity.Client;
 using BrilaNor.Core.Api;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Services.AssetImage.Cache;
-using BrilaNor.Core.Services.AssetImage.Download;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Core.TinyIoC;
 using BrilaNor.Core.Utils;
 using BrilaNor.Core.Utils.ErrorHandling.Exceptions;
-using BrilaNor.Core.Utils.TK;
-using BrilaNor.Core.Utils.TK.Login;
+using static BrilaNor.Core.Utils.TK;
+using static BrilaNor.Core.Utils.TK.Login;
 
 namespace BrilaNor.Core.Presenters;
 

@@ -55,6 +55,10 @@ public class MainTabBarPresenter : IPresenterLifecycleAsync, ICompanyChangedList
         });
     }
 
+    public void InitView()
+    {
+    }
+
     public void ConnectListeners()
     {
     }
@@ -213,7 +217,7 @@ public class MainTabBarPresenter : IPresenterLifecycleAsync, ICompanyChangedList
             {
                 Title = TK.Login.LoginButtonTitle,
                 OnTap = () => ShowRefreshSessionAlert()
-            }, canBeRemoved: false));
+            }, NoDismiss: true));
         }
         else
         {
@@ -257,7 +261,7 @@ public class MainTabBarPresenter : IPresenterLifecycleAsync, ICompanyChangedList
                 return;
             }
 
-            bannerMessageService.ShowBanner(new BannerMessage("LoggingIn", TK.LoggingIn, BannerType.Info, null, canBeRemoved: true));
+            bannerMessageService.ShowBanner(new BannerMessage("LoggingIn", TK.LoggingIn, BannerType.Info, null, NoDismiss: false));
             // Disables the app during the refresh; the finally block re-enables it on every path.
             mainAppStart.SetEnabled(false);
             try
@@ -293,9 +297,9 @@ public class MainTabBarPresenter : IPresenterLifecycleAsync, ICompanyChangedList
 
     private void RemoveLoginBannerMessages()
     {
-        bannerMessageService.RemoveMessages("LoginExpired",
+        bannerMessageService.RemoveMessages(new[] { "LoginExpired",
                                             "LoggingIn",
-                                            "CouldNotLogin");
+                                            "CouldNotLogin" });
     }
 
     private void ShowRefreshSessionFailedBanner()
@@ -305,7 +309,7 @@ public class MainTabBarPresenter : IPresenterLifecycleAsync, ICompanyChangedList
         {
             Title = TK.Login.LoginButtonTitle,
             OnTap = () => ShowRefreshSessionAlert()
-        }, canBeRemoved: false));
+        }, NoDismiss: true));
     }
 
     public async Task ShowOnboardingIfNeeded()

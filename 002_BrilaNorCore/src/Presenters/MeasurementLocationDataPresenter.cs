@@ -417,7 +417,7 @@ namespace BrilaNor.Core.Presenters
             {
                 // The min and max come from the threshold and the current value so the needle and
                 // the alarm bands fit on the gauge.
-                CoreGaugeBase.CalculateGaugeRange(alarmThreshold, value, out minGaugeValue, out maxGaugeValue, contain0: shouldRangeContainNegativeValues);
+                CoreGaugeBase.CalculateGaugeRange(alarmThreshold, value, out minGaugeValue, out maxGaugeValue, allowNegativeValues: shouldRangeContainNegativeValues);
             }
 
             measurementViewModel = new MeasurementViewModel

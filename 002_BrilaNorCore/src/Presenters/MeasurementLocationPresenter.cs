@@ -1,26 +1,14 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
-using BrilaNor.Core.Alarm;
-using BrilaNor.Core.Exceptions;
 using BrilaNor.Core.Models;
-using BrilaNor.Core.Models.Accelerometers;
-using BrilaNor.Core.Models.Accelerometers.QuickCollect;
-using BrilaNor.Core.Models.AdditionalFiles;
-using BrilaNor.Core.Models.Bluetooth;
-using BrilaNor.Core.Models.ChartOptions;
 using BrilaNor.Core.Models.Enums;
-using BrilaNor.Core.Models.Network;
 using BrilaNor.Core.Models.SQLite;
-using BrilaNor.Core.Presenters.MeasurementLocation;
+using BrilaNor.Core.Presenters.MeasurementLocations;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Core.TinyIoC;
 using BrilaNor.Core.Utils;
 using BrilaNor.Core.ViewHelpers;
-using BrilaNor.Core.ViewHelpers.Log;
-using BrilaNor.Core.ViewHelpers.Navigation;
-using BrilaNor.Core.ViewHelpers.Plot;
-using BrilaNor.Core.ViewHelpers.Share;
 using System.Linq;
 using System.Threading.Tasks;
 using BrilaNor.Core.Services.Measurements;
@@ -35,14 +23,8 @@ using System.Reactive.Subjects;
 using Sensor.Services;
 using Sensor.Sensors.QuickCollect;
 using System.Collections.Generic;
-using Sensor.Sensors.Pushrod;
-using Sensor.Sensors.MCM;
-using Sensor.Services.Settings;
-using Sensor.Sensors.Bookworm;
-using Sensor.Sensors.Bookworm.Servers;
 using Foundation;
 using Sensor.Sensors.QuickCollectShared;
-using BrilaNor.Core.Utils.Permissions;
 
 namespace BrilaNor.Core.Presenters
 {

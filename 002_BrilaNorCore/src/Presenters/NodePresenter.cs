@@ -1,4 +1,3 @@
-using BrilaNor.Core.Configuration;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Core.TinyIoC;
@@ -7,18 +6,14 @@ using BrilaNor.Core.ViewHelpers;
 using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Core.Services.Alarm;
 using System;
-using BrilaNor.Core.ViewHelpers.Navigation;
 using Foundation;
 using Microsoft.Maui.ApplicationModel;
 using System.Threading.Tasks;
-using BrilaNor.Core.ViewHelpers.Log;
 using System.Collections.Generic;
 using BrilaNor.Core.Services.AdditionalFiles;
 using BrilaNor.Core.Services.AssetImage;
-using BrilaNor.Core.Models.Network;
 using System.Linq;
 using System.Reactive.Linq;
-using BrilaNor.Core.Exceptions;
 
 namespace BrilaNor.Core.Presenters
 {

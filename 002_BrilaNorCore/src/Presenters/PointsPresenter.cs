@@ -1,11 +1,9 @@
 using Foundation;
 using BrilaNor.Core.Models;
-using BrilaNor.Core.Models.Metadata;
 using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Services.AssetImage.Cache;
-using BrilaNor.Core.Services.FileUploadHandlerService;
 using BrilaNor.Core.Services.MetaData;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Core.TinyIoC;
@@ -333,7 +331,7 @@ namespace BrilaNor.Core.Presenters
                 continueButtonId: $"{idPrefix}.button_continue",
                 cameraButtonId: $"{idPrefix}.button_camera",
                 audioButtonId: $"{idPrefix}.button_audio",
-                notesButtonId: $"{idPrefix}.button_note",
+                noteButtonId: $"{idPrefix}.button_note",
                 doneButtonId: $"{idPrefix}.toolbarButton_done");
         }
 

@@ -1,6 +1,7 @@
 using Foundation;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.TinyIoC;
+using BrilaNor.Core.Utils;
 using System;
 using System.Threading.Tasks;
 

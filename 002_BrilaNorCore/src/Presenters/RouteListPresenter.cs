@@ -1,7 +1,6 @@
 using Foundation;
 using Microsoft.Maui.ApplicationModel;
 using BrilaNor.Core.Data.Sync;
-using BrilaNor.Core.Data.Sync.Download;
 using BrilaNor.Core.Data.Sync.Upload;
 using BrilaNor.Core.Interfaces;
 using BrilaNor.Core.Models.SQLite;

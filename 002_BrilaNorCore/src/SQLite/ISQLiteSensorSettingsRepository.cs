@@ -1,4 +1,3 @@
-using BrilaNor.Core.Api.Device;
 using BrilaNor.Core.Models.SQLite;
 using Sensor.Sensors.QuickCollect;
 

@@ -22,11 +22,4 @@ namespace BrilaNor.Core.Services
         Remote,
         Deleted
     }
-
-    public interface ICustomNodeIdService
-    {
-        Task<SyncToRemoteResult> SyncToRemote(CustomNodeIdRecord mapping);
-        Task<SetCustomNodeIdResult> SetCustomNodeId(string nodeId, string customNodeId);
-        Task<bool> IsLinked(string nodeId);
-    }
 }

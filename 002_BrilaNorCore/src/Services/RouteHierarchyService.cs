@@ -1,4 +1,3 @@
-using BrilaNor.Core.Api.SingleAssetEquipment;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.SQLite;

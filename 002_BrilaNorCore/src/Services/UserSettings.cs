@@ -40,7 +40,7 @@ public class UserSettings : IUserSettings
 
     public async Task<bool> GetBool(string id, bool? orDefault = default)
     {
-        SQLiteSetting entity = await userSettingsRepo.GetById(id).ConfigureAwait(false);
+        ISQLiteSetting entity = await userSettingsRepo.GetById(id).ConfigureAwait(false);
         if (bool.TryParse(entity?.Value, out bool value))
         {
             return value;
@@ -57,7 +57,7 @@ public class UserSettings : IUserSettings
 
     private async Task<string> GetString(string id)
     {
-        SQLiteSetting entity = await userSettingsRepo.GetById(id).ConfigureAwait(false);
+        ISQLiteSetting entity = await userSettingsRepo.GetById(id).ConfigureAwait(false);
         return entity?.Value;
     }
 

@@ -19,5 +19,7 @@ namespace BrilaNor.Core.Utils
 					return !enumerable.Any();
 			}
 		}
+
+		public static XString Literal(this string literalString) => XString.Literal(literalString);
 	}
 }

@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Models.SQLite;
-using BrilaNor.Core.Repositories.Interfaces;
 
 namespace BrilaNor.Core.Utils
 {
@@ -36,7 +35,7 @@ namespace BrilaNor.Core.Utils
                 {
                     var parent = FindParentAsset(point, allPoints);
                     result.Add(parent);
-                    if (point.PointType is PointType.MeasurementLocation or PointType.LubricationPoint)
+                    if (point.PointType is PointType.MeasurementPoint or PointType.LubricationPoint)
                     {
                         result.Add(point);
                     }

@@ -1,5 +1,5 @@
 using BrilaNor.Core.Models;
-using CSV = TK.CSV;
+using CSV = BrilaNor.Core.Utils.TK.CSV;
 
 namespace BrilaNor.Core.Utils;
 using StandAloneModeMachine = global::BrilaNor.Core.Models.StandAloneModeMachine;

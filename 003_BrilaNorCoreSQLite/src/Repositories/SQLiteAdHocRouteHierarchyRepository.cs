@@ -236,7 +236,7 @@ public class SQLiteAdHocRouteHierarchyRepository(
                 SELECT DISTINCT arp.id
                 FROM adhoc_route_point AS arp
                 WHERE arp.point_type IN (?, ?)
-            ", PointTypeUtils.ToString(PointType.Inspection), PointTypeUtils.ToString(PointType.Lubrication));
+            ", PointTypeUtils.ToString(PointType.InspectionPoint), PointTypeUtils.ToString(PointType.LubricationPoint));
     }
 
     /// <summary>

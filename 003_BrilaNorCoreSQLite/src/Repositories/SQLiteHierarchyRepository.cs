@@ -382,7 +382,7 @@ public class SQLiteHierarchyRepository : SQLiteDbRepositoryBase<SQLiteHierarchyN
                 SELECT DISTINCT hn.id
                 FROM hierarchy_nodes AS hn
                 WHERE hn.point_type IN (?, ?)",
-            PointTypeUtils.ToString(PointType.Corrective), PointTypeUtils.ToString(PointType.Lubrication));
+            PointTypeUtils.ToString(PointType.InspectionPoint), PointTypeUtils.ToString(PointType.LubricationPoint));
     }
 
     public async Task<IEnumerable<INode>> GetAncestors(string nodeId, string routeId)
@@ -490,7 +490,7 @@ public class SQLiteHierarchyRepository : SQLiteDbRepositoryBase<SQLiteHierarchyN
         if (measurementType.HasValue)
         {
             MeasurementType valueOrDefault = measurementType.GetValueOrDefault();
-            if (valueOrDefault == MeasurementType.MultipleChoice || valueOrDefault == MeasurementType.SingleChoice)
+            if (valueOrDefault == MeasurementType.MultiChoice || valueOrDefault == MeasurementType.SingleChoice)
             {
                 return true;
             }

@@ -1,5 +1,6 @@
 using BrilaNor.Core.Data.Repository;
 using BrilaNor.Core.Interfaces;
+using BrilaNor.Core.Models;
 using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.Services;
 using SQLite;

@@ -78,10 +78,10 @@ namespace BrilaNor.Core.Data.Sync
                     UpdateTextAction?.Invoke(Routes.Downloading, false);
 
                     await ProgressCounter.ExecuteWithCounterAsync(
-                        expectedValue: downloadingStep,
-                        collection: filesToDownload,
-                        countableAction: Download,
-                        progressDelegate: this);
+                        step: downloadingStep,
+                        values: filesToDownload,
+                        f: Download,
+                        d: this);
                 }
                 else
                 {

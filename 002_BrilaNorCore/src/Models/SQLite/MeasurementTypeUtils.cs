@@ -78,7 +78,7 @@ namespace BrilaNor.Core.Models.SQLite
         /// <summary>
         /// Returns null for types with no display text, so callers must handle null.
         /// </summary>
-        public static XString ToXString(MeasurementType type)
+        public static XString ToXString(this MeasurementType type)
         {
             switch (type)
             {

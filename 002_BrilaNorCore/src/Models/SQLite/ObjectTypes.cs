@@ -7,10 +7,10 @@ using System;
 /// </summary>
 public enum ObjectTypes
 {
-    ObjectTypeInt = 0,
-    ObjectTypeString = 1,
-    ObjectTypeBinaryFile = 2,
-    ObjectTypeJson = 3,
+    Integer = 0,
+    String = 1,
+    File = 2,
+    Json = 3,
     /// <summary>
     /// This is a legacy object type that will not match with the enum RouteSession. 
     /// When we pulled the object we parsed it into the newer RouteSession-object, 
@@ -23,6 +23,6 @@ public enum ObjectTypes
     /// <summary>
     /// Value 4 stays reserved by the obsolete entry, so new entries must skip it.
     /// </summary>
-    ObjectTypeStandAloneModeMachine = 5,
-    ObjectTypeBool = 6,
+    StandAloneModeMachine = 5,
+    Boolean = 6,
 }

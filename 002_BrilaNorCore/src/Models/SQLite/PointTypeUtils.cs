@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sensor;
-using Sensor.Sensors.Vibration;
-using Sensor.Sensors.Acceleration;
 
 namespace BrilaNor.Core.Models.SQLite
 {

@@ -48,7 +48,7 @@ public class SQLiteAdHocRouteAsset
 	{
 		Id = Id ,
 		ParentId = ParentId,
-		NodeType = Models.SQLite.NodeTypeUtils.TryParse(NodeType, out var nodeType) ? nodeType : Models.SQLite.NodeType.OtherPoint,
+		NodeType = Models.SQLite.NodeTypeUtils.TryParse(NodeType, out var nodeType) ? nodeType : Models.SQLite.NodeType.Point,
 		CreatedAt = CreatedAt,
 		Label = Label,
 		Description = Description,

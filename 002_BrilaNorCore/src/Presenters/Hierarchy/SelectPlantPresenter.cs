@@ -173,8 +173,8 @@ namespace BrilaNor.Core.Presenters.Hierarchy
             foreach (var section in sections)
             {
                 if (section.Type is PlantsSectionType.Downloaded
-                    or PlantsSectionType.AllPlantsNotDownloadedTitle
-                    or PlantsSectionType.AllPlantNotDownloadedSite)
+                    or PlantsSectionType.AvailableFirst
+                    or PlantsSectionType.AvailableRest)
                 {
                     var plant = section.Plants.FirstOrDefault(x => x.Id == plantId);
                     if (plant != null) return plant;
@@ -396,7 +396,7 @@ namespace BrilaNor.Core.Presenters.Hierarchy
 
                 // The first site section also carries the title; later sites use the plain site
                 // type, whether or not a title has already been added.
-                var sectionType = isFirstSite ? PlantsSectionType.AllPlantsNotDownloadedTitle : PlantsSectionType.AllPlantNotDownloadedSite;
+                var sectionType = isFirstSite ? PlantsSectionType.AvailableFirst : PlantsSectionType.AvailableRest;
                 var notDownloadedPlants = sitePlants
                     .Where(x => x.DownloadState is not (PlantDownloadState.Downloaded or PlantDownloadState.Downloading))
                     .ToList();

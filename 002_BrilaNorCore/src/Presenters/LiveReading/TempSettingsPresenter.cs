@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using BrilaNor.Core.Models;
-using BrilaNor.Core.Models.DTO.LiveReading;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Services.Users;
 using BrilaNor.Core.TinyIoC;

@@ -12,7 +12,7 @@ using Sensor.Sensors.QuickCollect;
 using Sensor.Sensors.QuickCollectShared;
 using System.Collections.Generic;
 
-namespace BrilaNor.Core.Presenters.MeasurementLocation;
+namespace BrilaNor.Core.Presenters.MeasurementLocations;
 
 /// <summary>
 /// Starts and reads back measurements for one measurement location on a route.

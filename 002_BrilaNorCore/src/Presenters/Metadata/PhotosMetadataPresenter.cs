@@ -159,7 +159,7 @@ public class PhotosMetadataPresenter
             IMetaData metaData;
             if ((metaData = await metaDataService.GetById(metadataId)) is not null && (blob = await metaDataService.GetBlob(metaData)) is not null)
             {
-                view.ShowInFullscreen(blob, timeStamp: metaData.TimeStamp.DateTime.ToString(format: "G"));
+                view.ShowInFullscreen(blob, title: metaData.TimeStamp.DateTime.ToString(format: "G"));
             }
         }
     }

@@ -95,7 +95,7 @@ namespace BrilaNor.Core.Services.AdditionalFiles
             // internet connected, load from server
             await syncManager.DownloadAdditionalFilesForPoint(
                 nodeIds,
-                progressCallback: () => { callback.OnAdditionalFileDownloadingStarted(); });
+                downloadStarted: () => { callback.OnAdditionalFileDownloadingStarted(); });
 
             // Files are gathered only after the sync finishes, so newly downloaded files are
             // included and get a local path.

@@ -119,7 +119,7 @@ public class AlarmService : IAlarmService
 
     /// <summary>
     /// Returns only the configured choices whose Answer is among the given answers. The list is
-    /// empty when there is no threshold, when the threshold is not CHOICE_TYPE, or when it has no
+    /// empty when there is no threshold, when the threshold is not INSPECTION, or when it has no
     /// choices, so callers never receive null.
     /// </summary>
     private async Task<List<InspectionChoice>> GetInspectionChoices(string nodeId, string? routeId, List<string> choiceValue)
@@ -129,7 +129,7 @@ public class AlarmService : IAlarmService
         if (alarmThreshold == null) return new List<InspectionChoice>();
         // Answers are matched by exact string equality, so answers that differ in case or spacing
         // from the configured Answer do not match.
-        return alarmThreshold.Type == ThresholdType.CHOICE_TYPE
+        return alarmThreshold.Type == ThresholdType.INSPECTION
             ? alarmThreshold.Choices?.Where(r => choiceValue.Contains(r.Answer)).ToList() ?? new List<InspectionChoice>()
             : new List<InspectionChoice>();
     }

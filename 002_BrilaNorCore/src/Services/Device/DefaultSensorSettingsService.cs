@@ -80,7 +80,9 @@ public partial class DefaultSensorSettingsService(SQLite.ISQLiteSensorSettingsRe
 
         // The method always returns true. A failure surfaces only as an exception from the
         // repository.
-        await sensorSettingsRepository.AddOrUpdate(persistedSettings);
+        // Settings belong to the template the route was made from, as GetByPointId reads them.
+        var routeTemplateId = routeId == null ? null : (await routesRepository.GetRouteById(new SQLite.RouteId(routeId)))?.TemplateId;
+        await sensorSettingsRepository.AddOrUpdate(persistedSettings, routeTemplateId);
         return true;
     }
 

@@ -6,7 +6,6 @@ using BrilaNor.Core.Models;
 using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.Services.Alarm;
-using BrilaNor.Core.Services.Routes;
 using BrilaNor.Core.SQLite;
 using Sensor.Sensors.QuickCollectShared;
 using Foundation;

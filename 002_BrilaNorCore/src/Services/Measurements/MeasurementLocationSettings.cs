@@ -72,7 +72,7 @@ public static class MeasurementLocationSettingsHelper
             return false;
         }
 
-        settings = DefaultSensorSettingsService.CreateDefaultSettings(type: multiNode.Node.MeasurementType.Value);
+        settings = DefaultSensorSettingsService.CreateDefaultSettings(measurementType: multiNode.Node.MeasurementType.Value);
         return true;
     }
 }

@@ -93,7 +93,7 @@ public class DefaultMetaDataService : IMetaDataService
 
     public async Task<byte[]> GetBlob(IMetaData metaData)
     {
-        SQLiteObjectEntity objectEntity = await objectRepository.GetById(metaData.Id);
+        ObjectEntityBase objectEntity = await objectRepository.GetById(metaData.Id);
 
         // Returns null if no object exists or it is not a binary file.
         return (objectEntity as BinaryFileObjectEntity)?.Data;

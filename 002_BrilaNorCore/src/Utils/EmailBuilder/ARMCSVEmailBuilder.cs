@@ -7,7 +7,6 @@ using BrilaNor.Core.Services.Users;
 using BrilaNor.Core.TinyIoC;
 using BrilaNor.Core.Utils.CSVGenerator;
 using Sensor.Sensors.QuickCollectShared;
-using TranslationKeys;
 
 
 namespace BrilaNor.Core.Utils.EmailBuilder

@@ -10,7 +10,7 @@ using AndroidX.ViewPager2.Adapter;
 using AndroidX.ViewPager2.Widget;
 using Google.Android.Material.Tabs;
 using BrilaNor.Core.Presenters.OnBoarding;
-using BrilaNor.Core.Utils.TK;
+using static BrilaNor.Core.Utils.TK;
 using BrilaNor.XNative.Droid.Extensions;
 using BrilaNor.XNative.Droid.Fragments.OnBoarding;
 

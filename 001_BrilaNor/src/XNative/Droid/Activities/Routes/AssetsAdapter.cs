@@ -6,7 +6,7 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters;
-using BrilaNor.Core.Utils.TK;
+using static BrilaNor.Core.Utils.TK;
 using BrilaNor.XNative.Droid.Extensions;
 
 namespace BrilaNor.XNative.Droid.Activities.Routes

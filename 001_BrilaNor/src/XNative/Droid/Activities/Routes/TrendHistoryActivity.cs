@@ -7,7 +7,7 @@ using AndroidX.ConstraintLayout.Widget;
 using Java.Lang;
 using OxyPlot.Android;
 using BrilaNor.Core.Presenters;
-using BrilaNor.Core.Utils.TK;
+using static BrilaNor.Core.Utils.TK;
 using BrilaNor.XNative.Droid.Extensions;
 using BrilaNor.XNative.Droid.Utils;
 
