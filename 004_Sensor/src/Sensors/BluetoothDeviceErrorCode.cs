@@ -10,5 +10,7 @@ public enum BluetoothDeviceErrorCode
     DisconnectError = 1,
     CommandResponseTimeout = 2,
     InvalidDataFormat = 3,
-    TimedOut = 4
+    Timeout = 4,
+    ConnectionAttemptFailed = 5,
+    DeviceNotFound = 6
 }

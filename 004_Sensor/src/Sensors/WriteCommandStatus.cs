@@ -3,9 +3,10 @@ namespace Sensor.Sensors;
 public enum WriteCommandStatus
 {
     /// <summary>
-    /// Shows that writes are still in progress, before a final Ok or Failed.
+    /// Shows that writes are still in progress, before a final Success, Failed or DidNotRespond.
     /// </summary>
     SendingCommands,
-    Ok,
-    Failed
+    Success,
+    Failed,
+    DidNotRespond
 }

@@ -46,7 +46,7 @@ public static class QuickCollectStatusValidator
         usage == QuickCollectConstants.ExternalSensorUsage.Enabled
         && modelNumber == QuickCollectModelNumber.CMDT_390
             ? QuickCollectICPStatusError.Create(
-                QuickCollectICPStatusError.Types.SensorModelNumber,
+                Types.SensorModelNumber,
                 "390_EXTENSION_SENSOR_UNSUPPORTED",
                 modelNumber
             )
@@ -66,14 +66,14 @@ public static class QuickCollectStatusValidator
             QuickCollectConstants.ExternalSensorUsage.Disabled
                 when icpStatus != QuickCollectConstants.ExternalSensorICPStatus.NotConnectedSensorDisabled
                 => QuickCollectICPStatusError.Create(
-                    QuickCollectICPStatusError.Types.SensorMode,
+                    Types.SensorMode,
                     QuickCollectConstants.ExternalSensorUsage.Disabled,
                     QuickCollectConstants.ExternalSensorUsage.Enabled
                 ),
             QuickCollectConstants.ExternalSensorUsage.Enabled
                 when icpStatus == QuickCollectConstants.ExternalSensorICPStatus.NotConnectedSensorDisabled
                 => QuickCollectICPStatusError.Create(
-                    QuickCollectICPStatusError.Types.SensorMode,
+                    Types.SensorMode,
                     QuickCollectConstants.ExternalSensorUsage.Enabled,
                     QuickCollectConstants.ExternalSensorUsage.Disabled
                 ),
@@ -92,7 +92,7 @@ public static class QuickCollectStatusValidator
             or QuickCollectConstants.ExternalSensorICPStatus.OpenCircuit
             or QuickCollectConstants.ExternalSensorICPStatus.CurrentOutOfRange
                 ? QuickCollectICPStatusError.Create(
-                    QuickCollectICPStatusError.Types.ICPStatus,
+                    Types.ICPStatus,
                     QuickCollectConstants.ExternalSensorICPStatus.ConnectedOk,
                     icpStatus
                 )

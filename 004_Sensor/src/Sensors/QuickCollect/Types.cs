@@ -7,5 +7,6 @@ public enum Types
     /// </summary>
     SensorModelNumber,
     SensorMode,
-    ICPStatus
+    ICPStatus,
+    UnexpectedState
 }

@@ -4,8 +4,6 @@ using Plugin.BluetoothLE;
 using Sensor.Sensors.QuickCollect;
 using Sensor.Sensors.QuickCollect2.Parsers;
 using Sensor.Sensors.QuickCollectShared;
-using Sensor.Utils;
-using Encoder = Sensor.Sensors.QuickCollect.Encoder;
 
 
 namespace Sensor.Sensors.QuickCollect2;

@@ -1,5 +1,4 @@
 using Sensor.Sensors.QuickCollect2.Parsers;
-using Sensor.Utils;
 
 namespace Sensor.Sensors.QuickCollect2;
 

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using Plugin.BluetoothLE;
 using Sensor.Sensors.QuickCollect;
-using Sensor.Sensors.QuickCollect.DataFormat;
-using Sensor.Sensors.QuickCollect.MK48DataFormat;
-using Encoder = Sensor.Sensors.QuickCollect.Encoder;
 
 namespace Sensor.Sensors.QuickCollectShared;
 
@@ -29,11 +26,11 @@ public interface IQuickCollectSensor : IBluetoothSensor
     public bool ShouldKeepAlive { get; set; }
 
     /// <summary>
-    /// onData gets the finished result and onProgress gets progress updates. onMeasurementError is
-    /// optional and defaults to null, so callers may leave out error handling.
+    /// onCompleted gets the finished result and onProgress gets progress updates. onProgress and
+    /// onFailed are optional and default to null, so callers may leave out error handling.
     /// </summary>
-    public void StartAllInOneMeasurement(string pointId, Action<QuickCollectFFTData> onData,  Action<int> onProgress, Action onMeasurementError=null);
-    public void StartSignatureMeasurement(string pointId, Action<ISignatureData> onData, Action<int> onProgress, Action onMeasurementError = null);
+    public void StartAllInOneMeasurement(string guid, Action<QuickCollectFFTData> onCompleted,  Action<int> onProgress = null, Action onFailed = null);
+    public void StartSignatureMeasurement(string guid, Action<ISignatureData> onCompleted, Action<int> onProgress = null, Action onFailed = null);
     /// <summary>
     /// Stops a capture started by either StartAllInOneMeasurement or StartSignatureMeasurement.
     /// </summary>
@@ -46,7 +43,7 @@ public interface IQuickCollectSensor : IBluetoothSensor
     public void StopOverallMeasurement();
 
     /// <summary>
-    /// onStatus reports the WriteCommandStatus of the write, ending in Ok or Failed.
+    /// onStatus reports the WriteCommandStatus of the write, ending in Success, Failed or DidNotRespond.
     /// </summary>
     public void WriteSettings(string pointId, QuickCollectDataStatus settings, Action<WriteCommandStatus> onStatus);
 

@@ -1,8 +1,6 @@
 using System.Reactive.Subjects;
 using Sensor.Sensors.QuickCollect;
-using Sensor.Sensors.QuickCollect.DataFormat;
 using Sensor.Sensors.QuickCollectShared;
-using Sensor.Utils;
 
 namespace Sensor.Sensors.QuickCollectShared;
 

@@ -10,5 +10,10 @@ public enum QuickCollectModelNumber
     CMDT_391 = 2,
     CMDT_391_EX = 3,
     CMDT_392 = 4,
-    CMDT_392_EX = 5
+    CMDT_392_EX = 5,
+    Uc = 6,
+    UcMaxx = 7,
+    CMDT_392W3 = 8,
+    Model339 = 9,
+    Model346 = 10
 }

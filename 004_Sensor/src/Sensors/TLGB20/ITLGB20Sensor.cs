@@ -2,12 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Plugin.BluetoothLE;
 using Sensor.Sensors.TLGB20;
-using Sensor.Sensors.TLGB20.DataFormat;
-using Sensor.Sensors.TLGB20.Dopple;
-using Sensor.Sensors.TLGB20.Dopple.DataFormat;
-using Sensor.Sensors.TLGB20.Dopple.TLDiagnostics;
-using Sensor.Updates;
-using Sensor.Utils;
 
 namespace Sensor.Sensors.TLGB20;
 
@@ -18,6 +12,7 @@ namespace Sensor.Sensors.TLGB20;
 public interface ITLGB20Sensor : IBluetoothSensor
 {
     // Device Information
+    public string Manufacturer { get; }
     public string ModelNumber { get; }
     public string SerialNumber { get; }
     public string HardwareRevision { get; }

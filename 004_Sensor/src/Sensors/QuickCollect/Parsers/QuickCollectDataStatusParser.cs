@@ -35,15 +35,15 @@ internal class QuickCollectDataStatusParser
         var viewSignal = (QuickCollectConstants.ViewSignal)(byte)( ( data[3] & 0b00001100 ) >> 2 );
         var yAxisUnit = (QuickCollectConstants.Y_AxisUnits)(byte)( ( data[3] & 0b11110000 ) >> 4 );
 
-        var externalSensorUnit = QuickCollectConstants.ExternalSensorUnits.ACCELERATION_EU_GS;
+        var externalSensorUnit = QuickCollectConstants.ExternalSensorUnits.UNIT_G;
         var externalSensorSensitivity = QuickCollectConstants.ExternalSensorSensitivity.e100_mV_EU;
         var externalSensorICP = QuickCollectConstants.ExternalSensorIcp.eREQUIRED;
         var xAxisUnit = QuickCollectConstants.X_AxisUnits.HZ;
         var yAxisDisplay = QuickCollectConstants.Y_AxisDisplay.LINEAR;
         var inputRange = QuickCollectConstants.InputRange.e100g;
-        var detectionType = QuickCollectConstants.DetectionType.eRMS;
+        var detectionType = QuickCollectConstants.DetectionType.DETECTION_RMS;
         var highPassFilter = QuickCollectConstants.HighPassFilter.eOFF;
-        var windowType = QuickCollectConstants.WindowType.eHANNING;
+        var windowType = QuickCollectConstants.WindowType.WINDOW_HANNING;
         var temperature = default(QuickCollectConstants.TemperatureType);
 
         // These defaults stand in when the packet lacks the extended setup bytes 4 to 7.

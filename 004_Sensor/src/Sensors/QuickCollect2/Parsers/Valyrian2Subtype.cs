@@ -1,5 +1,4 @@
 using Sensor.Sensors.QuickCollect;
-using Sensor.Sensors.QuickCollect2.Parsers.DataTypes;
 using Path = System.IO.Path;
 
 namespace Sensor.Sensors.QuickCollect2.Parsers;
