@@ -9,5 +9,9 @@ namespace BrilaNor.Core.Api
         Test,
         Staging,
         Prod,
+        /// <summary>
+        /// No stage chosen.
+        /// </summary>
+        None,
     }
 }

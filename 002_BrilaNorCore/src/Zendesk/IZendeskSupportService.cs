@@ -1,5 +1,3 @@
-using BrilaNor.Core.Events;
-
 namespace BrilaNor.Core.Zendesk
 {
     public enum ZendeskRequestType { NewRequest, Reply }

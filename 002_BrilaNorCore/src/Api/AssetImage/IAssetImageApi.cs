@@ -6,9 +6,9 @@ namespace BrilaNor.Core.Api.AssetImage
     /// <summary>
     /// Outcome of an asset image or file download, used in place of exceptions.
     /// </summary>
-    public enum AssetImageApiErrors
+    public enum AssetImageResponseError
     {
-        NoError,
+        OK,
         Unauthorized,
         NoContent,
         NoResponse,

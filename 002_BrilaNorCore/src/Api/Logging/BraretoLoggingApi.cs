@@ -10,10 +10,10 @@ namespace BrilaNor.Core.Api.Logging
         public BraretoLoggingApi(
             IHttpClientFactory httpClientFactory,
             IAuthTokenProvider authTokenProvider,
-            ILogger logger) : base(httpClientFactory, authTokenProvider, logger, logFailureAsError: false)
+            ILogger logger) : base(httpClientFactory, authTokenProvider, logger, useAccessToken: false)
         { }
 
         public Task PostLog(LogMessageRequest req) =>
-            Request<NoResponse>(HttpType.Post, BaseUrl + "/logs", reattemptOnAuthFailure: false, payload: req, clientName: NamedHttpClient.Default);
+            Request<NoResponse>(HttpType.Post, BaseUrl + "/logs", noRetry: true, body: req, namedHttpClient: NamedHttpClient.Default);
     }
 }

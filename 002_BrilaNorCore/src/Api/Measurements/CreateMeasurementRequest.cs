@@ -130,7 +130,7 @@ namespace BrilaNor.Core.Api.Measurements
 
             QuickCollectConstants.WindowType windowType = QuickCollectConstants.GetEnumByDescription<QuickCollectConstants.WindowType>(settings.WindowType);
             QuickCollectConstants.X_AxisUnits xAxisUnits = QuickCollectConstants.GetEnumByDescription<QuickCollectConstants.X_AxisUnits>(settings.XAxisUnit);
-            if (measurement.AsAcceleration(out IAccelerationMeasurement? acceleration))
+            if (measurement.AsAcceleration(out ISignatureMeasurement? acceleration))
             {
 
                 var data = ToSignatureData<AccelerationData>(
@@ -152,7 +152,7 @@ namespace BrilaNor.Core.Api.Measurements
                 request.Tags.RouteId = isAdHoc ? null : measurement.RouteId;
                 return request;
             }
-            else if (measurement.AsVelocity(out IVelocityMeasurement? velocity))
+            else if (measurement.AsVelocity(out ISignatureMeasurement? velocity))
             {
                 var data = ToSignatureData<VelocityData>(
                     velocity!.TimeWaveForm!,
@@ -173,7 +173,7 @@ namespace BrilaNor.Core.Api.Measurements
                 request.Tags.RouteId = isAdHoc ? null : measurement.RouteId;
                 return request;
             }
-            else if (measurement.AsEnvelope(out IEnvelopeMeasurement? envelope))
+            else if (measurement.AsEnvelope(out ISignatureMeasurement? envelope))
             {
                 var data = ToSignatureData<EnvelopeData>(
                     envelope!.TimeWaveForm!,

@@ -44,6 +44,21 @@ namespace BrilaNor.Core.Api.Routes
         /// The route has been partially completed
         /// </summary>
         PARTIALLY_COMPLETED,
+
+        /// <summary>
+        /// Overdue route closed with nothing collected
+        /// </summary>
+        START,
+
+        /// <summary>
+        /// Overdue route closed with some points collected
+        /// </summary>
+        LIVE,
+
+        /// <summary>
+        /// Overdue route closed with all points collected
+        /// </summary>
+        COMPLETE_LIVE,
     }
 
     public interface IBraretoRoutesApi
