@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using BrilaNor.Core.Models;
+
+namespace BrilaNor.Core.Api.AssetImage
+{
+    /// <summary>
+    /// Where to fetch the reference image of an asset; Deleted means the asset has none any more.
+    /// </summary>
+    public class AssetImageInfo
+    {
+        public string NodeID { get; set; }
+        public string FileID { get; set; }
+        public string LastModified { get; set; }
+        public string ImageUrl { get; set; }
+        public bool Deleted { get; set; }
+        public AssetImageMetaData MetaData { get; set; }
+    }
+
+    /// <summary>
+    /// Measurement location markers on the image, keyed by measurement location id.
+    /// </summary>
+    public class AssetImageMetaData
+    {
+        public string BrilaNorLocalId { get; set; }
+        public string NodeId { get; set; }
+        public Dictionary<string, XYCoordinate> MeasurementLocations { get; set; }
+    }
+}

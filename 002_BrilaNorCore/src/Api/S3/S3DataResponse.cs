@@ -1,0 +1,7 @@
+namespace BrilaNor.Core.Api.S3
+{
+    public class S3DataResponse
+    {
+        public byte[] Data { get; set; }
+    }
+}
