@@ -102,7 +102,7 @@ public class LubricationPresenter : NodePresenter
         {
             amount = 0;
         }
-        greaseGunPresenter.InitView(amount, Sensor.Sensors.TLGB20.TLGB20Models.ToTLGB20Unit(lubricantUnit));
+        greaseGunPresenter.InitView(amount, lubricantUnit.ToTLGB20Unit());
     }
 
     public void Invalidate()

@@ -255,7 +255,7 @@ namespace BrilaNor.Core.Services
             await AsyncUtils.RunWithConcurrency(15, filesToDownload, async tuple =>
             {
                 var response = await this.assetImageApi.DownloadAdditionalFile(tuple.file.URL, cancellationToken);
-                if (response.Error != ApiError.NONE)
+                if (response.Error != AssetImageResponseError.OK)
                 {
                     throw new Exception("failed to download additional file: " + tuple.file.URL);
                 }

@@ -91,7 +91,7 @@ public class FileService : IFileService
                     LastModified = imageAsset.LastModified,
                     FileID = imageAsset.FileId,
                     ImageUrl = imageAsset.ContentUrl,
-                    MetaData = new MetaData
+                    MetaData = new AssetImageMetaData
                     {
                         BrilaNorLocalId = imageAsset.Metadata.BrilaNorLocalId,
                         NodeId = imageAsset.Metadata.NodeId,
@@ -342,8 +342,8 @@ public class FileService : IFileService
                 {
                     fileInfo.MetaData.MeasurementLocations.Add(key, new XYCoordinate()
                     {
-                        X = value.X ?? 0.0,
-                        Y = value.Y ?? 0.0
+                        X = value.X,
+                        Y = value.Y
                     });
                 }
             }

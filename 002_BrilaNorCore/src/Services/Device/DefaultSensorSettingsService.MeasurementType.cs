@@ -7,6 +7,9 @@ namespace BrilaNor.Core.Services.Device;
 /// </summary>
 public partial class DefaultSensorSettingsService
 {
+    private static T TryGetEnumValue<T>(string stringValue, string unknownValue, T defaultValue) where T : struct
+        => TryGetEnumValue<T>(stringValue, unknownValue, (T?)defaultValue);
+
     private static bool TryGetEnvelopeBandFromMeasurementType(Models.SQLite.MeasurementType measurementType, out EnvelopeSelection band)
     {
         band = default;

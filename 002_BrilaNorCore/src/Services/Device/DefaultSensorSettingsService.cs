@@ -1,3 +1,4 @@
+using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.Utils;
 using Sensor.Sensors.QuickCollect;
 using Sensor.Sensors.QuickCollectShared;
