@@ -11,6 +11,16 @@ namespace Microsoft.Maui.ApplicationModel;
 /// so that awaits inside them resume on it, as on Android's main looper. An action that throws
 /// ends the process, as an exception on the Android main thread does.
 /// </summary>
+/// <summary>The running program's version, from its entry assembly.</summary>
+public static class AppInfo
+{
+    static Version EntryVersion => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0);
+
+    public static string VersionString => EntryVersion.ToString(3);
+
+    public static string BuildString => EntryVersion.Revision.ToString();
+}
+
 public static class MainThread
 {
     static readonly BlockingCollection<Action> queue = new();

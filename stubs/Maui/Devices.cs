@@ -9,6 +9,12 @@ public static class DeviceInfo
     public static DevicePlatform Platform => DevicePlatform.Unknown;
 
     public static Version Version => Environment.OSVersion.Version;
+
+    public static string Name => Environment.MachineName;
+
+    public static string Manufacturer => "Unknown";
+
+    public static string Model => Environment.OSVersion.Platform.ToString();
 }
 
 public readonly struct DevicePlatform

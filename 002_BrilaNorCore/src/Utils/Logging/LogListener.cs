@@ -1,6 +1,5 @@
 using System;
 using Foundation;
-using BrilaNor.Core.Api.Ping;
 using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.SQLite;
 
@@ -14,9 +13,7 @@ namespace BrilaNor.Core.Utils.Logging
     {
         private readonly IDbLogRepository logRepository;
 
-        public LogListener(
-            IDbLogRepository logRepository,
-            IPingApi pingApi)
+        public LogListener(IDbLogRepository logRepository)
         {
             this.logRepository = logRepository;
         }
