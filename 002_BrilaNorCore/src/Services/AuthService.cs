@@ -584,13 +584,13 @@ namespace BrilaNor.Core.Services
 
             // Challenges are passed to callers as exceptions whose message is the challenge type.
             // The response is kept for CompleteSignInChallenge.
-            if (authResponse.Data.Challenge != null && authResponse.Data.Challenge.Type.Equals("NEW_PASSWORD_REQUIRED"))
+            if (authResponse?.Data?.Challenge != null && authResponse.Data.Challenge.Type.Equals("NEW_PASSWORD_REQUIRED"))
             {
                 pendingResponse = authResponse;
                 throw new Exception("NEW_PASSWORD_REQUIRED");
             }
 
-            if (authResponse == null || string.IsNullOrEmpty(authResponse.Data.Tokens.RefreshToken))
+            if (authResponse == null || string.IsNullOrEmpty(authResponse.Data?.Tokens?.RefreshToken))
             {
                 throw new Exception("Invalid auth response");
             }
