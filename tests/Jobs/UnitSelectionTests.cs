@@ -1,6 +1,7 @@
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters.More;
-using BrilaNor.Core.Services;
+using BrilaNor.Core.Services.Users;
+using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -14,19 +15,19 @@ public class UnitSelectionTests
     }
 
     [Fact]
-    public void ImperialChoiceIsStoredAndShownOnTheNextVisit()
+    public async Task ImperialChoiceIsStoredAndShownOnTheNextVisit()
     {
-        var settings = new AppSettings();
+        var app = await TestApp.StartAsync();
         var view = new View();
-        var presenter = new UnitSelectPresenter(view, settings);
+        var presenter = new UnitSelectPresenter(view);
         presenter.Populate();
         Assert.Equal(UnitTypes.Metric, view.Items.Single(i => i.Selected).UnitType);
 
         presenter.UnitSelected(view.Items.Single(i => i.UnitType == UnitTypes.Imperial));
-        Assert.False(settings.UseMetricUnit);
+        Assert.False(app.Get<IAppSettings>().UseMetricUnit);
 
         var again = new View();
-        new UnitSelectPresenter(again, new AppSettings()).Populate();
+        new UnitSelectPresenter(again).Populate();
         Assert.Equal(UnitTypes.Imperial, again.Items.Single(i => i.Selected).UnitType);
     }
 }

@@ -1,5 +1,18 @@
 using BrilaNor.Core.Api;
 using BrilaNor.Core.Api.AdditionalFiles;
+using BrilaNor.Core.Api.AppVersion;
+using BrilaNor.Core.Api.AssetImage;
+using BrilaNor.Core.Api.Auth;
+using BrilaNor.Core.Api.GraphQL;
+using BrilaNor.Core.Api.Measurements;
+using BrilaNor.Core.Api.Ping;
+using BrilaNor.Core.Api.QCFirmware;
+using BrilaNor.Core.Api.QRCode;
+using BrilaNor.Core.Api.Routes;
+using BrilaNor.Core.Api.S3;
+using BrilaNor.Core.Api.Support;
+using BrilaNor.Core.Api.TimeCheck;
+using BrilaNor.Core.Api.Utils;
 using BrilaNor.Core.Api.Logging;
 using BrilaNor.Core.Data;
 using BrilaNor.Core.Data.Repository;
@@ -60,7 +73,7 @@ namespace BrilaNor.Core.TinyIoC
             services.AddSingleton<IMainAppStart, MainAppStart>();
             services.AddSingleton<IBannerMessageService, BannerMessageService>();
             services.AddSingleton<IAuthServiceDbAccess, AuthServiceDbAccess>();
-            services.AddSingleton<ITokenRefreshFactory, TokenRefreshFactory>();
+            services.AddSingleton<AuthService.ITokenRefreshFactory, AuthService.TokenRefreshFactory>();
             services.AddSingleton<ISessionLoggerService, SessionLoggerService>();
             services.AddSingleton<IAppVersionService, AppVersionService>();
             services.AddSingleton<ITimeCheckService, TimeCheckService>();
@@ -134,7 +147,22 @@ namespace BrilaNor.Core.TinyIoC
             services.AddSingleton<ICreateTicketPayload, CreateTicketPayload>();
             services.AddSingleton<ITicketDetailsPayload, TicketDetailsPayload>();
 
-            // API clients
+            // Sign-in and API clients
+            services.AddNamedHttpClients();
+            services.AddSingleton<IAuthService, AuthService>();
+            services.AddSingleton<IAuthTokenProvider, AuthTokenProvider>();
+            services.AddSingleton<IBraretoAuthApi, BraretoAuthApi>();
+            services.AddSingleton<ITimeCheckApi, TimeCheckApi>();
+            services.AddSingleton<IAppVersionApi, AppVersionApi>();
+            services.AddSingleton<IS3Client, S3Client>();
+            services.AddSingleton<IPingApi, PingApi>();
+            services.AddSingleton<IQCFirmwareApi, QCFirmwareApi>();
+            services.AddSingleton<IQRCodeApi, QRCodeApi>();
+            services.AddSingleton<IBraretoMeasurementsApi, BraretoMeasurementsApi>();
+            services.AddSingleton<IBraretoRoutesApi, BraretoRoutesApi>();
+            services.AddSingleton<IGraphQLApi, GraphQLApi>();
+            services.AddSingleton<IAssetImageApi, AssetImageApi>();
+            services.AddSingleton<ISupportApi, SupportApi>();
             services.AddSingleton<IAdditionalFilesApi, AdditionalFilesApi>();
             services.AddSingleton<IBraretoLoggingApi, BraretoLoggingApi>();
         }

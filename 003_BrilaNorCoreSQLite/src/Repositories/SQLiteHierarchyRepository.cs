@@ -293,11 +293,11 @@ public class SQLiteHierarchyRepository : SQLiteDbRepositoryBase<SQLiteHierarchyN
                     FROM hierarchy_nodes node
                     WHERE node.node_type = ? OR node.node_type=?", "site", "plant")
                     .ConfigureAwait(continueOnCapturedContext: false);
-        // The query loads both sites and plants, but only plants become top-level entries.
+        // The query loads both sites and plants; sites become the top-level entries.
         // DistinctBy is needed because the same node is stored once per route template.
-        IOrderedEnumerable<SQLiteHierarchyNodeInternal> distincts = sites.Where((SQLiteHierarchyNodeInternal x) => x.Type == NodeType.Plant).DistinctBy((SQLiteHierarchyNodeInternal x) => x.Id)
+        IOrderedEnumerable<SQLiteHierarchyNodeInternal> distincts = sites.Where((SQLiteHierarchyNodeInternal x) => x.Type == NodeType.Site).DistinctBy((SQLiteHierarchyNodeInternal x) => x.Id)
                     .OrderBy((SQLiteHierarchyNodeInternal x) => x.Name);
-        // A null or empty companyId lists every plant. Otherwise only plants whose parent is that
+        // A null or empty companyId lists every site. Otherwise only sites whose parent is that
         // company are listed.
         List<SQLiteHierarchyNodeInternal> toLookThrough = (string.IsNullOrEmpty(companyId) ? distincts.ToList() : distincts.Where((SQLiteHierarchyNodeInternal x) => x.ParentId == companyId).ToList());
         List<FilterItem> items = new List<FilterItem>();
@@ -311,8 +311,8 @@ public class SQLiteHierarchyRepository : SQLiteDbRepositoryBase<SQLiteHierarchyN
                 Level = 0,
                 ParentId = string.Empty
             });
-            // Each plant's children follow it directly, sorted by name, with Level 1 and ParentId
-            // set to the plant.
+            // Each site's plants follow it directly, sorted by name, with Level 1 and ParentId
+            // set to the site.
             foreach (SQLiteHierarchyNodeInternal child in sites.Where((SQLiteHierarchyNodeInternal x) => x.ParentId == site.Id)
                                                           .DistinctBy((SQLiteHierarchyNodeInternal x) => x.Id)
                                                           .OrderBy((SQLiteHierarchyNodeInternal x) => x.Name))
