@@ -1,0 +1,153 @@
+using BrilaNor.Core.Api.GraphQL;
+using BrilaNor.Core.Models;
+using BrilaNor.Core.Models.Enums;
+using BrilaNor.Core.Models.SQLite;
+using BrilaNor.Core.Presenters.Hierarchy;
+using BrilaNor.Core.Services;
+using BrilaNor.Core.Services.Alarm;
+using BrilaNor.Core.Services.Measurements;
+using BrilaNor.Core.SQLite;
+using BrilaNor.Core.Utils;
+using BrilaNor.Tests.Support;
+using Microsoft.Maui.Networking;
+
+namespace BrilaNor.Tests.Jobs;
+
+// J28: browse a stored plant (locations -> assets -> asset), start an ad hoc collection, see its
+// summary, save it and find it in the asset's status list.
+public class HierarchyTests
+{
+    /// <summary>
+    /// The selected plant (plant-1) as a plant download leaves it: the plant list from the access
+    /// list (offline), then the plant's nodes as the asset download converts and stores them. A
+    /// location without assets, and one with the asset "Feed pump": a numeric point under the
+    /// measurement location "Drive end" and a single-choice point on the asset itself.
+    /// </summary>
+    private static async Task Plant(TestApp app)
+    {
+        Connectivity.NetworkAccess = NetworkAccess.None;
+        try { await app.Get<IPlantDownloader>().FetchPlants(TestData.CompanyId); }
+        finally { Connectivity.NetworkAccess = NetworkAccess.Internet; }
+        var repository = app.Get<ISQLiteAdHocRouteHierarchyRepository>();
+        await repository.SetSelectedPlant(TestData.CompanyId, TestData.PlantId);
+
+        var nodes = new List<GraphQLNodeV2>
+        {
+            new() { Id = "fl-empty", ParentId = TestData.PlantId, Type = "functional_location", Label = "Empty hall" },
+            new() { Id = "fl-boiler", ParentId = TestData.PlantId, Type = "functional_location", Label = "Boiler house" },
+            new() { Id = "as-pump", ParentId = "fl-boiler", Type = "asset", Label = "Feed pump", Description = "FP-1", Criticality = "high" },
+            new() { Id = "ml-drive", ParentId = "as-pump", Type = "measurement_location", Label = "Drive end", Position = 1 },
+            new() { Id = "pt-temp", ParentId = "ml-drive", Type = "measurement_point", Label = "Temperature", MeasurementType = "numeric", Unit = "C",
+                    Alarm = new GraphQLAlarm { Type = "OVERALL_IN_WINDOW", InnerLow = 10, InnerHigh = 80 } },
+            new() { Id = "pt-seal", ParentId = "as-pump", Type = "inspection_point", Label = "Seal", InspectionType = "single_choice", Position = 2,
+                    Choices = new() { new GraphQLChoice { Answer = "Dry", Status = "GOOD" }, new GraphQLChoice { Answer = "Leaking", Status = "DANGER" } } },
+        };
+        await repository.InsertOrReplace(nodes.Where(n => n.Type == "functional_location").Select(n => n.ToFunctionalLocation()), TestData.PlantId);
+        await repository.InsertOrReplace(nodes.Where(n => n.Type == "asset").Select(n => n.ToAsset()), TestData.PlantId);
+        var mls = nodes.Where(n => n.Type == "measurement_location").Select(n => n.ToMeasurementLocation()).ToList();
+        await repository.InsertOrReplace(mls, TestData.PlantId);
+        await repository.InsertOrReplace(nodes.Where(n => n.IsPoint()).Select(n => n.ToPoint(
+            mls.FirstOrDefault(ml => ml.Id == n.ParentId) is { } ml ? (ml.Id, ml.Position) : null)));
+        await repository.SetLastDownloadedUtcNow(TestData.PlantId);
+    }
+
+    private static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
+        Assert.True(done());
+    }
+
+    [Fact]
+    public async Task BrowseToAnAssetCollectSaveAndSeeItsStatus()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await Plant(app);
+
+        var (flcView, flcScreen) = FakeView.Create<IHierarchyFunctionalLocationsView>();
+        var flcs = new HierarchyFunctionalLocationsPresenter(flcView);
+        flcs.InitView();
+        flcs.ConnectListeners();
+        await flcs.Populate();
+        Assert.Equal("Plant", flcScreen.Last<string>(nameof(IHierarchyFunctionalLocationsView.SetSelectedPlant)));
+        var flc = Assert.Single(flcScreen.Last<List<HierarchyFlcViewModel>>(nameof(IHierarchyFunctionalLocationsView.SetFlcs)));
+        Assert.Equal("Boiler house", flc.Name);
+        flcs.FlcTapped(flc.FlcId);
+        flcs.DisconnectListeners();
+
+        var (assetsView, assetsScreen) = FakeView.Create<IHierarchyAssetsView>();
+        var assets = new HierarchyAssetsPresenter(assetsView, flcScreen.Last<string>(nameof(IHierarchyFunctionalLocationsView.ShowFunctionalLocation)));
+        assets.InitView();
+        await assets.Populate();
+        var listed = Assert.Single(assetsScreen.Last<List<HierarchyAssetViewModel>>(nameof(IHierarchyAssetsView.SetAssets)));
+        Assert.Equal(("Feed pump", "FP-1"), (listed.Name, listed.Description));
+        assets.AssetTapped(listed.AssetId);
+
+        var (assetView, assetScreen) = FakeView.Create<IHierarchyAssetView>();
+        var asset = new HierarchyAssetPresenter(assetView);
+        await asset.Populate();
+        Assert.Equal("Feed pump", assetScreen.Last<string>(nameof(IHierarchyAssetView.SetAssetName)));
+        Assert.True(assetScreen.Last<bool>(nameof(IHierarchyAssetView.SetCollectionEnabled)));
+        var sections = assetScreen.Last<List<AssetDetailsSectionViewModel>>(nameof(IHierarchyAssetView.SetSection));
+        Assert.Equal("0", sections[0].RowViewModels.Single().Value.Key);
+        Assert.Equal("Boiler house", sections[1].RowViewModels[0].Value.Key);
+
+        var (statusView, statusScreen) = FakeView.Create<IHierarchyStatusView>();
+        await new HierarchyStatusPresenter(statusView).Populate();
+        Assert.Empty(statusScreen.Last<List<AdHocRouteStatus>>(nameof(IHierarchyStatusView.SetRouteStatuses)));
+
+        // Collect: an ad hoc route over the asset's points opens on the first point.
+        asset.OnCollectDataButtonTapped();
+        await Until(() => assetScreen.Of(nameof(IHierarchyAssetView.NavigateToMeasurementView)).Count == 1);
+        var points = app.Get<IPointsPagePayload>();
+        Assert.Equal(("fl-boiler", "as-pump", "pt-temp"), (points.FlocId, points.AssetId, points.PointId));
+        Assert.Equal(new[] { "pt-temp", "pt-seal" }, await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds(points.RouteId));
+
+        var point = await app.Get<ISQLiteHierarchyRepository>().GetNodeById("pt-temp", points.RouteId);
+        Assert.Equal(("Temperature", MeasurementType.Numeric, "C"), (point.Name, point.MeasurementType, point.Unit));
+
+        // The temperature point is measured as the numeric point screen stores it (alarm from the
+        // copied threshold); the seal is skipped.
+        var alarm = await app.Get<IAlarmService>().CalculateAlarmStatus("pt-temp", points.RouteId, 95);
+        Assert.NotEqual(AlarmStatus.NOT_CONFIGURED, alarm);
+        await app.Get<IMeasurementService>().SetNumericMeasurement("pt-temp", points.RouteId, 95, "C", alarm);
+        var (summaryView, summaryScreen) = FakeView.Create<IHierarchySummaryView>();
+        var summary = new HierarchySummaryPresenter(summaryView);
+        await summary.Populate();
+        var rows = summaryScreen.Last<List<SummaryMeasurement>>(nameof(IHierarchySummaryView.SetSummary));
+        Assert.Equal(new[] { ("Drive end", false, alarm), ("Seal", true, AlarmStatus.NOT_CONFIGURED) },
+            rows.Select(r => (r.Name, r.Skipped, r.AlarmStatus)));
+        summary.OnSaveTapped();
+        await Until(() => summaryScreen.Of(nameof(IHierarchySummaryView.ShowMeasurementsSavedPopup)).Count == 1);
+
+        await new HierarchyStatusPresenter(statusView).Populate();
+        Assert.Equal(points.RouteId, Assert.Single(statusScreen.Last<List<AdHocRouteStatus>>(nameof(IHierarchyStatusView.SetRouteStatuses))).RouteId);
+        await flcs.Populate();
+        Assert.Equal(1, flcScreen.Last<int>(nameof(IHierarchyFunctionalLocationsView.ShowNumberOfAssetsWaiting)));
+        await asset.Populate();
+        Assert.Equal("1", assetScreen.Last<List<AssetDetailsSectionViewModel>>(nameof(IHierarchyAssetView.SetSection))[0].RowViewModels.Single().Value.Key);
+    }
+
+    [Fact]
+    public async Task PlantWhoseAccessWasRemovedIsUnselectedWithOneAlert()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await Plant(app);
+        // A later access list (sign-in refresh) no longer holds the plant.
+        await app.Get<ISQLiteHierarchyAccessRepository>().InsertOrReplace(new Action<IHierarchyAccess>[]
+        {
+            a => { a.NodeId = TestData.CompanyId; a.Name = "Company"; a.NodeType = NodeType.Company; },
+        }, true);
+
+        var (view, screen) = FakeView.Create<IHierarchyFunctionalLocationsView>();
+        var presenter = new HierarchyFunctionalLocationsPresenter(view);
+        await presenter.Populate();
+        await presenter.Populate();
+
+        Assert.Empty(screen.Last<List<HierarchyFlcViewModel>>(nameof(IHierarchyFunctionalLocationsView.SetFlcs)));
+        Assert.Single(screen.Of(nameof(IHierarchyFunctionalLocationsView.ShowAlert)));
+        Assert.Equal(2, screen.Of(nameof(IHierarchyFunctionalLocationsView.SetSelectedPlantPlaceholder)).Count);
+        Assert.Null(await app.Get<ISQLiteAdHocRouteHierarchyRepository>().GetSelectedPlant(TestData.CompanyId));
+    }
+}
