@@ -249,7 +249,9 @@ internal static class InspectEndpoints
     /// </summary>
     private static string Check(BackendServer server, SeedUser user, Dictionary<string, Core.Api.GraphQL.GraphQLNodeV2> nodes, MeasurementRequest m)
     {
-        if (m.PointID == null || !nodes.TryGetValue(m.PointID, out var point) || !PointTypes.Split(' ').Contains(point.Type))
+        // Missing values come for assets too: the app posts an asset's compliance status as one.
+        if (m.PointID == null || !nodes.TryGetValue(m.PointID, out var point) ||
+            !PointTypes.Split(' ').Contains(point.Type) && !(point.Type == "asset" && m.MeasurementType == "missing_data"))
         {
             return CreateMeasurementResponse.ErrorStringNodeDoesNotExist;
         }

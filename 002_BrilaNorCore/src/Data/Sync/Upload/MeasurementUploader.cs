@@ -357,9 +357,9 @@ namespace BrilaNor.Core.Data.Sync.Upload
             var platform = platformInfo.PlatformOS.ToString();
             
             byte[] data = null;
-            // Only Audio and LiveAudio metadata load binary data; every other type is sent with
+            // Photo, Audio and LiveAudio metadata load binary data; every other type is sent with
             // null data.
-            if (metadata.Type == MetaDataType.Audio || metadata.Type == MetaDataType.LiveAudio)
+            if (metadata.Type == MetaDataType.Photo || metadata.Type == MetaDataType.Audio || metadata.Type == MetaDataType.LiveAudio)
             {
                 data = await GetData(metadata.Id);
             }
