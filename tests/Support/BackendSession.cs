@@ -22,6 +22,12 @@ public static class BackendSession
     public static async Task<(RouteListPresenter Presenter, FakeView Screen)> SignInAndDownload(TestApp app)
     {
         Assert.True(await app.Get<IAuthService>().Login(Email, Password));
+        return await Download(app);
+    }
+
+    /// <summary>Opens the routes tab and taps Download.</summary>
+    public static async Task<(RouteListPresenter Presenter, FakeView Screen)> Download(TestApp app)
+    {
         var (view, screen) = FakeView.Create<IRoutesScreen>();
         var presenter = new RouteListPresenter(view, view, view, view);
         presenter.ConnectListeners();

@@ -1,0 +1,62 @@
+using BrilaNor.Core.Gauges;
+using BrilaNor.Core.Models;
+using BrilaNor.Core.Presenters;
+using BrilaNor.Core.Presenters.AssetImages;
+using BrilaNor.Core.Services;
+using BrilaNor.Core.Services.AssetImage;
+using BrilaNor.Core.Services.AssetImage.Cache;
+using BrilaNor.Core.Utils;
+using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.BackendSession;
+
+namespace BrilaNor.Tests.Jobs;
+
+// J45: with images and files left out of the download, the asset page fetches the asset image
+// (with its measurement-location markers) and a point fetches its PDF when opened; the file is on
+// disk and handed to the view to open.
+public class AssetFilesTests
+{
+    [Fact]
+    public async Task AssetImageWithMarkersAndAPointsPdfAreFetchedWhenShown()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        GuidNodeIds(app.Backend);
+        Assert.True(await app.Get<IAuthService>().Login(Email, Password));
+        // The More tab's download settings: neither images nor files with the routes.
+        await app.Get<IUserSettings>().SetDownloadAssetImages(false);
+        await app.Get<IUserSettings>().SetDownloadAdditionalFiles(false);
+        await Download(app);
+        using var http = new HttpClient();
+        var png = await http.GetByteArrayAsync(app.Backend.BaseUrl + "/files/pump.png");
+        var pdf = await http.GetByteArrayAsync(app.Backend.BaseUrl + "/files/manual.pdf");
+
+        // The route's asset page shows the pump's image; the image's marker for the motor's
+        // drive end is where its points' page would place it.
+        var payload = app.Get<IPointsPagePayload>();
+        payload.Populate(Id("fl-1"), "r-1");
+        payload.GoToAsset(Id("a-1"));
+        var (assetView, assetScreen) = FakeView.Create<IAssetView>();
+        await new AssetPresenter(assetView).InitView();
+        Assert.Equal(png, assetScreen.Last<byte[]>(nameof(IAssetView.SetAssetImage)));
+        var image = await app.Get<IAssetImageProvider>().Get(Id("a-1"));
+        var marker = image.GetCoordinate(new[] { "pt-acc", "pt-vel", "pt-env", "pt-temp" }.Select(Id).ToList());
+        Assert.Equal((0.3, 0.45), (marker.X, marker.Y));
+        var (fullView, fullScreen) = FakeView.Create<IAssetImageView>();
+        new AssetImagePresenter(fullView).InitView();
+        Assert.Single(fullScreen.Of(nameof(IAssetImageView.SetAutomationIds)));
+
+        // The bearing temperature point: its manual is downloaded while the point opens, then
+        // handed to the view to open.
+        payload.GoToPoint(Id("pt-num"), Id("a-1"));
+        await new PointsPresenter(FakeView.Create<INodesView>().View).InitView();
+        var (pointView, pointScreen) = FakeView.Create<INumericPointView>();
+        var point = new NumericPointPresenter(pointView, new CoreCircularGauge(1), new CoreLevelGauge(1));
+        await point.Init();
+        Assert.Equal(new object[] { true, false }, pointScreen.Of(nameof(INodeView.OnDowloadingAdditionalFile)).Select(a => a[0]));
+        Assert.Single(pointScreen.Of(nameof(INodeView.SetHasAdditionalFile)));
+        point.OnAdditionalInformationTapped((_, _) => Assert.Fail("one file opens without a choice"));
+        var file = pointScreen.Last<AdditionalFileVM>(nameof(INodeView.OnShowAdditionalFile));
+        Assert.Equal(("pump-manual.pdf", true), (file.Title, file.IsPDF));
+        Assert.Equal(pdf, await File.ReadAllBytesAsync(file.Path));
+    }
+}
