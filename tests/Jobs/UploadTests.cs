@@ -7,6 +7,7 @@ using BrilaNor.Core.Services.Alarm;
 using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Core.Services.MetaData;
 using BrilaNor.Core.SQLite;
+using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using Microsoft.Maui.Networking;
 using static BrilaNor.Tests.Support.BackendSession;
@@ -41,9 +42,7 @@ public class UploadTests
         await app.Get<IComplianceService>().SaveCompliance(new List<string> { Id("a-2") }, ComplianceStatus.UNDER_MAINTENANCE, "r-2");
 
         // The upload button.
-        var upload = (Func<Task<bool>>)screen.Of("set_OnUploadClicked").Last()[0];
-        Assert.True(await upload());
-        await Until(() => screen.Of(nameof(IUploadView.OnUploadSetUploadButtonState)).Any(a => (SyncButtonState)a[0] == SyncButtonState.SyncButtonStateCompleted));
+        await Upload(screen);
         Assert.Empty(screen.Of(nameof(IUploadView.OnUploadShowUploadFinishedWithErrors)));
         Assert.Empty(screen.Of(nameof(IUploadView.OnUploadMeasurementsFailed)));
 
@@ -68,5 +67,62 @@ public class UploadTests
         Assert.Equal(2, (await app.Get<ISQLiteMetadataRepository>().GetAllSynced()).Count);
         Assert.Empty(await app.Get<ISQLiteCustomNodeIdRepository>().GetLocalChanges());
         Assert.DoesNotContain(await app.Get<ISQLiteRoutesRepository>().GetUnSyncedRoutes(), r => r.Id is "r-1" or "r-2");
+    }
+
+    private static async Task Upload(FakeView screen)
+    {
+        Assert.True(await ((Func<Task<bool>>)screen.Of("set_OnUploadClicked").Last()[0])());
+        await Until(() => screen.Of(nameof(IUploadView.OnUploadSetUploadButtonState)).Any(a => (SyncButtonState)a[0] == SyncButtonState.SyncButtonStateCompleted));
+    }
+
+    [Fact]
+    public async Task MeasurementOfAPointRemovedOnTheServerIsDroppedWithANotice()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        GuidNodeIds(app.Backend);
+        var (_, screen) = await SignInAndDownload(app);
+        var measurements = app.Get<IMeasurementService>();
+        await measurements.SetNumericMeasurement(Id("pt-current"), "r-2", 30, "A", await app.Get<IAlarmService>().CalculateAlarmStatus(Id("pt-current"), "r-2", 30));
+        app.Backend.Data.Hierarchy.RemoveAll(n => n.Id == Id("pt-current"));
+
+        await Upload(screen);
+
+        var failed = Assert.Single(screen.Of(nameof(IUploadView.OnUploadMeasurementsFailed)));
+        Assert.Equal((TK.Attention.Key, TK.Upload.MeasurementUploadFailedMissingNode.Key), (((XString)failed[0]).Key, ((XString)failed[1]).Key));
+        Assert.Empty(app.Backend.Store.Measurements);
+        Assert.Null(await measurements.GetLatestMeasurementByPointId<IMeasurement>(Id("pt-current"), "r-2"));
+    }
+
+    [Fact]
+    public async Task OfflineQRLinksMeetTheServerState()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        GuidNodeIds(app.Backend);
+        var (_, screen) = await SignInAndDownload(app);
+        var service = app.Get<ICustomNodeIdService>();
+        var repository = app.Get<ISQLiteCustomNodeIdRepository>();
+        Connectivity.NetworkAccess = NetworkAccess.None;
+        try
+        {
+            await service.SetCustomNodeId(Id("a-1"), "PUMP-OFFLINE");
+            await service.SetCustomNodeId(Id("a-2"), "FAN-OFFLINE");
+        }
+        finally { Connectivity.NetworkAccess = NetworkAccess.Internet; }
+        // Meanwhile, someone else gave the pump a code on the server, and the fan was removed.
+        var pump = app.Backend.Data.Hierarchy.Single(n => n.Id == Id("a-1"));
+        pump.Metadata.RemoveAll(m => m.Key is "customNodeId" or "customNodeIdTimestamp");
+        pump.Metadata.Add(new() { Key = "customNodeId", Value = "PUMP-OTHER" });
+        pump.Metadata.Add(new() { Key = "customNodeIdTimestamp", Value = DateTimeOffset.UtcNow.AddMinutes(1).ToUnixTimeMilliseconds().ToString() });
+        app.Backend.Data.Hierarchy.RemoveAll(n => n.Id == Id("a-2"));
+
+        await Upload(screen);
+
+        // The server's newer code wins on the device; the removed fan's link is dropped.
+        Assert.Equal(("PUMP-OFFLINE", false), app.Backend.Store.QRCodes.Select(q => (q.QRCode, q.DidUpdate)).Single());
+        Assert.Equal("PUMP-OTHER", pump.Metadata.Single(m => m.Key == "customNodeId").Value);
+        Assert.Equal(new[] { Id("a-1") }, await repository.FindNodeIds("PUMP-OTHER"));
+        Assert.Empty(await repository.FindNodeIds("PUMP-OFFLINE"));
+        Assert.False(await repository.IsLinked(Id("a-2")));
+        Assert.Empty(await repository.GetLocalChanges());
     }
 }
