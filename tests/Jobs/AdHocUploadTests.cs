@@ -8,7 +8,7 @@ using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Tests.Support;
 using Microsoft.Maui.Networking;
-using static BrilaNor.Tests.Support.BackendSession;
+using static BrilaNor.Tests.Support.SyncBData;
 
 namespace BrilaNor.Tests.Jobs;
 

@@ -77,9 +77,9 @@ public class EditAssetTests
     public async Task OnlineUnlinkAndLinkReachTheServerAndTheScannedCodeFindsTheAsset()
     {
         var app = await TestApp.StartWithBackendAsync();
-        BackendSession.GuidNodeIds(app.Backend);
-        await BackendSession.SignInAndDownload(app);
-        var pumpId = BackendSession.Id("a-1");
+        SyncBData.GuidNodeIds(app.Backend);
+        await SyncBData.SignInAndDownload(app);
+        var pumpId = SyncBData.Id("a-1");
         var pump = app.Backend.Data.Hierarchy.Single(n => n.Id == pumpId);
 
         // The downloaded code (QR-P101) finds the pump on the route's location list.
@@ -130,8 +130,8 @@ public class EditAssetTests
         var data = app.Backend.Data;
         data.Hierarchy.Single(n => n.Id == "a-2").Metadata = data.Hierarchy.Single(n => n.Id == "a-1").Metadata.ToList();
         data.Templates.Single(t => t.Id == "t-1").PointOrder.Add(new GraphQLPointOrder { Id = "pt-current" });
-        BackendSession.GuidNodeIds(app.Backend);
-        await BackendSession.SignInAndDownload(app);
+        SyncBData.GuidNodeIds(app.Backend);
+        await SyncBData.SignInAndDownload(app);
 
         var (flocs, flocsView) = await OpenRoute("r-1");
         flocs.ScanAssetQRCodeTapped();
@@ -146,7 +146,7 @@ public class EditAssetTests
         select.AssetSelected(groups.Single(g => g.ParentFlocName == "Drying section").Assets[0]);
         Assert.Single(pick.Of(nameof(ISelectAssetView.DismissModalView)));
         Assert.Equal(1, flocsView.Opened);
-        Assert.Equal(BackendSession.Id("a-2"), app.Get<IPointsPagePayload>().AssetId);
+        Assert.Equal(SyncBData.Id("a-2"), app.Get<IPointsPagePayload>().AssetId);
     }
 
     [Fact]

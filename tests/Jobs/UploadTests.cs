@@ -10,7 +10,7 @@ using BrilaNor.Core.SQLite;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using Microsoft.Maui.Networking;
-using static BrilaNor.Tests.Support.BackendSession;
+using static BrilaNor.Tests.Support.SyncBData;
 
 namespace BrilaNor.Tests.Jobs;
 

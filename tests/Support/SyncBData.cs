@@ -12,7 +12,7 @@ namespace BrilaNor.Tests.Support;
 /// The routes tab as one view (RoutesFragment implements all four), and the steps the upload and
 /// sync jobs start from: signing in as the login screen does, and the route download.
 /// </summary>
-public static class BackendSession
+public static class SyncBData
 {
     public const string Email = "ida.inspector@example.com", Password = "Inspect#2024";
 
