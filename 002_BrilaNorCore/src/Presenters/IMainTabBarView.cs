@@ -18,9 +18,9 @@ public interface IMainTabBarView
     void OnSetCompanyName(string companyName);
     void GoToLoginView();
     /// <summary>
-    /// cancelled tells whether the refresh was aborted; password is for signing in again.
+    /// didConfirm tells whether the user confirmed the refresh; password is for signing in again.
     /// </summary>
-    Task<(bool cancelled, string password)> OnShowRefreshSessionAlert(XString title, XString message, XString logout, XString cancel);
+    Task<(bool didConfirm, string password)> OnShowRefreshSessionAlert(XString title, XString message, XString logout, XString cancel);
     void OnShowUpdateRequiredInfo(XString title, XString message, XString confirm, XString cancel, string url);
     void ShowDownloadOrUploadInProgressAlert(XString title, XString message);
 }
