@@ -6,7 +6,7 @@ namespace BrilaNor.Tests.Jobs;
 // J41: the licence agreement and the acknowledgements open from HTML built into the core.
 public class MoreWebViewTests
 {
-    [Fact(Skip = "eula.html and legallicenses.html, embedded as BrilaNor.Core.Resources.*, are missing from the first commit")]
+    [Fact]
     public async Task LegalPagesShowTheirBuiltInHtml()
     {
         await TestApp.StartAsync();
