@@ -42,5 +42,7 @@ namespace BrilaNor.Core.ViewHelpers
         public AssetNode(INode asset) : base(new[] { asset })
         {
         }
+
+        public override string AssetId => Node.Id;
     }
 }
