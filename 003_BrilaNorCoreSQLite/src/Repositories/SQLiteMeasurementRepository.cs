@@ -80,6 +80,8 @@ namespace BrilaNor.Core.SQLite.Repositories
                 case MeasurementType.GreaseDispenser:
                 case MeasurementType.Numeric:
                 case MeasurementType.MultiChoice:
+                case MeasurementType.SingleChoice:
+                case MeasurementType.Compliance:
                     return new SQLiteMeasurement { Type = type };
 
                 default:
