@@ -61,10 +61,12 @@ public static class RouteWalkData
     }
 
     /// <summary>Waits for work a presenter starts without returning it (async void, queued saves).</summary>
-    public static async Task Until(Func<bool> condition, int timeoutMs = 5000)
+    public static Task Until(Func<bool> condition, int timeoutMs = 5000) => Until(() => Task.FromResult(condition()), timeoutMs);
+
+    public static async Task Until(Func<Task<bool>> condition, int timeoutMs = 5000)
     {
         var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!condition())
+        while (!await condition())
         {
             Assert.True(DateTime.UtcNow < end, "timed out waiting for the presenter");
             await Task.Delay(10);
