@@ -1,5 +1,6 @@
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters;
+using BrilaNor.Core.Services;
 using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Jobs;
@@ -38,5 +39,25 @@ public class PointsWalkTests
         await RouteWalkData.Until(() => screen.Of(nameof(INodesView.Close)).Any());
         Assert.Null(payload.RouteId);
         presenter.DisposeSubs();
+    }
+
+    [Fact]
+    public async Task PointsOfAnAssetOutOfServiceAreSkipped()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await RouteWalkData.GuidRoute(app);
+        await app.Get<IComplianceService>().SaveCompliance(new List<string> { RouteWalkData.AssetId }, ComplianceStatus.NOT_OPERATING, RouteWalkData.RouteId);
+        var payload = app.Get<IPointsPagePayload>();
+        payload.Populate(RouteWalkData.FlocId, RouteWalkData.RouteId);
+        payload.GoToAsset(RouteWalkData.AssetId);
+        var (view, screen) = FakeView.Create<INodesView>();
+        var presenter = new PointsPresenter(view);
+        await presenter.InitView();
+
+        Assert.True(screen.Last<bool>(nameof(INodesView.SetNextButtonHidden)));
+        presenter.NextPointTapped();
+        Assert.Single(screen.Of(nameof(INodesView.SetNode)));
+        Assert.Single(screen.Of(nameof(INodesView.Close)));
     }
 }

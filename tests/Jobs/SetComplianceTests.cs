@@ -1,0 +1,43 @@
+using BrilaNor.Core.Models;
+using BrilaNor.Core.Presenters;
+using BrilaNor.Core.Services;
+using BrilaNor.Core.Utils;
+using BrilaNor.Tests.Support;
+
+namespace BrilaNor.Tests.Jobs;
+
+// J19: an asset set out of service from its page is stored as such and shown on the page.
+public class SetComplianceTests
+{
+    [Fact]
+    public async Task OutOfServiceChosenOnTheAssetPageIsStoredAndShownThere()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await RouteWalkData.GuidRoute(app);
+        var points = app.Get<IPointsPagePayload>();
+        points.Populate(RouteWalkData.FlocId, RouteWalkData.RouteId);
+        points.GoToAsset(RouteWalkData.AssetId);
+        var (assetView, assetScreen) = FakeView.Create<IAssetView>();
+        var asset = new AssetPresenter(assetView);
+        asset.Resume();
+        await asset.InitView();
+        asset.OnCanCollectDataChanged(false, (_, pick) => pick(1));
+        await RouteWalkData.Until(() => assetScreen.Of(nameof(IAssetView.BeginSetCompliance)).Any());
+
+        var (view, screen) = FakeView.Create<ISetComplianceView>();
+        var presenter = new SetCompliancePresenter(view);
+        presenter.Init();
+        Assert.Equal("Belt drive", screen.Last<string>(nameof(ISetComplianceView.SetTitle)));
+        Assert.Contains(screen.Last<List<ComplianceStatusViewModel>>(nameof(ISetComplianceView.SetComplianceStatusOptions)), o => o.Id == ComplianceStatus.UNDER_MAINTENANCE);
+        presenter.Select(ComplianceStatus.UNDER_MAINTENANCE);
+        presenter.Save();
+        await RouteWalkData.Until(() => screen.Of(nameof(ISetComplianceView.Close)).Any());
+
+        Assert.True(await app.Get<IComplianceService>().HasCompliance(RouteWalkData.AssetId, RouteWalkData.RouteId));
+        await RouteWalkData.Until(() => assetScreen.Of(nameof(IAssetView.SetComplianceDescription)).Any());
+        var shown = assetScreen.Of(nameof(IAssetView.SetComplianceDescription)).Last();
+        Assert.Equal((TK.Compliance.ComplianceOutOfService.Key, TK.Compliance.ComplianceStatusUnderMaintenance.Key), (((XString)shown[0]).Key, ((XString)shown[1]).Key));
+        Assert.False(assetScreen.Last<bool>(nameof(IAssetView.SetCanCollectData)));
+    }
+}
