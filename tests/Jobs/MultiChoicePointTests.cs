@@ -14,8 +14,8 @@ public class MultiChoicePointTests
     {
         var app = await TestApp.StartAsync();
         await TestData.SignedInUser(app);
-        await RouteWalkData.GuidRoute(app);
-        await RouteWalkData.OpenPoint(app, RouteWalkData.FlocId, RouteWalkData.RouteId, RouteWalkData.AssetId, RouteWalkData.MultiChoicePointId);
+        await TestData.Route(app);
+        await RouteWalkData.OpenPoint(app, TestData.FlocId, TestData.RouteId, TestData.AssetId, TestData.MultiChoicePointId);
         var (view, screen) = FakeView.Create<IMultiChoiceView>();
         var presenter = new MultiChoicePresenter(view);
         await presenter.Init();
@@ -27,7 +27,7 @@ public class MultiChoicePointTests
         Assert.Equal((AlarmStatus.ALERT, "Tighten the seal"), (instruction.Status, instruction.Text));
         IMultiChoiceMeasurement stored = null;
         await RouteWalkData.Until(async () => (stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<IMultiChoiceMeasurement>(
-            RouteWalkData.MultiChoicePointId, RouteWalkData.RouteId))?.Answers.Length == 2);
+            TestData.MultiChoicePointId, TestData.RouteId))?.Answers.Length == 2);
         Assert.Equal(new[] { "Leak", "Noise" }, stored.Answers.Order());
         Assert.Equal(AlarmStatus.ALERT, stored.MeasurementAlarmStatus);
     }

@@ -46,11 +46,11 @@ public class PointsWalkTests
     {
         var app = await TestApp.StartAsync();
         await TestData.SignedInUser(app);
-        await RouteWalkData.GuidRoute(app);
-        await app.Get<IComplianceService>().SaveCompliance(new List<string> { RouteWalkData.AssetId }, ComplianceStatus.NOT_OPERATING, RouteWalkData.RouteId);
+        await TestData.Route(app);
+        await app.Get<IComplianceService>().SaveCompliance(new List<string> { TestData.AssetId }, ComplianceStatus.NOT_OPERATING, TestData.RouteId);
         var payload = app.Get<IPointsPagePayload>();
-        payload.Populate(RouteWalkData.FlocId, RouteWalkData.RouteId);
-        payload.GoToAsset(RouteWalkData.AssetId);
+        payload.Populate(TestData.FlocId, TestData.RouteId);
+        payload.GoToAsset(TestData.AssetId);
         var (view, screen) = FakeView.Create<INodesView>();
         var presenter = new PointsPresenter(view);
         await presenter.InitView();

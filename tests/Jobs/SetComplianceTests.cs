@@ -14,10 +14,10 @@ public class SetComplianceTests
     {
         var app = await TestApp.StartAsync();
         await TestData.SignedInUser(app);
-        await RouteWalkData.GuidRoute(app);
+        await TestData.Route(app);
         var points = app.Get<IPointsPagePayload>();
-        points.Populate(RouteWalkData.FlocId, RouteWalkData.RouteId);
-        points.GoToAsset(RouteWalkData.AssetId);
+        points.Populate(TestData.FlocId, TestData.RouteId);
+        points.GoToAsset(TestData.AssetId);
         var (assetView, assetScreen) = FakeView.Create<IAssetView>();
         var asset = new AssetPresenter(assetView);
         asset.Resume();
@@ -28,13 +28,13 @@ public class SetComplianceTests
         var (view, screen) = FakeView.Create<ISetComplianceView>();
         var presenter = new SetCompliancePresenter(view);
         presenter.Init();
-        Assert.Equal("Belt drive", screen.Last<string>(nameof(ISetComplianceView.SetTitle)));
+        Assert.Equal("Pump 1", screen.Last<string>(nameof(ISetComplianceView.SetTitle)));
         Assert.Contains(screen.Last<List<ComplianceStatusViewModel>>(nameof(ISetComplianceView.SetComplianceStatusOptions)), o => o.Id == ComplianceStatus.UNDER_MAINTENANCE);
         presenter.Select(ComplianceStatus.UNDER_MAINTENANCE);
         presenter.Save();
         await RouteWalkData.Until(() => screen.Of(nameof(ISetComplianceView.Close)).Any());
 
-        Assert.True(await app.Get<IComplianceService>().HasCompliance(RouteWalkData.AssetId, RouteWalkData.RouteId));
+        Assert.True(await app.Get<IComplianceService>().HasCompliance(TestData.AssetId, TestData.RouteId));
         await RouteWalkData.Until(() => assetScreen.Of(nameof(IAssetView.SetComplianceDescription)).Any());
         var shown = assetScreen.Of(nameof(IAssetView.SetComplianceDescription)).Last();
         Assert.Equal((TK.Compliance.ComplianceOutOfService.Key, TK.Compliance.ComplianceStatusUnderMaintenance.Key), (((XString)shown[0]).Key, ((XString)shown[1]).Key));

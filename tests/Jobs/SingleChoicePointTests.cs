@@ -14,8 +14,8 @@ public class SingleChoicePointTests
     {
         var app = await TestApp.StartAsync();
         await TestData.SignedInUser(app);
-        await RouteWalkData.GuidRoute(app);
-        await RouteWalkData.OpenPoint(app, RouteWalkData.FlocId, RouteWalkData.RouteId, RouteWalkData.AssetId, RouteWalkData.SingleChoicePointId);
+        await TestData.Route(app);
+        await RouteWalkData.OpenPoint(app, TestData.FlocId, TestData.RouteId, TestData.AssetId, TestData.SingleChoicePointId);
         var (view, screen) = FakeView.Create<ISingleChoiceView>();
         var presenter = new SingleChoicePresenter(view);
         await presenter.Init();
@@ -27,7 +27,7 @@ public class SingleChoicePointTests
         Assert.Equal((AlarmStatus.DANGER, "Stop the belt"), (instruction.Status, instruction.Text));
         await RouteWalkData.Until(() => screen.Of(nameof(IChoiceView.AllowNavigation)).Count == 4);
         Assert.True(screen.Last<bool>(nameof(IChoiceView.AllowNavigation)));
-        var stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<ISingleChoiceMeasurement>(RouteWalkData.SingleChoicePointId, RouteWalkData.RouteId);
+        var stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<ISingleChoiceMeasurement>(TestData.SingleChoicePointId, TestData.RouteId);
         Assert.Equal(("Bad", AlarmStatus.DANGER), (stored.Answer, stored.MeasurementAlarmStatus));
     }
 }

@@ -16,8 +16,11 @@ public static class TestData
 {
     public const string Email = "inspector@example.test";
     public const string CompanyId = "company-1", SiteId = "site-1", PlantId = "plant-1";
-    public const string FlocId = "floc-1", AssetId = "asset-1";
-    public const string NumericPointId = "point-numeric", SingleChoicePointId = "point-single", MultiChoicePointId = "point-multi";
+    public const string FlocId = "floc-1";
+    // Assets and points carry the GUID ids the backend gives them; the measurement service takes no other.
+    public const string AssetId = "6f1c2d9a-1111-4c1e-9a51-0c7c3e0a0001";
+    public const string NumericPointId = "6f1c2d9a-4444-4c1e-9a51-0c7c3e0a0004";
+    public const string SingleChoicePointId = "6f1c2d9a-2222-4c1e-9a51-0c7c3e0a0002", MultiChoicePointId = "6f1c2d9a-3333-4c1e-9a51-0c7c3e0a0003";
     public const string TemplateId = "template-1", RouteId = "route-1";
 
     /// <summary>
@@ -43,7 +46,8 @@ public static class TestData
 
     /// <summary>
     /// One route instance of one template, stored as the route download stores it. The numeric
-    /// point alarms outside 2..8 mm/s; the choice points alarm on "Bad" and "Leak".
+    /// point's window 2..8 mm/s is the danger zone, 8 and above alert (OVERALL_IN_WINDOW); the
+    /// choice points alarm on "Bad" (danger) and "Leak" (alert), each answer with its entry.
     /// </summary>
     public static async Task Route(TestApp app, long dueDate = 0)
     {
@@ -78,14 +82,8 @@ public static class TestData
         await app.Get<ISQLiteAlarmThresholdRepository>().BulkInsert(new[]
         {
             new AlarmThreshold { NodeID = NumericPointId, Type = ThresholdType.OVERALL_IN_WINDOW, InnerLow = 2, InnerHigh = 8 },
-            new AlarmThreshold { NodeID = SingleChoicePointId, Type = ThresholdType.INSPECTION, Choices = new()
-            {
-                new InspectionChoice { NodeID = SingleChoicePointId, Answer = "Bad", Status = AlarmStatus.DANGER },
-            } },
-            new AlarmThreshold { NodeID = MultiChoicePointId, Type = ThresholdType.INSPECTION, Choices = new()
-            {
-                new InspectionChoice { NodeID = MultiChoicePointId, Answer = "Leak", Status = AlarmStatus.ALERT },
-            } },
+            Choices(SingleChoicePointId, ("Good", AlarmStatus.GOOD, null), ("Bad", AlarmStatus.DANGER, "Stop the belt")),
+            Choices(MultiChoicePointId, ("Noise", AlarmStatus.GOOD, null), ("Leak", AlarmStatus.ALERT, "Tighten the seal"), ("Heat", AlarmStatus.GOOD, null)),
         }, TemplateId, true);
         await app.Get<ISQLiteRoutesRepository>().AddOrUpdate(new Route
         {
@@ -95,4 +93,10 @@ public static class TestData
         });
         await app.Get<ISQLiteRoutePointRepository>().SetRoutePointIds(RouteId, new[] { NumericPointId, SingleChoicePointId, MultiChoicePointId });
     }
+
+    private static AlarmThreshold Choices(string nodeId, params (string Answer, AlarmStatus Status, string Instruction)[] choices) => new()
+    {
+        NodeID = nodeId, Type = ThresholdType.INSPECTION,
+        Choices = choices.Select(c => new InspectionChoice { NodeID = nodeId, Answer = c.Answer, Status = c.Status, Instruction = c.Instruction }).ToList(),
+    };
 }
