@@ -1,0 +1,96 @@
+using BrilaNor.Core.Presenters;
+using BrilaNor.Core.Presenters.More;
+using BrilaNor.Core.Services;
+using BrilaNor.Core.SQLite;
+using BrilaNor.Core.TinyIoC;
+using BrilaNor.Core.Utils;
+using BrilaNor.Tests.Support;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace BrilaNor.Tests.Jobs;
+
+// J3: log in with user name and password against the backend; the next start resumes the session
+// until the user logs out from the More tab.
+public class LoginTests
+{
+    [Fact]
+    public async Task PasswordLoginIsResumedAtNextStartUntilLogout()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        var (view, screen) = FakeView.Create<ILoginView>();
+        var presenter = new LoginPresenter(view);
+        await presenter.InitView();
+
+        presenter.Username = "ida.inspector@example.com";
+        presenter.Password = "Wrong#2024";
+        await presenter.OnLoginTapped();
+        Assert.Same(TK.Login.InvalidCredentialsTitle, screen.Of(nameof(ILoginView.ShowErrorMessage)).Single()[1]);
+
+        presenter.Username = " Ida.Inspector@Example.com ";
+        presenter.Password = "Inspect#2024";
+        await presenter.OnLoginTapped();
+        Assert.Single(screen.Of(nameof(ILoginView.GoToMainPage)));
+
+        await NewStart();
+        Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());
+        Assert.Equal("u-1", CoreIocContainer.Resolve<ISessionUserService>().ActiveUser.Id);
+        Assert.NotNull(CoreIocContainer.Resolve<IAuthService>().CurrentCredentials?.IdentityToken);
+
+        var (more, moreScreen) = FakeView.Create<IMoreView>();
+        new MorePresenter(more).Logout();
+        ((Action)moreScreen.Of(nameof(IMoreView.OnRequestLogout)).Single()[4])();
+        await Until(() => moreScreen.Of(nameof(IMoreView.OnLoggedOut)).Any());
+
+        await NewStart();
+        Assert.Equal(nameof(IInitialView.NavigateToLoginView), await ResolveNavigation());
+    }
+
+    [Fact]
+    public async Task FirstLoginAsksForANewPasswordThenLogsIn()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        var (view, screen) = FakeView.Create<ILoginView>();
+        var presenter = new LoginPresenter(view);
+        await presenter.InitView();
+        presenter.Username = "nina.new@example.com";
+        presenter.Password = "Welcome#1";
+        await presenter.OnLoginTapped();
+        Assert.Single(screen.Of(nameof(ILoginView.PasswordUpdateNeeded)));
+
+        var (update, updateScreen) = FakeView.Create<IUpdatePasswordView>();
+        var updatePresenter = new UpdatePasswordPresenter(update);
+        updatePresenter.Password = updatePresenter.ConfirmPassword = "Chosen#2025";
+        await updatePresenter.UpdateAndLoginTapped();
+
+        Assert.Single(updateScreen.Of(nameof(IUpdatePasswordView.Finish)));
+        Assert.Equal("nina.new@example.com", updateScreen.Last<string>(nameof(IUpdatePasswordView.SetEmail)));
+        Assert.Equal("u-3", app.Get<ISessionUserService>().ActiveUser.Id);
+        Assert.Equal("Chosen#2025", app.Backend.Data.Users.Single(u => u.Id == "u-3").Password);
+    }
+
+    /// <summary>
+    /// A new start of the app on the same data folder: a new container, started as the app starts.
+    /// </summary>
+    internal static async Task NewStart()
+    {
+        var services = new ServiceCollection();
+        SQLiteBootstrapper.Bootstrap(services);
+        CoreBootstrapper.Bootstrap(services);
+        TestPlatform.Register(services);
+        await CoreBootstrapper.Start(services.BuildServiceProvider());
+    }
+
+    /// <summary>The screen the start screen goes to.</summary>
+    internal static async Task<string> ResolveNavigation()
+    {
+        var (view, screen) = FakeView.Create<IInitialView>();
+        await new InitialPresenter(view).ResolveNavigation();
+        return screen.Calls.Single().Method;
+    }
+
+    internal static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
+        Assert.True(condition());
+    }
+}
