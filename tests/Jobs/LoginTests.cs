@@ -20,6 +20,10 @@ public class LoginTests
         var (view, screen) = FakeView.Create<ILoginView>();
         var presenter = new LoginPresenter(view);
         await presenter.InitView();
+        // The device clock is the test machine's (the time check compares DateTimeOffset.UtcNow
+        // with the server's answer), so only the in-step case can be shown: no warning.
+        Assert.Empty(screen.Of(nameof(ILoginView.ShowWarningMessage)));
+        Assert.Empty(screen.Of(nameof(ILoginView.DisableLoginElements)));
 
         presenter.Username = "ida.inspector@example.com";
         presenter.Password = "Wrong#2024";

@@ -51,16 +51,16 @@ namespace BrilaNor.Core.Utils.Logging
             if (isRunning) return;
             try
             {
+                // Set before the worker starts: its loop ends as soon as it sees false.
+                isRunning = true;
                 workerTaskCancellationSource = new CancellationTokenSource();
                 CancellationToken token = workerTaskCancellationSource.Token;
                 // LongRunning asks for a dedicated thread since the loop runs for the app's
                 // lifetime.
                 workerTask = Task.Factory.StartNew(
                     ProcessLogMessages, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-
-                isRunning = true;
             }
-            catch (Exception) { }
+            catch (Exception) { isRunning = false; }
         }
 
         private async Task ProcessLogMessages()
