@@ -9,8 +9,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J3: log in with user name and password against the backend; the next start resumes the session
-// until the user logs out from the More tab.
+// J3: log in with user name and password (or a first-login new password, or an SSO token) against
+// the backend; the next start resumes the session until the user logs out from the More tab.
 public class LoginTests
 {
     [Fact]
@@ -70,6 +70,42 @@ public class LoginTests
         Assert.Equal("nina.new@example.com", updateScreen.Last<string>(nameof(IUpdatePasswordView.SetEmail)));
         Assert.Equal("u-3", app.Get<ISessionUserService>().ActiveUser.Id);
         Assert.Equal("Chosen#2025", app.Backend.Data.Users.Single(u => u.Id == "u-3").Password);
+    }
+
+    // Tokens are renewed 5 minutes before they expire: here the first ones have 3 s to go until then.
+    [Fact]
+    public async Task ResumedSessionRenewsItsTokenWithTheRefreshToken()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        app.Backend.TokenLifetime = TimeSpan.FromMinutes(5) + TimeSpan.FromSeconds(3);
+        Assert.True(await app.Get<IAuthService>().Login("ida.inspector@example.com", "Inspect#2024"));
+        app.Backend.TokenLifetime = TimeSpan.FromHours(1);
+        var firstToken = app.Get<IAuthService>().CurrentCredentials.IdentityToken;
+        await Task.Delay(TimeSpan.FromSeconds(3.5));
+
+        await NewStart();
+        Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());
+        var auth = CoreIocContainer.Resolve<IAuthService>();
+        Assert.Equal(3, (await auth.RefreshHierarchyAccess(AuthService.GQLQueryNameHierarchyGetAccessList)).Count);
+        Assert.NotEqual(firstToken, auth.CurrentCredentials.IdentityToken);
+        Assert.False(auth.IsLoggedInWithMsal);
+    }
+
+    // SSO: the interactive sign-in needs the Azure B2C service; from its token on the app runs here.
+    [Fact]
+    public async Task SsoTokenIsExchangedForASessionThatNeedsNoPasswordRefresh()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        var b2cToken = string.Join(".", new[] { "{\"alg\":\"none\"}", "{\"emails\":[\"ida.inspector@example.com\"]}", "" }
+            .Select(part => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(part)).TrimEnd('=').Replace('+', '-').Replace('/', '_')));
+
+        Assert.True(await app.Get<IAuthService>().LoginWithMsalToken(b2cToken, true));
+
+        await NewStart();
+        Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());
+        Assert.True(CoreIocContainer.Resolve<IAuthService>().IsLoggedInWithMsal);
+        Assert.Equal("u-1", CoreIocContainer.Resolve<ISessionUserService>().ActiveUser.Id);
+        Assert.False(await CoreIocContainer.Resolve<ISessionUserService>().HasActiveUserRefreshTokenExpired());
     }
 
     /// <summary>
