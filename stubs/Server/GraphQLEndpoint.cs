@@ -76,9 +76,13 @@ internal static class GraphQLEndpoint
         var nodes = server.Nodes();
         var used = instances.SelectMany(i => i.PointOrder ?? new()).Concat(rewalkables.SelectMany(t => t.PointOrder ?? new()))
             .SelectMany(p => server.Ancestry(p.Id, nodes)).ToHashSet();
+        // The company, site and plant above the points come as nodes too (the app's route list
+        // filter and company image cleanup read them from the route hierarchy).
+        var accessNodes = server.Data.AccessNodes.Where(n => used.Contains(n.Id))
+            .Select(n => new GraphQLNodeV2 { Id = n.Id, ParentId = n.ParentId, Type = n.NodeType, Label = n.Label });
         return Data("routes", new RoutesResponseV2
         {
-            Hierarchy = Answer(context, server.Data.Hierarchy.Where(n => used.Contains(n.Id)), request),
+            Hierarchy = Answer(context, accessNodes.Concat(server.Data.Hierarchy.Where(n => used.Contains(n.Id))), request),
             Instances = BackendServer.Copy(instances),
             Rewalkables = BackendServer.Copy(rewalkables)
         });
