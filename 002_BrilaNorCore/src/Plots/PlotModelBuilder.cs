@@ -59,6 +59,25 @@ public class PlotModelBuilder
     }
 
     /// <summary>
+    /// A new chart on each call: the y axis over the padded range in the unit, one x step per
+    /// reading labelled with its date, the line, the alarm bands and the value labels.
+    /// </summary>
+    public PlotModel Build()
+    {
+        var model = new PlotModel { Title = title };
+        model.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = minY, Maximum = maxY, Title = yUnit });
+        model.Axes.Add(new LinearAxis
+        {
+            Position = AxisPosition.Bottom, Minimum = -0.5, Maximum = points.Count - 0.5, MajorStep = 1, MinorStep = 1,
+            LabelFormatter = i => i >= 0 && i < points.Count ? DateTimeOffset.FromUnixTimeMilliseconds(points[(int)i].X).LocalDateTime.ToShortDateString() : string.Empty
+        });
+        model.Series.Add(lineSeries());
+        alarmThresholdAnnotations().ForEach(model.Annotations.Add);
+        textAnnotations().ForEach(model.Annotations.Add);
+        return model;
+    }
+
+    /// <summary>
     /// Returns factories rather than annotations, so each call yields fresh objects that can be
     /// added to a new plot model. Bands are stacked from the outside in: each band ends where the
     /// previous one started, so yellow bands stop at the red ones instead of overlapping them.
