@@ -153,7 +153,7 @@ namespace BrilaNor.Core.Data.Sync.Upload {
             var progress = new ProgressGroup(p => { Progress = p; });
             var uploadCompliance = await complianceStatusUploader.Prepare(Concurrency, progress.AddSegment());
             var uploadMeasurements = await measurementUploader.Prepare(Concurrency, progress.AddSegment(), failedMeasurements.Add);
-            var uploadRoutes = await routeStatusUploader.Prepare(Concurrency, NewRouteBatchSize, progress.AddSegment());
+            var uploadRoutes = await routeStatusUploader.Prepare(NewRouteBatchSize, Concurrency, progress.AddSegment());
             var uploadCustomNodeIds = await customNodeIdUploader.Prepare(progress.AddSegment());
 
 
