@@ -53,7 +53,7 @@ public class DownloadRoutesTests
 
         var image = await files.LocalAssetImage("a-1");
         Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files", "pump.png")), image.ImageData);
-        Assert.True(image.MetaData.MeasurementLocations.ContainsKey("ml-1"));
+        Assert.True(image.MetaData.MeasurementLocations.ContainsKey("pt-acc"));
         var manual = Assert.Single(await files.GetFileInfos("pt-num"));
         Assert.True(files.ExistsLocally(manual));
     }
