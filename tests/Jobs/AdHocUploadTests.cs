@@ -41,7 +41,6 @@ public class AdHocUploadTests
     public async Task SavedOfflineCollectionsGoUpOnStartAndWhenTheNetworkReturns()
     {
         var app = await TestApp.StartWithBackendAsync();
-        GuidNodeIds(app.Backend);
         Assert.True(await app.Get<IAuthService>().Login(Email, Password));
         await app.Get<IPlantDownloader>().FetchPlants("c-1");
         await app.Get<ISQLiteAdHocRouteHierarchyRepository>().SetSelectedPlant("c-1", "p-1");
@@ -53,7 +52,7 @@ public class AdHocUploadTests
         try
         {
             // Saved before the main app has started: stays on the device until the start.
-            var first = await Collect(app, Id("a-1"), 64);
+            var first = await Collect(app, Seed.Asset1, 64);
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             await Task.Delay(3500);
             Assert.Empty(posted());
@@ -63,11 +62,11 @@ public class AdHocUploadTests
             await Until(() => !app.Get<IAdHocRouteUploadService>().IsUploading);
             Assert.Empty(await routes.GetAllUnsyncedAdHocRouteIds());
             var pump = app.Backend.Store.Measurements.Single();
-            Assert.Equal((Id("pt-num"), 64.0, "adhoc"), (pump.PointID, pump.NumericData.Value, pump.Tags.BrilaNorCollectionType));
+            Assert.Equal((Seed.PtNum, 64.0, "adhoc"), (pump.PointID, pump.NumericData.Value, pump.Tags.BrilaNorCollectionType));
 
             // Saved offline after the start: goes up once the network is back.
             Connectivity.NetworkAccess = NetworkAccess.None;
-            await Collect(app, Id("a-2"), 29);
+            await Collect(app, Seed.Asset2, 29);
             await Task.Delay(3500);
             Assert.Single(await routes.GetAllUnsyncedAdHocRouteIds());
             Connectivity.NetworkAccess = NetworkAccess.Internet;
@@ -76,7 +75,7 @@ public class AdHocUploadTests
             Assert.Empty(await routes.GetAllUnsyncedAdHocRouteIds());
             Assert.Empty(await app.Get<ISQLiteMeasurementRepository>().GetAllUnsynced());
             var fan = app.Backend.Store.Measurements.Last();
-            Assert.Equal((Id("pt-current"), 29.0, null), (fan.PointID, fan.NumericData.Value, fan.Tags.RouteId));
+            Assert.Equal((Seed.PtCurrent, 29.0, null), (fan.PointID, fan.NumericData.Value, fan.Tags.RouteId));
         }
         finally
         {

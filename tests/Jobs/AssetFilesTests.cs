@@ -20,7 +20,6 @@ public class AssetFilesTests
     public async Task AssetImageWithMarkersAndAPointsPdfAreFetchedWhenShown()
     {
         var app = await TestApp.StartWithBackendAsync();
-        GuidNodeIds(app.Backend);
         Assert.True(await app.Get<IAuthService>().Login(Email, Password));
         // The More tab's download settings: neither images nor files with the routes.
         await app.Get<IUserSettings>().SetDownloadAssetImages(false);
@@ -33,13 +32,13 @@ public class AssetFilesTests
         // The route's asset page shows the pump's image; the image's marker for the motor's
         // drive end is where its points' page would place it.
         var payload = app.Get<IPointsPagePayload>();
-        payload.Populate(Id("fl-1"), "r-1");
-        payload.GoToAsset(Id("a-1"));
+        payload.Populate(Seed.Floc1, "r-1");
+        payload.GoToAsset(Seed.Asset1);
         var (assetView, assetScreen) = FakeView.Create<IAssetView>();
         await new AssetPresenter(assetView).InitView();
         Assert.Equal(png, assetScreen.Last<byte[]>(nameof(IAssetView.SetAssetImage)));
-        var image = await app.Get<IAssetImageProvider>().Get(Id("a-1"));
-        var marker = image.GetCoordinate(new[] { "pt-acc", "pt-vel", "pt-env", "pt-temp" }.Select(Id).ToList());
+        var image = await app.Get<IAssetImageProvider>().Get(Seed.Asset1);
+        var marker = image.GetCoordinate(new List<string> { Seed.PtAcc, Seed.PtVel, Seed.PtEnv, Seed.PtTemp });
         Assert.Equal((0.3, 0.45), (marker.X, marker.Y));
         var (fullView, fullScreen) = FakeView.Create<IAssetImageView>();
         new AssetImagePresenter(fullView).InitView();
@@ -47,7 +46,7 @@ public class AssetFilesTests
 
         // The bearing temperature point: its manual is downloaded while the point opens, then
         // handed to the view to open.
-        payload.GoToPoint(Id("pt-num"), Id("a-1"));
+        payload.GoToPoint(Seed.PtNum, Seed.Asset1);
         await new PointsPresenter(FakeView.Create<INodesView>().View).InitView();
         var (pointView, pointScreen) = FakeView.Create<INumericPointView>();
         var point = new NumericPointPresenter(pointView, new CoreCircularGauge(1), new CoreLevelGauge(1));

@@ -35,26 +35,26 @@ public class DownloadRoutesTests
         Assert.True(screen.Last<bool>(nameof(IRoutesView.OnSetRewalkRouteButtonVisible)));
         Assert.Equal("t-1", Assert.Single(await app.Get<ISQLiteRouteTemplatesRepository>().GetRewalkableRouteTemplatesFiltered("c-1")).Id);
         Assert.Equal(8, (await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds("r-1")).Count);
-        var point = await app.Get<ISQLiteHierarchyRepository>().GetNodeById("pt-num", "r-1");
-        Assert.Equal(("Bearing temperature", "fl-1"), (point.Name, point.FunctionalLocationId));
-        Assert.Equal(90, (await app.Get<ISQLiteAlarmThresholdRepository>().GetById("pt-num", "r-1")).OuterHigh);
-        Assert.Equal(2560, (await app.Get<ISQLiteSensorSettingsRepository>().GetByPointId("pt-vel", "r-1")).SampleRate);
+        var point = await app.Get<ISQLiteHierarchyRepository>().GetNodeById(Seed.PtNum, "r-1");
+        Assert.Equal(("Bearing temperature", Seed.Floc1), (point.Name, point.FunctionalLocationId));
+        Assert.Equal(90, (await app.Get<ISQLiteAlarmThresholdRepository>().GetById(Seed.PtNum, "r-1")).OuterHigh);
+        Assert.Equal(2560, (await app.Get<ISQLiteSensorSettingsRepository>().GetByPointId(Seed.PtVel, "r-1")).SampleRate);
         // r-1 (SENT) acknowledged; the overdue r-3 (a newer r-2 of its template exists) closed
         // with nothing collected and removed from the device.
         Assert.Equal(new[] { "RECEIVED", "RECEIVED", "START" }, app.Backend.Data.Instances.Take(3).Select(i => i.Status));
         Assert.Null(await app.Get<ISQLiteRoutesRepository>().GetRouteById(new RouteId("r-3")));
         var files = app.Get<IFileService>();
-        Assert.Null(await files.LocalAssetImage("a-1"));
-        Assert.Empty(await files.GetFileInfos("pt-num"));
+        Assert.Null(await files.LocalAssetImage(Seed.Asset1));
+        Assert.Empty(await files.GetFileInfos(Seed.PtNum));
 
         await settings.SetDownloadAssetImages(true);
         await settings.SetDownloadAdditionalFiles(true);
         await presenter.Download();
 
-        var image = await files.LocalAssetImage("a-1");
+        var image = await files.LocalAssetImage(Seed.Asset1);
         Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files", "pump.png")), image.ImageData);
-        Assert.True(image.MetaData.MeasurementLocations.ContainsKey("pt-acc"));
-        var manual = Assert.Single(await files.GetFileInfos("pt-num"));
+        Assert.True(image.MetaData.MeasurementLocations.ContainsKey(Seed.PtAcc));
+        var manual = Assert.Single(await files.GetFileInfos(Seed.PtNum));
         Assert.True(files.ExistsLocally(manual));
     }
 }

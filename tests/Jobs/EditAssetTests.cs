@@ -77,9 +77,8 @@ public class EditAssetTests
     public async Task OnlineUnlinkAndLinkReachTheServerAndTheScannedCodeFindsTheAsset()
     {
         var app = await TestApp.StartWithBackendAsync();
-        SyncBData.GuidNodeIds(app.Backend);
         await SyncBData.SignInAndDownload(app);
-        var pumpId = SyncBData.Id("a-1");
+        var pumpId = Seed.Asset1;
         var pump = app.Backend.Data.Hierarchy.Single(n => n.Id == pumpId);
 
         // The downloaded code (QR-P101) finds the pump on the route's location list.
@@ -128,9 +127,8 @@ public class EditAssetTests
         var app = await TestApp.StartWithBackendAsync();
         // The fan, under another location, carries the pump's code and is added to the pump round.
         var data = app.Backend.Data;
-        data.Hierarchy.Single(n => n.Id == "a-2").Metadata = data.Hierarchy.Single(n => n.Id == "a-1").Metadata.ToList();
-        data.Templates.Single(t => t.Id == "t-1").PointOrder.Add(new GraphQLPointOrder { Id = "pt-current" });
-        SyncBData.GuidNodeIds(app.Backend);
+        data.Hierarchy.Single(n => n.Id == Seed.Asset2).Metadata = data.Hierarchy.Single(n => n.Id == Seed.Asset1).Metadata.ToList();
+        data.Templates.Single(t => t.Id == "t-1").PointOrder.Add(new GraphQLPointOrder { Id = Seed.PtCurrent });
         await SyncBData.SignInAndDownload(app);
 
         var (flocs, flocsView) = await OpenRoute("r-1");
@@ -146,7 +144,7 @@ public class EditAssetTests
         select.AssetSelected(groups.Single(g => g.ParentFlocName == "Drying section").Assets[0]);
         Assert.Single(pick.Of(nameof(ISelectAssetView.DismissModalView)));
         Assert.Equal(1, flocsView.Opened);
-        Assert.Equal(SyncBData.Id("a-2"), app.Get<IPointsPagePayload>().AssetId);
+        Assert.Equal(Seed.Asset2, app.Get<IPointsPagePayload>().AssetId);
     }
 
     [Fact]

@@ -37,7 +37,7 @@ public class HierarchyTests
             new() { Id = "fl-boiler", ParentId = TestData.PlantId, Type = "functional_location", Label = "Boiler house" },
             new() { Id = "as-pump", ParentId = "fl-boiler", Type = "asset", Label = "Feed pump", Description = "FP-1", Criticality = "high" },
             new() { Id = "ml-drive", ParentId = "as-pump", Type = "measurement_location", Label = "Drive end", Position = 1 },
-            new() { Id = "pt-temp", ParentId = "ml-drive", Type = "measurement_point", Label = "Temperature", MeasurementType = "numeric", Unit = "C",
+            new() { Id = Seed.PtTemp, ParentId = "ml-drive", Type = "measurement_point", Label = "Temperature", MeasurementType = "numeric", Unit = "C",
                     Alarm = new GraphQLAlarm { Type = "OVERALL_IN_WINDOW", InnerLow = 10, InnerHigh = 80 } },
             new() { Id = "pt-seal", ParentId = "as-pump", Type = "inspection_point", Label = "Seal", InspectionType = "single_choice", Position = 2,
                     Choices = new() { new GraphQLChoice { Answer = "Dry", Status = "GOOD" }, new GraphQLChoice { Answer = "Leaking", Status = "DANGER" } } },
@@ -100,17 +100,17 @@ public class HierarchyTests
         asset.OnCollectDataButtonTapped();
         await Until(() => assetScreen.Of(nameof(IHierarchyAssetView.NavigateToMeasurementView)).Count == 1);
         var points = app.Get<IPointsPagePayload>();
-        Assert.Equal(("fl-boiler", "as-pump", "pt-temp"), (points.FlocId, points.AssetId, points.PointId));
-        Assert.Equal(new[] { "pt-temp", "pt-seal" }, await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds(points.RouteId));
+        Assert.Equal(("fl-boiler", "as-pump", Seed.PtTemp), (points.FlocId, points.AssetId, points.PointId));
+        Assert.Equal(new[] { Seed.PtTemp, "pt-seal" }, await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds(points.RouteId));
 
-        var point = await app.Get<ISQLiteHierarchyRepository>().GetNodeById("pt-temp", points.RouteId);
+        var point = await app.Get<ISQLiteHierarchyRepository>().GetNodeById(Seed.PtTemp, points.RouteId);
         Assert.Equal(("Temperature", MeasurementType.Numeric, "C"), (point.Name, point.MeasurementType, point.Unit));
 
         // The temperature point is measured as the numeric point screen stores it (alarm from the
         // copied threshold); the seal is skipped.
-        var alarm = await app.Get<IAlarmService>().CalculateAlarmStatus("pt-temp", points.RouteId, 95);
+        var alarm = await app.Get<IAlarmService>().CalculateAlarmStatus(Seed.PtTemp, points.RouteId, 95);
         Assert.NotEqual(AlarmStatus.NOT_CONFIGURED, alarm);
-        await app.Get<IMeasurementService>().SetNumericMeasurement("pt-temp", points.RouteId, 95, "C", alarm);
+        await app.Get<IMeasurementService>().SetNumericMeasurement(Seed.PtTemp, points.RouteId, 95, "C", alarm);
         var (summaryView, summaryScreen) = FakeView.Create<IHierarchySummaryView>();
         var summary = new HierarchySummaryPresenter(summaryView);
         await summary.Populate();

@@ -38,9 +38,9 @@ public class PlantDownloadTests
         await Until(async () => (await repository.GetPlant("p-1")).AssetsLastDownloaded != null);
         Assert.Equal("p-1", (await repository.GetSelectedPlant("c-1")).Id);
         Assert.Equal(new[] { "Drying section", "Pulp preparation" }, (await repository.GetFunctionalLocations("p-1")).Select(f => f.Name).OrderBy(n => n));
-        Assert.Equal(8, (await repository.GetPointsForAsset("a-1")).Count());
-        Assert.NotNull(await files.LocalAssetImage("a-1"));
-        Assert.True(files.ExistsLocally(Assert.Single(await files.GetFileInfos("pt-num"))));
+        Assert.Equal(8, (await repository.GetPointsForAsset(Seed.Asset1)).Count());
+        Assert.NotNull(await files.LocalAssetImage(Seed.Asset1));
+        Assert.True(files.ExistsLocally(Assert.Single(await files.GetFileInfos(Seed.PtNum))));
 
         select.ShowInfo(plant);
         var (detailsView, detailsScreen) = FakeView.Create<IPlantDetailsView>();
@@ -53,10 +53,10 @@ public class PlantDownloadTests
         Assert.Equal("2", AssetCount());
 
         // The dryer fan is removed on the server; the update drops it.
-        app.Backend.Data.Hierarchy.RemoveAll(n => n.Id is "a-2" or "pt-current");
+        app.Backend.Data.Hierarchy.RemoveAll(n => n.Id is Seed.Asset2 or Seed.PtCurrent);
         await details.UpdatePlant();
         await Until(() => Task.FromResult(AssetCount() == "1"));
-        Assert.Equal(new[] { "a-1" }, (await repository.GetAssetsForPlant("p-1")).Select(a => a.Id));
+        Assert.Equal(new[] { Seed.Asset1 }, (await repository.GetAssetsForPlant("p-1")).Select(a => a.Id));
         Assert.Empty(detailsScreen.Of(nameof(IPlantDetailsView.ShowAlert)));
 
         details.DeleteDownloadedPlant();
@@ -64,7 +64,7 @@ public class PlantDownloadTests
         await Until(() => Task.FromResult(detailsScreen.Of(nameof(IPlantDetailsView.GoBack)).Count == 1));
         Assert.Empty(await repository.GetAssetsForPlant("p-1"));
         Assert.Empty(await repository.GetPlantsForCompany("c-1"));
-        Assert.Null(await files.LocalAssetImage("a-1"));
-        Assert.Empty(await files.GetFileInfos("pt-num"));
+        Assert.Null(await files.LocalAssetImage(Seed.Asset1));
+        Assert.Empty(await files.GetFileInfos(Seed.PtNum));
     }
 }

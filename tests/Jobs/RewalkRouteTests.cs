@@ -36,7 +36,7 @@ public class RewalkRouteTests
         Assert.Equal(8, (await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds(routeId)).Count);
 
         // One point measured, then the route completed and uploaded as the upload button does.
-        await app.Get<IMeasurementService>().SetNumericMeasurement("pt-num", routeId, 70, "C", AlarmStatus.GOOD);
+        await app.Get<IMeasurementService>().SetNumericMeasurement(Seed.PtNum, routeId, 70, "C", AlarmStatus.GOOD);
         await app.Get<IRoutesService>().ForceCompleteRoute(routeId);
         var upload = app.Get<IUploadManager>();
         var finished = new TaskCompletionSource();

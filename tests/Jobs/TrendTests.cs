@@ -18,8 +18,8 @@ public class TrendTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncAData.SignIn(app);
         await app.Get<IRoutesSyncService>().PerformDownload(_ => { }, _ => { });
-        app.Get<IPointsPagePayload>().Populate("fl-1", "r-1");
-        app.Get<IPointsPagePayload>().GoToPoint("pt-num", "a-1");
+        app.Get<IPointsPagePayload>().Populate(Seed.Floc1, "r-1");
+        app.Get<IPointsPagePayload>().GoToPoint(Seed.PtNum, Seed.Asset1);
         var (view, screen) = FakeView.Create<ITrendView>();
 
         new TrendPresenter(view).InitView();

@@ -2,9 +2,6 @@ using BrilaNor.Core.Data.Sync;
 using BrilaNor.Core.Data.Sync.Upload;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services;
-using BrilaNor.StubServer;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace BrilaNor.Tests.Support;
 
@@ -35,36 +32,6 @@ public static class SyncBData
         await presenter.Populate();
         await presenter.Download();
         return (presenter, screen);
-    }
-
-    /// <summary>The GUID a seed node named name gets from <see cref="GuidNodeIds"/>.</summary>
-    public static string Id(string name) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(name))).ToString();
-
-    /// <summary>
-    /// The app takes point and asset ids for GUIDs (DefaultMeasurementService.ValidatePointId
-    /// refuses others); the seed's hierarchy nodes have readable ids. This gives each hierarchy
-    /// node of the live data the GUID <see cref="Id"/> makes of its name, wherever it is referred to.
-    /// </summary>
-    public static void GuidNodeIds(BackendServer server)
-    {
-        var data = server.Data;
-        var names = data.Hierarchy.Select(n => n.Id).ToHashSet();
-        string Map(string id) => id != null && names.Contains(id) ? Id(id) : id;
-        foreach (var node in data.Hierarchy)
-        {
-            (node.Id, node.ParentId) = (Map(node.Id), Map(node.ParentId));
-            if (node.AssetImage is { } image)
-            {
-                image.NodeId = Map(image.NodeId);
-                image.Metadata.NodeId = Map(image.Metadata.NodeId);
-                image.Metadata.MeasurementLocations = image.Metadata.MeasurementLocations?.ToDictionary(l => Map(l.Key), l => l.Value);
-            }
-        }
-        foreach (var point in data.Templates.SelectMany(t => t.PointOrder ?? new()).Concat(data.Instances.SelectMany(i => i.PointOrder ?? new())))
-        {
-            point.Id = Map(point.Id);
-        }
-        data.Measurements.ForEach(m => m.PointID = Map(m.PointID));
     }
 
     public static async Task Until(Func<bool> done, int seconds = 10)
