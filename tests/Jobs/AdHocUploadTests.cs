@@ -8,7 +8,8 @@ using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Tests.Support;
 using Microsoft.Maui.Networking;
-using static BrilaNor.Tests.Support.SyncBData;
+using static BrilaNor.Tests.Support.SyncSteps;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 

@@ -7,7 +7,7 @@ using BrilaNor.Core.Services.AssetImage;
 using BrilaNor.Core.Services.AssetImage.Cache;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
-using static BrilaNor.Tests.Support.SyncBData;
+using static BrilaNor.Tests.Support.SyncSteps;
 
 namespace BrilaNor.Tests.Jobs;
 

@@ -2,6 +2,7 @@ using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -29,7 +30,7 @@ public class AssetPageTests
 
         List<XString> options = null;
         presenter.OnCanCollectDataChanged(false, (o, pick) => { options = o; pick(1); });
-        await RouteWalkData.Until(() => screen.Of(nameof(IAssetView.BeginSetCompliance)).Any());
+        await Until(() => screen.Of(nameof(IAssetView.BeginSetCompliance)).Any());
         Assert.Equal(new[] { TK.Compliance.ComplianceNotMonitored.Key, TK.Compliance.ComplianceOutOfService.Key }, options.Select(o => o.Key));
         var compliance = app.Get<ISetCompliancePayload>();
         Assert.Equal((ComplianceCategory.OUT_OF_SERVICE, "Pump 1", TestData.RouteId, TestData.AssetId),

@@ -3,6 +3,7 @@ using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -20,7 +21,7 @@ public class AssetsAndPointsTests
         var presenter = new AssetAndPointsPresenter(view);
         presenter.Resume();
         presenter.InitView();
-        await RouteWalkData.Until(() => screen.Of(nameof(IAssetAndPointsView.SetAutomationIds)).Any());
+        await Until(() => screen.Of(nameof(IAssetAndPointsView.SetAutomationIds)).Any());
 
         var group = Assert.Single(screen.Last<List<AssetPointGroup>>(nameof(IAssetAndPointsView.OnGroupsUpdated)));
         Assert.Equal("Pump 1", group.AssetName);
@@ -31,13 +32,13 @@ public class AssetsAndPointsTests
         List<XString> options = null;
         presenter.OnMoreButtonTapped((o, pick) => { options = o; pick(0); });
         Assert.Equal(new[] { TK.Compliance.ComplianceNotMonitored.Key, TK.Compliance.ComplianceOutOfService.Key }, options.Select(o => o.Key));
-        await RouteWalkData.Until(() => screen.Of(nameof(IAssetAndPointsView.OnBeginSetCompliance)).Any());
+        await Until(() => screen.Of(nameof(IAssetAndPointsView.OnBeginSetCompliance)).Any());
         var compliance = app.Get<ISetCompliancePayload>();
         Assert.Equal((ComplianceCategory.NOT_MONITORED, "Pump station", TestData.RouteId, TestData.AssetId),
             (compliance.Category, compliance.Title, compliance.RouteId.Id, Assert.Single(compliance.AssetIds)));
 
         presenter.OnNodeSelected(TestData.AssetId, TestData.SingleChoicePointId);
-        await RouteWalkData.Until(() => screen.Of(nameof(IAssetAndPointsView.OnShowPointsView)).Any());
+        await Until(() => screen.Of(nameof(IAssetAndPointsView.OnShowPointsView)).Any());
         var points = app.Get<IPointsPagePayload>();
         Assert.Equal((TestData.FlocId, TestData.RouteId, TestData.AssetId, TestData.SingleChoicePointId),
             (points.FlocId, points.RouteId, points.AssetId, points.PointId));

@@ -17,7 +17,7 @@ public class DownloadRoutesTests
     public async Task DownloadStoresTheSeedRoutesAndFilesAsTheSettingsSay()
     {
         var app = await TestApp.StartWithBackendAsync();
-        await SyncAData.SignIn(app);
+        await SyncSteps.SignIn(app);
         var settings = app.Get<IUserSettings>();
         await settings.SetDownloadAssetImages(false);
         await settings.SetDownloadAdditionalFiles(false);

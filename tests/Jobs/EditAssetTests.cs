@@ -5,6 +5,7 @@ using BrilaNor.Core.SQLite;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using Microsoft.Maui.Networking;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -59,12 +60,6 @@ public class EditAssetTests
         public void ShowMessage(XString title, XString message) => Messages.Add(message);
     }
 
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
-    }
-
     /// <summary>The QR scanner screen reads a code and hands it to the waiting session.</summary>
     private static FakeView Scan(string code)
     {
@@ -77,7 +72,7 @@ public class EditAssetTests
     public async Task OnlineUnlinkAndLinkReachTheServerAndTheScannedCodeFindsTheAsset()
     {
         var app = await TestApp.StartWithBackendAsync();
-        await SyncBData.SignInAndDownload(app);
+        await SyncSteps.SignInAndDownload(app);
         var pumpId = Seed.Asset1;
         var pump = app.Backend.Data.Hierarchy.Single(n => n.Id == pumpId);
 
@@ -129,7 +124,7 @@ public class EditAssetTests
         var data = app.Backend.Data;
         data.Hierarchy.Single(n => n.Id == Seed.Asset2).Metadata = data.Hierarchy.Single(n => n.Id == Seed.Asset1).Metadata.ToList();
         data.Templates.Single(t => t.Id == "t-1").PointOrder.Add(new GraphQLPointOrder { Id = Seed.PtCurrent });
-        await SyncBData.SignInAndDownload(app);
+        await SyncSteps.SignInAndDownload(app);
 
         var (flocs, flocsView) = await OpenRoute("r-1");
         flocs.ScanAssetQRCodeTapped();

@@ -6,6 +6,7 @@ using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 

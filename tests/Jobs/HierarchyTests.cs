@@ -10,6 +10,7 @@ using BrilaNor.Core.SQLite;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using Microsoft.Maui.Networking;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 

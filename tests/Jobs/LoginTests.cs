@@ -6,6 +6,7 @@ using BrilaNor.Core.TinyIoC;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using Microsoft.Extensions.DependencyInjection;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -128,9 +129,4 @@ public class LoginTests
         return screen.Calls.Single().Method;
     }
 
-    internal static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
-        Assert.True(condition());
-    }
 }

@@ -4,6 +4,7 @@ using BrilaNor.Core.Services.MetaData;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using Microsoft.Extensions.DependencyInjection;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 

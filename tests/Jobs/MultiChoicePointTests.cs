@@ -3,6 +3,7 @@ using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -26,7 +27,7 @@ public class MultiChoicePointTests
         var instruction = Assert.Single(screen.Last<List<Instruction>>(nameof(IMultiChoiceView.SetInstructions)));
         Assert.Equal((AlarmStatus.ALERT, "Tighten the seal"), (instruction.Status, instruction.Text));
         IMultiChoiceMeasurement stored = null;
-        await RouteWalkData.Until(async () => (stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<IMultiChoiceMeasurement>(
+        await Until(async () => (stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<IMultiChoiceMeasurement>(
             TestData.MultiChoicePointId, TestData.RouteId))?.Answers.Length == 2);
         Assert.Equal(new[] { "Leak", "Noise" }, stored.Answers.Order());
         Assert.Equal(AlarmStatus.ALERT, stored.MeasurementAlarmStatus);

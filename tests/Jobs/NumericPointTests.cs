@@ -5,6 +5,7 @@ using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -31,6 +32,6 @@ public class NumericPointTests
         Assert.True(screen.Last<bool>(nameof(INumericPointView.AllowNavigation)));
         var stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<INumericValueMeasurement>(TestData.NumericPointId, TestData.RouteId);
         Assert.Equal((9.5, "mm/s", AlarmStatus.ALERT), (stored.Value, stored.Unit, stored.MeasurementAlarmStatus));
-        await RouteWalkData.Until(() => screen.Of(nameof(INodeView.SetHasData)).Any(a => (bool)a[0]));
+        await Until(() => screen.Of(nameof(INodeView.SetHasData)).Any(a => (bool)a[0]));
     }
 }

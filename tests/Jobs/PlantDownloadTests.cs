@@ -3,6 +3,7 @@ using BrilaNor.Core.Services.AssetImage;
 using BrilaNor.Core.SQLite;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -10,17 +11,11 @@ namespace BrilaNor.Tests.Jobs;
 // files), see its details, update it after the server changed, and delete it.
 public class PlantDownloadTests
 {
-    private static async Task Until(Func<Task<bool>> done)
-    {
-        for (var i = 0; i < 200 && !await done(); i++) await Task.Delay(20);
-        Assert.True(await done());
-    }
-
     [Fact]
     public async Task ChooseDownloadUpdateAndDeleteAPlant()
     {
         var app = await TestApp.StartWithBackendAsync();
-        await SyncAData.SignIn(app);
+        await SyncSteps.SignIn(app);
         var repository = app.Get<ISQLiteAdHocRouteHierarchyRepository>();
         var files = app.Get<IFileService>();
 

@@ -2,6 +2,7 @@ using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -36,7 +37,7 @@ public class PointsWalkTests
         Assert.Equal(TestData.SingleChoicePointId, payload.PointId);
 
         presenter.DoneTapped();
-        await RouteWalkData.Until(() => screen.Of(nameof(INodesView.Close)).Any());
+        await Until(() => screen.Of(nameof(INodesView.Close)).Any());
         Assert.Null(payload.RouteId);
         presenter.DisposeSubs();
     }

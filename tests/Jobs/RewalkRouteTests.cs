@@ -18,7 +18,7 @@ public class RewalkRouteTests
     public async Task RewalkedRouteIsStoredAndPostedAsANewInstance()
     {
         var app = await TestApp.StartWithBackendAsync();
-        await SyncAData.SignIn(app);
+        await SyncSteps.SignIn(app);
         await app.Get<IRoutesSyncService>().PerformDownload(_ => { }, _ => { });
         var (view, screen) = FakeView.Create<IRewalkRouteView>();
         var presenter = new RewalkRoutePresenter(view);

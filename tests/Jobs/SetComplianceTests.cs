@@ -3,6 +3,7 @@ using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -23,7 +24,7 @@ public class SetComplianceTests
         asset.Resume();
         await asset.InitView();
         asset.OnCanCollectDataChanged(false, (_, pick) => pick(1));
-        await RouteWalkData.Until(() => assetScreen.Of(nameof(IAssetView.BeginSetCompliance)).Any());
+        await Until(() => assetScreen.Of(nameof(IAssetView.BeginSetCompliance)).Any());
 
         var (view, screen) = FakeView.Create<ISetComplianceView>();
         var presenter = new SetCompliancePresenter(view);
@@ -32,10 +33,10 @@ public class SetComplianceTests
         Assert.Contains(screen.Last<List<ComplianceStatusViewModel>>(nameof(ISetComplianceView.SetComplianceStatusOptions)), o => o.Id == ComplianceStatus.UNDER_MAINTENANCE);
         presenter.Select(ComplianceStatus.UNDER_MAINTENANCE);
         presenter.Save();
-        await RouteWalkData.Until(() => screen.Of(nameof(ISetComplianceView.Close)).Any());
+        await Until(() => screen.Of(nameof(ISetComplianceView.Close)).Any());
 
         Assert.True(await app.Get<IComplianceService>().HasCompliance(TestData.AssetId, TestData.RouteId));
-        await RouteWalkData.Until(() => assetScreen.Of(nameof(IAssetView.SetComplianceDescription)).Any());
+        await Until(() => assetScreen.Of(nameof(IAssetView.SetComplianceDescription)).Any());
         var shown = assetScreen.Of(nameof(IAssetView.SetComplianceDescription)).Last();
         Assert.Equal((TK.Compliance.ComplianceOutOfService.Key, TK.Compliance.ComplianceStatusUnderMaintenance.Key), (((XString)shown[0]).Key, ((XString)shown[1]).Key));
         Assert.False(assetScreen.Last<bool>(nameof(IAssetView.SetCanCollectData)));

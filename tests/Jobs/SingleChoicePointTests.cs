@@ -3,6 +3,7 @@ using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -25,7 +26,7 @@ public class SingleChoicePointTests
 
         var instruction = screen.Last<Instruction>(nameof(ISingleChoiceView.SetInstruction));
         Assert.Equal((AlarmStatus.DANGER, "Stop the belt"), (instruction.Status, instruction.Text));
-        await RouteWalkData.Until(() => screen.Of(nameof(IChoiceView.AllowNavigation)).Count == 4);
+        await Until(() => screen.Of(nameof(IChoiceView.AllowNavigation)).Count == 4);
         Assert.True(screen.Last<bool>(nameof(IChoiceView.AllowNavigation)));
         var stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<ISingleChoiceMeasurement>(TestData.SingleChoicePointId, TestData.RouteId);
         Assert.Equal(("Bad", AlarmStatus.DANGER), (stored.Answer, stored.MeasurementAlarmStatus));

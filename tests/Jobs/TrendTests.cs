@@ -16,7 +16,7 @@ public class TrendTests
     public async Task TrendShowsTheServersReadingsWithTheAlarmLines()
     {
         var app = await TestApp.StartWithBackendAsync();
-        await SyncAData.SignIn(app);
+        await SyncSteps.SignIn(app);
         await app.Get<IRoutesSyncService>().PerformDownload(_ => { }, _ => { });
         app.Get<IPointsPagePayload>().Populate(Seed.Floc1, "r-1");
         app.Get<IPointsPagePayload>().GoToPoint(Seed.PtNum, Seed.Asset1);

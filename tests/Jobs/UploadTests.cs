@@ -10,7 +10,8 @@ using BrilaNor.Core.SQLite;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using Microsoft.Maui.Networking;
-using static BrilaNor.Tests.Support.SyncBData;
+using static BrilaNor.Tests.Support.SyncSteps;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 

@@ -8,19 +8,6 @@ namespace BrilaNor.Tests.Support;
 /// </summary>
 public static class RouteWalkData
 {
-    /// <summary>Waits for work a presenter starts without returning it (async void, queued saves).</summary>
-    public static Task Until(Func<bool> condition, int timeoutMs = 5000) => Until(() => Task.FromResult(condition()), timeoutMs);
-
-    public static async Task Until(Func<Task<bool>> condition, int timeoutMs = 5000)
-    {
-        var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!await condition())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out waiting for the presenter");
-            await Task.Delay(10);
-        }
-    }
-
     /// <summary>
     /// Opens the points page on a point as the assets-and-points screen does; the page fills the
     /// point's payload for the point screen.

@@ -9,16 +9,21 @@ namespace BrilaNor.Tests.Support;
 /// The routes tab as one view (RoutesFragment implements all four), and the steps the upload and
 /// sync jobs start from: signing in as the login screen does, and the route download.
 /// </summary>
-public static class SyncBData
+public static class SyncSteps
 {
     public const string Email = "ida.inspector@example.com", Password = "Inspect#2024";
+
+    public static async Task SignIn(TestApp app)
+    {
+        Assert.True(await app.Get<IAuthService>().Login(Email, Password));
+    }
 
     public interface IRoutesScreen : IRoutesView, IDownloadRoutesView, IUploadControl, IUploadView { }
 
     /// <summary>Signs in (AuthService.Login as LoginPresenter calls it) and downloads the routes from the routes tab.</summary>
     public static async Task<(RouteListPresenter Presenter, FakeView Screen)> SignInAndDownload(TestApp app)
     {
-        Assert.True(await app.Get<IAuthService>().Login(Email, Password));
+        await SignIn(app);
         return await Download(app);
     }
 
@@ -32,11 +37,5 @@ public static class SyncBData
         await presenter.Populate();
         await presenter.Download();
         return (presenter, screen);
-    }
-
-    public static async Task Until(Func<bool> done, int seconds = 10)
-    {
-        for (var i = 0; i < seconds * 50 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
     }
 }
