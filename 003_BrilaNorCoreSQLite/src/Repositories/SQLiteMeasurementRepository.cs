@@ -82,6 +82,12 @@ namespace BrilaNor.Core.SQLite.Repositories
                 case MeasurementType.MultiChoice:
                 case MeasurementType.SingleChoice:
                 case MeasurementType.Compliance:
+                case MeasurementType.Temperature:
+                case MeasurementType.Lubrication:
+                case MeasurementType.Acceleration:
+                case MeasurementType.Velocity:
+                case MeasurementType.Envelope2:
+                case MeasurementType.Envelope3:
                     return new SQLiteMeasurement { Type = type };
 
                 default:
@@ -120,6 +126,10 @@ namespace BrilaNor.Core.SQLite.Repositories
                 case MeasurementType.SignatureWithMultichoice:
                 case MeasurementType.Stethoscope:
                 case MeasurementType.AlarmList:
+                case MeasurementType.Acceleration:
+                case MeasurementType.Velocity:
+                case MeasurementType.Envelope2:
+                case MeasurementType.Envelope3:
                     var data = await Connection
                         .Table<SQLiteSignatureMeasurement>()
                         .Where(x => x.Id == measurement.Id)
@@ -543,6 +553,10 @@ namespace BrilaNor.Core.SQLite.Repositories
                 case MeasurementType.SignatureWithMultichoice:
                 case MeasurementType.AlarmList:
                 case MeasurementType.Stethoscope:
+                case MeasurementType.Acceleration:
+                case MeasurementType.Velocity:
+                case MeasurementType.Envelope2:
+                case MeasurementType.Envelope3:
                     // A measurement of a signature type that does not implement
                     // ISignatureMeasurement gets only its parent row.
                     if (measurement is ISignatureMeasurement signature)
