@@ -5,6 +5,7 @@ using Plugin.BluetoothLE;
 using Plugin.BluetoothLE.Simulation;
 using Sensor.Sensors;
 using Sensor.Sensors.QuickCollect;
+using Sensor.Sensors.QuickCollect.Ota;
 using Sensor.Sensors.QuickCollectShared;
 using Sensor.Services;
 using static Sensor.Sensors.QuickCollect.QuickCollectConstants;
@@ -85,6 +86,29 @@ public class QuickCollectSensorTests
         Assert.InRange(data.LatestSpectrum.MaxValue.Frequency, 1470, 1500);
         Assert.InRange(data.LatestSpectrum.MaxValue.Value, 0.13, 0.17);
 
+        sensor.Disconnect();
+    }
+
+    [Fact]
+    public async Task FirmwareImageIsUploadedAndTheSensorRestarts()
+    {
+        var (sensor, device, callback) = await ConnectedSensor();
+        var image = Enumerable.Range(0, 500).Select(i => (byte)(i * 7)).ToArray();
+        var statuses = new List<OtaStatus>();
+        var progress = new List<double>();
+
+        using var ota = OtaHandlerFactory.GetOtaHandlerForFile(image, sensor, null, null, null, null);
+        ota.OtaProgressSubscription().Subscribe(p => { lock (progress) progress.Add(p.Progress); });
+        ota.OtaStatusSubscription().Subscribe(s => { lock (statuses) statuses.Add(s); });
+        await ota.StartOtaProcess(image);
+
+        Assert.Equal(new[] { OtaStatus.OtaStatusCompleteSyncImageValidationStarted, OtaStatus.OtaStatusFinished }, statuses);
+        Assert.Equal(100, progress.Last());
+        await Wait.Until(() => { lock (callback.Statuses) return callback.Statuses.Last() == ConnectionStatus.Disconnected; });
+
+        // As DeviceOtaPresenter does after 100 %: connect again to the restarted sensor.
+        sensor.Connect(callback);
+        Assert.True(await sensor.DeviceFullyConnectedSource.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         sensor.Disconnect();
     }
 

@@ -414,8 +414,8 @@ public class QuickCollect1Device : SimulatedDevice
     }
 
     /// <summary>
-    /// OTA: A0 target size(u32) checksum(u32) starts an image, the data characteristic takes its
-    /// bytes, A1 ends it. Results come on the control characteristic as A2 status (the OTA status
+    /// OTA: A0 size(u32) checksum(u32, sum of the bytes) starts an image, the data characteristic
+    /// takes its bytes, A1 ends it. A0 00 acknowledges the start. Results come on the control characteristic as A2 status (the OTA status
     /// numbers of the sensor library: 10 validation started, 0 finished, 3 length mismatch,
     /// 6 checksum mismatch, 7 failed); after "finished" the sensor restarts.
     /// </summary>
@@ -423,10 +423,10 @@ public class QuickCollect1Device : SimulatedDevice
     {
         switch (value[0])
         {
-            case 0xA0 when value.Length >= 10:
+            case 0xA0 when value.Length >= 9:
                 otaImage.Clear();
-                otaSize = BitConverter.ToInt32(value, 2);
-                otaChecksum = BitConverter.ToUInt32(value, 6);
+                otaSize = BitConverter.ToInt32(value, 1);
+                otaChecksum = BitConverter.ToUInt32(value, 5);
                 otaControl.Notify(otaSize > 0 ? new byte[] { 0xA0, 0 } : new byte[] { 0xA2, 7 });
                 break;
             case 0xA1:

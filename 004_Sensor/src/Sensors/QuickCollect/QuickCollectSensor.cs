@@ -78,6 +78,7 @@ public class QuickCollectSensor : IQuickCollectSensor
     private ConnectionStatus lastStatus;
     private bool connectRequested;
     private bool isSetUp;
+    private bool isSettingUp;
     private DateTime lastWrite;
     private List<IGattCharacteristic> characteristics = [];
     private IGattCharacteristic commandChar;
@@ -137,7 +138,7 @@ public class QuickCollectSensor : IQuickCollectSensor
             {
                 DeviceFullyConnectedSource = NewConnectedSource();
             }
-            setUpNow = device.IsConnected() && !isSetUp;
+            setUpNow = device.IsConnected() && BeginSetUp();
         }
 
         if (device.IsConnected())
@@ -222,7 +223,7 @@ public class QuickCollectSensor : IQuickCollectSensor
 
             wasConnected = lastStatus == ConnectionStatus.Connected;
             lastStatus = status;
-            setUp = status == ConnectionStatus.Connected && connectRequested && !isSetUp;
+            setUp = status == ConnectionStatus.Connected && connectRequested && BeginSetUp();
             if (status == ConnectionStatus.Disconnected)
             {
                 isSetUp = false;
@@ -258,6 +259,20 @@ public class QuickCollectSensor : IQuickCollectSensor
         {
             _ = SetUp();
         }
+    }
+
+    /// <summary>
+    /// Called under the lock: true when no setup is done or running, and one may start now.
+    /// </summary>
+    private bool BeginSetUp()
+    {
+        if (isSetUp || isSettingUp)
+        {
+            return false;
+        }
+
+        isSettingUp = true;
+        return true;
     }
 
     private void OnConnectionFailed(BleException e)
@@ -365,6 +380,13 @@ public class QuickCollectSensor : IQuickCollectSensor
             DeviceFullyConnectedSource.TrySetResult(false);
             ReportException(BluetoothDeviceErrorCode.ConnectionAttemptFailed, "Could not set up the sensor", e);
             device.CancelConnection();
+        }
+        finally
+        {
+            lock (sync)
+            {
+                isSettingUp = false;
+            }
         }
     }
 
