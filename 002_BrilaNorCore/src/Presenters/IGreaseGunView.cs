@@ -12,7 +12,7 @@ public interface IGreaseGunView
 	/// <summary>
 	/// onDismissed runs after the alert closes.
 	/// </summary>
-	void ShowErrorMessage(XString title, XString message, XString okText, Action onDismissed);
+	void ShowErrorMessage(XString title, XString message, XString okText, Action onDismissed = null);
 	void HideKeyboard();
 	void SetNavigationEnabled(bool enabled);
 	void ShowProgress(XString title);
