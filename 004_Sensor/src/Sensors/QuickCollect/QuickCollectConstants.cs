@@ -30,7 +30,9 @@ public static class QuickCollectConstants
 
     public enum QuickCollectMeasureStatus
     {
-        Disconnected
+        Disconnected,
+        Idle,
+        Measuring
     }
 
     public enum ExternalSensorUsage
