@@ -5,6 +5,8 @@ using BrilaNor.Core.Services;
 using BrilaNor.Core.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Identity.Client;
+using Plugin.BluetoothLE;
+using Plugin.BluetoothLE.Simulation;
 using Sensor.Services;
 
 namespace BrilaNor.Tests.Support;
@@ -18,6 +20,8 @@ public static class TestPlatform
 
     public static void Register(IServiceCollection services)
     {
+        // The radio: a simulated one, to which tests add simulated sensors.
+        CrossBleAdapter.Current = new SimulatedAdapter();
         services.AddSingleton<ITranslationProvider, KeyTranslationProvider>();
         services.AddSingleton<IMainThreadScheduler, PoolScheduler>();
         services.AddSingleton<IMsalPlatformAppBuilder, PlainMsalBuilder>();

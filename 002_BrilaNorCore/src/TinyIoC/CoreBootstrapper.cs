@@ -82,6 +82,10 @@ namespace BrilaNor.Core.TinyIoC
             services.AddSingleton<IDeveloperMessageRepository, DeveloperMessageRepository>();
             services.AddSingleton<IDebugSupportService, DebugSupportService>();
             services.AddSingleton<IQuickCollectWorkaroundSettings, QuickCollectWorkaroundSettings>();
+            // The demo mode's grease gun stands in for the radio when the app is started with UseMockCGG.
+            services.AddSingleton<IFindSensorsService>(sp => AppFeatureFlags.UseMockCGG
+                ? new MockFindSensorsService()
+                : ActivatorUtilities.CreateInstance<FindSensorsService>(sp));
             services.AddSingleton<IDefaultSensorsService, DefaultSensorsService>();
             services.AddSingleton<ISensorSettingsService, DefaultSensorSettingsService>();
             services.AddSingleton<IQcFirmwareService, QcFirmwareService>();

@@ -28,7 +28,7 @@ namespace BrilaNor.Core.ViewModels
             Family = sensor switch
             {
                 ITLGB20Sensor => DeviceFamily.GreaseGun,
-                IQuickCollectSensor { ModelNumber: QuickCollectModelNumber.CMDT_392 or QuickCollectModelNumber.CMDT_392_EX } => DeviceFamily.QuickCollect2,
+                IQuickCollectSensor { ModelNumber: QuickCollectModelNumber.CMDT_392 or QuickCollectModelNumber.CMDT_392_EX or QuickCollectModelNumber.CMDT_392W3 } => DeviceFamily.QuickCollect2,
                 IQuickCollectSensor => DeviceFamily.QuickCollect1,
                 _ => DeviceFamily.Unknown
             };
