@@ -20,8 +20,8 @@ namespace BrilaNor.Core.Utils
     {
         /// <summary>
         /// Output follows the route order. Each point is preceded by its asset and, unless it is a
-        /// measurement location or lubrication point, by its parent measurement. Points missing
-        /// from allPoints are skipped.
+        /// lubrication point, by its parent (its measurement location; a parent asset repeats and is
+        /// dropped). Points missing from allPoints are skipped.
         /// </summary>
         public static IList<INode> BuildOrderedTreeList(
             List<SQLiteRoutePoint> expectedOrder,
@@ -35,7 +35,7 @@ namespace BrilaNor.Core.Utils
                 {
                     var parent = FindParentAsset(point, allPoints);
                     result.Add(parent);
-                    if (point.PointType is PointType.MeasurementPoint or PointType.LubricationPoint)
+                    if (point.PointType is PointType.LubricationPoint)
                     {
                         result.Add(point);
                     }
