@@ -224,51 +224,15 @@ namespace BrilaNor.Core.Api.GraphQL
     }
 
     /// <summary>
-    /// Sensor configuration of a point, with the fields of QuickCollectSensorSettings.
+    /// Sensor configuration of a point: the fields of QuickCollectSensorSettings.
     /// ExternalSensorUsage is e.g. "ExternalSensorUsage_ENABLED".
     /// </summary>
-    public class GraphQLConfig
+    public class GraphQLConfig : QuickCollectSensorSettings
     {
-        public string ExternalSensorUsage { get; set; }
-        public string ConfigId { get; set; }
-        public string VersionId { get; set; }
-        public int SampleRate { get; set; }
-        public int SampleAmount { get; set; }
-        public int EnvelopeSelectionBand { get; set; }
-        public string ViewSignal { get; set; }
-        public string YAxisUnit { get; set; }
-        public string XAxisUnit { get; set; }
-        public string YAxisDisplay { get; set; }
-        public double InputRange { get; set; }
-        public string DetectionType { get; set; }
-        public int HighPassFilter { get; set; }
-        public string WindowType { get; set; }
-        public string Temperature { get; set; }
-        public string ExternalSensorUnit { get; set; }
-        public int ExternalSensorSensitivity { get; set; }
-        public bool ExternalSensorICP { get; set; }
-
-        public QuickCollectSensorSettings? ToSensorSettings(string pointId) => new()
+        public QuickCollectSensorSettings? ToSensorSettings(string pointId)
         {
-            PointId = pointId,
-            ExternalSensorUsage = ExternalSensorUsage,
-            ConfigId = ConfigId,
-            VersionId = VersionId,
-            SampleRate = SampleRate,
-            SampleAmount = SampleAmount,
-            EnvelopeSelectionBand = EnvelopeSelectionBand,
-            ViewSignal = ViewSignal,
-            YAxisUnit = YAxisUnit,
-            XAxisUnit = XAxisUnit,
-            YAxisDisplay = YAxisDisplay,
-            InputRange = InputRange,
-            DetectionType = DetectionType,
-            HighPassFilter = HighPassFilter,
-            WindowType = WindowType,
-            Temperature = Temperature,
-            ExternalSensorUnit = ExternalSensorUnit,
-            ExternalSensorSensitivity = ExternalSensorSensitivity,
-            ExternalSensorICP = ExternalSensorICP
-        };
+            PointId = pointId;
+            return this;
+        }
     }
 }
