@@ -3,6 +3,9 @@
 // and FeatureNotSupportedException. Platform is left to stubs/Android, since its members are
 // Android types.
 using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Mono.Android.Stub")]
 
 namespace Microsoft.Maui.ApplicationModel;
 
@@ -41,6 +44,9 @@ public static class MainThread
     }
 
     public static bool IsMainThread => Thread.CurrentThread == thread;
+
+    /// <summary>Queues behind what is already waiting, even on the main thread (Android's Handler.Post).</summary>
+    internal static void Enqueue(Action action) => queue.Add(action);
 
     /// <summary>Runs at once when already on the main thread, else queues and returns.</summary>
     public static void BeginInvokeOnMainThread(Action action)

@@ -1,0 +1,515 @@
+// Stands in for AndroidX AppCompat, Core, RecyclerView, ConstraintLayout, SwipeRefreshLayout,
+// ViewPager2, Core.SplashScreen and ExifInterface: a RecyclerView asks its adapter for a holder
+// for each item and binds it; a ViewPager2 shows its adapter's page fragment.
+using Android.Content;
+using Android.OS;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using AndroidX.Fragment.App;
+
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatActivity : FragmentActivity
+    {
+        public ActionBar SupportActionBar { get; private set; } = new ActionBar(null);
+        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar)
+        {
+            SupportActionBar = new ActionBar(toolbar);
+            if (toolbar != null) toolbar.NavigationClick += (s, e) => SelectMenuItem(Android.Resource.Id.Home);
+        }
+        public virtual bool OnSupportNavigateUp() { OnBackPressed(); return true; }
+        public AppCompatDelegate Delegate { get; } = new AppCompatDelegate();
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        readonly AndroidX.AppCompat.Widget.Toolbar toolbar;
+        internal ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => this.toolbar = toolbar;
+        public bool HomeAsUp { get; private set; }
+        public bool Showing { get; private set; } = true;
+        public string Title { get => toolbar?.Title; set { if (toolbar != null) toolbar.Title = value; } }
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
+        public void SetDisplayShowHomeEnabled(bool showHomeEnabled) { }
+        public void SetDisplayShowTitleEnabled(bool showTitle) { }
+        public void SetHomeAsUpIndicator(int resId) { }
+        public void Hide() { Showing = false; if (toolbar != null) toolbar.Visibility = ViewStates.Gone; }
+        public void Show() { Showing = true; if (toolbar != null) toolbar.Visibility = ViewStates.Visible; }
+    }
+
+    public class AppCompatDelegate : Java.Lang.Object
+    {
+        public const int ModeNightNo = 1;
+        public const int ModeNightYes = 2;
+        public static int DefaultNightMode { get; set; } = ModeNightNo;
+    }
+
+    public class AppCompatDialogFragment : DialogFragment { }
+
+    public class AlertDialog : Android.App.AlertDialog
+    {
+        AlertDialog(Context context) : base(context) { }
+        public new class Builder : Android.App.AlertDialog.Builder
+        {
+            public Builder(Context context) : base(context) { }
+            public Builder(Context context, int themeResId) : base(context) { }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public class Toolbar : Android.Views.ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+        public event EventHandler<NavigationClickEventArgs> NavigationClick;
+        public void SetNavigationIcon(int resId) { }
+        public void SetNavigationIcon(Android.Graphics.Drawables.Drawable icon) { }
+        public void SetTitleTextColor(Android.Graphics.Color color) { }
+        public void SetNavigationOnClickListener(View.IOnClickListener l) => NavigationClick += (s, e) => l.OnClick(this);
+        /// <summary>A tap on the navigation (back) icon.</summary>
+        public void PressNavigation() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
+        public IMenu Menu { get; } = new Menu();
+        internal override string ScreenText() => Title;
+        public class NavigationClickEventArgs : EventArgs { }
+    }
+
+    public class SwitchCompat : Android.Widget.CompoundButton
+    {
+        public SwitchCompat(Context context) : base(context) { }
+        public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class AppCompatButton : Android.Widget.Button
+    {
+        public AppCompatButton(Context context) : base(context) { }
+        public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class AppCompatImageView : ImageView
+    {
+        public AppCompatImageView(Context context) : base(context) { }
+        public AppCompatImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class AppCompatTextView : TextView
+    {
+        public AppCompatTextView(Context context) : base(context) { }
+        public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class AppCompatEditText : EditText
+    {
+        public AppCompatEditText(Context context) : base(context) { }
+        public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public static class ContextCompat
+    {
+        public static int GetColor(Context context, int id) => context.Resources.GetColor(id, null);
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id, null);
+        public static Android.Content.Res.ColorStateList GetColorStateList(Context context, int id) => new(GetColor(context, id));
+        public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => Android.Content.PM.Permission.Granted;
+    }
+}
+
+namespace AndroidX.Core.Content.Res
+{
+    public static class ResourcesCompat
+    {
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => res.GetDrawable(id, theme);
+        public static int GetColor(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => res.GetColor(id, theme);
+    }
+}
+
+namespace AndroidX.Core.Text
+{
+    public static class HtmlCompat
+    {
+        public const int FromHtmlModeLegacy = 0;
+        public const int FromHtmlModeCompact = 63;
+        public static Android.Text.ISpanned FromHtml(string source, int flags) => Android.Text.Html.FromHtml(source, (Android.Text.FromHtmlOptions)flags);
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    public static class ActivityCompat
+    {
+        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) { }
+        public static bool ShouldShowRequestPermissionRationale(Android.App.Activity activity, string permission) => false;
+    }
+}
+
+namespace AndroidX.Core.Graphics
+{
+    public static class ColorUtils
+    {
+        public static int SetAlphaComponent(int color, int alpha) => (color & 0x00FFFFFF) | (alpha << 24);
+    }
+}
+
+namespace AndroidX.Core
+{
+}
+
+namespace AndroidX.Core.View
+{
+    public interface IMenuProvider : Android.Runtime.IJavaObject
+    {
+        void OnCreateMenu(IMenu menu, MenuInflater menuInflater);
+        bool OnMenuItemSelected(IMenuItem menuItem);
+        void OnPrepareMenu(IMenu menu) { }
+        void OnMenuClosed(IMenu menu) { }
+    }
+
+    public interface IMenuHost : Android.Runtime.IJavaObject
+    {
+        void AddMenuProvider(IMenuProvider provider);
+        void RemoveMenuProvider(IMenuProvider provider);
+        void InvalidateMenu();
+    }
+
+    public static class MenuItemCompat
+    {
+        public static void SetContentDescription(IMenuItem item, string contentDescription) { }
+        public static void SetContentDescription(IMenuItem item, Java.Lang.ICharSequence contentDescription) { }
+    }
+
+    public static class ViewCompat
+    {
+        public static void SetAccessibilityDelegate(Android.Views.View v, Java.Lang.Object accessibilityDelegate) { }
+    }
+
+    public static class WindowCompat
+    {
+        public static void SetDecorFitsSystemWindows(Window window, bool decorFitsSystemWindows) => window.SetDecorFitsSystemWindows(decorFitsSystemWindows);
+    }
+}
+
+namespace AndroidX.Core.SplashScreen
+{
+    public sealed class SplashScreen : Java.Lang.Object
+    {
+        public interface IKeepOnScreenCondition : Android.Runtime.IJavaObject { bool ShouldKeepOnScreen(); }
+        public IKeepOnScreenCondition KeepOnScreenCondition { get; private set; }
+        public void SetKeepOnScreenCondition(IKeepOnScreenCondition condition) => KeepOnScreenCondition = condition;
+    }
+
+    public static class SplashScreenExtensions
+    {
+        public static SplashScreen InstallSplashScreen(this Android.App.Activity activity) => new SplashScreen();
+    }
+}
+
+namespace AndroidX.RecyclerView.Widget
+{
+    public class RecyclerView : Android.Views.ViewGroup
+    {
+        public RecyclerView(Context context) : base(context) { }
+        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public RecyclerView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
+
+        Adapter adapter;
+        LayoutManager layoutManager;
+        readonly List<ViewHolder> holders = new();
+        readonly List<ItemDecoration> decorations = new();
+        public bool HasFixedSize { get; set; }
+        public bool NestedScrollingEnabled { get; set; } = true;
+        public void SetHasFixedSize(bool hasFixedSize) => HasFixedSize = hasFixedSize;
+        public Adapter GetAdapter() => adapter;
+        public void SetAdapter(Adapter value)
+        {
+            adapter?.recyclers.Remove(this);
+            adapter = value;
+            value?.recyclers.Add(this);
+            Rebind();
+        }
+        public LayoutManager GetLayoutManager() => layoutManager;
+        public void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
+        public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
+        public void RemoveItemDecoration(ItemDecoration decor) => decorations.Remove(decor);
+        public int ItemDecorationCount => decorations.Count;
+        public void ScrollToPosition(int position) { }
+        public void SmoothScrollToPosition(int position) { }
+        public void AddOnScrollListener(OnScrollListener listener) { }
+        public void ClearOnScrollListeners() { }
+        public ItemAnimator GetItemAnimator() => null;
+        public void SetItemAnimator(ItemAnimator animator) { }
+        public ViewHolder FindViewHolderForAdapterPosition(int position) => holders.FirstOrDefault(h => h.position == position);
+        public ViewHolder FindViewHolderForLayoutPosition(int position) => FindViewHolderForAdapterPosition(position);
+        public ViewHolder GetChildViewHolder(Android.Views.View child) => holders.FirstOrDefault(h => h.ItemView == child);
+        public int GetChildAdapterPosition(Android.Views.View child) => GetChildViewHolder(child)?.position ?? -1;
+        /// <summary>The holders of the items, in order, as bound.</summary>
+        public IReadOnlyList<ViewHolder> Holders => holders;
+
+        /// <summary>A holder for each item of the adapter, each bound to its position.</summary>
+        internal void Rebind()
+        {
+            foreach (var h in holders) adapter?.OnViewRecycled(h);
+            holders.Clear();
+            RemoveAllViews();
+            if (adapter == null) return;
+            for (var i = 0; i < adapter.ItemCount; i++)
+            {
+                var type = adapter.GetItemViewType(i);
+                var holder = adapter.OnCreateViewHolder(this, type);
+                holder.itemViewType = type;
+                holder.position = i;
+                holder.owner = adapter;
+                holders.Add(holder);
+                if (holder.ItemView.Parent is ViewGroup p) p.RemoveView(holder.ItemView);
+                AddView(holder.ItemView);
+                adapter.OnBindViewHolder(holder, i);
+            }
+        }
+
+        internal void RebindItem(int position, Java.Lang.Object payload)
+        {
+            var holder = holders.FirstOrDefault(h => h.position == position);
+            if (holder == null || holder.itemViewType != adapter.GetItemViewType(position)) { Rebind(); return; }
+            if (payload != null) adapter.OnBindViewHolder(holder, position, new List<Java.Lang.Object> { payload });
+            else adapter.OnBindViewHolder(holder, position);
+        }
+
+        public abstract class Adapter : Java.Lang.Object
+        {
+            internal readonly List<RecyclerView> recyclers = new();
+            public abstract int ItemCount { get; }
+            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
+            public abstract void OnBindViewHolder(ViewHolder holder, int position);
+            public virtual void OnBindViewHolder(ViewHolder holder, int position, IList<Java.Lang.Object> payloads) => OnBindViewHolder(holder, position);
+            public virtual int GetItemViewType(int position) => 0;
+            public virtual long GetItemId(int position) => -1;
+            public virtual void OnViewRecycled(Java.Lang.Object holder) { }
+            public virtual void OnAttachedToRecyclerView(RecyclerView recyclerView) { }
+            public bool HasStableIds { get; set; }
+            public void NotifyDataSetChanged() => Each(r => r.Rebind());
+            public void NotifyItemChanged(int position) => Each(r => r.RebindItem(position, null));
+            public void NotifyItemChanged(int position, Java.Lang.Object payload) => Each(r => r.RebindItem(position, payload));
+            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Each(r => r.Rebind());
+            public void NotifyItemInserted(int position) => Each(r => r.Rebind());
+            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Each(r => r.Rebind());
+            public void NotifyItemRemoved(int position) => Each(r => r.Rebind());
+            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Each(r => r.Rebind());
+            public void NotifyItemMoved(int fromPosition, int toPosition) => Each(r => r.Rebind());
+            void Each(Action<RecyclerView> a) { foreach (var r in recyclers.ToList()) a(r); }
+        }
+
+        public abstract class ViewHolder : Java.Lang.Object
+        {
+            protected ViewHolder(Android.Views.View itemView) => ItemView = itemView;
+            public Android.Views.View ItemView { get; }
+            internal int position = -1;
+            internal int itemViewType;
+            internal Adapter owner;
+            public int LayoutPosition => position;
+            public int AdapterPosition => position;
+            public int BindingAdapterPosition => position;
+            public int AbsoluteAdapterPosition => position;
+            public int ItemViewType => itemViewType;
+            public Adapter BindingAdapter => owner;
+            public bool IsRecyclable { get; set; } = true;
+            public void SetIsRecyclable(bool recyclable) => IsRecyclable = recyclable;
+        }
+
+        public abstract class LayoutManager : Java.Lang.Object
+        {
+            public virtual bool CanScrollVertically() => true;
+        }
+
+        public abstract class ItemDecoration : Java.Lang.Object { }
+
+        public abstract class OnScrollListener : Java.Lang.Object
+        {
+            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
+            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
+        }
+
+        public abstract class ItemAnimator : Java.Lang.Object { }
+    }
+
+    public class LinearLayoutManager : RecyclerView.LayoutManager
+    {
+        public const int Horizontal = 0;
+        public const int Vertical = 1;
+        public LinearLayoutManager(Context context) { }
+        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) => Orientation = orientation;
+        public int Orientation { get; set; } = Vertical;
+        public void ScrollToPositionWithOffset(int position, int offset) { }
+        public int FindFirstVisibleItemPosition() => 0;
+    }
+
+    public class GridLayoutManager : LinearLayoutManager
+    {
+        public GridLayoutManager(Context context, int spanCount) : base(context) => SpanCount = spanCount;
+        public GridLayoutManager(Context context, int spanCount, int orientation, bool reverseLayout) : base(context, orientation, reverseLayout) => SpanCount = spanCount;
+        public int SpanCount { get; set; }
+    }
+
+    public class DividerItemDecoration : RecyclerView.ItemDecoration
+    {
+        public const int Horizontal = 0;
+        public const int Vertical = 1;
+        public DividerItemDecoration(Context context, int orientation) { }
+        public void SetDrawable(Android.Graphics.Drawables.Drawable drawable) { }
+    }
+}
+
+namespace AndroidX.ConstraintLayout.Widget
+{
+    public class ConstraintLayout : Android.Views.ViewGroup
+    {
+        public ConstraintLayout(Context context) : base(context) { }
+        public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
+            public string DimensionRatio { get; set; }
+            public int TopToTop { get; set; }
+            public int BottomToBottom { get; set; }
+            public int StartToStart { get; set; }
+            public int EndToEnd { get; set; }
+            public float HorizontalBias { get; set; }
+            public float VerticalBias { get; set; }
+        }
+    }
+
+    public class ConstraintSet : Java.Lang.Object
+    {
+        public void Clone(ConstraintLayout constraintLayout) { }
+        public void ApplyTo(ConstraintLayout constraintLayout) { }
+        public void SetDimensionRatio(int viewId, string ratio) { }
+        public void Connect(int startId, int startSide, int endId, int endSide) { }
+    }
+}
+
+namespace AndroidX.CardView.Widget
+{
+    public class CardView : FrameLayout
+    {
+        public CardView(Context context) : base(context) { }
+        public CardView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public void SetCardBackgroundColor(Android.Graphics.Color color) { }
+        public void SetCardBackgroundColor(Android.Content.Res.ColorStateList color) { }
+        public float Radius { get; set; }
+        public float CardElevation { get; set; }
+    }
+}
+
+namespace AndroidX.SwipeRefreshLayout.Widget
+{
+    public class SwipeRefreshLayout : Android.Views.ViewGroup
+    {
+        public SwipeRefreshLayout(Context context) : base(context) { }
+        public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public bool Refreshing { get; set; }
+        public event EventHandler Refresh;
+        IOnRefreshListener listener;
+        public void SetOnRefreshListener(IOnRefreshListener l) => listener = l;
+        public void SetColorSchemeColors(params int[] colors) { }
+        /// <summary>The user's pull-to-refresh gesture.</summary>
+        public void Pull()
+        {
+            Refreshing = true;
+            listener?.OnRefresh();
+            Refresh?.Invoke(this, EventArgs.Empty);
+        }
+        public interface IOnRefreshListener : Android.Runtime.IJavaObject { void OnRefresh(); }
+    }
+}
+
+namespace AndroidX.ViewPager2.Adapter
+{
+    public abstract class FragmentStateAdapter : AndroidX.RecyclerView.Widget.RecyclerView.Adapter
+    {
+        internal FragmentManager Manager { get; }
+        protected FragmentStateAdapter(FragmentActivity fragmentActivity) => Manager = fragmentActivity.SupportFragmentManager;
+        protected FragmentStateAdapter(global::AndroidX.Fragment.App.Fragment fragment) => Manager = fragment.ChildFragmentManager;
+        protected FragmentStateAdapter(FragmentManager fragmentManager, AndroidX.Lifecycle.Lifecycle lifecycle) => Manager = fragmentManager;
+        public abstract global::AndroidX.Fragment.App.Fragment CreateFragment(int position);
+        public override AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType) => throw new NotSupportedException();
+        public override void OnBindViewHolder(AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder holder, int position) { }
+    }
+}
+
+namespace AndroidX.ViewPager2.Widget
+{
+    /// <summary>Shows one page at a time: for a fragment adapter, the page's fragment in itself.</summary>
+    public class ViewPager2 : Android.Views.ViewGroup
+    {
+        public ViewPager2(Context context) : base(context) { }
+        public ViewPager2(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        AndroidX.RecyclerView.Widget.RecyclerView.Adapter adapter;
+        readonly List<OnPageChangeCallback> callbacks = new();
+        readonly Dictionary<int, global::AndroidX.Fragment.App.Fragment> pages = new();
+        int current = -1;
+        public int Orientation { get; set; }
+        public bool UserInputEnabled { get; set; } = true;
+        public int OffscreenPageLimit { get; set; }
+        public AndroidX.RecyclerView.Widget.RecyclerView.Adapter Adapter
+        {
+            get => adapter;
+            set { adapter = value; current = -1; pages.Clear(); if (value?.ItemCount > 0) SetCurrentItem(0, false); }
+        }
+        public int CurrentItem { get => current; set => SetCurrentItem(value, true); }
+        public void SetCurrentItem(int item, bool smoothScroll)
+        {
+            if (adapter == null || item < 0 || item >= adapter.ItemCount || item == current) return;
+            current = item;
+            if (adapter is AndroidX.ViewPager2.Adapter.FragmentStateAdapter fsa)
+            {
+                if (Id <= 0) Id = System.Threading.Interlocked.Increment(ref nextId);
+                if (!pages.TryGetValue(item, out var f)) pages[item] = f = fsa.CreateFragment(item);
+                fsa.Manager.BeginTransaction().Replace(Id, f).CommitNow();
+            }
+            foreach (var c in callbacks.ToList()) c.OnPageSelected(item);
+        }
+        static int nextId = 0x00A00000;
+        public void RegisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Add(callback);
+        public void UnregisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Remove(callback);
+        public abstract class OnPageChangeCallback : Java.Lang.Object
+        {
+            public virtual void OnPageSelected(int position) { }
+            public virtual void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels) { }
+            public virtual void OnPageScrollStateChanged(int state) { }
+        }
+    }
+}
+
+namespace AndroidX.ExifInterface.Media
+{
+    /// <summary>EXIF tags of a JPEG. Reads the orientation tag for real; an image without EXIF is
+    /// "undefined" (0), as Android answers.</summary>
+    public class ExifInterface : Java.Lang.Object
+    {
+        public const string TagOrientation = "Orientation";
+        public const int OrientationNormal = 1;
+        public const int OrientationRotate90 = 6;
+        public const int OrientationRotate180 = 3;
+        public const int OrientationRotate270 = 8;
+        readonly Dictionary<string, string> tags = new();
+        readonly string path;
+        public ExifInterface(string filename) : this(File.ReadAllBytes(filename)) => path = filename;
+        public ExifInterface(System.IO.Stream stream) : this(ReadAll(stream)) { }
+        ExifInterface(byte[] data)
+        {
+            var orientation = Android.Media.ExifReader.Orientation(data);
+            if (orientation > 0) tags[TagOrientation] = orientation.ToString();
+        }
+        static byte[] ReadAll(System.IO.Stream s) { var m = new MemoryStream(); s.CopyTo(m); return m.ToArray(); }
+        public int GetAttributeInt(string tag, int defaultValue) => tags.TryGetValue(tag, out var v) && int.TryParse(v, out var i) ? i : defaultValue;
+        public string GetAttribute(string tag) => tags.TryGetValue(tag, out var v) ? v : null;
+        public void SetAttribute(string tag, string value) => tags[tag] = value;
+        /// <summary>Tags are kept with the object; nothing is written into the file here.</summary>
+        public void SaveAttributes() { }
+    }
+}

@@ -1,0 +1,270 @@
+// Stands in for Android.App of Mono.Android. Host does the Android host's part: it keeps the
+// Application and the activity stack, creates an activity for an intent and runs its lifecycle on
+// the main thread, hands results back, and prints what is on screen.
+using Android.Content;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public bool MainLauncher { get; set; }
+        public string Theme { get; set; }
+        public string Name { get; set; }
+        public bool NoHistory { get; set; }
+        public bool Exported { get; set; }
+        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
+        public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+        public SoftInput WindowSoftInputMode { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ApplicationAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Icon { get; set; }
+        public string Theme { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) => Actions = actions;
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
+        public string DataHost { get; set; }
+    }
+
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2 }
+
+    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+
+    public class Application : ContextWrapper
+    {
+        public Application() { }
+        public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
+        /// <summary>The running Application, set by the host before OnCreate.</summary>
+        public static Context Context { get; internal set; }
+        public virtual void OnCreate() { }
+        public virtual void OnTerminate() { }
+    }
+
+    public partial class Activity : ContextThemeWrapper
+    {
+        internal Activity caller;
+        internal int requestCode = -1;
+        internal Action<Result, Intent> resultCallback;
+        internal Result resultCode = Result.Canceled;
+        internal Intent resultData;
+        internal View contentView;
+
+        public Intent Intent { get; set; } = new Intent();
+        public bool IsFinishing { get; private set; }
+        public bool IsDestroyed { get; private set; }
+        public virtual Window Window { get; } = new Window();
+        public virtual IWindowManager WindowManager { get; } = new WindowManagerImpl();
+        public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
+        public virtual MenuInflater MenuInflater => new MenuInflater(this);
+        public string Title { get; set; }
+        public Activity Parent => null;
+        public virtual Android.App.ActionBar ActionBar => null;
+        internal LifeState State { get; set; }
+        internal enum LifeState { Created, Started, Resumed, Paused, Stopped, Destroyed }
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnRestart() { }
+        protected virtual void OnPostCreate(Bundle savedInstanceState) { }
+        protected virtual void OnSaveInstanceState(Bundle outState) { }
+        protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
+        protected virtual void OnNewIntent(Intent intent) { }
+        public virtual void OnBackPressed() => Finish();
+        public virtual void OnWindowFocusChanged(bool hasFocus) { }
+        public virtual void OnTopResumedActivityChanged(bool isTopResumedActivity) { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => false;
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
+        public virtual bool DispatchKeyEvent(KeyEvent e) => false;
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+        public virtual void InvalidateOptionsMenu() { }
+
+        public virtual void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
+        public virtual void SetContentView(View view)
+        {
+            contentView = view;
+            view.AttachToActivity(this);
+        }
+
+        public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id) ?? Host.FindInDialogs<T>(this, id);
+        public View FindViewById(int id) => FindViewById<View>(id);
+
+        public void RunOnUiThread(Action action) => Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(action);
+        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
+
+        public virtual void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, intent, requestCode, null);
+        public virtual void StartActivityForResult(System.Type type, int requestCode) => StartActivityForResult(new Intent(this, type), requestCode);
+
+        public void SetResult(Result resultCode) => SetResult(resultCode, null);
+        public void SetResult(Result resultCode, Intent data)
+        {
+            this.resultCode = resultCode;
+            resultData = data;
+        }
+
+        public virtual void Finish() => Host.Finish(this);
+        public void FinishAffinity() => Host.FinishAll();
+        public void FinishAndRemoveTask() => Host.Finish(this);
+        public void SetTitle(int titleId) => Title = GetString(titleId);
+        public virtual void SetTitle(string title) => Title = title;
+        public virtual void RequestPermissions(string[] permissions, int requestCode) { }
+        public bool ShouldShowRequestPermissionRationale(string permission) => false;
+        public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
+
+        // The lifecycle as the host drives it.
+        internal void PerformCreate(Bundle state) { OnCreate(state); State = LifeState.Created; OnPostCreate(state); }
+        internal void PerformStart() { OnStart(); State = LifeState.Started; }
+        internal void PerformResume() { OnResume(); State = LifeState.Resumed; OnTopResumedActivityChanged(true); OnWindowFocusChanged(true); }
+        internal void PerformPause() { OnPause(); State = LifeState.Paused; }
+        internal void PerformStop() { OnStop(); State = LifeState.Stopped; }
+        internal void PerformRestart() { OnRestart(); }
+        internal void PerformDestroy() { IsFinishing = true; OnDestroy(); IsDestroyed = true; State = LifeState.Destroyed; }
+        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
+        internal void MarkFinishing() => IsFinishing = true;
+        internal View ContentView => contentView;
+    }
+
+    public class ContextThemeWrapper : ContextWrapper
+    {
+        public virtual void SetTheme(int resid) { }
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        public virtual void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
+        public bool HomeAsUp { get; private set; }
+        public virtual string Title { get; set; }
+        public virtual void Hide() => Showing = false;
+        public virtual void Show() => Showing = true;
+        public bool Showing { get; private set; } = true;
+    }
+
+    public class Dialog : Java.Lang.Object, IDialogInterface
+    {
+        public Dialog(Context context) => Context = context;
+        public Dialog(Context context, int themeResId) => Context = context;
+        public Context Context { get; }
+        public bool IsShowing { get; private set; }
+        public virtual Window Window { get; } = new Window();
+        internal View contentView;
+        public event EventHandler DismissEvent;
+        public event EventHandler CancelEvent;
+        public event EventHandler ShowEvent;
+        public virtual void SetContentView(View view) => contentView = view;
+        public virtual void SetContentView(int layoutResID) => contentView = LayoutInflater.From(Context).Inflate(layoutResID, null);
+        public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
+        public virtual void Show() { IsShowing = true; Host.ShowDialog(this); ShowEvent?.Invoke(this, EventArgs.Empty); }
+        public virtual void Dismiss()
+        {
+            if (!IsShowing) return;
+            IsShowing = false;
+            Host.DismissDialog(this);
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+            dismissListener?.OnDismiss(this);
+        }
+        public virtual void Cancel()
+        {
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            cancelListener?.OnCancel(this);
+            Dismiss();
+        }
+        public void SetCancelable(bool flag) => Cancelable = flag;
+        public void SetCanceledOnTouchOutside(bool cancel) { }
+        public bool Cancelable { get; private set; } = true;
+        IDialogInterfaceOnCancelListener cancelListener;
+        IDialogInterfaceOnDismissListener dismissListener;
+        public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
+        public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
+        /// <summary>What the dialog shows, for the host's print of the screen.</summary>
+        internal virtual IEnumerable<string> Texts() => contentView == null ? Array.Empty<string>() : Host.Texts(contentView);
+    }
+
+    public class AlertDialog : Dialog
+    {
+        internal AlertDialog(Context context) : base(context) { }
+        internal string title, message;
+        internal string[] items;
+        internal readonly Dictionary<int, (string text, EventHandler<DialogClickEventArgs> handler)> buttons = new();
+        internal EventHandler<DialogClickEventArgs> itemsHandler;
+        readonly Dictionary<int, Android.Widget.Button> buttonViews = new();
+        public void SetTitle(string value) => title = value;
+        public void SetMessage(string value) => message = value;
+        public void SetView(View view) => contentView = view;
+
+        public Android.Widget.Button GetButton(int whichButton)
+        {
+            if (!buttons.ContainsKey(whichButton)) return null;
+            if (!buttonViews.TryGetValue(whichButton, out var b))
+            {
+                b = new Android.Widget.Button(Context) { Text = buttons[whichButton].text };
+                b.Click += (s, e) => Press(whichButton);
+                buttonViews[whichButton] = b;
+            }
+            return b;
+        }
+
+        /// <summary>A press on one of the dialog's buttons (DialogInterface.ButtonPositive ...).</summary>
+        public void Press(int whichButton)
+        {
+            var handler = buttons[whichButton].handler;
+            Dismiss();
+            handler?.Invoke(this, new DialogClickEventArgs(whichButton));
+        }
+
+        /// <summary>A pick of one of the dialog's list items.</summary>
+        public void PickItem(int which)
+        {
+            Dismiss();
+            itemsHandler?.Invoke(this, new DialogClickEventArgs(which));
+        }
+
+        internal override IEnumerable<string> Texts() =>
+            new[] { title, message }.Concat(items ?? Array.Empty<string>()).Concat(base.Texts())
+                .Concat(buttons.Values.Select(b => "[" + b.text + "]")).Where(t => !string.IsNullOrEmpty(t));
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly AlertDialog dialog;
+            public Builder(Context context) => dialog = new AlertDialog(context);
+            public Builder(Context context, int themeResId) : this(context) { }
+            public Builder SetTitle(string title) { dialog.title = title; return this; }
+            public Builder SetTitle(int titleId) { dialog.title = dialog.Context.GetString(titleId); return this; }
+            public Builder SetMessage(string message) { dialog.message = message; return this; }
+            public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
+            public Builder SetView(View view) { dialog.contentView = view; return this; }
+            public Builder SetView(int layoutResId) { dialog.SetContentView(layoutResId); return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons[DialogInterface.ButtonPositive] = (text, handler); return this; }
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons[DialogInterface.ButtonNegative] = (text, handler); return this; }
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons[DialogInterface.ButtonNeutral] = (text, handler); return this; }
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { dialog.items = items; dialog.itemsHandler = handler; return this; }
+            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { dialog.SetOnCancelListener(listener); return this; }
+            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { dialog.SetOnDismissListener(listener); return this; }
+            public AlertDialog Create() => dialog;
+            public AlertDialog Show() { dialog.Show(); return dialog; }
+        }
+    }
+
+    public class ProgressDialog : AlertDialog
+    {
+        public ProgressDialog(Context context) : base(context) { }
+    }
+}

@@ -1,0 +1,280 @@
+// Stands in for the Java.Lang, Java.IO, Java.Util and Java.Interop parts of Mono.Android: plain
+// managed objects, with no Java VM behind them.
+namespace Java.Lang
+{
+    public partial class Object : IDisposable, Android.Runtime.IJavaObject
+    {
+        public Object() { }
+        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) => Handle = handle;
+        public IntPtr Handle { get; private set; }
+        public virtual Java.Interop.JniPeerMembers JniPeerMembers => null;
+        protected virtual IntPtr ThresholdClass => IntPtr.Zero;
+        protected virtual System.Type ThresholdType => GetType();
+        protected void SetHandle(IntPtr value, Android.Runtime.JniHandleOwnership transfer) => Handle = value;
+        public Class Class => new Class(GetType());
+        public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
+        protected virtual void Dispose(bool disposing) { }
+        public virtual bool Equals(Object obj) => base.Equals(obj);
+        public static implicit operator Object(string value) => value == null ? null : new String(value);
+        public static explicit operator string(Object value) => value?.ToString();
+    }
+
+    public class Class : Object
+    {
+        public Class(System.Type type) => Type = type;
+        public System.Type Type { get; }
+        public string Name => Type.FullName;
+        public string SimpleName => Type.Name;
+    }
+
+    /// <summary>A boxed value: the format calls of Resources read it back as its .NET value.</summary>
+    public abstract class Boxed : Object
+    {
+        public abstract object Value { get; }
+        public override string ToString() => Value?.ToString();
+    }
+
+    public sealed class String : Boxed, ICharSequence
+    {
+        readonly string value;
+        public String(string value) => this.value = value;
+        public override object Value => value;
+        public int Length() => value.Length;
+        public char CharAt(int index) => value[index];
+        public override string ToString() => value;
+    }
+
+    public sealed class Integer : Boxed
+    {
+        readonly int value;
+        Integer(int value) => this.value = value;
+        public static Integer ValueOf(int value) => new Integer(value);
+        public int IntValue() => value;
+        public override object Value => value;
+    }
+
+    public sealed class Long : Boxed
+    {
+        readonly long value;
+        Long(long value) => this.value = value;
+        public static Long ValueOf(long value) => new Long(value);
+        public long LongValue() => value;
+        public override object Value => value;
+    }
+
+    public sealed class Float : Boxed
+    {
+        readonly float value;
+        public Float(float value) => this.value = value;
+        public float FloatValue() => value;
+        public override object Value => value;
+    }
+
+    public sealed class Boolean : Boxed
+    {
+        readonly bool value;
+        public Boolean(bool value) => this.value = value;
+        public bool BooleanValue() => value;
+        public override object Value => value;
+    }
+
+    public interface ICharSequence : Android.Runtime.IJavaObject
+    {
+        int Length();
+        char CharAt(int index);
+        string ToString();
+    }
+
+    public interface IRunnable : Android.Runtime.IJavaObject
+    {
+        void Run();
+    }
+
+    public class Runnable : Object, IRunnable
+    {
+        readonly Action action;
+        public Runnable(Action action) => this.action = action;
+        public void Run() => action();
+    }
+
+    public class Exception : System.Exception
+    {
+        public Exception() { }
+        public Exception(string message) : base(message) { }
+    }
+
+    public class Throwable : Exception
+    {
+        public Throwable() { }
+        public Throwable(string message) : base(message) { }
+    }
+
+    public class IllegalStateException : Exception
+    {
+        public IllegalStateException(string message) : base(message) { }
+    }
+
+    public class Thread : Object
+    {
+        public static void Sleep(long millis) => System.Threading.Thread.Sleep((int)millis);
+    }
+
+    public static class JavaSystem
+    {
+        public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    }
+}
+
+namespace Java.Lang.Annotation
+{
+    public interface IAnnotation : Android.Runtime.IJavaObject { }
+}
+
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path) => AbsolutePath = System.IO.Path.GetFullPath(path);
+        public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name)) { }
+        public File(string dir, string name) : this(System.IO.Path.Combine(dir, name)) { }
+        public string AbsolutePath { get; }
+        public string Path => AbsolutePath;
+        public string Name => System.IO.Path.GetFileName(AbsolutePath);
+        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
+        public long Length() => System.IO.File.Exists(AbsolutePath) ? new System.IO.FileInfo(AbsolutePath).Length : 0;
+        public bool Delete() { if (!Exists()) return false; System.IO.File.Delete(AbsolutePath); return true; }
+        public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
+        public override string ToString() => AbsolutePath;
+    }
+
+    public class IOException : Java.Lang.Exception
+    {
+        public IOException(string message) : base(message) { }
+    }
+}
+
+namespace Java.Util
+{
+    public class Locale : Java.Lang.Object
+    {
+        public Locale(string language) => Language = language;
+        public string Language { get; }
+        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
+    }
+
+    public class UUID : Java.Lang.Object
+    {
+        readonly Guid value;
+        UUID(Guid value) => this.value = value;
+        public static UUID FromString(string s) => new UUID(Guid.Parse(s));
+        public static UUID RandomUUID() => new UUID(Guid.NewGuid());
+        public override string ToString() => value.ToString();
+    }
+}
+
+namespace Java.Interop
+{
+    /// <summary>JNI member lookup. There is no Java VM here: a call through it fails plainly.</summary>
+    public class JniPeerMembers
+    {
+        public JniPeerMembers(string jniPeerTypeName, System.Type managedPeerType)
+        {
+            JniPeerTypeName = jniPeerTypeName;
+            ManagedPeerType = managedPeerType;
+            JniPeerType = new JniType(jniPeerTypeName);
+            InstanceMethods = new JniInstanceMethods(this);
+            StaticMethods = new JniStaticMethods(this);
+        }
+
+        public string JniPeerTypeName { get; }
+        public System.Type ManagedPeerType { get; }
+        public JniType JniPeerType { get; }
+        public JniInstanceMethods InstanceMethods { get; }
+        public JniStaticMethods StaticMethods { get; }
+
+        internal NotSupportedException NoVm(string member) =>
+            new NotSupportedException($"{JniPeerTypeName}.{member}: no Java VM in this host");
+    }
+
+    public class JniType
+    {
+        public JniType(string name) => Name = name;
+        public string Name { get; }
+        public JniObjectReference PeerReference => default;
+    }
+
+    public struct JniObjectReference
+    {
+        public IntPtr Handle { get; set; }
+    }
+
+    public struct JniArgumentValue
+    {
+        public JniArgumentValue(int value) => Value = value;
+        public JniArgumentValue(float value) => Value = value;
+        public JniArgumentValue(bool value) => Value = value;
+        public JniArgumentValue(IntPtr value) => Value = value;
+        public object Value { get; }
+    }
+
+    public class JniInstanceMethods
+    {
+        readonly JniPeerMembers members;
+        internal JniInstanceMethods(JniPeerMembers members) => this.members = members;
+        public unsafe JniObjectReference StartCreateInstance(string signature, System.Type declaringType, JniArgumentValue* parameters) => default;
+        public unsafe void FinishCreateInstance(string signature, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) { }
+        public unsafe void InvokeVirtualVoidMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
+        public unsafe int InvokeVirtualInt32Method(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
+        public unsafe float InvokeVirtualSingleMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
+        public unsafe bool InvokeVirtualBooleanMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
+        public unsafe JniObjectReference InvokeVirtualObjectMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
+    }
+
+    public class JniStaticMethods
+    {
+        readonly JniPeerMembers members;
+        internal JniStaticMethods(JniPeerMembers members) => this.members = members;
+        public unsafe int InvokeInt32Method(string id, JniArgumentValue* parameters) => throw members.NoVm(id);
+    }
+}
+
+namespace Android.Runtime
+{
+    public interface IJavaObject : IDisposable
+    {
+        IntPtr Handle { get; }
+    }
+
+    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
+    public sealed class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name) => Name = name;
+        public RegisterAttribute(string name, string signature, string connector) : this(name) { Signature = signature; Connector = connector; }
+        public string Name { get; }
+        public string Signature { get; }
+        public string Connector { get; }
+        public bool DoNotGenerateAcw { get; set; }
+        public int ApiSince { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResourceDesignerAttribute : Attribute
+    {
+        public ResourceDesignerAttribute(string fullName) => FullName = fullName;
+        public string FullName { get; }
+        public bool IsApplication { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class PreserveAttribute : Attribute { }
+
+    public static class Extensions
+    {
+        public static T JavaCast<T>(this IJavaObject instance) where T : class, IJavaObject => (T)instance;
+    }
+}

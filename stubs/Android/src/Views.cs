@@ -1,0 +1,633 @@
+// Stands in for Android.Views of Mono.Android: a View tree that keeps what it is given, finds views
+// by id, runs click/touch/focus listeners, and a LayoutInflater that reads the app's layout XML
+// and creates the views it names (framework, AndroidX/Material and the app's own classes).
+using System.Reflection;
+using System.Xml.Linq;
+using Android.Content;
+using Android.OS;
+using Android.Util;
+
+namespace Android.Views
+{
+    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+
+    [Flags]
+    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterVertical = 16, CenterHorizontal = 1, Center = 17, Start = 8388611, End = 8388613, FillHorizontal = 7 }
+
+    [Flags]
+    public enum SoftInput { AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48, StateHidden = 2, StateAlwaysHidden = 3 }
+
+    [Flags]
+    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, DrawsSystemBarBackgrounds = unchecked((int)0x80000000), TranslucentStatus = 0x04000000, Secure = 0x2000, LayoutNoLimits = 0x200 }
+
+    [Flags]
+    public enum SystemUiFlags { Visible = 0, LightStatusBar = 0x2000, Fullscreen = 4, HideNavigation = 2, Immersive = 0x800, ImmersiveSticky = 0x1000, LayoutStable = 256 }
+
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4 }
+
+    public enum Keycode { Back = 4, Enter = 66 }
+
+    public enum KeyEventActions { Down = 0, Up = 1 }
+
+    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4 }
+
+    public partial class View : Java.Lang.Object
+    {
+        public View(Context context) => Context = context;
+        public View(Context context, IAttributeSet attrs) : this(context) => ApplyAttributes(attrs);
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context, attrs) { }
+        protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
+
+        public Context Context { get; private set; }
+        public virtual int Id { get; set; } = -1;
+        public virtual ViewStates Visibility { get; set; }
+        public virtual bool Enabled { get; set; } = true;
+        public bool Clickable { get; set; }
+        public bool LongClickable { get; set; }
+        public bool Focusable { get; set; }
+        public bool FocusableInTouchMode { get; set; }
+        public virtual bool Selected { get; set; }
+        public bool Activated { get; set; }
+        public float Alpha { get; set; } = 1;
+        public float Elevation { get; set; }
+        public float Rotation { get; set; }
+        public float ScaleX { get; set; } = 1;
+        public float ScaleY { get; set; } = 1;
+        public float TranslationX { get; set; }
+        public float TranslationY { get; set; }
+        public float TranslationZ { get; set; }
+        public float ImportantForAccessibility { get; set; }
+        public Java.Lang.Object Tag { get; set; }
+        public string ContentDescription { get; set; }
+        public int Left { get; set; }
+        public int Top { get; set; }
+        public int Right => Left + Width;
+        public int Bottom => Top + Height;
+        public virtual int Width => LayoutParameters?.Width > 0 ? LayoutParameters.Width : 0;
+        public virtual int Height => LayoutParameters?.Height > 0 ? LayoutParameters.Height : 0;
+        public int MeasuredWidth => Width;
+        public int MeasuredHeight => Height;
+        public int PaddingLeft { get; private set; }
+        public int PaddingTop { get; private set; }
+        public int PaddingRight { get; private set; }
+        public int PaddingBottom { get; private set; }
+        public int MinimumHeight { get; private set; }
+        public int MinimumWidth { get; private set; }
+        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public IViewParent Parent => parent;
+        internal ViewGroup parent;
+        public View RootView => parent?.RootView ?? this;
+        public bool IsFocused { get; private set; }
+        public bool HasFocus => IsFocused;
+        public bool IsShown => Visibility == ViewStates.Visible && (parent == null || parent.IsShown);
+        public bool IsAttachedToWindow => activity != null || (parent?.IsAttachedToWindow ?? false);
+        public Android.Graphics.Drawables.Drawable Background { get; set; }
+        public Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
+        public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+        public virtual Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.App;
+        public Handler Handler => new Handler();
+        public SystemUiFlags SystemUiVisibility { get; set; }
+        public bool SoundEffectsEnabled { get; set; }
+        public bool HapticFeedbackEnabled { get; set; }
+        public IWindowInsetsController WindowInsetsController => null;
+
+        Android.App.Activity activity;
+        internal void AttachToActivity(Android.App.Activity a) => activity = a;
+
+        public event EventHandler Click;
+        public event EventHandler<LongClickEventArgs> LongClick;
+        public event EventHandler<TouchEventArgs> Touch;
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
+        public event EventHandler<KeyEventArgs> KeyPress;
+        IOnClickListener clickListener;
+        IOnTouchListener touchListener;
+        IOnFocusChangeListener focusListener;
+        readonly List<IOnLayoutChangeListener> layoutListeners = new();
+
+        public void SetOnClickListener(IOnClickListener l) { clickListener = l; Clickable = true; }
+        public void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
+        public void SetOnFocusChangeListener(IOnFocusChangeListener l) => focusListener = l;
+        public IOnFocusChangeListener OnFocusChangeListener { get => focusListener; set => focusListener = value; }
+        public void SetOnLongClickListener(IOnLongClickListener l) => longClickListener = l;
+        IOnLongClickListener longClickListener;
+        public void AddOnLayoutChangeListener(IOnLayoutChangeListener l) => layoutListeners.Add(l);
+        public void RemoveOnLayoutChangeListener(IOnLayoutChangeListener l) => layoutListeners.Remove(l);
+
+        /// <summary>A tap: the click listener and the Click event, as a user's press gives them.</summary>
+        public virtual bool PerformClick()
+        {
+            if (!Enabled) return false;
+            OnClickBehaviour();
+            var handled = clickListener != null || Click != null;
+            clickListener?.OnClick(this);
+            Click?.Invoke(this, EventArgs.Empty);
+            return handled;
+        }
+
+        /// <summary>What a widget itself does on a tap (a checkbox toggles) before the listeners run.</summary>
+        internal virtual void OnClickBehaviour() { }
+
+        public bool PerformLongClick()
+        {
+            var handled = longClickListener?.OnLongClick(this) ?? false;
+            LongClick?.Invoke(this, new LongClickEventArgs(true));
+            return handled;
+        }
+
+        public bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (touchListener?.OnTouch(this, e) == true) return true;
+            if (Touch != null) { var args = new TouchEventArgs(true, e); Touch(this, args); if (args.Handled) return true; }
+            return OnTouchEvent(e);
+        }
+
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+
+        public virtual bool RequestFocus() { SetFocus(true); return true; }
+        public virtual void ClearFocus() => SetFocus(false);
+        void SetFocus(bool focused)
+        {
+            if (IsFocused == focused) return;
+            IsFocused = focused;
+            OnFocusChanged(focused);
+            focusListener?.OnFocusChange(this, focused);
+            FocusChange?.Invoke(this, new FocusChangeEventArgs(true, focused));
+        }
+        internal virtual void OnFocusChanged(bool focused) { }
+
+        public T FindViewById<T>(int id) where T : View => (T)FindViewTraversal(id);
+        public View FindViewById(int id) => FindViewTraversal(id);
+        public T RequireViewById<T>(int id) where T : View => FindViewById<T>(id) ?? throw new Java.Lang.IllegalStateException("ID does not reference a View inside this View");
+        public View FindViewWithTag(Java.Lang.Object tag) => Descendants().FirstOrDefault(v => Equals(v.Tag, tag));
+        internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
+        internal virtual IEnumerable<View> Descendants() { yield return this; }
+
+        public bool Post(Action action) => Handler.Post(action);
+        public bool Post(Java.Lang.IRunnable action) => Handler.Post(action);
+        public bool PostDelayed(Action action, long delayMillis) => Handler.PostDelayed(action, delayMillis);
+        public virtual void Invalidate() { }
+        public void PostInvalidate() => Invalidate();
+        public virtual void RequestLayout() { }
+        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
+        public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
+        public virtual void SetBackgroundColor(Android.Graphics.Color color) => Background = new Android.Graphics.Drawables.ColorDrawable(color);
+        public virtual void SetBackgroundResource(int resid) => Background = Resources.GetDrawable(resid, null);
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
+        public void SetContentDescription(string text) => ContentDescription = text;
+        public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
+        public void StartAnimation(Animations.Animation animation) => animation.RunOn(this);
+        public void ClearAnimation() { }
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec) { }
+        public void Layout(int l, int t, int r, int b) { Left = l; Top = t; }
+        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
+        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
+        public bool PerformHapticFeedback(FeedbackConstants feedbackConstant) => true;
+        public Android.Graphics.Bitmap DrawingCache => null;
+        public void SetLayerType(LayerType layerType, Android.Graphics.Paint paint) { }
+        public void SetOnApplyWindowInsetsListener(IOnApplyWindowInsetsListener listener) { }
+        protected virtual void OnDraw(Android.Graphics.Canvas canvas) { }
+        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) { }
+        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
+        public virtual bool DispatchKeyEventPreIme(KeyEvent e) => false;
+        public void SetMeasuredDimension(int measuredWidth, int measuredHeight) { }
+        internal void Detached() => OnDetachedFromWindow();
+
+        /// <summary>The text this view shows, for the host's print of the screen.</summary>
+        internal virtual string ScreenText() => null;
+
+        /// <summary>Attributes a layout gives every view: id, visibility, enabled, size.</summary>
+        void ApplyAttributes(IAttributeSet attrs)
+        {
+            if (attrs is not LayoutAttributes a) return;
+            var id = a.Get("id");
+            if (id != null) Id = Resources.ResolveId(id);
+            Visibility = a.Get("visibility") switch { "gone" => ViewStates.Gone, "invisible" => ViewStates.Invisible, _ => ViewStates.Visible };
+            if (a.Get("enabled") == "false") Enabled = false;
+            var tag = a.Get("tag");
+            if (tag != null) Tag = new Java.Lang.String(Resources.Resolve(tag));
+            LayoutParameters = new ViewGroup.MarginLayoutParams(a.Size("layout_width"), a.Size("layout_height"));
+        }
+
+        public interface IOnClickListener : Android.Runtime.IJavaObject { void OnClick(View v); }
+        public interface IOnLongClickListener : Android.Runtime.IJavaObject { bool OnLongClick(View v); }
+        public interface IOnTouchListener : Android.Runtime.IJavaObject { bool OnTouch(View v, MotionEvent e); }
+        public interface IOnFocusChangeListener : Android.Runtime.IJavaObject { void OnFocusChange(View v, bool hasFocus); }
+        public interface IOnKeyListener : Android.Runtime.IJavaObject { bool OnKey(View v, Keycode keyCode, KeyEvent e); }
+        public interface IOnLayoutChangeListener : Android.Runtime.IJavaObject
+        {
+            void OnLayoutChange(View v, int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom);
+        }
+        public interface IOnApplyWindowInsetsListener : Android.Runtime.IJavaObject { WindowInsets OnApplyWindowInsets(View v, WindowInsets insets); }
+
+        public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) => Handled = handled; public bool Handled { get; set; } }
+        public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
+        public class FocusChangeEventArgs : EventArgs { public FocusChangeEventArgs(bool handled, bool hasFocus) { Handled = handled; HasFocus = hasFocus; } public bool Handled { get; set; } public bool HasFocus { get; } }
+        public class KeyEventArgs : EventArgs { public bool Handled { get; set; } public Keycode KeyCode { get; set; } public KeyEvent Event { get; set; } }
+        public class LayoutChangeEventArgs : EventArgs { }
+
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => size;
+            public static int GetSize(int measureSpec) => measureSpec;
+        }
+    }
+
+    public enum MeasureSpecMode { Unspecified = 0, Exactly = 0x40000000, AtMost = unchecked((int)0x80000000) }
+
+    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
+
+    public enum FeedbackConstants { LongPress = 0, VirtualKey = 1, KeyboardTap = 3, ContextClick = 6 }
+
+    public interface IViewParent : Android.Runtime.IJavaObject { }
+
+    public interface IWindowInsetsController : Android.Runtime.IJavaObject { void SetSystemBarsAppearance(int appearance, int mask); }
+
+    public class WindowInsets : Java.Lang.Object { }
+
+    public class ViewPropertyAnimator : Java.Lang.Object
+    {
+        readonly View view;
+        Android.Animation.Animator.IAnimatorListener listener;
+        Action endAction;
+        internal ViewPropertyAnimator(View view) => this.view = view;
+        public ViewPropertyAnimator Alpha(float value) { view.Alpha = value; return this; }
+        public ViewPropertyAnimator TranslationX(float value) { view.TranslationX = value; return this; }
+        public ViewPropertyAnimator TranslationY(float value) { view.TranslationY = value; return this; }
+        public ViewPropertyAnimator Rotation(float value) { view.Rotation = value; return this; }
+        public ViewPropertyAnimator ScaleX(float value) { view.ScaleX = value; return this; }
+        public ViewPropertyAnimator ScaleY(float value) { view.ScaleY = value; return this; }
+        public ViewPropertyAnimator SetDuration(long duration) => this;
+        public ViewPropertyAnimator SetStartDelay(long delay) => this;
+        public ViewPropertyAnimator SetInterpolator(Java.Lang.Object interpolator) => this;
+        public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener l) { listener = l; return this; }
+        public ViewPropertyAnimator WithEndAction(Action action) { endAction = action; return this; }
+        public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable action) { endAction = action.Run; return this; }
+        /// <summary>The animation has no frames here: it ends at once, on the main thread.</summary>
+        public void Start() => view.Post(() =>
+        {
+            listener?.OnAnimationStart(null);
+            listener?.OnAnimationEnd(null);
+            endAction?.Invoke();
+        });
+        public void Cancel() { }
+    }
+
+    public partial class ViewGroup : View, IViewParent
+    {
+        readonly List<View> children = new();
+        public ViewGroup(Context context) : base(context) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
+        protected ViewGroup(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public IReadOnlyList<View> Children => children;
+        public int ChildCount => children.Count;
+        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+        public int IndexOfChild(View child) => children.IndexOf(child);
+        public bool ClipToPadding { get; set; }
+        public bool ClipChildren { get; set; }
+        public FocusSearchDirection DescendantFocusability { get; set; }
+        public virtual void AddView(View child) => AddView(child, -1);
+        public virtual void AddView(View child, int index)
+        {
+            if (child.parent != null) throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            child.parent = this;
+            if (index < 0 || index > children.Count) children.Add(child); else children.Insert(index, child);
+        }
+        public void AddView(View child, LayoutParams p) { child.LayoutParameters = p; AddView(child); }
+        public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
+        public void AddView(View child, int index, LayoutParams p) { child.LayoutParameters = p; AddView(child, index); }
+        public virtual void RemoveView(View child) { if (children.Remove(child)) { child.parent = null; child.Detached(); } }
+        public void RemoveViewAt(int index) => RemoveView(children[index]);
+        public virtual void RemoveAllViews() { foreach (var c in children.ToList()) RemoveView(c); }
+        public void RemoveAllViewsInLayout() => RemoveAllViews();
+        internal override View FindViewTraversal(int id)
+        {
+            if (Id == id) return this;
+            foreach (var child in children.ToList())
+            {
+                var found = child.FindViewTraversal(id);
+                if (found != null) return found;
+            }
+            return null;
+        }
+        internal override IEnumerable<View> Descendants() => new View[] { this }.Concat(children.ToList().SelectMany(c => c.Descendants()));
+
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public const int WrapContent = -2;
+            public const int FillParent = -1;
+            public LayoutParams(int width, int height) { Width = width; Height = height; }
+            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+
+        public class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height) { }
+            public MarginLayoutParams(LayoutParams source) : base(source) { }
+            public int LeftMargin { get; set; }
+            public int TopMargin { get; set; }
+            public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
+            public int MarginStart { get; set; }
+            public int MarginEnd { get; set; }
+            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
+        }
+    }
+
+    public enum FocusSearchDirection { BeforeDescendants = 0x20000, AfterDescendants = 0x40000, BlockDescendants = 0x60000 }
+
+    public class ViewTreeObserver : Java.Lang.Object
+    {
+        readonly List<IOnGlobalLayoutListener> listeners = new();
+        public bool IsAlive => true;
+        public event EventHandler GlobalLayout;
+        public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener l) { listeners.Add(l); new Handler().Post(l.OnGlobalLayout); }
+        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener l) => listeners.Remove(l);
+        public void RemoveGlobalOnLayoutListener(IOnGlobalLayoutListener l) => listeners.Remove(l);
+        public interface IOnGlobalLayoutListener : Android.Runtime.IJavaObject { void OnGlobalLayout(); }
+    }
+
+    public class Window : Java.Lang.Object
+    {
+        public WindowManagerFlags Flags { get; private set; }
+        public SoftInput SoftInputMode { get; private set; }
+        public View DecorView { get; } = new FrameLayoutRoot();
+        public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
+        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | flags;
+        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+        public void SetStatusBarColor(Android.Graphics.Color color) { }
+        public void SetNavigationBarColor(Android.Graphics.Color color) { }
+        public void SetDecorFitsSystemWindows(bool decorFitsSystemWindows) { }
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable drawable) { }
+        public void SetBackgroundDrawableResource(int resId) { }
+        public void SetLayout(int width, int height) { }
+        public void SetGravity(GravityFlags gravity) { }
+        public IWindowInsetsController InsetsController => null;
+        public View CurrentFocus => null;
+        class FrameLayoutRoot : ViewGroup { public FrameLayoutRoot() : base(null) { } }
+    }
+
+    public class WindowManagerLayoutParams : ViewGroup.LayoutParams
+    {
+        public WindowManagerLayoutParams() : base(-1, -1) { }
+        public float DimAmount { get; set; }
+        public GravityFlags Gravity { get; set; }
+        public float ScreenBrightness { get; set; }
+    }
+
+    public interface IWindowManager : Android.Runtime.IJavaObject
+    {
+        Display DefaultDisplay { get; }
+        WindowMetrics CurrentWindowMetrics { get; }
+    }
+
+    class WindowManagerImpl : Java.Lang.Object, IWindowManager
+    {
+        public Display DefaultDisplay { get; } = new Display();
+        public WindowMetrics CurrentWindowMetrics { get; } = new WindowMetrics();
+    }
+
+    public class Display : Java.Lang.Object
+    {
+        public void GetMetrics(DisplayMetrics outMetrics)
+        {
+            var m = Android.Content.Res.Resources.App.DisplayMetrics;
+            outMetrics.WidthPixels = m.WidthPixels;
+            outMetrics.HeightPixels = m.HeightPixels;
+            outMetrics.Density = m.Density;
+        }
+        public void GetRealMetrics(DisplayMetrics outMetrics) => GetMetrics(outMetrics);
+    }
+
+    public class WindowMetrics : Java.Lang.Object
+    {
+        public Android.Graphics.Rect Bounds
+        {
+            get
+            {
+                var m = Android.Content.Res.Resources.App.DisplayMetrics;
+                return new Android.Graphics.Rect(0, 0, m.WidthPixels, m.HeightPixels);
+            }
+        }
+    }
+
+    public class MotionEvent : Java.Lang.Object
+    {
+        public MotionEvent(MotionEventActions action, float x, float y) { Action = action; ActionMasked = action; RawX = x; RawY = y; }
+        public MotionEventActions Action { get; }
+        public MotionEventActions ActionMasked { get; }
+        public float RawX { get; }
+        public float RawY { get; }
+        public float GetX() => RawX;
+        public float GetY() => RawY;
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
+    }
+
+    public class KeyEvent : Java.Lang.Object
+    {
+        public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
+        public KeyEventActions Action { get; }
+        public Keycode KeyCode { get; }
+    }
+
+    /// <summary>An attribute set read from a layout element: name (without its namespace) to value.</summary>
+    public sealed class LayoutAttributes : Java.Lang.Object, IAttributeSet
+    {
+        readonly Dictionary<string, string> values;
+        internal LayoutAttributes(XElement e) => values = e.Attributes().GroupBy(a => a.Name.LocalName).ToDictionary(g => g.Key, g => g.First().Value);
+        public int AttributeCount => values.Count;
+        public string GetAttributeValue(string namespaceUri, string attribute) => Get(attribute);
+        public string Get(string name) => values.TryGetValue(name, out var v) ? v : null;
+        public string Text(View view) => Get("text") is { } t ? view.Resources.Resolve(t) : null;
+        internal int Size(string name) => Get(name) switch
+        {
+            null or "wrap_content" => ViewGroup.LayoutParams.WrapContent,
+            "match_parent" or "fill_parent" => ViewGroup.LayoutParams.MatchParent,
+            var v => (int)Android.Content.Res.Resources.App.ParseDimension(Android.Content.Res.Resources.App.Resolve(v))
+        };
+    }
+
+    public class LayoutInflater : Java.Lang.Object
+    {
+        readonly Context context;
+        LayoutInflater(Context context) => this.context = context;
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+        public Context Context => context;
+
+        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot)
+        {
+            var resources = context?.Resources ?? Android.Content.Res.Resources.App;
+            var path = resources.FilePath(resource) ?? throw new Android.Content.Res.Resources.NotFoundException($"Layout #0x{resource:x}");
+            var xml = XDocument.Load(path).Root!;
+            View view;
+            if (xml.Name.LocalName == "merge")
+            {
+                foreach (var child in xml.Elements()) root.AddView(Create(child));
+                return root;
+            }
+            view = Create(xml);
+            if (root != null && attachToRoot)
+            {
+                root.AddView(view);
+                return root;
+            }
+            return view;
+        }
+
+        View Create(XElement e)
+        {
+            var name = e.Name.LocalName;
+            if (name == "include")
+            {
+                var layout = Android.Content.Res.Resources.App.ResolveId((string)e.Attributes().First(a => a.Name.LocalName == "layout"));
+                var included = Inflate(layout, null, false);
+                var id = e.Attributes().FirstOrDefault(a => a.Name.LocalName == "id");
+                if (id != null) included.Id = included.Resources.ResolveId(id.Value);
+                return included;
+            }
+            if (name == "view") name = (string)e.Attribute("class");
+            var type = ViewTypes.Find(name) ?? throw new InflateException($"Binary XML file: Error inflating class {name}");
+            var attrs = new LayoutAttributes(e);
+            var view = (View)(type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) }) is { } c
+                ? c.Invoke(new object[] { context, attrs })
+                : Activator.CreateInstance(type, context));
+            if (view is ViewGroup group)
+            {
+                foreach (var child in e.Elements()) group.AddView(Create(child));
+            }
+            return view;
+        }
+    }
+
+    public class InflateException : Java.Lang.Exception
+    {
+        public InflateException(string message) : base(message) { }
+    }
+
+    /// <summary>Finds the class a layout element names: framework names (TextView), Java names of
+    /// AndroidX/Material/library classes, and the app's managed class names.</summary>
+    static class ViewTypes
+    {
+        static Dictionary<string, System.Type> byName;
+
+        internal static System.Type Find(string name)
+        {
+            if (byName == null)
+            {
+                var map = new Dictionary<string, System.Type>(StringComparer.OrdinalIgnoreCase);
+                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    System.Type[] types;
+                    try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+                    foreach (var t in types.Where(t => typeof(View).IsAssignableFrom(t) && t.FullName != null))
+                    {
+                        map.TryAdd(t.FullName.Replace('+', '.'), t);
+                    }
+                }
+                byName = map;
+            }
+            foreach (var candidate in new[] { name, "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name,
+                         name.StartsWith("com.") ? name[4..] : name })
+            {
+                if (byName.TryGetValue(candidate, out var t)) return t;
+            }
+            return null;
+        }
+    }
+
+    public interface IMenu : Android.Runtime.IJavaObject
+    {
+        IMenuItem Add(int groupId, int itemId, int order, string title);
+        IMenuItem Add(string title);
+        IMenuItem FindItem(int id);
+        IMenuItem GetItem(int index);
+        int Size();
+        void Clear();
+        void RemoveItem(int id);
+    }
+
+    public interface IMenuItem : Android.Runtime.IJavaObject
+    {
+        int ItemId { get; }
+        string TitleFormatted { get; }
+        IMenuItem SetTitle(string title);
+        IMenuItem SetVisible(bool visible);
+        IMenuItem SetEnabled(bool enabled);
+        IMenuItem SetIcon(int iconRes);
+        IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon);
+        IMenuItem SetShowAsAction(ShowAsAction actionEnum);
+        IMenuItem SetActionView(View view);
+        IMenuItem SetChecked(bool isChecked);
+        bool IsVisible { get; }
+        bool IsEnabled { get; }
+        View ActionView { get; }
+        Android.Graphics.Drawables.Drawable Icon { get; }
+    }
+
+    /// <summary>A menu that keeps its items in order.</summary>
+    public class Menu : Java.Lang.Object, IMenu
+    {
+        readonly List<MenuItem> items = new();
+        public IReadOnlyList<MenuItem> Items => items;
+        public IMenuItem Add(int groupId, int itemId, int order, string title) { var i = new MenuItem(itemId, title); items.Add(i); return i; }
+        public IMenuItem Add(string title) => Add(0, 0, 0, title);
+        public IMenuItem FindItem(int id) => items.FirstOrDefault(i => i.ItemId == id);
+        public IMenuItem GetItem(int index) => items[index];
+        public int Size() => items.Count;
+        public void Clear() => items.Clear();
+        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
+    }
+
+    public class MenuItem : Java.Lang.Object, IMenuItem
+    {
+        public MenuItem(int itemId, string title) { ItemId = itemId; TitleFormatted = title; }
+        public int ItemId { get; }
+        public string TitleFormatted { get; private set; }
+        public bool IsVisible { get; private set; } = true;
+        public bool IsEnabled { get; private set; } = true;
+        public bool IsChecked { get; private set; }
+        public View ActionView { get; private set; }
+        public Android.Graphics.Drawables.Drawable Icon { get; private set; }
+        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
+        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
+        public IMenuItem SetIcon(int iconRes) { Icon = Android.Content.Res.Resources.App.GetDrawable(iconRes, null); return this; }
+        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+        public IMenuItem SetShowAsAction(ShowAsAction actionEnum) => this;
+        public IMenuItem SetActionView(View view) { ActionView = view; return this; }
+        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
+    }
+
+    public class MenuInflater : Java.Lang.Object
+    {
+        readonly Context context;
+        public MenuInflater(Context context) => this.context = context;
+
+        /// <summary>Adds the menu resource's items, with their ids and titles.</summary>
+        public void Inflate(int menuRes, IMenu menu)
+        {
+            var res = Android.Content.Res.Resources.App;
+            foreach (var item in XDocument.Load(res.FilePath(menuRes)).Descendants().Where(x => x.Name.LocalName == "item"))
+            {
+                var a = new LayoutAttributes(item);
+                var mi = menu.Add(0, res.ResolveId(a.Get("id")), 0, a.Get("title") is { } t ? res.Resolve(t) : null);
+                if (a.Get("visible") == "false") mi.SetVisible(false);
+            }
+        }
+    }
+
+    public interface IContextMenu : IMenu { }
+}

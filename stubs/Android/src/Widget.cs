@@ -1,0 +1,596 @@
+// Stands in for Android.Widget of Mono.Android: widgets keep their text, state and listeners;
+// a press or a typed text reaches the app's handlers as on a device.
+using Android.Content;
+using Android.Text;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context) { }
+        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) => Gravity = gravity;
+            public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    public enum Orientation { Horizontal = 0, Vertical = 1 }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) => Orientation = (attrs as LayoutAttributes)?.Get("orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
+        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
+        public Orientation Orientation { get; set; }
+        public void SetGravity(GravityFlags gravity) { }
+        public float WeightSum { get; set; }
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(int width, int height, float weight) : base(width, height) => Weight = weight;
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
+            public float Weight { get; set; }
+            public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    public class RelativeLayout : ViewGroup
+    {
+        public RelativeLayout(Context context) : base(context) { }
+        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
+            public void AddRule(LayoutRules verb) { }
+            public void AddRule(LayoutRules verb, int subject) { }
+            public void RemoveRule(LayoutRules verb) { }
+        }
+    }
+
+    public enum LayoutRules { AlignParentBottom = 12, AlignParentTop = 10, CenterInParent = 13, Below = 3, Above = 2, AlignParentEnd = 21, AlignParentStart = 20 }
+
+    public class ScrollView : FrameLayout
+    {
+        public ScrollView(Context context) : base(context) { }
+        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
+        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
+        public bool FullScroll(FocusSearchDirection direction) => true;
+        public int ScrollX { get; private set; }
+        public int ScrollY { get; private set; }
+    }
+
+    public class HorizontalScrollView : FrameLayout
+    {
+        public HorizontalScrollView(Context context) : base(context) { }
+        public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class ViewAnimator : FrameLayout
+    {
+        public ViewAnimator(Context context) : base(context) { }
+        public ViewAnimator(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        int displayed;
+        public int DisplayedChild
+        {
+            get => displayed;
+            set { displayed = value; for (var i = 0; i < ChildCount; i++) GetChildAt(i).Visibility = i == value ? ViewStates.Visible : ViewStates.Gone; }
+        }
+        public override void AddView(View child, int index) { base.AddView(child, index); DisplayedChild = displayed; }
+        public View CurrentView => GetChildAt(displayed);
+        public void ShowNext() => DisplayedChild = (displayed + 1) % Math.Max(1, ChildCount);
+        public void ShowPrevious() => DisplayedChild = (displayed + ChildCount - 1) % Math.Max(1, ChildCount);
+        public void SetInAnimation(Context context, int resourceID) { }
+        public void SetOutAnimation(Context context, int resourceID) { }
+        public Android.Views.Animations.Animation InAnimation { get; set; }
+        public Android.Views.Animations.Animation OutAnimation { get; set; }
+    }
+
+    public class ViewSwitcher : ViewAnimator
+    {
+        public ViewSwitcher(Context context) : base(context) { }
+        public ViewSwitcher(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public View NextView => GetChildAt((DisplayedChild + 1) % Math.Max(1, ChildCount));
+    }
+
+    public enum TextAlignment { Center = 4, TextStart = 2, TextEnd = 3, ViewStart = 5 }
+
+    public enum TruncateAt { End = 3, Marquee = 4, Middle = 2, Start = 1 }
+
+    public class TextView : View
+    {
+        string text = "";
+        readonly List<ITextWatcher> watchers = new();
+        public TextView(Context context) : base(context) { }
+        public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            if (attrs is LayoutAttributes a)
+            {
+                text = a.Text(this) ?? "";
+                Hint = a.Get("hint") is { } h ? Resources.Resolve(h) : null;
+            }
+        }
+        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
+
+        public virtual string Text
+        {
+            get => text;
+            set
+            {
+                var before = text;
+                text = value ?? "";
+                if (before == text) return;
+                foreach (var w in watchers.ToList()) w.OnTextChanged(new Java.Lang.String(text), 0, before.Length, text.Length);
+                BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(before), 0, before.Length, text.Length));
+                TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), 0, before.Length, text.Length));
+                foreach (var w in watchers.ToList()) w.AfterTextChanged(new Editable(text));
+                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new Editable(text)));
+            }
+        }
+        public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
+        public string Hint { get; set; }
+        public Java.Lang.ICharSequence HintFormatted { get => Hint == null ? null : new Java.Lang.String(Hint); set => Hint = value?.ToString(); }
+        public virtual void SetText(string value, BufferType type) => Text = value;
+        public void SetText(int resid) => Text = Resources.GetString(resid);
+        public void SetText(Java.Lang.ICharSequence value, BufferType type) => Text = value?.ToString();
+        public void Append(string value) => Text += value;
+        public int CurrentTextColor { get; private set; }
+        public Android.Content.Res.ColorStateList TextColors => new(CurrentTextColor);
+        public void SetTextColor(Android.Graphics.Color color) => CurrentTextColor = color.ToArgb();
+        public void SetTextColor(Android.Content.Res.ColorStateList colors) => CurrentTextColor = colors.DefaultColor;
+        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
+        public float TextSize { get; set; } = 14;
+        public void SetTextAppearance(int resId) { }
+        public void SetTextAppearance(Context context, int resId) { }
+        public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) => Typeface = tf;
+        public Android.Graphics.Typeface Typeface { get; set; }
+        public Android.Graphics.PaintFlags PaintFlags { get; set; }
+        public GravityFlags Gravity { get; set; }
+        public new TextAlignment TextAlignment { get; set; }
+        public InputTypes InputType { get; set; }
+        public void SetRawInputType(InputTypes type) => InputType = type;
+        public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
+        public void SetSingleLine(bool singleLine) { }
+        public void SetSingleLine() { }
+        public void SetMaxLines(int maxLines) => MaxLines = maxLines;
+        public int MaxLines { get; private set; } = int.MaxValue;
+        public void SetLines(int lines) { }
+        public void SetMinLines(int lines) { }
+        public void SetLineSpacing(float add, float mult) { }
+        public int LineCount => Text.Split('\n').Length;
+        public TruncateAt Ellipsize { get; set; }
+        public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
+        public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
+        public bool LinksClickable { get; set; }
+        public void SetFilters(IInputFilter[] filters) => Filters = filters;
+        public IInputFilter[] Filters { get; private set; } = Array.Empty<IInputFilter>();
+        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
+        public void SetCompoundDrawablesWithIntrinsicBounds(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) { }
+        public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int start, int top, int end, int bottom) { }
+        public int CompoundDrawablePadding { get; set; }
+        public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
+        public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
+        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
+        public event EventHandler<EditorActionEventArgs> EditorAction;
+        IOnEditorActionListener editorListener;
+        public void SetOnEditorActionListener(IOnEditorActionListener l) => editorListener = l;
+
+        /// <summary>The keyboard's action key (Done, Next ...), as the user presses it.</summary>
+        public bool OnEditorAction(Android.Views.InputMethods.ImeAction action)
+        {
+            if (editorListener?.OnEditorAction(this, action, null) == true) return true;
+            var args = new EditorActionEventArgs(false, action, null);
+            EditorAction?.Invoke(this, args);
+            return args.Handled;
+        }
+
+        internal override string ScreenText() => string.IsNullOrEmpty(Text) ? null : Text;
+
+        public interface IOnEditorActionListener : Android.Runtime.IJavaObject
+        {
+            bool OnEditorAction(TextView v, Android.Views.InputMethods.ImeAction actionId, KeyEvent e);
+        }
+
+        public class EditorActionEventArgs : EventArgs
+        {
+            public EditorActionEventArgs(bool handled, Android.Views.InputMethods.ImeAction actionId, KeyEvent e) { Handled = handled; ActionId = actionId; Event = e; }
+            public bool Handled { get; set; }
+            public Android.Views.InputMethods.ImeAction ActionId { get; }
+            public KeyEvent Event { get; }
+        }
+
+        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { Focusable = true; }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { Focusable = true; }
+        public new IEditable Text { get => new Editable(base.Text); set => base.Text = value?.ToString(); }
+        public override void SetText(string value, BufferType type) => base.Text = value;
+        public void SetText(string value) => base.Text = value;
+        public void SetSelection(int index) => SelectionStart = index;
+        public void SelectAll() => SelectionStart = 0;
+        public int SelectionStart { get; private set; }
+        public string Error { get; set; }
+        public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
+        /// <summary>What the user types: the field takes focus and its text becomes the typed text.</summary>
+        public void Type(string typed) { RequestFocus(); base.Text = typed; }
+        internal override string ScreenText() => string.IsNullOrEmpty(base.Text) ? (Hint == null ? "[ ]" : "[" + Hint + "]") : "[" + (InputType.HasFlag(InputTypes.TextVariationPassword) ? new string('*', base.Text.Length) : base.Text) + "]";
+    }
+
+    public class AutoCompleteTextView : EditText
+    {
+        public AutoCompleteTextView(Context context) : base(context) { }
+        public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context) { Clickable = true; }
+        public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { Clickable = true; }
+        protected Button(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(null) { }
+        internal override string ScreenText() => string.IsNullOrEmpty(Text) ? null : "(" + Text + ")" + (Enabled ? "" : " disabled");
+    }
+
+    public class CompoundButton : Button, ICheckable
+    {
+        bool isChecked;
+        public CompoundButton(Context context) : base(context) { }
+        public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) => isChecked = (attrs as LayoutAttributes)?.Get("checked") == "true";
+        public virtual bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked == value) return;
+                isChecked = value;
+                checkedListener?.OnCheckedChanged(this, value);
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
+        }
+        public void Toggle() => Checked = !Checked;
+        internal override void OnClickBehaviour() => Toggle();
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+        IOnCheckedChangeListener checkedListener;
+        public void SetOnCheckedChangeListener(IOnCheckedChangeListener l) => checkedListener = l;
+        public Android.Content.Res.ColorStateList ButtonTintList { get; set; }
+        internal override string ScreenText() => (Checked ? "[x] " : "[ ] ") + Text;
+
+        public interface IOnCheckedChangeListener : Android.Runtime.IJavaObject { void OnCheckedChanged(CompoundButton buttonView, bool isChecked); }
+        public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(bool isChecked) => IsChecked = isChecked; public bool IsChecked { get; } }
+    }
+
+    public interface ICheckable : Android.Runtime.IJavaObject { bool Checked { get; set; } void Toggle(); }
+
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context) { }
+        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public Android.Content.Res.ColorStateList ThumbTintList { get; set; }
+        public Android.Content.Res.ColorStateList TrackTintList { get; set; }
+    }
+
+    public class ToggleButton : CompoundButton
+    {
+        public ToggleButton(Context context) : base(context) { }
+        public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class RadioButton : CompoundButton
+    {
+        public RadioButton(Context context) : base(context) { }
+        public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        internal override void OnClickBehaviour()
+        {
+            if (Checked) return;
+            Checked = true;
+            (Parent as RadioGroup)?.OnChildChecked(this);
+        }
+    }
+
+    public class RadioGroup : LinearLayout
+    {
+        public RadioGroup(Context context) : base(context) { Orientation = Orientation.Vertical; }
+        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public int CheckedRadioButtonId => Children.OfType<RadioButton>().FirstOrDefault(r => r.Checked)?.Id ?? -1;
+        public void Check(int id)
+        {
+            if (FindViewById<RadioButton>(id) is { } r) { r.Checked = true; OnChildChecked(r); }
+        }
+        public void ClearCheck() { foreach (var r in Children.OfType<RadioButton>()) r.Checked = false; }
+        internal void OnChildChecked(RadioButton selected)
+        {
+            foreach (var r in Children.OfType<RadioButton>().Where(r => r != selected)) r.Checked = false;
+            listener?.OnCheckedChanged(this, selected.Id);
+            CheckedChange?.Invoke(this, new CheckedChangeEventArgs(selected.Id));
+        }
+        IOnCheckedChangeListener listener;
+        public void SetOnCheckedChangeListener(IOnCheckedChangeListener l) => listener = l;
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+        public interface IOnCheckedChangeListener : Android.Runtime.IJavaObject { void OnCheckedChanged(RadioGroup group, int checkedId); }
+        public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(int checkedId) => CheckedId = checkedId; public int CheckedId { get; } }
+        public new class LayoutParams : LinearLayout.LayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+        }
+    }
+
+    public enum ImageViewScaleType { Center, CenterCrop, CenterInside, FitCenter, FitXy, Matrix, FitStart, FitEnd }
+
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
+        protected ImageView(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
+        public Android.Graphics.Bitmap Bitmap { get; private set; }
+        public int ImageResource { get; private set; }
+        public virtual void SetImageResource(int resId) { ImageResource = resId; Drawable = resId == 0 ? null : Resources.GetDrawable(resId, null); Bitmap = null; }
+        public virtual void SetImageBitmap(Android.Graphics.Bitmap bm) { Bitmap = bm; Drawable = bm == null ? null : new Android.Graphics.Drawables.BitmapDrawable(Resources, bm); }
+        public virtual void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { Drawable = drawable; Bitmap = (drawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap; }
+        public void SetImageURI(Android.Net.Uri uri) => SetImageBitmap(Android.Graphics.BitmapFactory.DecodeFile(uri.Path));
+        public void SetColorFilter(Android.Graphics.Color color) { }
+        public void SetColorFilter(Android.Graphics.Color color, Android.Graphics.PorterDuff.Mode mode) { }
+        public void SetScaleType(ImageViewScaleType scaleType) { }
+        public void SetAdjustViewBounds(bool adjustViewBounds) { }
+        public Android.Graphics.Matrix ImageMatrix { get; set; } = new Android.Graphics.Matrix();
+        public Android.Content.Res.ColorStateList ImageTintList { get; set; }
+        public void SetMaxHeight(int maxHeight) { }
+        public void SetMaxWidth(int maxWidth) { }
+    }
+
+    public class ImageButton : ImageView
+    {
+        public ImageButton(Context context) : base(context) { Clickable = true; }
+        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
+    }
+
+    public class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context) { }
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
+        public int Progress { get; set; }
+        public int Max { get; set; } = 100;
+        public int Min { get; set; }
+        public bool Indeterminate { get; set; }
+        public void SetProgress(int progress, bool animate) => Progress = progress;
+        public Android.Graphics.Drawables.Drawable IndeterminateDrawable { get; set; }
+        public Android.Graphics.Drawables.Drawable ProgressDrawable { get; set; }
+        public Android.Content.Res.ColorStateList ProgressTintList { get; set; }
+        public Android.Content.Res.ColorStateList IndeterminateTintList { get; set; }
+    }
+
+    public class SeekBar : ProgressBar
+    {
+        public SeekBar(Context context) : base(context) { }
+        public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public abstract class AdapterView : ViewGroup
+    {
+        protected AdapterView(Context context) : base(context) { }
+        protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public IOnItemSelectedListener OnItemSelectedListener { get; set; }
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+        public int SelectedItemPosition { get; protected set; } = -1;
+        internal void RaiseSelected(int position, View view)
+        {
+            SelectedItemPosition = position;
+            OnItemSelectedListener?.OnItemSelected(this, view, position, position);
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, view, position, position));
+        }
+        internal void RaiseClick(int position, View view) => ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, position));
+
+        public interface IOnItemSelectedListener : Android.Runtime.IJavaObject
+        {
+            void OnItemSelected(AdapterView parent, View view, int position, long id);
+            void OnNothingSelected(AdapterView parent);
+        }
+        public interface IOnItemClickListener : Android.Runtime.IJavaObject
+        {
+            void OnItemClick(AdapterView parent, View view, int position, long id);
+        }
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+        public class ItemClickEventArgs : ItemSelectedEventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
+        }
+    }
+
+    public class AdapterView<T> : AdapterView where T : IAdapter
+    {
+        public AdapterView(Context context) : base(context) { }
+        public AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        T adapter;
+        public virtual T Adapter
+        {
+            get => adapter;
+            set
+            {
+                adapter = value;
+                RemoveAllViews();
+                if (value == null) return;
+                for (var i = 0; i < value.Count; i++) AddView(value.GetView(i, null, this));
+                if (value.Count > 0 && this is Spinner) RaiseSelected(0, GetChildAt(0));
+            }
+        }
+        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 ? adapter?.GetItem(SelectedItemPosition) : null;
+        public void SetSelection(int position) { if (position != SelectedItemPosition) RaiseSelected(position, GetChildAt(position)); }
+        public void SetSelection(int position, bool animate) => SetSelection(position);
+        internal override string ScreenText() => null;
+    }
+
+    public class AbsSpinner : AdapterView<ISpinnerAdapter>
+    {
+        public AbsSpinner(Context context) : base(context) { }
+        public AbsSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public class Spinner : AbsSpinner
+    {
+        public Spinner(Context context) : base(context) { }
+        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public string Prompt { get; set; }
+    }
+
+    public class ListView : AdapterView<IListAdapter>
+    {
+        public ListView(Context context) : base(context) { }
+        public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public interface IAdapter : Android.Runtime.IJavaObject
+    {
+        int Count { get; }
+        Java.Lang.Object GetItem(int position);
+        long GetItemId(int position);
+        View GetView(int position, View convertView, ViewGroup parent);
+    }
+
+    public interface IListAdapter : IAdapter { }
+    public interface ISpinnerAdapter : IAdapter { View GetDropDownView(int position, View convertView, ViewGroup parent); }
+
+    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
+    {
+        public abstract int Count { get; }
+        public abstract Java.Lang.Object GetItem(int position);
+        public abstract long GetItemId(int position);
+        public abstract View GetView(int position, View convertView, ViewGroup parent);
+        public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
+        public void NotifyDataSetChanged() { }
+    }
+
+    public abstract class BaseAdapter<T> : BaseAdapter
+    {
+        public abstract T this[int position] { get; }
+        public override Java.Lang.Object GetItem(int position) => this[position]?.ToString();
+    }
+
+    public class ArrayAdapter : BaseAdapter
+    {
+        protected readonly List<object> items = new();
+        readonly Context context;
+        public ArrayAdapter(Context context, int textViewResourceId) => this.context = context;
+        public ArrayAdapter(Context context, int textViewResourceId, System.Collections.IEnumerable objects) : this(context, textViewResourceId) { foreach (var o in objects) items.Add(o); }
+        public override int Count => items.Count;
+        public override Java.Lang.Object GetItem(int position) => items[position] as Java.Lang.Object ?? new Java.Lang.String(items[position]?.ToString());
+        public override long GetItemId(int position) => position;
+        public override View GetView(int position, View convertView, ViewGroup parent) => new TextView(context) { Text = items[position]?.ToString() };
+        public void SetDropDownViewResource(int resource) { }
+        public void Add(Java.Lang.Object item) => items.Add(item);
+        public void Clear() => items.Clear();
+        public int GetPosition(Java.Lang.Object item) => items.FindIndex(i => i?.ToString() == item?.ToString());
+    }
+
+    public class ArrayAdapter<T> : ArrayAdapter
+    {
+        public ArrayAdapter(Context context, int textViewResourceId) : base(context, textViewResourceId) { }
+        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects) { }
+        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects) { }
+        public void Add(T item) => items.Add(item);
+        public void AddAll(ICollection<T> collection) { foreach (var i in collection) items.Add(i); }
+        public int GetPosition(T item) => items.IndexOf(item);
+    }
+
+    public class SearchView : LinearLayout
+    {
+        public SearchView(Context context) : base(context) { }
+        public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        IOnQueryTextListener listener;
+        public string Query { get; private set; } = "";
+        public string QueryHint { get; set; }
+        public bool Iconified { get; set; }
+        public void SetQueryHint(string hint) => QueryHint = hint;
+        public void SetOnQueryTextListener(IOnQueryTextListener l) => listener = l;
+        public void SetIconifiedByDefault(bool iconified) { }
+        public void SetQuery(string query, bool submit)
+        {
+            Query = query ?? "";
+            listener?.OnQueryTextChange(Query);
+            if (submit) listener?.OnQueryTextSubmit(Query);
+        }
+        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
+        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
+        internal override string ScreenText() => "[" + (Query.Length > 0 ? Query : QueryHint) + "]";
+        public interface IOnQueryTextListener : Android.Runtime.IJavaObject
+        {
+            bool OnQueryTextChange(string newText);
+            bool OnQueryTextSubmit(string query);
+        }
+        public class QueryTextChangeEventArgs : EventArgs { public string NewText { get; set; } public bool Handled { get; set; } }
+        public class QueryTextSubmitEventArgs : EventArgs { public string Query { get; set; } public bool Handled { get; set; } }
+    }
+
+    public class PopupWindow : Java.Lang.Object
+    {
+        public PopupWindow() { }
+        public PopupWindow(Context context) { }
+        public PopupWindow(View contentView, int width, int height) : this(contentView, width, height, false) { }
+        public PopupWindow(View contentView, int width, int height, bool focusable) { ContentView = contentView; Width = width; Height = height; Focusable = focusable; }
+        public View ContentView { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public bool Focusable { get; set; }
+        public bool OutsideTouchable { get; set; }
+        public bool Touchable { get; set; }
+        public int AnimationStyle { get; set; }
+        public float Elevation { get; set; }
+        public bool IsShowing { get; private set; }
+        public event EventHandler DismissEvent;
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable background) { }
+        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) { IsShowing = true; Shown.Add(this); }
+        public void ShowAsDropDown(View anchor) => ShowAtLocation(anchor, GravityFlags.NoGravity, 0, 0);
+        public void ShowAsDropDown(View anchor, int xoff, int yoff) => ShowAsDropDown(anchor);
+        public void Update() { }
+        public void Dismiss()
+        {
+            if (!IsShowing) return;
+            IsShowing = false;
+            Shown.Remove(this);
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+        }
+        /// <summary>The popups on screen, for the host's print.</summary>
+        public static List<PopupWindow> Shown { get; } = new();
+    }
+
+    public enum ToastLength { Short = 0, Long = 1 }
+
+    public class Toast : Java.Lang.Object
+    {
+        readonly string text;
+        Toast(string text) => this.text = text;
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId));
+        public void Show() { lock (Shown) Shown.Add(text); }
+        /// <summary>Every toast's text, in order.</summary>
+        public static List<string> Shown { get; } = new();
+    }
+}
