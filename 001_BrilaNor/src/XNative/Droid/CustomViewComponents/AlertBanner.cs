@@ -86,9 +86,9 @@ public class AlertBanner : LinearLayout
     {
         return type switch
         {
-            BannerType.INFO => Colors.LightBlue.ToNativeColor(),
-            BannerType.WARNING => Colors.LightWarning.ToNativeColor(),
-            BannerType.ERROR => Colors.LightDanger.ToNativeColor(),
+            BannerType.Info => Colors.LightBlue.ToNativeColor(),
+            BannerType.Warning => Colors.LightWarning.ToNativeColor(),
+            BannerType.Error => Colors.LightDanger.ToNativeColor(),
             _ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
         };
     }
@@ -100,9 +100,9 @@ public class AlertBanner : LinearLayout
     {
         return type switch
         {
-            BannerType.INFO => Colors.CALNORABlue.ToNativeColor(),
-            BannerType.WARNING => Colors.Warning500.ToNativeColor(),
-            BannerType.ERROR => Colors.Danger600.ToNativeColor(),
+            BannerType.Info => Colors.CALNORABlue.ToNativeColor(),
+            BannerType.Warning => Colors.Warning500.ToNativeColor(),
+            BannerType.Error => Colors.Danger600.ToNativeColor(),
             _ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
         };
     }

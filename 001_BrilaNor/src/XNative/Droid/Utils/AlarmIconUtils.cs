@@ -16,11 +16,11 @@ namespace BrilaNor.XNative.Droid.Utils
         {
             switch (alarmStatus)
             {
-                case AlarmStatus.Within:
+                case AlarmStatus.GOOD:
                     return ContextCompat.GetDrawable(context, Resource.Mipmap.alarm_icon_check);
-                case AlarmStatus.OutOfRange:
+                case AlarmStatus.DANGER:
                     return ContextCompat.GetDrawable(context, Resource.Mipmap.alarm_icon_danger);
-                case AlarmStatus.Warning:
+                case AlarmStatus.ALERT:
                     return ContextCompat.GetDrawable(context, Resource.Mipmap.alarm_icon_warning);
                 default:
                     // Any other status gets no icon, which callers use to hide the alarm
@@ -33,11 +33,11 @@ namespace BrilaNor.XNative.Droid.Utils
         {
             switch (alarmStatus)
             {
-                case AlarmStatus.Within:
+                case AlarmStatus.GOOD:
                     return Foundation.Colors.Good600.ToNativeColor();
-                case AlarmStatus.OutOfRange:
+                case AlarmStatus.DANGER:
                     return Foundation.Colors.Danger600.ToNativeColor();
-                case AlarmStatus.Warning:
+                case AlarmStatus.ALERT:
                     return Foundation.Colors.Alert400.ToNativeColor();
                 default:
                     // Any other status falls back to a transparent colour.

@@ -93,7 +93,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
 
             pcvh.LeftBlock.SetBackgroundColor(AlarmIconUtils.ColorByAlarmStatus(pcVm.AlarmStatus));
             // Normal status hides the colour bar but keeps its space.
-            pcvh.LeftBlock.Visibility = pcVm.AlarmStatus == Core.Models.Enums.AlarmStatus.Normal ? ViewStates.Invisible : ViewStates.Visible;
+            pcvh.LeftBlock.Visibility = pcVm.AlarmStatus == Core.Models.Enums.AlarmStatus.NO_DATA ? ViewStates.Invisible : ViewStates.Visible;
             pcvh.AlarmIcon.SetImageDrawable(AlarmIconUtils.AlarmIconByStatus(pcvh.ItemView.Context, pcVm.AlarmStatus));
         }
 

@@ -237,11 +237,11 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             {
                 switch (alarmStatus)
                 {
-                    case AlarmStatus.OutOfRangeAlarm:
+                    case AlarmStatus.ALERT:
                         AlarmIcon.Visibility = ViewStates.Visible;
                         AlarmIcon.SetImageResource(Resource.Mipmap.return_yellow_triangle);
                         break;
-                    case AlarmStatus.InDangerAlarm:
+                    case AlarmStatus.DANGER:
                         AlarmIcon.Visibility = ViewStates.Visible;
                         AlarmIcon.SetImageResource(Resource.Mipmap.return_red_triangle);
                         break;

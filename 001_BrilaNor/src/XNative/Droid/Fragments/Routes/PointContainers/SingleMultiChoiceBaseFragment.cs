@@ -45,12 +45,12 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             if (alarmInstruction?.Status != null)
             {
                 var alarmStatus = alarmInstruction.Status;
-                if(alarmStatus == AlarmStatus.OutOfRangeAlarm)
+                if(alarmStatus == AlarmStatus.ALERT)
                 {
                     alarmText.Text = TK.Points.PointPastAlertThreshold.Translate();
                     alarmIcon.SetImageResource(Resource.Mipmap.return_yellow_triangle);
                 }
-                else if(alarmStatus == AlarmStatus.InDangerAlarm)
+                else if(alarmStatus == AlarmStatus.DANGER)
                 {
                     alarmText.Text = TK.Points.PointPastDangerThreshold.Translate();
                     alarmIcon.SetImageResource(Resource.Mipmap.return_red_triangle);
