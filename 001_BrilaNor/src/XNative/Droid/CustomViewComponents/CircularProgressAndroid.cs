@@ -30,7 +30,7 @@ public class CircularProgressAndroid : SKCanvasView
             buttonState = value;
             // Taps are accepted only in the IDLE state, so a new sync cannot start while one is
             // running.
-            Clickable = (value == SyncButtonState.IDLE);
+            Clickable = (value == SyncButtonState.SyncButtonStateInitial);
         }
     }
 

@@ -99,13 +99,13 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
 
             Title = TK.Routes.RoutesTitle.Translate();
             downloadButton = view.FindViewById<CircularProgressAndroid>(Resource.Id.downloadButton);
-            downloadButton.ButtonType = SyncButtonType.DownloadButton;
+            downloadButton.ButtonType = SyncButtonType.SyncButtonTypeDownload;
             downloadButton.SetOnClickListener(this);
             downloadButtonText = view.FindViewById<DotAnimatingTextView>(Resource.Id.downloadButtonText);
             downloadButtonLayout = view.FindViewById<View>(Resource.Id.downloadButtonLayout);
 
             uploadButton = view.FindViewById<CircularProgressAndroid>(Resource.Id.uploadButton);
-            uploadButton.ButtonType = SyncButtonType.UploadButton;
+            uploadButton.ButtonType = SyncButtonType.SyncButtonTypeUpload;
             uploadButton.SetOnClickListener(this);
             uploadButtonText = view.FindViewById<DotAnimatingTextView>(Resource.Id.uploadButtonText);
             uploadButtonLayout = view.FindViewById<View>(Resource.Id.uploadButtonLayout);
@@ -231,14 +231,14 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
             // goes through OnUploadClicked; if nothing is assigned, the tap does nothing.
             if (v.Equals(uploadButton))
             {
-                if (uploadButton.ButtonState == SyncButtonState.Disabled)
+                if (uploadButton.ButtonState == SyncButtonState.SyncButtonStateDisabled)
                     return;
 
                 OnUploadClicked?.Invoke();
             }
             else if (v.Equals(downloadButton))
             {
-                if (downloadButton.ButtonState != SyncButtonState.Ready)
+                if (downloadButton.ButtonState != SyncButtonState.SyncButtonStateInitial)
                     return;
 
                 await presenter.Download();
@@ -460,8 +460,8 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
         {
             downloadButton.ButtonState = state;
             // The label looks enabled only in Ready or Success.
-            downloadButtonText.SetEnabledState(state == SyncButtonState.Ready || state == SyncButtonState.Success);
-            if (state == SyncButtonState.Loading)
+            downloadButtonText.SetEnabledState(state == SyncButtonState.SyncButtonStateInitial || state == SyncButtonState.SyncButtonStateCompleted);
+            if (state == SyncButtonState.SyncButtonStateInProgress)
             {
                 downloadButtonText.StartDotAnimation();
             }
@@ -553,9 +553,9 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 uploadButton.ButtonState = state;
-                uploadButtonText.SetEnabledState(state == SyncButtonState.Ready || state == SyncButtonState.Success);
+                uploadButtonText.SetEnabledState(state == SyncButtonState.SyncButtonStateInitial || state == SyncButtonState.SyncButtonStateCompleted);
 
-                if (state == SyncButtonState.Loading)
+                if (state == SyncButtonState.SyncButtonStateInProgress)
                 {
                     uploadButtonText.StartDotAnimation();
                 }
