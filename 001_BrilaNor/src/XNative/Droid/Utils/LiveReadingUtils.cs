@@ -24,18 +24,18 @@ namespace BrilaNor.XNative.Droid.Utils
 
         public static void ImageFromLevel(ImageView image, ThresholdLevels level)
         {
-            // Clear hides the icon; every other level shows it before its image is chosen.
-            image.Visibility = level != ThresholdLevels.Clear ? ViewStates.Visible : ViewStates.Gone;
+            // None hides the icon; every other level shows it before its image is chosen.
+            image.Visibility = level != ThresholdLevels.None ? ViewStates.Visible : ViewStates.Gone;
 
             switch (level)
             {
-                case ThresholdLevels.Attention:
+                case ThresholdLevels.Good:
                     image.SetImageResource(Resource.Drawable.ic_alarm_none);
                     break;
                 case ThresholdLevels.Alert:
                     image.SetImageResource(Resource.Drawable.ic_alarm_alert_yellow);
                     break;
-                case ThresholdLevels.Alarm:
+                case ThresholdLevels.Danger:
                     image.SetImageResource(Resource.Drawable.ic_alarm_danger_red);
                     break;
             }

@@ -36,7 +36,7 @@ namespace BrilaNor.XNative.Droid.Activities.Routes
             imageView = view.FindViewById<ImageView>(Resource.Id.alarm);
             unitTextView = view.FindViewById<TextView>(Resource.Id.unitLabel);
             valueTextView = view.FindViewById<TextView>(Resource.Id.valueLabel);
-            gauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.Right;
+            gauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.LeftToRight;
         }
 
         public void Hide()
@@ -66,7 +66,7 @@ namespace BrilaNor.XNative.Droid.Activities.Routes
 
             // The alarm icon and gauge appear only for a real threshold. Both branches set
             // visibility because recycled views keep their old state.
-            if (data.AlarmThreshold != null && data.AlarmThreshold.Type != Core.Models.Enums.ThresholdType.None)
+            if (data.AlarmThreshold != null && data.AlarmThreshold.Type != Core.Models.Enums.ThresholdType.NONE)
             {
                 imageView.SetImageResource(ResourceIdForAlarmStatus(data.AlarmLevel));
                 imageView.Visibility = ViewStates.Visible;
@@ -87,16 +87,16 @@ namespace BrilaNor.XNative.Droid.Activities.Routes
 
 
         /// <summary>
-        /// Yellow maps to level 2 and Red to level 3. Every other level, including ones added
+        /// Alert maps to level 2 and Danger to level 3. Every other level, including ones added
         /// later, falls back to level 1.
         /// </summary>
         private int ResourceIdForAlarmStatus(ThresholdLevels status)
         {
             switch (status)
             {
-                case ThresholdLevels.Yellow:
+                case ThresholdLevels.Alert:
                     return Resource.Drawable.level2Alarm;
-                case ThresholdLevels.Red:
+                case ThresholdLevels.Danger:
                     return Resource.Drawable.level3Alarm;
                 default:
                     return Resource.Drawable.level1Alarm;

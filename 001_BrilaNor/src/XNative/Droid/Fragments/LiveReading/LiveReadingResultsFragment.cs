@@ -56,9 +56,9 @@ public class LiveReadingResultsFragment : BaseFragment, ILiveReadingResultsView
         
         // Unlike the live screen, these gauges are horizontal and label only the thresholds. Both
         // are set before the presenter is created and InitView runs.
-        velocityGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.Horizontal;
-        geGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.Horizontal;
-        tempGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.Horizontal;
+        velocityGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.LeftToRight;
+        geGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.LeftToRight;
+        tempGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.LeftToRight;
 
         velocityGauge.CoreGauge.OnlyShowThresholdLabels = true;
         geGauge.CoreGauge.OnlyShowThresholdLabels = true;

@@ -90,7 +90,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             };
 
             LevelGauge = view.FindViewById<DroidLevelGauge>(Resource.Id.fragment_numeric_point_mobile_level_gauge);
-            LevelGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.Vertical;
+            LevelGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.BottomToTop;
             LevelGauge.Visibility = ViewStates.Gone;
 
             // Despite the name this is three quarters of the screen width, e.g. 1080 px wide gives
