@@ -131,19 +131,19 @@ public class MoreListAdapter : RecyclerView.Adapter
     }
 
     /// <summary>
-    /// The Command checks win over IsSection. An Email item is always the user row, and a
-    /// LiveMeasurements item is always the switch row.
+    /// The Command checks win over IsSection. A UserInfo item is always the user row, and a
+    /// CheckForAppUpdatesSettings item is always the switch row.
     /// </summary>
     public override int GetItemViewType(int position)
     {
         var item = Items[position];
 
-        if (item.Command == MoreCommand.Email)
+        if (item.Command == MoreCommand.UserInfo)
         {
             return (int)MoreRowTypes.UserInfo;
         }
 
-        if (item.Command == MoreCommand.LiveMeasurements)
+        if (item.Command == MoreCommand.CheckForAppUpdatesSettings)
         {
             return (int)MoreRowTypes.CheckForAppUpdates;
         }

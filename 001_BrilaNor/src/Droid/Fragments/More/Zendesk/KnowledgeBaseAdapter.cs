@@ -68,7 +68,7 @@ namespace BrilaNor.Droid.Fragments.More.Zendesk
                     // selected.
                     holder = new KnowledgeBaseHeaderHolder(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.view_support_knowledge_base_article_header, parent, false)) { ItemView = { Clickable = false} };
                     break;
-                case KnowledgeBaseArticleType.ListItem:
+                case KnowledgeBaseArticleType.Article:
                     var articleItem = new KnowledgeBaseItemHolder(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.view_support_knowledge_base_article, parent, false));
                     // The position is read at tap time, so a recycled holder resolves to the
                     // article it currently shows.

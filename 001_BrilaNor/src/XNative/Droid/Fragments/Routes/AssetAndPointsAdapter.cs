@@ -101,15 +101,15 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
         {
             switch ((AssetListItemType)viewType)
             {
-                case AssetListItemType.Header:
+                case AssetListItemType.AssetHeader:
                     return new AssetHeaderViewHolder(
                         LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.assetheader_row, parent, false),
                         this.OnAssetClicked);
-                case AssetListItemType.Point:
+                case AssetListItemType.PointCell:
                     return new PointCardViewHolder(
                         LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.pointcard_row, parent, false),
                         this.OnPointClicked);
-                case AssetListItemType.Compliance:
+                case AssetListItemType.ComplianceCell:
                     return new AssetWithComplianceViewHolder(
                         LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.assetview_row, parent, false));
                 default:

@@ -39,8 +39,8 @@ public class LubricationPointFragment : PointFragmentBase, TextView.IOnEditorAct
     private bool IsFocused;
 
     /// <summary>
-    /// The label and colour show the state to put the machine in: when the point's state is On the
-    /// label reads machine off with a red circle, and the reverse for Off. Any other value leaves
+    /// The label and colour show the state to put the machine in: when the point must be off the
+    /// label reads machine off with a red circle, and the reverse for must be on. Any other value leaves
     /// the wrapper hidden.
     /// </summary>
     private MachineState State
@@ -49,12 +49,12 @@ public class LubricationPointFragment : PointFragmentBase, TextView.IOnEditorAct
         {
             switch (value)
             {
-                case MachineState.On:
+                case MachineState.mustBeOff:
                     this.machineOnOffLabel.Text = TK.Points.Lubrication.MachineOff.Translate();
                     this.machineOnOffIcon.SetBackgroundResource(Resource.Drawable.background_circle_red);
                     this.machineStateWrapper.Visibility = ViewStates.Visible;
                     break;
-                case MachineState.Off:
+                case MachineState.mustBeOn:
                     this.machineOnOffLabel.Text = TK.Points.Lubrication.MachineOn.Translate();
                     this.machineOnOffIcon.SetBackgroundResource(Resource.Drawable.background_circle_green);
                     this.machineStateWrapper.Visibility = ViewStates.Visible;
