@@ -172,9 +172,9 @@ namespace BrilaNor.XNative.Droid.Activities.Routes
         }
 
         /// <summary>
-        /// The action is sent as an int. When no action is passed, the caller receives Stop.
+        /// The action is sent as an int. When no action is passed, the caller receives None.
         /// </summary>
-        public void Close(CollectedDataViewAction action = CollectedDataViewAction.Stop)
+        public void Close(CollectedDataViewAction action = CollectedDataViewAction.None)
         {
             var intent = new Intent();
             intent.PutExtra(ContinueToNextPoint, (int)action);

@@ -237,10 +237,10 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             }
 
             // A missing extra reads as 0, which is then cast to CollectedDataViewAction; values
-            // other than Continue and Remeasure are ignored.
+            // other than ContinueToNextPoint and MeasurementDeleted are ignored.
             var action = (Core.Presenters.CollectedDataViewAction)resultData.GetIntExtra("continueToNextPoint", 0);
 
-            if (action == Core.Presenters.CollectedDataViewAction.Continue)
+            if (action == Core.Presenters.CollectedDataViewAction.ContinueToNextPoint)
             {
                 if (!(Activity is PointsActivity pointsActivity))
                 {
@@ -251,7 +251,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
                 // has finished.
                 View.Post(pointsActivity.Continue);
             }
-            else if (action == Core.Presenters.CollectedDataViewAction.Remeasure)
+            else if (action == Core.Presenters.CollectedDataViewAction.MeasurementDeleted)
             {
                 presenter.RefreshUiState();
             }
