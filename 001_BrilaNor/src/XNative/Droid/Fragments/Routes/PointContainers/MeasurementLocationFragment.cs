@@ -329,7 +329,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             {
                 switch (uiState)
                 {
-                    case Core.Presenters.DeviceNodeUiState.Empty:
+                    case Core.Presenters.DeviceNodeUiState.Initial:
                         // Each state closes any open popup first, so at most one popup is shown at
                         // a time.
                         PointsActivity?.ClosePopup();
@@ -356,7 +356,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
                                                        null,
                                                        Reconnect);
                         break;
-                    case Core.Presenters.DeviceNodeUiState.NotConnected:
+                    case Core.Presenters.DeviceNodeUiState.NoDefaultFound:
                         measureButton.Visibility = ViewStates.Invisible;
                         batteryContainer.Visibility = ViewStates.Gone;
                         PointsActivity?.ClosePopup();
@@ -371,7 +371,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
                                                        GoToSensors);
                         break;
                     case Core.Presenters.DeviceNodeUiState.Error:
-                    case Core.Presenters.DeviceNodeUiState.ErrorReconnect:
+                    case Core.Presenters.DeviceNodeUiState.TimedOut:
                         PointsActivity?.ClosePopup();
                         PointsActivity?.ShowTextPopup(View,
                                                       Core.Utils.TK.ErrorOccurred.Translate(),

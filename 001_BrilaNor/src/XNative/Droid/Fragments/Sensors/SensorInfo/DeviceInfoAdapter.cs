@@ -82,15 +82,15 @@ namespace BrilaNor.XNative.Droid.Fragments.Sensors.SensorInfo
                     textInputCell.ValueEditText.FocusChange -= Lubricant_FocusChange;
                     textInputCell.ValueEditText.FocusChange -= GreaseDensity_FocusChange;
                     // add the correct listener for the rowType
-                    if (viewModel.RowType == DeviceInfoRowType.DeviceName)
+                    if (viewModel.RowType == DeviceInfoRowType.DeviceNameRow)
                     {
                         textInputCell.ValueEditText.FocusChange += DeviceName_FocusChange;
                     }
-                    else if (viewModel.RowType == DeviceInfoRowType.Lubricant)
+                    else if (viewModel.RowType == DeviceInfoRowType.LubricantRow)
                     {
                         textInputCell.ValueEditText.FocusChange += Lubricant_FocusChange;
                     }
-                    else if (viewModel.RowType == DeviceInfoRowType.GreaseDensity)
+                    else if (viewModel.RowType == DeviceInfoRowType.GreaseDensityRow)
                     {
                         textInputCell.ValueEditText.FocusChange += GreaseDensity_FocusChange;
                         // Decimal numeric input. With the 4-character limit, a value like 0.92
@@ -184,13 +184,13 @@ namespace BrilaNor.XNative.Droid.Fragments.Sensors.SensorInfo
         {
             switch (rowType)
             {
-                case DeviceInfoRowType.DeviceName:
-                case DeviceInfoRowType.Lubricant:
-                case DeviceInfoRowType.GreaseDensity:
+                case DeviceInfoRowType.DeviceNameRow:
+                case DeviceInfoRowType.LubricantRow:
+                case DeviceInfoRowType.GreaseDensityRow:
                     return INPUT_CELL;
-                case DeviceInfoRowType.DefaultDevice:
+                case DeviceInfoRowType.SwitchRow:
                     return SWITCH_CELL;
-                case DeviceInfoRowType.TimeZone:
+                case DeviceInfoRowType.ValueRow:
                     return VALUE_CELL;
                 default: return -666;
             }
