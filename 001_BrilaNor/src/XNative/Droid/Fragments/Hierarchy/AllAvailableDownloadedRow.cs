@@ -7,7 +7,7 @@ using BrilaNor.XNative.Droid.Utils;
 namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
 {
     /// <summary>
-    /// Row showing a section title. When the type is downloadedSites, it adds extra top spacing.
+    /// Row showing a section title. When the type is AllPlantsDownloadedSite, it adds extra top spacing.
     /// </summary>
     class AllAvailableDownloadedRow
         : RecyclerView.ViewHolder
@@ -17,7 +17,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
         {
             SiteLabel = ItemView.FindViewById<TextView>(Resource.Id.siteLabel);
 
-            if (type == PlantsSectionType.downloadedSites)
+            if (type == PlantsSectionType.AllPlantsDownloadedSite)
             {
                 // Padding values are in dp, converted to pixels: 32 dp above and 8 dp below. The
                 // left and right padding are reset to 0.

@@ -150,7 +150,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
                 plantCell.InfoButton.Visibility = ViewStates.Gone;
                 plantCell.DetailLabel.Visibility = ViewStates.Gone;
 
-                if (section.Type == PlantsSectionType.allHeader || section.Type == PlantsSectionType.message)
+                if (section.Type == PlantsSectionType.AvailableFirst || section.Type == PlantsSectionType.AvailableRest)
                 {
                     // In these section types the plant rows carry no status icon.
                     plantCell.ImageView.Visibility = ViewStates.Gone;
@@ -173,7 +173,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
                 }
 
                 //this button inside the row is used as a download button or cancel button depending on the state of the asset for each plant.
-                if (plant.AccessoryType == AccessoryType.Download)
+                if (plant.AccessoryType == AccessoryType.DownloadButton)
                 {
                     plantCell.Button.Visibility = ViewStates.Visible;
                     plantCell.Button.Text = TK.Assets.Download.Translate();
@@ -181,12 +181,12 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
                     // leave any previous value on a recycled button.
                     plantCell.Button.ContentDescription = "HierarchySelectPlant.row_plant_" + plant.Name + ".button_download";
                 }
-                else if (plant.AccessoryType == AccessoryType.Cancel)
+                else if (plant.AccessoryType == AccessoryType.CancelButton)
                 {
                     plantCell.Button.Visibility = ViewStates.Visible;
                     plantCell.Button.Text = TK.CancelButtonTitle.Translate();
                 }
-                else if (plant.AccessoryType == AccessoryType.Information)
+                else if (plant.AccessoryType == AccessoryType.ShowInfo)
                 {
                     plantCell.InfoButton.Visibility = ViewStates.Visible;
                     plantCell.Button.Visibility = ViewStates.Gone;                    
@@ -202,7 +202,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
                 // holders of the matching type.
                 instructionCell.Instruction.Text = TK.Assets.AssetsSelectPlantInstruction.Translate();
             }
-            else if (section.Type == PlantsSectionType.downloaded && holder is SectionHeaderCell headerCell)
+            else if (section.Type == PlantsSectionType.DownloadedEmpty && holder is SectionHeaderCell headerCell)
             {
                 headerCell.Title.Text = TK.Assets.Downloaded.Translate();
                 headerCell.Subtitle.Text = TK.Assets.NoPlantsDownloaded.Translate();
@@ -211,20 +211,20 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
                 headerCell.ShouldShowTitle = true;
                 headerCell.ShouldShowSubtitle = true;
             }
-            else if (section.Type == PlantsSectionType.downloadedHeader && holder is SectionHeaderCell headerCellTitleOnly)
+            else if (section.Type == PlantsSectionType.Downloaded && holder is SectionHeaderCell headerCellTitleOnly)
             {
                 headerCellTitleOnly.Title.Text = TK.Assets.Downloaded.Translate();
                 headerCellTitleOnly.ShouldShowTitle = true;
                 headerCellTitleOnly.ShouldShowSubtitle = false;
             }
-            else if (section.Type == PlantsSectionType.allHeader && holder is SectionHeaderCell headerCellWithSubtitle)
+            else if (section.Type == PlantsSectionType.AvailableFirst && holder is SectionHeaderCell headerCellWithSubtitle)
             {
                 headerCellWithSubtitle.Title.Text = TK.Assets.Available.Translate();
                 headerCellWithSubtitle.Subtitle.Text = section.Title.Translate();
                 headerCellWithSubtitle.ShouldShowTitle = true;
                 headerCellWithSubtitle.ShouldShowSubtitle = true;
             }
-            else if (section.Type == PlantsSectionType.message && holder is SectionHeaderCell messageSectionCell)
+            else if (section.Type == PlantsSectionType.AvailableRest && holder is SectionHeaderCell messageSectionCell)
             {
                 messageSectionCell.Subtitle.Text = section.Title.Translate();
                 messageSectionCell.ShouldShowTitle = false;
@@ -249,23 +249,23 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
                     // The callbacks are captured when the row is created. Assigning the adapter's
                     // actions afterwards does not affect rows that already exist.
                     return new PlantRow(parent, OnPlantClicked, OnPlantButtonClicked){ OnPlantInfoButtonClicked = OnPlantInfoButtonClicked };
-                case (int)PlantsSectionType.instruction:
+                case (int)PlantsSectionType.Instruction:
                     return MultilineInstructionCell.Create(parent);
-                case (int)PlantsSectionType.downloaded:
+                case (int)PlantsSectionType.DownloadedEmpty:
                     return SectionHeaderCell.Create(parent);
-                case (int)PlantsSectionType.downloadedHeader:
+                case (int)PlantsSectionType.Downloaded:
                     return SectionHeaderCell.Create(parent);
-                case (int)PlantsSectionType.allHeader:
+                case (int)PlantsSectionType.AvailableFirst:
                     return SectionHeaderCell.Create(parent);
-                case (int)PlantsSectionType.message:
+                case (int)PlantsSectionType.AvailableRest:
                     return SectionHeaderCell.Create(parent);
-                case (int)PlantsSectionType.all:
+                case (int)PlantsSectionType.AllPlantsDownloaded:
                     // The same row class serves two section types. The type is passed in so it can
                     // apply type-specific padding.
-                    return new AllAvailableDownloadedRow(parent, PlantsSectionType.all);
-                case (int)PlantsSectionType.downloadedSites:
-                    return new AllAvailableDownloadedRow(parent, PlantsSectionType.downloadedSites);
-                case (int)PlantsSectionType.allAvailableHeader:
+                    return new AllAvailableDownloadedRow(parent, PlantsSectionType.AllPlantsDownloaded);
+                case (int)PlantsSectionType.AllPlantsDownloadedSite:
+                    return new AllAvailableDownloadedRow(parent, PlantsSectionType.AllPlantsDownloadedSite);
+                case (int)PlantsSectionType.AllPlantsDownloadedTitle:
                     return new AllAvailableDownloadedHeader(parent);
                 default:
                     // Section types not listed here produce no view holder.
