@@ -24,7 +24,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
     }
 
     /// <summary>
-    /// Editable row. Sex takes text and the other inputs take numbers, and every text change is
+    /// Editable row. BearingDesignation takes text and the other inputs take numbers, and every text change is
     /// reported with this row's type.
     /// </summary>
     public class GeInputRow : RecyclerView.ViewHolder
@@ -38,7 +38,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
             this.updateAction = updateAction;
             ItemType = itemType;
             Input = itemView.FindViewById<EditText>(Resource.Id.edt_row_item);
-            Input.InputType = itemType == GeSettingTypes.Sex ? InputTypes.ClassText : InputTypes.ClassNumber;
+            Input.InputType = itemType == GeSettingTypes.BearingDesignation ? InputTypes.ClassText : InputTypes.ClassNumber;
             Input.TextChanged += InputOnTextChanged;
         }
 
@@ -62,7 +62,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
         public void UpdateThresholds(string danger, string alert)
         {
             // Only the first row of each threshold type is updated, and only that row is redrawn.
-            var currentDanger = Items.FirstOrDefault(x => x.RowType == GeSettingTypes.ThresholdDanger);
+            var currentDanger = Items.FirstOrDefault(x => x.RowType == GeSettingTypes.Danger);
             if (currentDanger != null)
             {
                 var index = Items.IndexOf(currentDanger);
@@ -70,7 +70,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                 NotifyItemChanged(index);
             }
 
-            var currentAlert = Items.FirstOrDefault(x => x.RowType == GeSettingTypes.ThresholdAlert);
+            var currentAlert = Items.FirstOrDefault(x => x.RowType == GeSettingTypes.Alert);
             if (currentAlert != null)
             {
                 var index = Items.IndexOf(currentAlert);
@@ -139,16 +139,16 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
 
             switch (mode)
             {
-                case GeSettingTypes.TitleRow:
+                case GeSettingTypes.Section:
                     return new LiveReadingTitleRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.row_title, parent, false));
 
-                case GeSettingTypes.ThresholdMigg:
-                case GeSettingTypes.ThresholdSG:
-                case GeSettingTypes.Sex:
+                case GeSettingTypes.BoreSize:
+                case GeSettingTypes.Rpm:
+                case GeSettingTypes.BearingDesignation:
                     return new GeInputRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.row_metadata_input, parent, false), changedAction, mode);
 
-                case GeSettingTypes.ThresholdAlert:
-                case GeSettingTypes.ThresholdDanger:
+                case GeSettingTypes.Alert:
+                case GeSettingTypes.Danger:
                     return new ThresholdRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.row_threshold_ge, parent, false));
 
                 default:

@@ -72,7 +72,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                 adapterItems.Add(new GeSettingRowItem()
                 {
                     Title = section.SectionName.Translate().ToUpperInvariant(),
-                    RowType = GeSettingTypes.TitleRow
+                    RowType = GeSettingTypes.Section
                 });
                 foreach (var item in section.Items)
                 {

@@ -84,7 +84,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                 case LiveGroupTypes.Velocity:
                     presenter.OpenVelocitySettings();
                     break;
-                case LiveGroupTypes.GeDbGs:
+                case LiveGroupTypes.Acceleration:
                     presenter.OpenGeSettings();
                     break;
                 case LiveGroupTypes.Temperature:
@@ -124,7 +124,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                         case LiveItemTypes.MachineId:
                             row.RowType = LiveReadingSettingsRowTypes.MachineId;
                             break;
-                        case LiveItemTypes.Accessory:
+                        case LiveItemTypes.SubGroupTitle:
                             row.RowType = LiveReadingSettingsRowTypes.Accessory;
                             break;
                         case LiveItemTypes.Threshold:
@@ -259,10 +259,10 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
             var itemType = (TempSettingTypes)viewType;
             switch (itemType)
             {
-                case TempSettingTypes.Digit:
-                case TempSettingTypes.Machine:
+                case TempSettingTypes.Danger:
+                case TempSettingTypes.Alert:
                     return new TempSettingsRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.liveReadingTempSettings_digitRow, parent, false), changedAction, itemType);
-                case TempSettingTypes.Header:
+                case TempSettingTypes.Section:
                     return new LiveReadingTitleRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.liveReading_titleRow, parent, false));
             }
             return null;

@@ -58,7 +58,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                 rows.Add(new TempSettingRowItem
                 {
                     Title = item.SectionName.Translate(),
-                    RowType = TempSettingTypes.Header
+                    RowType = TempSettingTypes.Section
                 });
 
                 foreach (var subItem in item.Items)

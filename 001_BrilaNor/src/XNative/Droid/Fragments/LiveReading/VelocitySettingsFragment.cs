@@ -133,15 +133,15 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
             var item = (VelocityCellTypes)viewType;
             switch (item)
             {
-                case VelocityCellTypes.Header:
+                case VelocityCellTypes.Section:
                     return new LiveReadingTitleRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.liveReading_titleRow, parent, false));
                 case VelocityCellTypes.MediumMachine:
                 case VelocityCellTypes.LargeMachine:
-                case VelocityCellTypes.VelocityType:
-                case VelocityCellTypes.DampingType:
+                case VelocityCellTypes.RigidMount:
+                case VelocityCellTypes.FlexibleMount:
                     return new VelocityCheckboxRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.velocitySettings_checkboxRow, parent, false), tappedAction, item);
-                case VelocityCellTypes.MediumThreshold:
-                case VelocityCellTypes.LargeThreshold:
+                case VelocityCellTypes.DangerThresholds:
+                case VelocityCellTypes.AlertThresholds:
                     return new ThresholdRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.liveReading_thresholdRow, parent, false));
                 case VelocityCellTypes.Description:
                     return new VelocityDescriptionRow(LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.velocitySettings_description, parent, false));
@@ -213,7 +213,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                 rows.Add(new VelocitySettingRowItem
                 {
                     Title = item.SectionName.Translate().ToUpperInvariant(),
-                    RowType = VelocityCellTypes.Header,
+                    RowType = VelocityCellTypes.Section,
                 });
 
                 foreach (var subItem in item.Items)
