@@ -119,7 +119,7 @@ public class MoreFragment : BaseFragment, IMoreView, IBannerView
 
     public void OnOpenUserLicenseAgreement()
     {
-        var fragment = new WebViewFragment { WebPageType = WebPageTypes.UserLicenseAgreement };
+        var fragment = new WebViewFragment { WebPageType = WebPageTypes.EULA };
         NavigateTo(fragment);
     }
 
@@ -132,7 +132,7 @@ public class MoreFragment : BaseFragment, IMoreView, IBannerView
 
     public void OnOpenAcknowledgments()
     {
-        var fragment = new WebViewFragment { WebPageType = WebPageTypes.Acknowledgments };
+        var fragment = new WebViewFragment { WebPageType = WebPageTypes.Acknowledgements };
         NavigateTo(fragment);
     }
 

@@ -38,10 +38,10 @@ namespace BrilaNor.Droid.Fragments.More
             // OnHtmlReceived, after Populate runs in OnResume.
             switch (this.WebPageType)
             {
-                case WebPageTypes.LicenceAgreement:
+                case WebPageTypes.EULA:
                     this.Title = TK.More.UserLicenseAgreementTitle.Translate();
                     break;
-                case WebPageTypes.Acknowledgedments:
+                case WebPageTypes.Acknowledgements:
                     this.Title = TK.More.Acknowledgments.Translate();
                     // JavaScript is switched on for the acknowledgements page only.
                     webView.Settings.JavaScriptEnabled = true;
@@ -63,7 +63,7 @@ namespace BrilaNor.Droid.Fragments.More
 
             // Default pages were already loaded in OnCreateView. Named pages are fetched again on
             // every resume.
-            if (this.WebPageType != WebPageTypes.Default)
+            if (this.WebPageType != WebPageTypes.Custom)
             {
                 this.presenter.Populate(this.WebPageType);
             }

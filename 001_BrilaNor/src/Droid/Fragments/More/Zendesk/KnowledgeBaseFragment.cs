@@ -75,7 +75,7 @@ namespace BrilaNor.Droid.Fragments.More.Zendesk
         {
             // Default type with isUrl true makes WebViewFragment load the URL itself, with no
             // presenter fetch.
-            var webView = new WebViewFragment { WebPageType = Core.Presenters.More.WebPageTypes.Default };
+            var webView = new WebViewFragment { WebPageType = Core.Presenters.More.WebPageTypes.Custom };
             webView.AssignHtmlString(article.Url, true);
             NavigateTo(webView);
         }

@@ -97,7 +97,7 @@ namespace BrilaNor.Droid.Fragments.More.Zendesk
             // presenter works. In this class, only IsLoading(false) or a freshly created view
             // enables it again.
             faqButton.Enabled = false;
-            await presenter.ActionSelected(ZendeskDashboardActions.ReachFAQ);
+            await presenter.ActionSelected(ZendeskDashboardActions.FAQ);
         }
 
         /// <summary>
