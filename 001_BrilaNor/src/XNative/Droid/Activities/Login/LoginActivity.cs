@@ -69,7 +69,7 @@ namespace BrilaNor.XNative.Droid.Activities.Login
             appNameLabel = FindViewById<TextView>(Resource.Id.txtAppName);
             // Tapping the app name counts toward developer mode, so the listener is attached only
             // on non-prod stages.
-            if (SelectedStage.Stage != Stage.prod)
+            if (SelectedStage.Stage != Stage.Prod)
             {
                 appNameLabel.SetOnTouchListener(this);
             }
