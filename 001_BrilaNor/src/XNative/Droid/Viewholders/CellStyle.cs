@@ -5,6 +5,7 @@ namespace BrilaNor.XNative.Droid.Viewholders
     /// </summary>
     public enum CellStyle
     {
-        GrayTitle
+        GrayTitle,
+        Normal
     }
 }
