@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using BrilaNor.Core.Models.Device;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.TinyIoC;
 using BrilaNor.Droid.Utils;

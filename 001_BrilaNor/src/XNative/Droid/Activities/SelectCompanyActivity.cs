@@ -10,7 +10,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Text;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomSheet;
-using BrilaNor.Core.Collections;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters.More;
 using BrilaNor.Core.Utils;

@@ -6,8 +6,6 @@ using AndroidX.Fragment.App;
 using Google.Android.Material.BottomSheet;
 using BrilaNor.XNative.Droid.Fragments.Routes.MetaData;
 using System.Text.Json;
-using BrilaNor.Core.Models.JsonModels;
-using BrilaNor.XNative.Droid.Cells.ReportSummaryCells;
 using BrilaNor.XNative.Droid.Services;
 using BrilaNor.Core.Presenters.Metadata;
 

@@ -10,7 +10,6 @@ using AndroidX.RecyclerView.Widget;
 using AndroidX.Core.Graphics;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Presenters.LiveReading;
-using BrilaNor.Core.Presenters.Routes;
 using BrilaNor.Core.Utils;
 using BrilaNor.XNative.Droid.Extensions;
 using BrilaNor.XNative.Droid.Utils;
@@ -19,7 +18,6 @@ using System;
 using BrilaNor.Core.Gauges;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.ViewHelpers;
-using BrilaNor.Droid.Fragments.Routes;
 using BrilaNor.XNative.Droid.CustomViewComponents.Gauges;
 using Android.Text;
 

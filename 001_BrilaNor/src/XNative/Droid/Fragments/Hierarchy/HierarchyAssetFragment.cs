@@ -15,7 +15,6 @@ using BrilaNor.Core.Presenters.Hierarchy;
 using BrilaNor.Core.Utils;
 using BrilaNor.XNative.Droid.Activities.Routes;
 using BrilaNor.XNative.Droid.Extensions;
-using BrilaNor.XNative.Droid.Fragments.Room;
 using BrilaNor.XNative.Droid.Utils;
 using BrilaNor.XNative.Droid.Viewholders;
 using View = Android.Views.View;

@@ -3,7 +3,6 @@ using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using BrilaNor.Core.Presenters.LiveReading;
 using System.Collections.Generic;
-using BrilaNor.XNative.Droid.BaseClasses;
 using BrilaNor.XNative.Droid.Extensions;
 
 namespace BrilaNor.XNative.Droid.Fragments.LiveReading

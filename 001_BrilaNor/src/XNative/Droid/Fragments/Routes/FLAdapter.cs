@@ -4,6 +4,7 @@ using AndroidX.RecyclerView.Widget;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Utils;
 using BrilaNor.Droid.Utils;
+using BrilaNor.XNative.Droid.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

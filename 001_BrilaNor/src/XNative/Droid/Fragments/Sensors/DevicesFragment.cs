@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using System;
 using BrilaNor.Core.Interfaces;
 using View = Android.Views.View;
-using static BrilaNor.Core.Utils.TK.Tabs;
 using AndroidX.Core.App;
 
 namespace BrilaNor.XNative.Droid.Fragments.Sensors

@@ -5,14 +5,12 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers;
 using System.Collections.Generic;
 using Android.Graphics;
 using Core.Presenters.Hierarchy;
-using Core.Services.Themes;
 using Core.Utils;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Extensions;
-using ViewModels.QrCodes;
 using Viewholders;
 
 /// <summary>

@@ -6,7 +6,6 @@ using AndroidX.RecyclerView.Widget;
 using BrilaNor.Core.Presenters;
 using BrilaNor.XNative.Droid.Extensions;
 using BrilaNor.XNative.Droid.Viewholders;
-using static BrilaNor.Core.Utils.TK.Sensor.DeviceInfo;
 using View = Android.Views.View;
 
 namespace BrilaNor.XNative.Droid.Fragments.Sensors.SensorInfo
