@@ -3,7 +3,6 @@ using Android.Widget;
 using BrilaNor.Core.Data.Sync;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.TinyIoC;
-using BrilaNor.ViewModels.Routes;
 using BrilaNor.XNative.Droid.Extensions;
 using BrilaNor.XNative.Droid.ViewModels.Routes;
 using AndroidX.RecyclerView.Widget;
