@@ -40,7 +40,7 @@ public sealed class MeasurementLocationButtonWithText : View, View.IOnClickListe
     private double yPos;
     private bool isSelected;
 
-    public MeasurementLocationButtonWithText(Context context, Action<string>? onMeasurementLocationClick) : base(context)
+    public MeasurementLocationButtonWithText(Context context, Action<string>? onMeasurementLocationClick = null) : base(context)
     {
         this.onMeasurementLocationClick = onMeasurementLocationClick;
         orangeCirclePaint = new Paint

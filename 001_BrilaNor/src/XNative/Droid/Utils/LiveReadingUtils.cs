@@ -45,7 +45,7 @@ namespace BrilaNor.XNative.Droid.Utils
         /// With useGone false, a false value keeps the view's layout space (Invisible) rather than
         /// collapsing it.
         /// </summary>
-        public static ViewStates BoolToVisibility(bool value, bool useGone=true)
+        public static ViewStates BoolToVisibility(this bool value, bool useGone=true)
         {
            
             if (useGone)
@@ -61,7 +61,7 @@ namespace BrilaNor.XNative.Droid.Utils
         /// <summary>
         /// Inverse of BoolToVisibility: false shows the view, true collapses it.
         /// </summary>
-        public static ViewStates InvBoolToVisibility(bool value)
+        public static ViewStates InvBoolToVisibility(this bool value)
         {
             return !value ? ViewStates.Visible : ViewStates.Gone;
         }

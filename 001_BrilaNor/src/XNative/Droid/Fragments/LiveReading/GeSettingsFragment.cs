@@ -44,7 +44,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
             recyclerView.AddItemDecoration(dividerItemDecoration);
             // The presenter is created here, but InitView waits for OnViewCreated so the adapter
             // is already attached when items arrive.
-            presenter = new GeSettingsPresenter(this, isLiveReading: false);
+            presenter = new GeSettingsPresenter(this, updateViewOnValueChanges: false);
             return view;
         }
 

@@ -286,7 +286,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Sensors
         public void OnPerformOta()
         {
             // Not added to the back stack, so Back from the update screen skips this one.
-            NavigationService.NavigateTo(new DeviceOtaFragment(), addToBackStack: false);
+            NavigationService.NavigateTo(new DeviceOtaFragment(), replace: false);
         }
 
         public void SetAutomationIds(string disconnectButtonId, string emptyStateTextId)
@@ -320,7 +320,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Sensors
         /// </summary>
         public void OnSettingsTitleLongClick()
         {
-            NavigationService.NavigateTo(new TLGB20DebugFragment(), addToBackStack: false);
+            NavigationService.NavigateTo(new TLGB20DebugFragment(), replace: false);
         }
     }
 }
