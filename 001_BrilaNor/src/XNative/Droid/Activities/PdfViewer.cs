@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using Foundation;
 using Java.IO;
+using File = Java.IO.File;
 using BrilaNor.Core.TinyIoC;
 using BrilaNor.XNative.Droid.Utils;
 using IntentFlags = Android.Content.IntentFlags;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Microsoft.Maui.ApplicationModel;
 using Plugin.AudioRecorder;
 using BrilaNor.Core.Services.MetaData;
