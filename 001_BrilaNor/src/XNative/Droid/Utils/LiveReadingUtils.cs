@@ -24,18 +24,18 @@ namespace BrilaNor.XNative.Droid.Utils
 
         public static void ImageFromLevel(ImageView image, ThresholdLevels level)
         {
-            // Clear hides the icon; every other level shows it before its image is chosen.
-            image.Visibility = level != ThresholdLevels.Clear ? ViewStates.Visible : ViewStates.Gone;
+            // None hides the icon; every other level shows it before its image is chosen.
+            image.Visibility = level != ThresholdLevels.None ? ViewStates.Visible : ViewStates.Gone;
 
             switch (level)
             {
-                case ThresholdLevels.Attention:
+                case ThresholdLevels.Good:
                     image.SetImageResource(Resource.Drawable.ic_alarm_none);
                     break;
                 case ThresholdLevels.Alert:
                     image.SetImageResource(Resource.Drawable.ic_alarm_alert_yellow);
                     break;
-                case ThresholdLevels.Alarm:
+                case ThresholdLevels.Danger:
                     image.SetImageResource(Resource.Drawable.ic_alarm_danger_red);
                     break;
             }
@@ -45,7 +45,7 @@ namespace BrilaNor.XNative.Droid.Utils
         /// With useGone false, a false value keeps the view's layout space (Invisible) rather than
         /// collapsing it.
         /// </summary>
-        public static ViewStates BoolToVisibility(bool value, bool useGone=true)
+        public static ViewStates BoolToVisibility(this bool value, bool useGone=true)
         {
            
             if (useGone)
@@ -61,7 +61,7 @@ namespace BrilaNor.XNative.Droid.Utils
         /// <summary>
         /// Inverse of BoolToVisibility: false shows the view, true collapses it.
         /// </summary>
-        public static ViewStates InvBoolToVisibility(bool value)
+        public static ViewStates InvBoolToVisibility(this bool value)
         {
             return !value ? ViewStates.Visible : ViewStates.Gone;
         }

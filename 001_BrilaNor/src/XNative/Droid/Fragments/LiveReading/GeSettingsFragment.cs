@@ -3,7 +3,6 @@ using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using BrilaNor.Core.Presenters.LiveReading;
 using System.Collections.Generic;
-using BrilaNor.XNative.Droid.BaseClasses;
 using BrilaNor.XNative.Droid.Extensions;
 
 namespace BrilaNor.XNative.Droid.Fragments.LiveReading
@@ -45,7 +44,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
             recyclerView.AddItemDecoration(dividerItemDecoration);
             // The presenter is created here, but InitView waits for OnViewCreated so the adapter
             // is already attached when items arrive.
-            presenter = new GeSettingsPresenter(this, isLiveReading: false);
+            presenter = new GeSettingsPresenter(this, updateViewOnValueChanges: false);
             return view;
         }
 
@@ -72,7 +71,7 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                 adapterItems.Add(new GeSettingRowItem()
                 {
                     Title = section.SectionName.Translate().ToUpperInvariant(),
-                    RowType = GeSettingTypes.TitleRow
+                    RowType = GeSettingTypes.Section
                 });
                 foreach (var item in section.Items)
                 {

@@ -93,7 +93,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
 
             pcvh.LeftBlock.SetBackgroundColor(AlarmIconUtils.ColorByAlarmStatus(pcVm.AlarmStatus));
             // Normal status hides the colour bar but keeps its space.
-            pcvh.LeftBlock.Visibility = pcVm.AlarmStatus == Core.Models.Enums.AlarmStatus.Normal ? ViewStates.Invisible : ViewStates.Visible;
+            pcvh.LeftBlock.Visibility = pcVm.AlarmStatus == Core.Models.Enums.AlarmStatus.NO_DATA ? ViewStates.Invisible : ViewStates.Visible;
             pcvh.AlarmIcon.SetImageDrawable(AlarmIconUtils.AlarmIconByStatus(pcvh.ItemView.Context, pcVm.AlarmStatus));
         }
 
@@ -101,15 +101,15 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
         {
             switch ((AssetListItemType)viewType)
             {
-                case AssetListItemType.Header:
+                case AssetListItemType.AssetHeader:
                     return new AssetHeaderViewHolder(
                         LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.assetheader_row, parent, false),
                         this.OnAssetClicked);
-                case AssetListItemType.Point:
+                case AssetListItemType.PointCell:
                     return new PointCardViewHolder(
                         LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.pointcard_row, parent, false),
                         this.OnPointClicked);
-                case AssetListItemType.Compliance:
+                case AssetListItemType.ComplianceCell:
                     return new AssetWithComplianceViewHolder(
                         LayoutInflater.FromContext(parent.Context).Inflate(Resource.Layout.assetview_row, parent, false));
                 default:

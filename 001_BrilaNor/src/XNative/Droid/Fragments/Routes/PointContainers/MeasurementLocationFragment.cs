@@ -9,7 +9,6 @@ using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using AndroidX.Activity.OnBackPressed;
 using AndroidX.Activity.Result;
 using AndroidX.Activity.Result.Contract;
 using AndroidX.Core.Content;
@@ -237,10 +236,10 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             }
 
             // A missing extra reads as 0, which is then cast to CollectedDataViewAction; values
-            // other than Continue and Remeasure are ignored.
+            // other than ContinueToNextPoint and MeasurementDeleted are ignored.
             var action = (Core.Presenters.CollectedDataViewAction)resultData.GetIntExtra("continueToNextPoint", 0);
 
-            if (action == Core.Presenters.CollectedDataViewAction.Continue)
+            if (action == Core.Presenters.CollectedDataViewAction.ContinueToNextPoint)
             {
                 if (!(Activity is PointsActivity pointsActivity))
                 {
@@ -251,7 +250,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
                 // has finished.
                 View.Post(pointsActivity.Continue);
             }
-            else if (action == Core.Presenters.CollectedDataViewAction.Remeasure)
+            else if (action == Core.Presenters.CollectedDataViewAction.MeasurementDeleted)
             {
                 presenter.RefreshUiState();
             }
@@ -329,7 +328,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             {
                 switch (uiState)
                 {
-                    case Core.Presenters.DeviceNodeUiState.Empty:
+                    case Core.Presenters.DeviceNodeUiState.Initial:
                         // Each state closes any open popup first, so at most one popup is shown at
                         // a time.
                         PointsActivity?.ClosePopup();
@@ -356,7 +355,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
                                                        null,
                                                        Reconnect);
                         break;
-                    case Core.Presenters.DeviceNodeUiState.NotConnected:
+                    case Core.Presenters.DeviceNodeUiState.NoDefaultFound:
                         measureButton.Visibility = ViewStates.Invisible;
                         batteryContainer.Visibility = ViewStates.Gone;
                         PointsActivity?.ClosePopup();
@@ -371,7 +370,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
                                                        GoToSensors);
                         break;
                     case Core.Presenters.DeviceNodeUiState.Error:
-                    case Core.Presenters.DeviceNodeUiState.ErrorReconnect:
+                    case Core.Presenters.DeviceNodeUiState.TimedOut:
                         PointsActivity?.ClosePopup();
                         PointsActivity?.ShowTextPopup(View,
                                                       Core.Utils.TK.ErrorOccurred.Translate(),

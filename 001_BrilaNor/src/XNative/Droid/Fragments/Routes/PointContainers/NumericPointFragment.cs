@@ -90,7 +90,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             };
 
             LevelGauge = view.FindViewById<DroidLevelGauge>(Resource.Id.fragment_numeric_point_mobile_level_gauge);
-            LevelGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.Vertical;
+            LevelGauge.CoreGauge.Orientation = CoreLevelGauge.GaugeOrientation.BottomToTop;
             LevelGauge.Visibility = ViewStates.Gone;
 
             // Despite the name this is three quarters of the screen width, e.g. 1080 px wide gives
@@ -237,11 +237,11 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             {
                 switch (alarmStatus)
                 {
-                    case AlarmStatus.OutOfRangeAlarm:
+                    case AlarmStatus.ALERT:
                         AlarmIcon.Visibility = ViewStates.Visible;
                         AlarmIcon.SetImageResource(Resource.Mipmap.return_yellow_triangle);
                         break;
-                    case AlarmStatus.InDangerAlarm:
+                    case AlarmStatus.DANGER:
                         AlarmIcon.Visibility = ViewStates.Visible;
                         AlarmIcon.SetImageResource(Resource.Mipmap.return_red_triangle);
                         break;
