@@ -1,3 +1,4 @@
+[assembly:global::Android.Runtime.NamespaceMapping (Java = "com.ixnenex.zoomage", Managed="Com.Ixnenex.Zoomage")]
 internal delegate void _JniMarshal_PPFF_V (nint jnienv, nint klass, float p0, float p1);
 internal delegate void _JniMarshal_PPF_V (nint jnienv, nint klass, float p0);
 internal delegate void _JniMarshal_PPI_V (nint jnienv, nint klass, int p0);

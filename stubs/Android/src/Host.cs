@@ -101,7 +101,7 @@ namespace Android.App
         }
 
         internal static void StartActivityFor(Activity from, Intent intent, int requestCode, AndroidX.Fragment.App.Fragment fragment) =>
-            StartActivity(from, intent, null, (code, data) => fragment.OnActivityResult(requestCode, code, data));
+            StartActivity(from, intent, null, (code, data) => fragment.OnActivityResult(requestCode, (int)code, data));
 
         static bool NoHistory(Activity a) =>
             (a.Intent.Flags & ActivityFlags.NoHistory) != 0 ||

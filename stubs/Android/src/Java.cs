@@ -210,19 +210,19 @@ namespace Java.Interop
 
     public struct JniArgumentValue
     {
-        public JniArgumentValue(int value) => Value = value;
-        public JniArgumentValue(float value) => Value = value;
-        public JniArgumentValue(bool value) => Value = value;
-        public JniArgumentValue(IntPtr value) => Value = value;
-        public object Value { get; }
+        public JniArgumentValue(int value) => bits = value;
+        public JniArgumentValue(float value) => bits = BitConverter.SingleToInt32Bits(value);
+        public JniArgumentValue(bool value) => bits = value ? 1 : 0;
+        public JniArgumentValue(IntPtr value) => bits = value;
+        readonly long bits;
     }
 
     public class JniInstanceMethods
     {
         readonly JniPeerMembers members;
         internal JniInstanceMethods(JniPeerMembers members) => this.members = members;
-        public unsafe JniObjectReference StartCreateInstance(string signature, System.Type declaringType, JniArgumentValue* parameters) => default;
-        public unsafe void FinishCreateInstance(string signature, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) { }
+        public JniObjectReference StartCreateInstance(string signature, System.Type declaringType, params JniArgumentValue[] parameters) => default;
+        public void FinishCreateInstance(string signature, Android.Runtime.IJavaObject self, params JniArgumentValue[] parameters) { }
         public unsafe void InvokeVirtualVoidMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
         public unsafe int InvokeVirtualInt32Method(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
         public unsafe float InvokeVirtualSingleMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
@@ -276,5 +276,21 @@ namespace Android.Runtime
     public static class Extensions
     {
         public static T JavaCast<T>(this IJavaObject instance) where T : class, IJavaObject => (T)instance;
+    }
+}
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class NamespaceMappingAttribute : Attribute
+    {
+        public string Java { get; set; }
+        public string Managed { get; set; }
+    }
+
+    /// <summary>Peer members of a bound Java class.</summary>
+    public class XAPeerMembers : Java.Interop.JniPeerMembers
+    {
+        public XAPeerMembers(string jniPeerTypeName, Type managedPeerType) : base(jniPeerTypeName, managedPeerType) { }
     }
 }

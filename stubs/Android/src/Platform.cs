@@ -260,4 +260,7 @@ namespace Android.Bluetooth
     public enum GattWriteType { Default = 2, NoResponse = 1, Signed = 4 }
 }
 
-namespace Android.InputMethodServices { }
+namespace Android.InputMethodServices
+{
+    public class InputMethodService : Android.Content.ContextWrapper { }
+}

@@ -594,3 +594,20 @@ namespace Android.Widget
         public static List<string> Shown { get; } = new();
     }
 }
+
+namespace Android.Widget
+{
+    public class Toolbar : Android.Views.ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public string Title { get; set; }
+        public event EventHandler<NavigationClickEventArgs> NavigationClick;
+        public void SetNavigationIcon(int resId) { }
+        public void SetTitleTextColor(Android.Graphics.Color color) { }
+        /// <summary>A tap on the navigation (back) icon.</summary>
+        public void PressNavigation() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
+        internal override string ScreenText() => Title;
+        public class NavigationClickEventArgs : EventArgs { }
+    }
+}

@@ -12,7 +12,6 @@ using Java.IO;
 using File = Java.IO.File;
 using BrilaNor.Core.TinyIoC;
 using BrilaNor.XNative.Droid.Utils;
-using IntentFlags = Android.Content.IntentFlags;
 
 namespace BrilaNor.XNative.Droid.Activities {
     [Activity(Label = "PdfViewer", ScreenOrientation = ScreenOrientation.Portrait)]

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Views.Animations;
 using Android.Webkit;
 using Android.Widget;
-using IntentFlags = Android.Content.IntentFlags;
 using Android.Content;
 using Android.App;
 using Android.Graphics;

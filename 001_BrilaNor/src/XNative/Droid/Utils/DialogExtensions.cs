@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Widget;
 using AndroidX.AppCompat.App;
+using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using BrilaNor.Core.Utils;
 using BrilaNor.XNative.Droid.Extensions;
 using System;
