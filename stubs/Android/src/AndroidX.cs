@@ -29,6 +29,7 @@ namespace AndroidX.AppCompat.App
         public bool HomeAsUp { get; private set; }
         public bool Showing { get; private set; } = true;
         public string Title { get => toolbar?.Title; set { if (toolbar != null) toolbar.Title = value; } }
+        public string Subtitle { get => toolbar?.Subtitle; set { if (toolbar != null) toolbar.Subtitle = value; } }
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
         public void SetDisplayShowHomeEnabled(bool showHomeEnabled) { }
         public void SetDisplayShowTitleEnabled(bool showTitle) { }
@@ -51,8 +52,10 @@ namespace AndroidX.AppCompat.App
         AlertDialog(Context context) : base(context) { }
         public new class Builder : Android.App.AlertDialog.Builder
         {
-            public Builder(Context context) : base(context) { }
-            public Builder(Context context, int themeResId) : base(context) { }
+            public Builder(Context context) : base(new AlertDialog(context)) { }
+            public Builder(Context context, int themeResId) : this(context) { }
+            public new AlertDialog Create() => (AlertDialog)dialog;
+            public new AlertDialog Show() { dialog.Show(); return (AlertDialog)dialog; }
         }
     }
 }
@@ -246,7 +249,18 @@ namespace AndroidX.RecyclerView.Widget
         public ViewHolder FindViewHolderForAdapterPosition(int position) => holders.FirstOrDefault(h => h.position == position);
         public ViewHolder FindViewHolderForLayoutPosition(int position) => FindViewHolderForAdapterPosition(position);
         public ViewHolder GetChildViewHolder(Android.Views.View child) => holders.FirstOrDefault(h => h.ItemView == child);
-        public int GetChildAdapterPosition(Android.Views.View child) => GetChildViewHolder(child)?.position ?? -1;
+        public int GetChildAdapterPosition(Android.Views.View child) => GetChildViewHolder(child)?.position ?? NoPosition;
+        public int GetChildLayoutPosition(Android.Views.View child) => GetChildAdapterPosition(child);
+        public const int NoPosition = -1;
+        /// <summary>The holder whose item view holds the given view.</summary>
+        public ViewHolder FindContainingViewHolder(Android.Views.View view)
+        {
+            for (var v = view; v != null; v = v.Parent as Android.Views.View)
+            {
+                if (GetChildViewHolder(v) is { } h) return h;
+            }
+            return null;
+        }
         /// <summary>The holders of the items, in order, as bound.</summary>
         public IReadOnlyList<ViewHolder> Holders => holders;
 
@@ -323,6 +337,8 @@ namespace AndroidX.RecyclerView.Widget
         public abstract class LayoutManager : Java.Lang.Object
         {
             public virtual bool CanScrollVertically() => true;
+            public virtual IParcelable OnSaveInstanceState() => new Bundle();
+            public virtual void OnRestoreInstanceState(IParcelable state) { }
         }
 
         public abstract class ItemDecoration : Java.Lang.Object { }
@@ -359,7 +375,8 @@ namespace AndroidX.RecyclerView.Widget
         public const int Horizontal = 0;
         public const int Vertical = 1;
         public DividerItemDecoration(Context context, int orientation) { }
-        public void SetDrawable(Android.Graphics.Drawables.Drawable drawable) { }
+        public void SetDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
+        public Android.Graphics.Drawables.Drawable Drawable { get; set; }
     }
 }
 
@@ -368,7 +385,9 @@ namespace AndroidX.ConstraintLayout.Widget
     public class ConstraintLayout : Android.Views.ViewGroup
     {
         public ConstraintLayout(Context context) : base(context) { }
+        protected ConstraintLayout(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ConstraintLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }

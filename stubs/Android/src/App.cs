@@ -125,6 +125,7 @@ namespace Android.App
         public void FinishAffinity() => Host.FinishAll();
         public void FinishAndRemoveTask() => Host.Finish(this);
         public void SetTitle(int titleId) => Title = GetString(titleId);
+        public void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public virtual void SetTitle(string title) => Title = title;
         public virtual void RequestPermissions(string[] permissions, int requestCode) { }
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
@@ -243,8 +244,9 @@ namespace Android.App
 
         public class Builder : Java.Lang.Object
         {
-            readonly AlertDialog dialog;
+            protected readonly AlertDialog dialog;
             public Builder(Context context) => dialog = new AlertDialog(context);
+            protected Builder(AlertDialog dialog) => this.dialog = dialog;
             public Builder(Context context, int themeResId) : this(context) { }
             public Builder SetTitle(string title) { dialog.title = title; return this; }
             public Builder SetTitle(int titleId) { dialog.title = dialog.Context.GetString(titleId); return this; }

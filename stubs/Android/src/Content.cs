@@ -20,6 +20,7 @@ namespace Android.Content
         public virtual Java.IO.File FilesDir => new Java.IO.File(Microsoft.Maui.Storage.FileSystem.AppDataDirectory);
         public virtual Java.IO.File CacheDir => new Java.IO.File(Path.GetTempPath());
         public string GetString(int resId) => Resources.GetString(resId);
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id, Theme);
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
         public virtual Java.Lang.Object GetSystemService(string name) => Android.App.Host.SystemService(name);
         public virtual void StartActivity(Intent intent) => Android.App.Host.StartActivity(this, intent, null, null);
@@ -84,6 +85,7 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent SetAction(string action) { Action = action; return this; }
+        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent SetPackage(string package) { Package = package; return this; }
@@ -128,6 +130,13 @@ namespace Android.Content
     {
         public DialogClickEventArgs(int which) => Which = which;
         public int Which { get; }
+    }
+
+    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
+
+    public class ActivityNotFoundException : Java.Lang.Exception
+    {
+        public ActivityNotFoundException(string message) : base(message) { }
     }
 
     public static class DialogInterface

@@ -25,6 +25,7 @@ namespace Java.Lang
         public System.Type Type { get; }
         public string Name => Type.FullName;
         public string SimpleName => Type.Name;
+        public string CanonicalName => Type.FullName;
     }
 
     /// <summary>A boxed value: the format calls of Resources read it back as its .NET value.</summary>
@@ -142,8 +143,16 @@ namespace Java.IO
         public string Name => System.IO.Path.GetFileName(AbsolutePath);
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
         public long Length() => System.IO.File.Exists(AbsolutePath) ? new System.IO.FileInfo(AbsolutePath).Length : 0;
+        /// <summary>The file goes when the process ends.</summary>
+        public void DeleteOnExit() => AppDomain.CurrentDomain.ProcessExit += (s, e) => Delete();
         public bool Delete() { if (!Exists()) return false; System.IO.File.Delete(AbsolutePath); return true; }
         public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
+        public static File CreateTempFile(string prefix, string suffix, File directory)
+        {
+            var path = System.IO.Path.Combine(directory?.AbsolutePath ?? System.IO.Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N") + (suffix ?? ".tmp"));
+            System.IO.File.WriteAllBytes(path, Array.Empty<byte>());
+            return new File(path);
+        }
         public override string ToString() => AbsolutePath;
     }
 

@@ -20,6 +20,8 @@ namespace SkiaSharp.Views.Android
     {
         public SKCanvasView(Context context) : base(context) { }
         public SKCanvasView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public SKCanvasView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
+        protected SKCanvasView(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
         public bool IgnorePixelScaling { get; set; }
         public SKSize CanvasSize { get; private set; }
@@ -150,7 +152,7 @@ namespace Plugin.BluetoothLE.Internals
 
 namespace Android.Media
 {
-    public enum Orientation { Undefined = 0, Normal = 1, Rotate180 = 3, Rotate90 = 6, Rotate270 = 8 }
+    public enum Orientation { Undefined = 0, Normal = 1, FlipHorizontal = 2, Rotate180 = 3, FlipVertical = 4, Transpose = 5, Rotate90 = 6, Transverse = 7, Rotate270 = 8 }
 
     public class ExifInterface : Java.Lang.Object
     {
@@ -158,7 +160,13 @@ namespace Android.Media
         readonly int orientation;
         public ExifInterface(string filename) => orientation = ExifReader.Orientation(File.ReadAllBytes(filename));
         public ExifInterface(System.IO.Stream stream) { var m = new MemoryStream(); stream.CopyTo(m); orientation = ExifReader.Orientation(m.ToArray()); }
-        public int GetAttributeInt(string tag, int defaultValue) => tag == TagOrientation && orientation > 0 ? orientation : defaultValue;
+        readonly Dictionary<string, string> set = new();
+        public int GetAttributeInt(string tag, int defaultValue) =>
+            set.TryGetValue(tag, out var v) && int.TryParse(v, out var i) ? i : tag == TagOrientation && orientation > 0 ? orientation : defaultValue;
+        public string GetAttribute(string tag) => set.TryGetValue(tag, out var v) ? v : tag == TagOrientation && orientation > 0 ? orientation.ToString() : null;
+        public void SetAttribute(string tag, string value) => set[tag] = value;
+        /// <summary>Tags are kept with the object; nothing is written into the file here.</summary>
+        public void SaveAttributes() { }
     }
 
     /// <summary>Reads the orientation tag (0x0112) from a JPEG's EXIF block; 0 when there is none.</summary>
@@ -181,6 +189,41 @@ namespace Android.Media
                 }
             }
             return 0;
+        }
+    }
+}
+
+namespace ZXing.Mobile
+{
+    /// <summary>The camera scanner. A host camera is a device: the code held in front of it is given
+    /// to Camera.Show, and a running scan returns it as the decoded result.</summary>
+    public class MobileBarcodeScanner
+    {
+        static TaskCompletionSource<ZXing.Result> scanning;
+        public bool UseCustomOverlay { get; set; }
+        public global::Android.Views.View CustomOverlay { get; set; }
+        public bool IsTorchOn { get; private set; }
+        public string TopText { get; set; }
+        public string BottomText { get; set; }
+
+        public Task<ZXing.Result> Scan()
+        {
+            scanning = new TaskCompletionSource<ZXing.Result>(TaskCreationOptions.RunContinuationsAsynchronously);
+            return scanning.Task;
+        }
+
+        public void Torch(bool on) => IsTorchOn = on;
+        public void ToggleTorch() => IsTorchOn = !IsTorchOn;
+        public void Cancel() => scanning?.TrySetResult(null);
+
+        public static class Camera
+        {
+            /// <summary>Whether a scan is waiting for a code.</summary>
+            public static bool Scanning => scanning is { Task.IsCompleted: false };
+
+            /// <summary>A QR code in front of the camera: a running scan reads its text.</summary>
+            public static void Show(string text) =>
+                scanning?.TrySetResult(new ZXing.Result(text, System.Text.Encoding.UTF8.GetBytes(text), null, ZXing.BarcodeFormat.QR_CODE));
         }
     }
 }

@@ -167,6 +167,7 @@ namespace Google.Android.Material.BottomNavigation
             if (menu != null) new MenuInflater(context).Inflate(Resources.ResolveId(menu), Menu);
         }
         public Menu Menu { get; } = new Menu();
+        public void InflateMenu(int resId) => new MenuInflater(Context).Inflate(resId, Menu);
         public int SelectedItemId { get => selected; set => Select(value); }
         int selected;
         public event EventHandler<Google.Android.Material.Navigation.NavigationBarView.ItemSelectedEventArgs> ItemSelected;
@@ -237,6 +238,7 @@ namespace Google.Android.Material.Tabs
             public string ContentDescription { get; set; }
             public View CustomView { get; set; }
             public global::Android.Graphics.Drawables.Drawable Icon { get; set; }
+            public TabView View { get; } = new TabView(null);
             public bool IsSelected => parent.SelectedTabPosition == Position;
             public Tab SetText(string text) { Text = text; return this; }
             public Tab SetTag(Java.Lang.Object tag) { Tag = tag; return this; }
@@ -245,6 +247,8 @@ namespace Google.Android.Material.Tabs
             public Tab SetIcon(int resId) => this;
             public void Select() => parent.SelectTab(this);
         }
+
+        public class TabView : LinearLayout { public TabView(Context context) : base(context) { } }
 
         public interface IOnTabSelectedListener : global::Android.Runtime.IJavaObject
         {

@@ -54,6 +54,7 @@ namespace Android.OS
         public bool PostDelayed(Action action, long delayMillis) { MainLoop.PostDelayed(action, delayMillis, this); return true; }
         public bool PostDelayed(Java.Lang.IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
         public void RemoveCallbacksAndMessages(Java.Lang.Object token) => MainLoop.Cancel(this);
+        public Looper Looper => Looper.MainLooper;
     }
 
     /// <summary>The main looper's queue: posted work always waits its turn on the main thread.</summary>
@@ -82,6 +83,12 @@ namespace Android.OS
                 delayed.RemoveAll(d => d.owner == owner);
             }
         }
+    }
+
+    public static class Process
+    {
+        public static int MyPid() => Environment.ProcessId;
+        public static void KillProcess(int pid) => Environment.Exit(0);
     }
 
     public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }

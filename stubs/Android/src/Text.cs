@@ -93,14 +93,11 @@ namespace Android.Text
         Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend);
     }
 
-    public static class InputFilter
+    public class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
     {
-        public class LengthFilter : Java.Lang.Object, IInputFilter
-        {
-            public LengthFilter(int max) => Max = max;
-            public int Max { get; }
-            public Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend) => null;
-        }
+        public InputFilterLengthFilter(int max) => Max = max;
+        public int Max { get; }
+        public Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend) => null;
     }
 
     public static class TextUtils

@@ -87,7 +87,17 @@ namespace Android.Views
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
         public virtual Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.App;
         public Handler Handler => new Handler();
-        public SystemUiFlags SystemUiVisibility { get; set; }
+        public StatusBarVisibility SystemUiVisibility { get; set; }
+        public bool KeepScreenOn { get; set; }
+        public OverScrollMode OverScrollMode { get; set; }
+        public Android.Views.InputMethods.IBinder WindowToken => activity == null && parent == null ? null : WindowTokenImpl.Instance;
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref nextGeneratedId);
+        static int nextGeneratedId = 0x00100000;
+        public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
+        public void SetX(float x) => TranslationX = x - Left;
+        public void SetY(float y) => TranslationY = y - Top;
+        public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect) { var m = Android.Content.Res.Resources.App.DisplayMetrics; outRect.Right = m.WidthPixels; outRect.Bottom = m.HeightPixels; }
+        public void JumpDrawablesToCurrentState() { }
         public bool SoundEffectsEnabled { get; set; }
         public bool HapticFeedbackEnabled { get; set; }
         public IWindowInsetsController WindowInsetsController => null;
@@ -167,6 +177,7 @@ namespace Android.Views
         public bool Post(Action action) => Handler.Post(action);
         public bool Post(Java.Lang.IRunnable action) => Handler.Post(action);
         public bool PostDelayed(Action action, long delayMillis) => Handler.PostDelayed(action, delayMillis);
+        public bool PostDelayed(Java.Lang.IRunnable action, long delayMillis) => Handler.PostDelayed(action, delayMillis);
         public virtual void Invalidate() { }
         public void PostInvalidate() => Invalidate();
         public virtual void RequestLayout() { }
@@ -238,6 +249,12 @@ namespace Android.Views
         }
     }
 
+    public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
+
+    public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
+
+    sealed class WindowTokenImpl : Java.Lang.Object, Android.Views.InputMethods.IBinder { internal static readonly WindowTokenImpl Instance = new(); }
+
     public enum MeasureSpecMode { Unspecified = 0, Exactly = 0x40000000, AtMost = unchecked((int)0x80000000) }
 
     public enum LayerType { None = 0, Software = 1, Hardware = 2 }
@@ -291,7 +308,7 @@ namespace Android.Views
         public int IndexOfChild(View child) => children.IndexOf(child);
         public bool ClipToPadding { get; set; }
         public bool ClipChildren { get; set; }
-        public FocusSearchDirection DescendantFocusability { get; set; }
+        public DescendantFocusability DescendantFocusability { get; set; }
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
         {
@@ -343,7 +360,9 @@ namespace Android.Views
         }
     }
 
-    public enum FocusSearchDirection { BeforeDescendants = 0x20000, AfterDescendants = 0x40000, BlockDescendants = 0x60000 }
+    public enum DescendantFocusability { BeforeDescendants = 0x20000, AfterDescendants = 0x40000, BlockDescendants = 0x60000 }
+
+    public enum FocusSearchDirection { Backward = 1, Forward = 2, Left = 17, Up = 33, Right = 66, Down = 130 }
 
     public class ViewTreeObserver : Java.Lang.Object
     {
@@ -463,6 +482,7 @@ namespace Android.Views
         readonly Context context;
         LayoutInflater(Context context) => this.context = context;
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
+        public static LayoutInflater FromContext(Context context) => new LayoutInflater(context);
         public Context Context => context;
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
@@ -571,6 +591,7 @@ namespace Android.Views
         IMenuItem SetShowAsAction(ShowAsAction actionEnum);
         IMenuItem SetActionView(View view);
         IMenuItem SetChecked(bool isChecked);
+        IMenuItem SetContentDescription(string contentDescription);
         bool IsVisible { get; }
         bool IsEnabled { get; }
         View ActionView { get; }
@@ -609,6 +630,8 @@ namespace Android.Views
         public IMenuItem SetShowAsAction(ShowAsAction actionEnum) => this;
         public IMenuItem SetActionView(View view) { ActionView = view; return this; }
         public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
+        public IMenuItem SetContentDescription(string contentDescription) { ContentDescription = contentDescription; return this; }
+        public string ContentDescription { get; private set; }
     }
 
     public class MenuInflater : Java.Lang.Object

@@ -10,6 +10,7 @@ namespace Android.Widget
     public class FrameLayout : ViewGroup
     {
         public FrameLayout(Context context) : base(context) { }
+        protected FrameLayout(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public new class LayoutParams : MarginLayoutParams
@@ -25,6 +26,7 @@ namespace Android.Widget
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
+        protected LinearLayout(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) => Orientation = (attrs as LayoutAttributes)?.Get("orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
         public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
         public Orientation Orientation { get; set; }
@@ -43,6 +45,8 @@ namespace Android.Widget
     public class RelativeLayout : ViewGroup
     {
         public RelativeLayout(Context context) : base(context) { }
+        protected RelativeLayout(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public new class LayoutParams : MarginLayoutParams
         {
@@ -109,6 +113,7 @@ namespace Android.Widget
         string text = "";
         readonly List<ITextWatcher> watchers = new();
         public TextView(Context context) : base(context) { }
+        protected TextView(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             if (attrs is LayoutAttributes a)
@@ -159,6 +164,7 @@ namespace Android.Widget
         public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
         public void SetSingleLine(bool singleLine) { }
         public void SetSingleLine() { }
+        public void SetAllCaps(bool allCaps) { }
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
         public int MaxLines { get; private set; } = int.MaxValue;
         public void SetLines(int lines) { }
@@ -216,16 +222,16 @@ namespace Android.Widget
         public EditText(Context context) : base(context) { Focusable = true; }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { Focusable = true; }
-        public new IEditable Text { get => new Editable(base.Text); set => base.Text = value?.ToString(); }
-        public override void SetText(string value, BufferType type) => base.Text = value;
-        public void SetText(string value) => base.Text = value;
+        public IEditable EditableText => new Editable(Text);
+        public override void SetText(string value, BufferType type) => Text = value;
+        public void SetText(string value) => Text = value;
         public void SetSelection(int index) => SelectionStart = index;
         public void SelectAll() => SelectionStart = 0;
         public int SelectionStart { get; private set; }
         public string Error { get; set; }
         public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
         /// <summary>What the user types: the field takes focus and its text becomes the typed text.</summary>
-        public void Type(string typed) { RequestFocus(); base.Text = typed; }
+        public void Type(string typed) { RequestFocus(); Text = typed; }
         internal override string ScreenText() => string.IsNullOrEmpty(base.Text) ? (Hint == null ? "[ ]" : "[" + Hint + "]") : "[" + (InputType.HasFlag(InputTypes.TextVariationPassword) ? new string('*', base.Text.Length) : base.Text) + "]";
     }
 
@@ -240,7 +246,7 @@ namespace Android.Widget
         public Button(Context context) : base(context) { Clickable = true; }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
         public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { Clickable = true; }
-        protected Button(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(null) { }
+        protected Button(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         internal override string ScreenText() => string.IsNullOrEmpty(Text) ? null : "(" + Text + ")" + (Enabled ? "" : " disabled");
     }
 
@@ -507,6 +513,7 @@ namespace Android.Widget
         public void SetDropDownViewResource(int resource) { }
         public void Add(Java.Lang.Object item) => items.Add(item);
         public void Clear() => items.Clear();
+        public void AddAll(System.Collections.ICollection collection) { foreach (var i in collection) items.Add(i); }
         public int GetPosition(Java.Lang.Object item) => items.FindIndex(i => i?.ToString() == item?.ToString());
     }
 
@@ -516,8 +523,8 @@ namespace Android.Widget
         public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects) { }
         public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects) { }
         public void Add(T item) => items.Add(item);
-        public void AddAll(ICollection<T> collection) { foreach (var i in collection) items.Add(i); }
         public int GetPosition(T item) => items.IndexOf(item);
+        public new T GetItem(int position) => (T)items[position];
     }
 
     public class SearchView : LinearLayout

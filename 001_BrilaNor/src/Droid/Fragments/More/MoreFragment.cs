@@ -160,7 +160,7 @@ public class MoreFragment : BaseFragment, IMoreView, IBannerView
         // positive button invokes it.
         if (Context is not { } context) return;
 
-        DialogExtensions.ShowPromptDialogPositiveNegative(context, title, message, logout, cancel, OnPositive: () => logoutAction?.Invoke(), OnNegative: null);
+        DialogExtensions.ShowPromptDialogPositiveNegative(context, title, message, logout, cancel, positiveAction: () => logoutAction?.Invoke(), negativeAction: null);
     }
 
     public void OnPromptCannotLogoutWhenDownloading(XString title, XString message)

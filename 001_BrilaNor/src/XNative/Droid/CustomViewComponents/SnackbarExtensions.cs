@@ -35,14 +35,14 @@ namespace BrilaNor.XNative.Droid.CustomViewComponents
         /// Under Appium every snackbar stays up for 10000 ms, whatever duration the caller asked
         /// for, so tests have time to read it.
         /// </summary>
-        public static Snackbar MakeWithDuration(View view, string text, int duration)
+        public static Snackbar MakeWithDuration(this View view, string text, int duration)
         {
             return Snackbar.Make(view, text, Core.Services.AppFeatureFlags.StartedByAppium
                 ? 10000
                 : duration);
         }
 
-        public static Snackbar MakeWithLongDuration(View view, string text)
+        public static Snackbar MakeWithLongDuration(this View view, string text)
         {
             return Snackbar.Make(view, text, Core.Services.AppFeatureFlags.StartedByAppium
                 ? 10000

@@ -1,5 +1,6 @@
 using Android.Graphics;
 using Android.Media;
+using Orientation = Android.Media.Orientation;
 using System.IO;
 
 namespace BrilaNor.XNative.Droid.Services

@@ -25,6 +25,8 @@ namespace BrilaNor.XNative.Droid.Utils
             ShowAlert(context, title != null ? title.Translate() : string.Empty, message != null ? message.Translate() : string.Empty, buttonTitle != null ? buttonTitle.Translate() : TK.OKButtonTitle.Translate(), onClickAction, isCancellable);
         }
 
+        public static void ShowAlert(this Context context, XString message) => ShowAlert(context, null, message);
+
         public static void ShowAlert(this Context context, string title, string message, string buttonTitle = null, Action onClickAction = null, bool isCancellable = true)
         {
             var builder = new AlertDialog.Builder(context);

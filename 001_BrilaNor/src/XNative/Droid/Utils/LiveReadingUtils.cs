@@ -9,7 +9,7 @@ namespace BrilaNor.XNative.Droid.Utils
         /// <summary>
         /// Only the two listed names set an image; any other name leaves the ImageView unchanged.
         /// </summary>
-        public static void ImageFromResource(ImageView image, string resourceName)
+        public static void ImageFromResource(this ImageView image, string resourceName)
         {
             switch (resourceName)
             {
@@ -22,7 +22,7 @@ namespace BrilaNor.XNative.Droid.Utils
             }
         }
 
-        public static void ImageFromLevel(ImageView image, ThresholdLevels level)
+        public static void ImageFromLevel(this ImageView image, ThresholdLevels level)
         {
             // None hides the icon; every other level shows it before its image is chosen.
             image.Visibility = level != ThresholdLevels.None ? ViewStates.Visible : ViewStates.Gone;

@@ -3,6 +3,7 @@ using Android.Views;
 using BrilaNor.Core.Presenters.More;
 using BrilaNor.Core.Utils;
 using BrilaNor.XNative.Droid.Extensions;
+using BrilaNor.XNative.Droid.Utils;
 using BrilaNor.XNative.Droid.Fragments;
 using System.Collections.Generic;
 

@@ -6,6 +6,7 @@ using BrilaNor.XNative.Droid.Fragments;
 using System.Collections.Generic;
 using AndroidX.RecyclerView.Widget;
 using BrilaNor.XNative.Droid.Extensions;
+using BrilaNor.XNative.Droid.Utils;
 using BrilaNor.Core.Utils;
 using BrilaNor.Core;
 
