@@ -36,7 +36,13 @@ public static class MainThread
             SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             foreach (var action in queue.GetConsumingEnumerable())
             {
-                action();
+                try
+                {
+                    action();
+                }
+                catch (Exception ex) when (UnhandledException?.Invoke(ex) == true)
+                {
+                }
             }
         }) { IsBackground = true, Name = "Main" };
         t.Start();
@@ -44,6 +50,9 @@ public static class MainThread
     }
 
     public static bool IsMainThread => Thread.CurrentThread == thread;
+
+    /// <summary>The platform's last chance for an exception on the main thread: true when handled.</summary>
+    internal static Func<Exception, bool> UnhandledException { get; set; }
 
     /// <summary>Queues behind what is already waiting, even on the main thread (Android's Handler.Post).</summary>
     internal static void Enqueue(Action action) => queue.Add(action);

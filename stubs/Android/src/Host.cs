@@ -27,9 +27,11 @@ namespace Android.App
         public static IReadOnlyList<Dialog> Dialogs { get { lock (dialogs) return dialogs.ToList(); } }
 
         /// <summary>Creates the Application and runs its OnCreate on the main thread.</summary>
-        public static T Create<T>() where T : Application, new()
+        public static T Create<T>() where T : Application
         {
-            var app = new T();
+            MainThread.UnhandledException = Android.Runtime.AndroidEnvironment.Raise;
+            var app = (T)(typeof(T).GetConstructor(System.Type.EmptyTypes) is { } c ? c.Invoke(null)
+                : Activator.CreateInstance(typeof(T), IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
             Application = app;
             Application.Context = app;
             Run(app.OnCreate);
