@@ -37,6 +37,7 @@ using BrilaNor.Core.SQLite;
 using BrilaNor.Core.Utils.CSVGenerator;
 using BrilaNor.Core.Utils.EmailBuilder;
 using BrilaNor.Core.Utils.Logging;
+using BrilaNor.Core.Zendesk;
 using Foundation;
 using Microsoft.Extensions.DependencyInjection;
 using Sensor.Services;
@@ -92,6 +93,9 @@ namespace BrilaNor.Core.TinyIoC
             services.AddSingleton<IMachineService, MachineService>();
             services.AddSingleton<IARMCSVGenerator, ArmCSVFileGenerator>();
             services.AddSingleton<IARMCSVEmailBuilder, ARMCSVEmailBuilder>();
+            services.AddSingleton<ZendeskOutbox>();
+            services.AddSingleton<IZendeskSupportService, ZendeskSupportService>();
+            services.AddSingleton<IZendeskOutboxWorker, ZendeskOutboxWorker>();
 
             // Routes, points and measurements
             services.AddSingleton<IRoutesService, RoutesService>();
@@ -173,7 +177,8 @@ namespace BrilaNor.Core.TinyIoC
 
         /// <summary>
         /// What the app does before its first screen: installs the container, creates the master
-        /// and log databases, starts the ad hoc route upload watcher and the log upload.
+        /// and log databases, starts the ad hoc route upload watcher, the log upload and the support
+        /// outbox.
         /// </summary>
         public static async Task Start(IServiceProvider provider)
         {
@@ -183,6 +188,7 @@ namespace BrilaNor.Core.TinyIoC
             databaseCreationService.CreateLogTables();
             provider.GetRequiredService<IAdHocRouteUploadService>();
             provider.GetRequiredService<LogSynchronizer>().Start();
+            provider.GetRequiredService<IZendeskOutboxWorker>().Init();
         }
     }
 }

@@ -18,6 +18,7 @@ namespace BrilaNor.Core.Api.Support
     /// </summary>
     public class UploadAttachment
     {
+        public string Token { get; set; }
     }
 
     /// <summary>
@@ -25,6 +26,8 @@ namespace BrilaNor.Core.Api.Support
     /// </summary>
     public class PostCommentRequest
     {
+        public string Comment { get; set; }
+        public List<string> Uploads { get; set; }
     }
 
     /// <summary>
