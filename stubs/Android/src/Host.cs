@@ -30,6 +30,13 @@ namespace Android.App
         public static T Create<T>() where T : Application
         {
             MainThread.UnhandledException = Android.Runtime.AndroidEnvironment.Raise;
+            // A new process: nothing of an earlier run is on screen.
+            lock (stack) stack.Clear();
+            lock (dialogs) dialogs.Clear();
+            lock (ExternalIntents) ExternalIntents.Clear();
+            lock (Toast.Shown) Toast.Shown.Clear();
+            PopupWindow.Shown.Clear();
+            lock (Google.Android.Material.Snackbar.Snackbar.Shown) Google.Android.Material.Snackbar.Snackbar.Shown.Clear();
             var app = (T)(typeof(T).GetConstructor(System.Type.EmptyTypes) is { } c ? c.Invoke(null)
                 : Activator.CreateInstance(typeof(T), IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
             Application = app;
@@ -189,7 +196,19 @@ namespace Android.App
                 sb.AppendLine("  -- " + d.GetType().Name);
                 foreach (var text in d.Texts()) sb.AppendLine("    " + text);
             }
-            foreach (var text in Toast.Shown.TakeLast(1)) sb.AppendLine("  (toast) " + text);
+            foreach (var popup in PopupWindow.Shown.ToList().Where(p => p.ContentView != null))
+            {
+                sb.AppendLine("  -- popup");
+                foreach (var text in Texts(popup.ContentView)) sb.AppendLine("    " + text);
+            }
+            lock (Google.Android.Material.Snackbar.Snackbar.Shown)
+            {
+                foreach (var s in Google.Android.Material.Snackbar.Snackbar.Shown) sb.AppendLine("  (snackbar) " + s.Text);
+            }
+            lock (Toast.Shown)
+            {
+                foreach (var text in Toast.Shown.TakeLast(1)) sb.AppendLine("  (toast) " + text);
+            }
             return sb.ToString();
         }
 

@@ -1,0 +1,37 @@
+using Android.App;
+using Android.Views;
+using Android.Widget;
+
+namespace BrilaNor.Tests.Support;
+
+/// <summary>
+/// The app on the Android stand-in as a person uses it: views found by their id in the layouts,
+/// typed into and tapped on the main thread, and the screen read as the host prints it.
+/// </summary>
+public static class OnHost
+{
+    public static Activity Top => Host.Top;
+
+    public static string Screen => Host.Screen();
+
+    public static int Id(string name) => Android.Content.Res.Resources.App.GetIdentifier(name, "id", null);
+
+    /// <summary>The view with the id on the top activity, or in a dialog over it.</summary>
+    public static T View<T>(string id) where T : View =>
+        Top?.FindViewById<T>(Id(id)) ?? Host.Dialogs.Select(d => d.FindViewById<T>(Id(id))).FirstOrDefault(v => v != null);
+
+    public static void Type(string id, string text) => Host.Run(() => View<EditText>(id).Type(text));
+
+    public static void Tap(string id) => Host.Run(() => Assert.True(View<View>(id).PerformClick(), id + " has no click handler"));
+
+    /// <summary>Waits until the activity is on top and its queued work has run.</summary>
+    public static async Task<T> Until<T>() where T : Activity
+    {
+        await Wait.Until(() => Top is T);
+        Host.Idle();
+        return (T)Top;
+    }
+
+    /// <summary>Waits until the screen shows the text.</summary>
+    public static Task Shows(string text) => Wait.Until(() => Screen.Contains(text));
+}
