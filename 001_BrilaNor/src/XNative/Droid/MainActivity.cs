@@ -134,9 +134,6 @@ namespace BrilaNor.XNative.Droid
             BaseFragment fragment = tab switch
             {
                 BottomTab.Routes => new RoutesFragment(),
-                // NOT IN 001 YET: HierarchyFunctionalLocationsFragment, the screen of
-                // IHierarchyFunctionalLocationsView, is the Hierarchy root (HierarchyAssetsFragment
-                // needs the "flocId" of a location picked there).
                 BottomTab.Hierarchy => new HierarchyFunctionalLocationsFragment(),
                 BottomTab.LiveReading => new LiveReadingFragment(),
                 BottomTab.Sensors => new DevicesFragment(),
