@@ -11,11 +11,8 @@ public class DeveloperMessageTests
     [Fact]
     public async Task NextMessageIsShownOncePerRunAndAClosedOneIsNotShownAgain()
     {
-        TestPlatform.DeveloperMessages.AddRange(new[]
-        {
-            new DeveloperMessage { Id = "upgrade-android", Title = "Upgrade Android", Message = "Future versions will require Android 8." },
-            new DeveloperMessage { Id = "new-sensor", Title = "New sensor", Message = "A new sensor is supported." },
-        });
+        // The device runs Android 7: the app has a message for it.
+        Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.N;
         try
         {
             var app = await TestApp.StartAsync();
@@ -30,7 +27,7 @@ public class DeveloperMessageTests
                 await Task.Delay(10);
             }
             var shown = Assert.Single(screen.Of(nameof(IDeveloperMessageView.ShowDeveloperMessage)));
-            Assert.Equal(("Upgrade Android", "Future versions will require Android 8."), ((string)shown[0], (string)shown[1]));
+            Assert.Equal(("Upgrade Android", "Future versions of BrilaNor will require Android O or newer."), ((string)shown[0], (string)shown[1]));
             ((Action)shown[2])();
 
             // Another route list in the same run shows nothing.
@@ -38,17 +35,17 @@ public class DeveloperMessageTests
             new DeveloperMessagePresenter(other).InitView();
             Assert.Empty(otherScreen.Of(nameof(IDeveloperMessageView.ShowDeveloperMessage)));
 
-            // The closed message is stored as not to be shown again; the next one is up.
+            // The closed message is stored as not to be shown again.
             var repository = app.Get<IDeveloperMessageRepository>();
-            for (var i = 0; i < 500 && (await repository.GetNextMessage())?.Id == "upgrade-android"; i++)
+            for (var i = 0; i < 500 && await repository.GetNextMessage() != null; i++)
             {
                 await Task.Delay(10);
             }
-            Assert.Equal("new-sensor", (await repository.GetNextMessage())?.Id);
+            Assert.Null(await repository.GetNextMessage());
         }
         finally
         {
-            TestPlatform.DeveloperMessages.Clear();
+            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.Tiramisu;
         }
     }
 }

@@ -36,7 +36,7 @@ public class LoginTests
         await presenter.OnLoginTapped();
         Assert.Single(screen.Of(nameof(ILoginView.GoToMainPage)));
 
-        await NewStart();
+        await TestApp.NewStart();
         Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());
         Assert.Equal("u-1", CoreIocContainer.Resolve<ISessionUserService>().ActiveUser.Id);
         Assert.NotNull(CoreIocContainer.Resolve<IAuthService>().CurrentCredentials?.IdentityToken);
@@ -46,7 +46,7 @@ public class LoginTests
         ((Action)moreScreen.Of(nameof(IMoreView.OnRequestLogout)).Single()[4])();
         await Until(() => moreScreen.Of(nameof(IMoreView.OnLoggedOut)).Any());
 
-        await NewStart();
+        await TestApp.NewStart();
         Assert.Equal(nameof(IInitialView.NavigateToLoginView), await ResolveNavigation());
     }
 
@@ -84,7 +84,7 @@ public class LoginTests
         var firstToken = app.Get<IAuthService>().CurrentCredentials.IdentityToken;
         await Task.Delay(TimeSpan.FromSeconds(3.5));
 
-        await NewStart();
+        await TestApp.NewStart();
         Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());
         var auth = CoreIocContainer.Resolve<IAuthService>();
         Assert.Equal(3, (await auth.RefreshHierarchyAccess(AuthService.GQLQueryNameHierarchyGetAccessList)).Count);
@@ -102,23 +102,11 @@ public class LoginTests
 
         Assert.True(await app.Get<IAuthService>().LoginWithMsalToken(b2cToken, true));
 
-        await NewStart();
+        await TestApp.NewStart();
         Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());
         Assert.True(CoreIocContainer.Resolve<IAuthService>().IsLoggedInWithMsal);
         Assert.Equal("u-1", CoreIocContainer.Resolve<ISessionUserService>().ActiveUser.Id);
         Assert.False(await CoreIocContainer.Resolve<ISessionUserService>().HasActiveUserRefreshTokenExpired());
-    }
-
-    /// <summary>
-    /// A new start of the app on the same data folder: a new container, started as the app starts.
-    /// </summary>
-    internal static async Task NewStart()
-    {
-        var services = new ServiceCollection();
-        SQLiteBootstrapper.Bootstrap(services);
-        CoreBootstrapper.Bootstrap(services);
-        TestPlatform.Register(services);
-        await CoreBootstrapper.Start(services.BuildServiceProvider());
     }
 
     /// <summary>The screen the start screen goes to.</summary>

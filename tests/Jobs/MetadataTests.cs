@@ -3,7 +3,6 @@ using BrilaNor.Core.Presenters.Metadata;
 using BrilaNor.Core.Services.MetaData;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
-using Microsoft.Extensions.DependencyInjection;
 using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
@@ -32,24 +31,6 @@ public class MetadataTests
         public void SetAutomationIds(string photoButtonId) { }
     }
 
-    /// <summary>Stands in for the Android recorder: records two seconds of bytes until stopped.</summary>
-    private class Recorder : IAudioRecorder, IAudioRecorderFactory
-    {
-        public IAudioRecorder Create(TimeSpan maxRecordingLength) => this;
-        public void StartRecording() { }
-        public void StopRecording() => OnFinishedRecording?.Invoke();
-        public Action OnFinishedRecording { get; set; }
-        public string AudioMimeType => "audio/mp4";
-        public byte[] RecordedAudio => new byte[] { 7, 7, 7 };
-        public double ElapsedSeconds => 2;
-        public Action<double> OnElapsedSeconds { get; set; }
-    }
-
-    private class Player : IAudioPlayerFactory
-    {
-        public IAudioPlayer Create(byte[] audioData, Action<double> onPlaybackTimeChanged, Action<IAudioPlayer> onPlaybackFinished) => null;
-    }
-
     private static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
@@ -59,9 +40,7 @@ public class MetadataTests
     [Fact]
     public async Task NotePhotoAndAudioAreStoredAndCounted()
     {
-        var app = await TestApp.StartAsync(s => s
-            .AddSingleton<IAudioRecorderFactory, Recorder>()
-            .AddSingleton<IAudioPlayerFactory, Player>());
+        var app = await TestApp.StartAsync();
         await TestData.SignedInUser(app);
         await TestData.Route(app);
         // The points screen fills the payload before it opens the sheet (PointsPresenter.PrepareMetadataPayload).
@@ -104,10 +83,10 @@ public class MetadataTests
         var audioPresenter = new AudioMetadataPresenter(audioView);
         audioPresenter.InitView();
         audioPresenter.OnRecordButtonTapped();
-        await Until(() => audio.Of(nameof(IAudioView.ShowStopButton)).Count == 1);
+        await Until(() => audio.Of(nameof(IAudioView.SetRecordingTimeLabel)).Any(a => (string)a[0] == "00:01"));
         audioPresenter.StopRecording();
         await Until(() => audio.Of(nameof(IAudioView.AddAudioItem)).Count == 1);
-        Assert.Equal("00:02", audio.Last<AudioItem>(nameof(IAudioView.AddAudioItem)).Label);
+        Assert.Equal("00:01", audio.Last<AudioItem>(nameof(IAudioView.AddAudioItem)).Label);
 
         await Until(() => sheet.Of(nameof(IMetadataView.SetAudioCount)).Any(a => (string)a[0] == "1"));
         Assert.Equal("1", sheet.Last<string>(nameof(IMetadataView.SetNoteCount)));

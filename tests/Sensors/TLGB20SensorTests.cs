@@ -58,7 +58,7 @@ public class TLGB20SensorTests
         adapter.Add(gun);
 
         var device = await CrossBleAdapter.Current.GetKnownDevice(gun.Uuid);
-        var sensor = new TLGB20Sensor(device, new TestPlatform.PoolScheduler());
+        var sensor = new TLGB20Sensor(device, new BrilaNor.XNative.Droid.Extensions.MainThreadSchedulerAndroid());
         sensor.Connect();
         Assert.True(await sensor.DeviceFullyConnectedSource.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         Assert.Equal(ConnectionStatus.Connected, sensor.ConnectionStatus);

@@ -1,17 +1,20 @@
-using BrilaNor.Core.SQLite;
+using Android.App;
+using BrilaNor.Droid;
 using BrilaNor.StubServer;
 using BrilaNor.Core.TinyIoC;
 using Microsoft.Extensions.DependencyInjection;
+using Plugin.BluetoothLE;
+using Plugin.BluetoothLE.Simulation;
 
 namespace BrilaNor.Tests.Support;
 
 /// <summary>
-/// Builds the app's container as the app does (SQLite and core registrations, then the platform
-/// classes) on a fresh data folder, and runs the app's start.
+/// The app started as the host starts it (MainApplication.OnCreate builds the container from the
+/// SQLite, core and the app's own registrations, and starts the core) on a fresh data folder.
 /// </summary>
 public sealed class TestApp
 {
-    public IServiceProvider Services { get; private set; }
+    public IServiceProvider Services => CoreIocContainer.Provider;
 
     /// <summary>The backend's stand-in (stubs/Server) the app talks to, when started with one.</summary>
     public BackendServer Backend { get; private set; }
@@ -19,32 +22,26 @@ public sealed class TestApp
     public T Get<T>() => Services.GetRequiredService<T>();
 
     /// <summary>The app with the backend's stand-in on a free loopback port as its backend.</summary>
-    public static async Task<TestApp> StartWithBackendAsync(Action<IServiceCollection> platform = null)
+    public static async Task<TestApp> StartWithBackendAsync()
     {
         var backend = await BackendServer.StartAsync();
-        var app = await StartAsync(platform, backend.BaseUrl);
+        var app = await StartAsync(backend.BaseUrl);
         app.Backend = backend;
         return app;
     }
 
-    public static async Task<TestApp> StartAsync(Action<IServiceCollection> platform = null, string backendUrl = null)
+    public static async Task<TestApp> StartAsync(string backendUrl = null)
     {
         Environment.SetEnvironmentVariable("BRILANOR_BACKEND_URL", backendUrl);
         var dir = Path.Combine(Path.GetTempPath(), "brilanor-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("BRILANOR_APPDATA", dir);
-
-        var services = new ServiceCollection();
-        SQLiteBootstrapper.Bootstrap(services);
-        CoreBootstrapper.Bootstrap(services);
-        TestPlatform.Register(services);
-        platform?.Invoke(services);
-
-        var app = new TestApp
-        {
-            Services = services.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true })
-        };
-        await CoreBootstrapper.Start(app.Services);
-        return app;
+        // What the host gives: a radio, here a simulated one to which tests add simulated sensors.
+        CrossBleAdapter.Current = new SimulatedAdapter();
+        await NewStart();
+        return new TestApp();
     }
+
+    /// <summary>A new start of the app (a new process) on the same data folder.</summary>
+    public static Task NewStart() => Task.Run(() => Host.Create<MainApplication>());
 }

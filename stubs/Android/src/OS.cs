@@ -99,7 +99,8 @@ namespace Android.OS
         public static string Model => Environment.MachineName;
         public static class VERSION
         {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+            /// <summary>The host's Android version; a test may run the app on an older one.</summary>
+            public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.Tiramisu;
             public static string Release => "13";
         }
     }
