@@ -56,6 +56,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
             var view = inflater.Inflate(Resource.Layout.fragment_hierarchy_functional_locations, container, false);
             alertBanner = view.FindViewById<AlertBanner>(Resource.Id.alertBanner);
             selectedPlantLayout = view.FindViewById<View>(Resource.Id.selected_plant_layout);
+            selectedPlantLayout.Click += (s, e) => NavigateTo(new SelectPlantFragment());
             view.FindViewById<TextView>(Resource.Id.selected_plant_title).Text = TK.Assets.SelectedPlant.Translate();
             selectedPlantName = view.FindViewById<TextView>(Resource.Id.selected_plant_name);
             plantUpdatedAtLabel = view.FindViewById<TextView>(Resource.Id.plant_updated_at_label);
