@@ -10,6 +10,7 @@ using BrilaNor.Core.Interfaces;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters.Hierarchy;
 using BrilaNor.Core.Utils;
+using BrilaNor.XNative.Droid.Activities;
 using BrilaNor.XNative.Droid.CustomViewComponents;
 using BrilaNor.XNative.Droid.Extensions;
 using BrilaNor.XNative.Droid.Utils;
@@ -20,11 +21,13 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
 {
     /// <summary>
     /// Root of the Hierarchy tab: the selected plant with its download and upload state, and the
-    /// plant's functional locations; a location opens its assets.
+    /// plant's functional locations; a location opens its assets. The upload icon opens the
+    /// waiting-for-upload popup.
     /// </summary>
-    public class HierarchyFunctionalLocationsFragment : BaseFragment, IHierarchyFunctionalLocationsView
+    public class HierarchyFunctionalLocationsFragment : BaseFragment, IHierarchyFunctionalLocationsView, IHierarchyAssetsWaitingView
     {
         private readonly HierarchyFunctionalLocationsPresenter presenter;
+        private readonly HierarchyAssetsWaitingPopupPresenter waitingPopupPresenter;
         private readonly HierarchyFunctionalLocationsAdapter adapter;
         private AlertBanner alertBanner;
         private View selectedPlantLayout;
@@ -44,6 +47,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
         public HierarchyFunctionalLocationsFragment()
         {
             presenter = new HierarchyFunctionalLocationsPresenter(this);
+            waitingPopupPresenter = new HierarchyAssetsWaitingPopupPresenter(this);
             adapter = new HierarchyFunctionalLocationsAdapter();
             adapter.OnFlcClicked = flcId =>
             {
@@ -62,6 +66,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
             plantUpdatedAtLabel = view.FindViewById<TextView>(Resource.Id.plant_updated_at_label);
             downloadProgressImage = view.FindViewById<ImageView>(Resource.Id.download_progress_image);
             uploadImage = view.FindViewById<ImageView>(Resource.Id.upload_image);
+            uploadImage.Click += (s, e) => waitingPopupPresenter.InitView();
             updatePlantButton = view.FindViewById<Button>(Resource.Id.update_plant_button);
             updatePlantButton.Text = TK.Assets.AssetsPlantDetailsUpdateButtonTitle.Translate();
             updatePlantButton.Click += async (s, e) => await presenter.UpdatePlant();
@@ -191,6 +196,15 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
         public void ShowUpdatePlantView(bool show)
         {
             updatePlantButton.Visibility = show ? ViewStates.Visible : ViewStates.Gone;
+        }
+
+        #endregion
+
+        #region IHierarchyAssetsWaitingView
+
+        public void SetDescriptionText(XString text)
+        {
+            (Activity as PopupActivity)?.ShowTextPopup(View, text.Translate(), TK.OKButtonTitle.Translate(), TK.Assets.WaitingForUploadTitle.Translate());
         }
 
         #endregion
