@@ -62,12 +62,12 @@ namespace BrilaNor.XNative.Droid.Activities.Routes
 
         /// <summary>
         /// The code is linked to several assets of the route; the user picks one of the session's
-        /// SelectableAssets.
+        /// SelectableAssets. The scan is over, so the select-asset screen takes this one's place.
         /// </summary>
         public void OnShowSelectableAssets()
         {
-            // NOT IN 001 YET: the select-asset screen (ISelectAssetView with SelectAssetPresenter,
-            // listing with AssetsAdapter) is started here.
+            StartActivity(typeof(SelectAssetActivity));
+            Finish();
         }
     }
 }
