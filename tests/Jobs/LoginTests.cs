@@ -11,7 +11,7 @@ using static BrilaNor.Tests.Support.Wait;
 namespace BrilaNor.Tests.Jobs;
 
 // J3: log in with user name and password (or a first-login new password, or an SSO token) against
-// the backend; the next start resumes the session until the user logs out from the More tab.
+// the backend. J1: the next start resumes the session (tabs) until the user logs out (login).
 public class LoginTests
 {
     [Fact]

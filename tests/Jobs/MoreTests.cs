@@ -4,11 +4,13 @@ using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Presenters.More;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.SQLite;
+using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J36: the More tab shows the user and the company, opens its screens and logs out.
+// J36: the More tab shows the user and the company, opens its screens and asks before logging out.
 public class MoreTests
 {
     private static async Task<TestApp> UserWithTwoCompanies()
@@ -55,7 +57,7 @@ public class MoreTests
     }
 
     [Fact]
-    public async Task ConfirmedLogoutForgetsTheUserAndTheNextStartGoesToLogin()
+    public async Task LogoutAsksFirstAndConfirmedLeavesTheAppNotStarted()
     {
         var app = await UserWithTwoCompanies();
         app.Get<IMainAppStart>().SetStarted();
@@ -64,18 +66,12 @@ public class MoreTests
         await presenter.Populate();
 
         presenter.MoreItemSelected(Menu(screen).Single(i => i.Command == MoreCommand.Logout));
-        // The user confirms the dialog.
-        ((Action)screen.Of(nameof(IMoreView.OnRequestLogout)).Single()[4])();
-        for (var i = 0; i < 500 && screen.Of(nameof(IMoreView.OnLoggedOut)).Count == 0; i++)
-        {
-            await Task.Delay(10);
-        }
-
-        Assert.Single(screen.Of(nameof(IMoreView.OnLoggedOut)));
-        Assert.Null(app.Get<ISessionUserService>().ActiveUser);
+        var ask = Assert.Single(screen.Of(nameof(IMoreView.OnRequestLogout)));
+        Assert.Same(TK.More.ConfirmLogoutTitle, ask[0]);
+        Assert.True(app.Get<IMainAppStart>().IsStarted);
+        // The user confirms the dialog; what the logout does after that is LoginTests'.
+        ((Action)ask[4])();
         Assert.False(app.Get<IMainAppStart>().IsStarted);
-        var (start, startScreen) = FakeView.Create<IInitialView>();
-        await new InitialPresenter(start).ResolveNavigation();
-        Assert.Single(startScreen.Of(nameof(IInitialView.NavigateToLoginView)));
+        await Until(() => screen.Of(nameof(IMoreView.OnLoggedOut)).Any());
     }
 }

@@ -7,7 +7,8 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J19: an asset set out of service from its page is stored as such and shown on the page.
+// J11: the asset page shows that data can be collected, and its switch offers the compliance
+// categories. J19: an asset set out of service from its page is stored as such and shown there.
 public class SetComplianceTests
 {
     [Fact]
@@ -23,8 +24,13 @@ public class SetComplianceTests
         var asset = new AssetPresenter(assetView);
         asset.Resume();
         await asset.InitView();
-        asset.OnCanCollectDataChanged(false, (_, pick) => pick(1));
+        Assert.True(assetScreen.Last<bool>(nameof(IAssetView.SetCanCollectData)));
+        Assert.Single(assetScreen.Of(nameof(IAssetView.HideComplianceDescription)));
+        Assert.True(assetScreen.Last<bool>(nameof(IAssetView.SetUserInteractionEnabled)));
+        List<XString> options = null;
+        asset.OnCanCollectDataChanged(false, (o, pick) => { options = o; pick(1); });
         await Until(() => assetScreen.Of(nameof(IAssetView.BeginSetCompliance)).Any());
+        Assert.Equal(new[] { TK.Compliance.ComplianceNotMonitored.Key, TK.Compliance.ComplianceOutOfService.Key }, options.Select(o => o.Key));
 
         var (view, screen) = FakeView.Create<ISetComplianceView>();
         var presenter = new SetCompliancePresenter(view);
