@@ -1,19 +1,17 @@
 using BrilaNor.Core.Gauges;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters;
-using BrilaNor.Core.Presenters.AssetImages;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Services.AssetImage;
-using BrilaNor.Core.Services.AssetImage.Cache;
 using BrilaNor.Core.Utils;
 using BrilaNor.Tests.Support;
 using static BrilaNor.Tests.Support.SyncSteps;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J45: with images and files left out of the download, the asset page fetches the asset image
-// (with its measurement-location markers) and a point fetches its PDF when opened; the file is on
-// disk and handed to the view to open.
+// J45: with images and files left out of the download, the asset page fetches the asset image (a
+// measurement location's page shows it with that location's marker) and a point fetches its PDF
+// when opened; the file is on disk and handed to the view to open.
 public class AssetFilesTests
 {
     [Fact]
@@ -29,20 +27,24 @@ public class AssetFilesTests
         var png = await http.GetByteArrayAsync(app.Backend.BaseUrl + "/files/pump.png");
         var pdf = await http.GetByteArrayAsync(app.Backend.BaseUrl + "/files/manual.pdf");
 
-        // The route's asset page shows the pump's image; the image's marker for the motor's
-        // drive end is where its points' page would place it.
+        // The route's asset page shows the pump's image, and the motor's drive-end location page
+        // shows it with that location's marker.
         var payload = app.Get<IPointsPagePayload>();
         payload.Populate(Seed.Floc1, "r-1");
         payload.GoToAsset(Seed.Asset1);
         var (assetView, assetScreen) = FakeView.Create<IAssetView>();
         await new AssetPresenter(assetView).InitView();
         Assert.Equal(png, assetScreen.Last<byte[]>(nameof(IAssetView.SetAssetImage)));
-        var image = await app.Get<IAssetImageProvider>().Get(Seed.Asset1);
-        var marker = image.GetCoordinate(new List<string> { Seed.PtAcc, Seed.PtVel, Seed.PtEnv, Seed.PtTemp });
-        Assert.Equal((0.3, 0.45), (marker.X, marker.Y));
-        var (fullView, fullScreen) = FakeView.Create<IAssetImageView>();
-        new AssetImagePresenter(fullView).InitView();
-        Assert.Single(fullScreen.Of(nameof(IAssetImageView.SetAutomationIds)));
+        payload.GoToPoint(Seed.PtAcc, Seed.Asset1);
+        await new PointsPresenter(FakeView.Create<INodesView>().View).InitView();
+        var (locationView, locationScreen) = FakeView.Create<IMeasurementLocationView>();
+        var location = new MeasurementLocationPresenter(locationView, FakeView.Create<IPermission>().View,
+            FakeView.Create<IGlobalLocationUtil>().View, FakeView.Create<IPermission>().View);
+        await location.Init();
+        location.Dispose();
+        var shown = locationScreen.Of(nameof(INodeView.SetAssetImage)).Single();
+        Assert.Equal(png, shown[0]);
+        Assert.Equal((0.3, 0.45), (((XYCoordinate)shown[1]).X, ((XYCoordinate)shown[1]).Y));
 
         // The bearing temperature point: its manual is downloaded while the point opens, then
         // handed to the view to open.
