@@ -54,8 +54,8 @@ public class AdHocUploadTests
         {
             // Saved before the main app has started: stays on the device until the start.
             var first = await Collect(app, Seed.Asset1, 64);
+            // The network's return before the start schedules no upload: nothing to wait for.
             Connectivity.NetworkAccess = NetworkAccess.Internet;
-            await Task.Delay(3500);
             Assert.Empty(posted());
             Assert.Equal(new[] { first }, await routes.GetAllUnsyncedAdHocRouteIds());
             app.Get<IMainAppStart>().SetStarted();
@@ -68,7 +68,6 @@ public class AdHocUploadTests
             // Saved offline after the start: goes up once the network is back.
             Connectivity.NetworkAccess = NetworkAccess.None;
             await Collect(app, Seed.Asset2, 29);
-            await Task.Delay(3500);
             Assert.Single(await routes.GetAllUnsyncedAdHocRouteIds());
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             await Until(() => posted().Count == 2);

@@ -32,12 +32,6 @@ public class FilterTests
         });
     }
 
-    private static async Task Until(Func<Task<bool>> done)
-    {
-        for (var i = 0; i < 200 && !await done(); i++) await Task.Delay(20);
-        Assert.True(await done());
-    }
-
     [Fact]
     public async Task SelectedPlantOrSiteLeavesOnlyItsRoutes()
     {

@@ -52,12 +52,6 @@ public class HierarchyTests
         await repository.SetLastDownloadedUtcNow(TestData.PlantId);
     }
 
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
-    }
-
     [Fact]
     public async Task BrowseToAnAssetCollectSaveAndSeeItsStatus()
     {

@@ -1,3 +1,4 @@
+using BrilaNor.Core.Api.Utils;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Presenters.More;
 using BrilaNor.Core.Services;
@@ -82,7 +83,7 @@ public class LoginTests
         Assert.True(await app.Get<IAuthService>().Login("ida.inspector@example.com", "Inspect#2024"));
         app.Backend.TokenLifetime = TimeSpan.FromHours(1);
         var firstToken = app.Get<IAuthService>().CurrentCredentials.IdentityToken;
-        await Task.Delay(TimeSpan.FromSeconds(3.5));
+        await Until(() => app.Get<IAuthTokenProvider>().IsTokenExpired());
 
         await NewStart();
         Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());

@@ -50,12 +50,6 @@ public class MetadataTests
         public IAudioPlayer Create(byte[] audioData, Action<double> onPlaybackTimeChanged, Action<IAudioPlayer> onPlaybackFinished) => null;
     }
 
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
-    }
-
     [Fact]
     public async Task NotePhotoAndAudioAreStoredAndCounted()
     {
