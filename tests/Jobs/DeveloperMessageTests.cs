@@ -1,7 +1,7 @@
-using System.Reflection;
 using BrilaNor.Core.Data.Repository;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Tests.Support;
+using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
@@ -20,31 +20,22 @@ public class DeveloperMessageTests
         {
             var app = await TestApp.StartAsync();
             await TestData.SignedInUser(app);
-            // A new app run: the presenter's once-per-run flag starts set.
-            typeof(DeveloperMessagePresenter).GetField("showMessages", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, true);
-
+            // The test run is the app's run: no other test opens a route list, so this one is
+            // the run's first, as after a launch.
             var (view, screen) = FakeView.Create<IDeveloperMessageView>();
             new DeveloperMessagePresenter(view).InitView();
-            for (var i = 0; i < 500 && screen.Of(nameof(IDeveloperMessageView.ShowDeveloperMessage)).Count == 0; i++)
-            {
-                await Task.Delay(10);
-            }
+            await Until(() => screen.Of(nameof(IDeveloperMessageView.ShowDeveloperMessage)).Any());
             var shown = Assert.Single(screen.Of(nameof(IDeveloperMessageView.ShowDeveloperMessage)));
             Assert.Equal(("Upgrade Android", "Future versions will require Android 8."), ((string)shown[0], (string)shown[1]));
             ((Action)shown[2])();
 
-            // Another route list in the same run shows nothing.
+            // Another route list in the same run shows nothing, though the closed message is stored as
+            // not to be shown again and the next one is up (its query ran after that list's).
             var (other, otherScreen) = FakeView.Create<IDeveloperMessageView>();
             new DeveloperMessagePresenter(other).InitView();
-            Assert.Empty(otherScreen.Of(nameof(IDeveloperMessageView.ShowDeveloperMessage)));
-
-            // The closed message is stored as not to be shown again; the next one is up.
             var repository = app.Get<IDeveloperMessageRepository>();
-            for (var i = 0; i < 500 && (await repository.GetNextMessage())?.Id == "upgrade-android"; i++)
-            {
-                await Task.Delay(10);
-            }
-            Assert.Equal("new-sensor", (await repository.GetNextMessage())?.Id);
+            await Until(async () => (await repository.GetNextMessage())?.Id == "new-sensor");
+            Assert.Empty(otherScreen.Of(nameof(IDeveloperMessageView.ShowDeveloperMessage)));
         }
         finally
         {
