@@ -3,6 +3,7 @@
 using BrilaNor.Core.Api.AdditionalFiles;
 using BrilaNor.Core.Api.AppVersion;
 using BrilaNor.Core.Api.AssetImage;
+using BrilaNor.Core.Api.GraphQL;
 using BrilaNor.Core.Api.Logging;
 using BrilaNor.Core.Api.Measurements;
 using BrilaNor.Core.Api.QRCode;
@@ -86,18 +87,28 @@ internal static class InspectEndpoints
             }
         });
 
-        // Instances the app made from a template (rewalks); accepted when the template is seen.
+        // Instances the app made from a template (rewalks); accepted when the template is seen, and
+        // kept with the route instances (route lists, status updates) for the user who posted them.
         api.MapPost("/routes/instances", (HttpContext context, PostRoutesInstancesRequest request) =>
         {
             lock (server.Sync)
             {
-                var visible = server.VisibleAccessNodes(BackendServer.User(context));
+                var user = BackendServer.User(context);
+                var visible = server.VisibleAccessNodes(user);
                 var accepted = new List<string>();
                 foreach (var instance in request.Instances ?? new List<RouteInstance>())
                 {
                     var template = server.Data.Templates.FirstOrDefault(t => t.Id == instance.TemplateID);
                     if (string.IsNullOrEmpty(instance.ID) || template == null || !visible.Contains(template.PlantId)) continue;
                     server.Store.Add(instance);
+                    server.Data.Instances.Add(new SeedInstance
+                    {
+                        Id = instance.ID, Name = instance.Name, TemplateId = instance.TemplateID, Status = instance.Status,
+                        DueDate = DateTimeOffset.FromUnixTimeMilliseconds(instance.DueDateTimestamp).ToString("o"),
+                        CreatedAt = DateTimeOffset.FromUnixTimeMilliseconds(instance.CreatedTimestamp).ToString("o"),
+                        PointOrder = instance.NodeIds?.Select(id => new GraphQLPointOrder { Id = id }).ToList(),
+                        AssignedTo = new List<string> { user.Id },
+                    });
                     accepted.Add(instance.ID);
                 }
                 return BackendServer.Json(new PostRoutesInstancesResponse { Instances = accepted });
