@@ -1,3 +1,4 @@
+using BrilaNor.Core.Api.Utils;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.Presenters.More;
 using BrilaNor.Core.Services;
@@ -11,7 +12,7 @@ using static BrilaNor.Tests.Support.Wait;
 namespace BrilaNor.Tests.Jobs;
 
 // J3: log in with user name and password (or a first-login new password, or an SSO token) against
-// the backend; the next start resumes the session until the user logs out from the More tab.
+// the backend. J1: the next start resumes the session (tabs) until the user logs out (login).
 public class LoginTests
 {
     [Fact]
@@ -82,7 +83,7 @@ public class LoginTests
         Assert.True(await app.Get<IAuthService>().Login("ida.inspector@example.com", "Inspect#2024"));
         app.Backend.TokenLifetime = TimeSpan.FromHours(1);
         var firstToken = app.Get<IAuthService>().CurrentCredentials.IdentityToken;
-        await Task.Delay(TimeSpan.FromSeconds(3.5));
+        await Until(() => app.Get<IAuthTokenProvider>().IsTokenExpired());
 
         await TestApp.NewStart();
         Assert.Equal(nameof(IInitialView.NavigateToTabView), await ResolveNavigation());

@@ -31,12 +31,6 @@ public class MetadataTests
         public void SetAutomationIds(string photoButtonId) { }
     }
 
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
-    }
-
     [Fact]
     public async Task NotePhotoAndAudioAreStoredAndCounted()
     {
