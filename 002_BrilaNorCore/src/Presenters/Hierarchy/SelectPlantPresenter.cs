@@ -206,9 +206,10 @@ namespace BrilaNor.Core.Presenters.Hierarchy
             await SelectPlant(plant, false);
         }
 
-        public void ShowInfo(PlantViewModel plant)
+        public async void ShowInfo(PlantViewModel plant)
         {
             plantInfoPayload.PlantId = plant.Id;
+            plantInfoPayload.CompanyId = await userSettings.GetSelectedCompanyId();
             view.ShowPlantInfo();
         }
 
