@@ -1,0 +1,35 @@
+using BrilaNor.Core.Presenters;
+using BrilaNor.Core.ViewModels;
+using Plugin.BluetoothLE;
+using Plugin.BluetoothLE.Simulation;
+
+namespace BrilaNor.Tests.Support;
+
+/// <summary>
+/// The steps the sensor jobs start from: a simulated sensor switched on within range of the
+/// app's radio, and connecting it from the devices tab as DevicesFragment does.
+/// </summary>
+public static class SensorSteps
+{
+    public static T SwitchOn<T>(T device) where T : SimulatedDevice
+    {
+        ((SimulatedAdapter)CrossBleAdapter.Current).Add(device);
+        return device;
+    }
+
+    /// <summary>Opens the devices tab, taps the sensor's row once listed and waits until it shows connected.</summary>
+    public static async Task<(DevicesPresenter Presenter, FakeView Screen)> Connect(string name)
+    {
+        var (view, screen) = FakeView.Create<IDevicesView>();
+        var presenter = new DevicesPresenter(view, false);
+        presenter.Init();
+        await Wait.Until(() => Rows(screen).Any(r => r.SerialNumber == name));
+        await presenter.DeviceSelected(Array.FindIndex(Rows(screen), r => r.SerialNumber == name));
+        await Wait.Until(() => Rows(screen).Any(r => r.SerialNumber == name && r.VmState == DeviceViewModel.State.Connected));
+        return (presenter, screen);
+    }
+
+    /// <summary>The rows the devices list shows now.</summary>
+    public static DeviceViewModel[] Rows(FakeView screen) =>
+        (screen.Of(nameof(IDevicesView.OnDeviceListUpdated)).LastOrDefault()?[0] as List<DeviceViewModel>)?.ToArray() ?? [];
+}
