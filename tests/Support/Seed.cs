@@ -10,6 +10,7 @@ public static class Seed
     public const string Floc1 = "f1000000-0000-4000-8000-000000000001"; // fl-1
     public const string PtAcc = "b0000000-0000-4000-8000-000000000001"; // pt-acc
     public const string PtCurrent = "b0000000-0000-4000-8000-000000000003"; // pt-current
+    public const string PtLube = "b0000000-0000-4000-8000-000000000005"; // lubrication, 5 gram
     public const string PtEnv = "b0000000-0000-4000-8000-000000000004"; // pt-env
     public const string PtNum = "b0000000-0000-4000-8000-000000000007"; // pt-num
     public const string PtSingle = "b0000000-0000-4000-8000-000000000008"; // pt-single
