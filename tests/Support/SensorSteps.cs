@@ -29,6 +29,23 @@ public static class SensorSteps
         return (presenter, screen);
     }
 
+    /// <summary>
+    /// Connects the sensor from the devices tab, switches "set as default" on on its info screen
+    /// and disconnects it there, as a user who sets up the sensor before a route does.
+    /// </summary>
+    public static async Task MakeDefault(string name)
+    {
+        var (devices, screen) = await Connect(name);
+        await devices.DeviceSelected(Array.FindIndex(Rows(screen), r => r.SerialNumber == name));
+        var info = new DeviceInfoPresenter(FakeView.Create<IDeviceInfoView>().View);
+        await info.Init();
+        info.PostInit();
+        info.DefaultSwitchChanged(true);
+        info.CurrentDevice.Disconnect();
+        info.Cleanup();
+        devices.Cleanup();
+    }
+
     /// <summary>The rows the devices list shows now.</summary>
     public static DeviceViewModel[] Rows(FakeView screen) =>
         (screen.Of(nameof(IDevicesView.OnDeviceListUpdated)).LastOrDefault()?[0] as List<DeviceViewModel>)?.ToArray() ?? [];
