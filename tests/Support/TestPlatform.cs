@@ -1,4 +1,5 @@
 using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using BrilaNor.Core.Data.Repository;
 using BrilaNor.Core.Interfaces;
 using BrilaNor.Core.Services;
@@ -26,6 +27,7 @@ public static class TestPlatform
         services.AddSingleton<IMainThreadScheduler, PoolScheduler>();
         services.AddSingleton<IMsalPlatformAppBuilder, PlainMsalBuilder>();
         services.AddSingleton(_ => DeveloperMessages);
+        services.AddSingleton<IFastWriteWithoutResponse, PlainFastWrite>();
     }
 
     /// <summary>Shows each text as its key and arguments.</summary>
@@ -41,6 +43,12 @@ public static class TestPlatform
         public IDisposable Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action) => Scheduler.Default.Schedule(state, action);
         public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action) => Scheduler.Default.Schedule(state, dueTime, action);
         public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action) => Scheduler.Default.Schedule(state, dueTime, action);
+    }
+
+    /// <summary>The characteristic's own write without response.</summary>
+    public class PlainFastWrite : IFastWriteWithoutResponse
+    {
+        public async Task WriteWithoutResponse(IGattCharacteristic characteristic, byte[] data) => await characteristic.WriteWithoutResponse(data);
     }
 
     public class PlainMsalBuilder : IMsalPlatformAppBuilder

@@ -7,6 +7,7 @@
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Plugin.BluetoothLE.Simulation;
 
@@ -417,7 +418,8 @@ public class QuickCollect1Device : SimulatedDevice
     /// OTA: A0 size(u32) checksum(u32, sum of the bytes) starts an image, the data characteristic
     /// takes its bytes, A1 ends it. A0 00 acknowledges the start. Results come on the control characteristic as A2 status (the OTA status
     /// numbers of the sensor library: 10 validation started, 0 finished, 3 length mismatch,
-    /// 6 checksum mismatch, 7 failed); after "finished" the sensor restarts.
+    /// 6 checksum mismatch, 7 failed); after "finished" the sensor restarts, reporting the revision
+    /// that the image's header names ("MK24 r42" or "BGM r7", as the backend stand-in's images do).
     /// </summary>
     void OnOtaControl(byte[] value)
     {
@@ -444,6 +446,9 @@ public class QuickCollect1Device : SimulatedDevice
                 Scheduler.Schedule(OtaValidationTime, () =>
                 {
                     otaControl.Notify(new byte[] { 0xA2, 0 });
+                    var header = Regex.Match(Encoding.ASCII.GetString(otaImage.ToArray()), @"(MK24|BGM) r(\d+)");
+                    if (header.Success)
+                        _ = header.Groups[1].Value == "MK24" ? Mk24Revision = int.Parse(header.Groups[2].Value) : Bgm113Revision = int.Parse(header.Groups[2].Value);
                     Scheduler.Schedule(TimeSpan.FromMilliseconds(200), DropConnection);
                 });
                 break;
