@@ -131,17 +131,6 @@ namespace Microsoft.Maui.ApplicationModel
     }
 }
 
-namespace Plugin.BluetoothLE
-{
-    /// <summary>The plugin's Android characteristic: the native characteristic and the device
-    /// context it writes through, in the private fields the app reads by reflection.</summary>
-    public class GattCharacteristic
-    {
-        private global::Android.Bluetooth.BluetoothGattCharacteristic native;
-        private Internals.DeviceContext context;
-    }
-}
-
 namespace Plugin.BluetoothLE.Internals
 {
     public class DeviceContext

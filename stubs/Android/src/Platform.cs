@@ -245,13 +245,25 @@ namespace Android.Bluetooth
         public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
     }
 
+    /// <summary>A GATT connection: a write goes to the device's characteristic, unacknowledged
+    /// when its write type says so.</summary>
     public class BluetoothGatt : Java.Lang.Object
     {
-        public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic) => true;
+        public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic)
+        {
+            var value = characteristic.Value;
+            var write = characteristic.WriteType == GattWriteType.NoResponse
+                ? characteristic.Owner.WriteWithoutResponse(value)
+                : characteristic.Owner.Write(value);
+            write.Subscribe(_ => { }, _ => { });
+            return true;
+        }
     }
 
     public class BluetoothGattCharacteristic : Java.Lang.Object
     {
+        internal BluetoothGattCharacteristic(Plugin.BluetoothLE.IGattCharacteristic owner) => Owner = owner;
+        internal Plugin.BluetoothLE.IGattCharacteristic Owner { get; }
         public GattWriteType WriteType { get; set; }
         public bool SetValue(byte[] value) { Value = value; return true; }
         public byte[] Value { get; private set; }

@@ -38,7 +38,7 @@ public class SimulatedService : IGattService
         SimulatedDevice.Run<IGattCharacteristic>(() => characteristics.ToList());
 }
 
-public class SimulatedCharacteristic : IGattCharacteristic
+public class SimulatedCharacteristic : GattCharacteristic, IGattCharacteristic
 {
     readonly Subject<CharacteristicGattResult> notifications = new();
 
