@@ -24,6 +24,9 @@ public static class OnHost
 
     public static void Tap(string id) => Host.Run(() => Assert.True(View<View>(id).PerformClick(), id + " has no click handler"));
 
+    /// <summary>The device's back button.</summary>
+    public static void Back() => Host.Run(() => Top.OnBackPressed());
+
     /// <summary>Waits until the activity is on top and its queued work has run.</summary>
     public static async Task<T> Until<T>() where T : Activity
     {
@@ -33,5 +36,9 @@ public static class OnHost
     }
 
     /// <summary>Waits until the screen shows the text.</summary>
-    public static Task Shows(string text) => Wait.Until(() => Screen.Contains(text));
+    public static async Task Shows(string text)
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(10); !Screen.Contains(text) && DateTime.UtcNow < end;) await Task.Delay(20);
+        Assert.Contains(text, Screen);
+    }
 }

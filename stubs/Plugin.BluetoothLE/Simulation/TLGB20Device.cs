@@ -157,10 +157,11 @@ public class TLGB20Device : SimulatedDevice
         var total = new byte[4];
         BinaryPrimitives.WriteSingleLittleEndian(total, quantity);
         data.Notify(total);
+        // The gun reports Done a stroke's time after the last total, as it does over the air.
         if (strokesLeft > 1)
             Scheduler.Schedule(StrokeInterval, () => Stroke(strokesLeft - 1));
         else
-            SetStatus(Done);
+            Scheduler.Schedule(StrokeInterval, () => SetStatus(Done));
     }
 
     void SetStatus(byte value)
