@@ -6,9 +6,10 @@ using BrilaNor.XNative.Droid.Activities.OnBoarding;
 
 namespace BrilaNor.Tests.Screens;
 
-// J1 on the host: the launcher opens login with no stored user, the tabs for a stored user.
+// The start and the login screen on the host.
 public class StartScreenTests
 {
+    // J1: the launcher opens login with no stored user, the tabs for a stored user.
     [Fact]
     public async Task LauncherShowsLoginThenTheRoutesTabForAStoredUser()
     {
@@ -27,6 +28,20 @@ public class StartScreenTests
         OnHost.Back();
         await OnHost.Until<MainActivity>();
         await OnHost.Shows("Morning round");
-        Console.WriteLine(OnHost.Screen);
+    }
+
+    // J3 on the host: the user types name and password on the login screen and taps Log in.
+    [Fact]
+    public async Task TypedCredentialsLogInToTheTabs()
+    {
+        await TestApp.StartWithBackendAsync();
+        Android.App.Host.Launch(typeof(InitialActivity));
+        await OnHost.Until<LoginActivity>();
+        Assert.False(OnHost.View<Android.Widget.Button>("btnLogin").Enabled);
+        OnHost.Type("userEditText", SyncSteps.Email);
+        OnHost.Type("passwordEditText", SyncSteps.Password);
+        OnHost.Tap("btnLogin");
+        await OnHost.Until<OnBoardingActivity>();
+        Assert.Equal(new[] { "MainActivity", "OnBoardingActivity" }, Android.App.Host.Activities.Select(a => a.GetType().Name));
     }
 }
