@@ -470,12 +470,12 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
 
         public void OnShowAdditionalFile(Core.Services.AssetImage.AdditionalFileVM additionalFile)
         {
-            
+            PointsActivity?.ShowAdditionalFile(additionalFile);
         }
 
         public void OnDowloadingAdditionalFile(bool downloading)
         {
-            
+            PointsActivity?.SetLoadingAdditionalFiles(downloading);
         }
 
         public void OnShowError(Core.Utils.XString title, Core.Utils.XString text, string details)

@@ -57,6 +57,10 @@ namespace BrilaNor.XNative.Droid.Fragments.Sensors.SensorInfo
                 {
                     cell.Title.Text = ViewModels[sectionIndex].TitleText.Translate();
                     cell.Title.ContentDescription = ViewModels[sectionIndex].AutomationId;
+                    // A long press on the settings title opens the debug screen.
+                    cell.Title.LongClick -= SettingsTitle_LongClick;
+                    if (ViewModels[sectionIndex].TitleText == Core.Utils.TK.LiveReading.Settings)
+                        cell.Title.LongClick += SettingsTitle_LongClick;
                     return;
                 }
             }
@@ -116,6 +120,8 @@ namespace BrilaNor.XNative.Droid.Fragments.Sensors.SensorInfo
                     break;
             }
         }
+
+        private void SettingsTitle_LongClick(object sender, View.LongClickEventArgs e) => cb?.OnSettingsTitleLongClick();
 
         private void Lubricant_FocusChange(object sender, View.FocusChangeEventArgs e)
         {
