@@ -10,6 +10,7 @@ namespace Android.Content
         public const string LocationService = "location";
         public const string VibratorService = "vibrator";
         public const string ClipboardService = "clipboard";
+        public const string LayoutInflaterService = "layout_inflater";
 
         public virtual Res.Resources Resources => Res.Resources.App;
         public virtual string PackageName => Res.Resources.App.PackageName;
@@ -22,7 +23,9 @@ namespace Android.Content
         public string GetString(int resId) => Resources.GetString(resId);
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id, Theme);
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
-        public virtual Java.Lang.Object GetSystemService(string name) => Android.App.Host.SystemService(name);
+        // A context's inflater inflates with its own resources; the other services are the host's.
+        public virtual Java.Lang.Object GetSystemService(string name) =>
+            name == LayoutInflaterService ? Android.Views.LayoutInflater.From(this) : Android.App.Host.SystemService(name);
         public virtual void StartActivity(Intent intent) => Android.App.Host.StartActivity(this, intent, null, null);
         public void StartActivity(System.Type type) => StartActivity(new Intent(this, type));
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new SharedPreferences();
@@ -181,6 +184,7 @@ namespace Android.Content.PM
             VersionName = Microsoft.Maui.ApplicationModel.AppInfo.VersionString
         };
 
-        public bool HasSystemFeature(string name) => false;
+        /// <summary>The host's one device feature here is its camera (ZXing.Mobile's scanner).</summary>
+        public bool HasSystemFeature(string name) => name == FeatureCameraAny;
     }
 }
