@@ -362,6 +362,7 @@ namespace Android.Widget
         public Android.Content.Res.ColorStateList ImageTintList { get; set; }
         public void SetMaxHeight(int maxHeight) { }
         public void SetMaxWidth(int maxWidth) { }
+        internal override string ScreenText() => Bitmap?.Texts.Count > 0 ? string.Join(" ", Bitmap.Texts) : null;
     }
 
     public class ImageButton : ImageView
