@@ -1,0 +1,154 @@
+using Android.App;
+using AndroidX.RecyclerView.Widget;
+using Google.Android.Material.BottomNavigation;
+using BrilaNor.Core.Api.GraphQL;
+using BrilaNor.Core.Interfaces;
+using BrilaNor.Core.Models;
+using BrilaNor.Core.Services;
+using BrilaNor.Core.SQLite;
+using BrilaNor.Tests.Support;
+using BrilaNor.XNative.Droid;
+using BrilaNor.XNative.Droid.Activities;
+using BrilaNor.XNative.Droid.Activities.OnBoarding;
+using BrilaNor.XNative.Droid.Activities.Routes;
+using Microsoft.Maui.Networking;
+using ZXing.Mobile;
+
+namespace BrilaNor.Tests.Screens;
+
+// J27, J28 and J21's pick of an asset on the host: the hierarchy tab's root, select plant, plant
+// details, the assets-waiting popup, and select asset after a scan.
+public class HierarchyScreenTests
+{
+    /// <summary>Signs in as the seed user, then (after the setup) starts the app and opens the tab.</summary>
+    private static async Task<TestApp> OnTab(string tab, Func<TestApp, Task> setup = null)
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        await SyncSteps.SignIn(app);
+        if (setup != null) await setup(app);
+        Host.Launch(typeof(InitialActivity));
+        await OnHost.Until<OnBoardingActivity>();
+        OnHost.Back();
+        await OnHost.Until<MainActivity>();
+        Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id(tab));
+        return app;
+    }
+
+    /// <summary>The plant p-1 downloaded and selected, as select plant leaves it.</summary>
+    private static async Task DownloadedPlant(TestApp app)
+    {
+        await app.Get<IPlantDownloader>().FetchPlants("c-1");
+        await app.Get<ISQLiteAdHocRouteHierarchyRepository>().SetSelectedPlant("c-1", "p-1");
+        Assert.True(await app.Get<IAssetsDownloader>().DownloadAssetsForPlant("p-1"));
+    }
+
+    /// <summary>The item view of the list's row that shows the text.</summary>
+    private static Android.Views.View Row(string list, string text) =>
+        OnHost.View<RecyclerView>(list).Holders.Select(h => h.ItemView).First(v => Host.Texts(v).Contains(text));
+
+    private static void TapIn(Android.Views.View row, string id) =>
+        Host.Run(() => Assert.True(row.FindViewById<Android.Views.View>(OnHost.Id(id)).PerformClick()));
+
+    [Fact]
+    public async Task RootListsTheSelectedPlantsLocationsAndATapOpensTheirAssets()
+    {
+        await OnTab("tab_hierarchy", DownloadedPlant);
+        await OnHost.Shows("Drying section");
+        Assert.Contains("PM3 Paper Machine", OnHost.Screen);
+        Assert.Contains("Pulp preparation", OnHost.Screen);
+
+        Host.Run(() => Row("recycler_view", "Drying section").PerformClick());
+        await OnHost.Shows("Dryer fan F-201");
+        Assert.DoesNotContain("Refiner pump P-101", OnHost.Screen);
+    }
+
+    [Fact]
+    public async Task SelectPlantListsTheServersPlantAndTheDownloadedOneBecomesSelected()
+    {
+        var app = await OnTab("tab_hierarchy");
+        OnHost.Tap("selected_plant_layout");
+        await OnHost.Shows("(Download)");
+        Assert.Contains("Available\n  Nordvik Mill\n  PM3 Paper Machine", OnHost.Screen);
+
+        TapIn(Row("recycler_view", "PM3 Paper Machine"), "ActionButton");
+        await OnHost.Shows("Downloaded\n  PM3 Paper Machine");
+        Assert.Equal("p-1", (await app.Get<ISQLiteAdHocRouteHierarchyRepository>().GetSelectedPlant("c-1")).Id);
+        OnHost.Back();
+        await OnHost.Shows("Pulp preparation");
+        Assert.Contains("Selected plant\n  PM3 Paper Machine", OnHost.Screen);
+    }
+
+    [Fact]
+    public async Task PlantDetailsShowThePlantAndRemoveItsDownload()
+    {
+        var app = await OnTab("tab_hierarchy", DownloadedPlant);
+        await OnHost.Shows("Drying section");
+        OnHost.Tap("selected_plant_layout");
+        await OnHost.Shows("Downloaded");
+        TapIn(Row("recycler_view", "PM3 Paper Machine"), "InfoButton");
+        await OnHost.Shows("Number of assets\n  2");
+        Assert.Contains("PM3 Paper Machine\n  Site\n  Nordvik Mill", OnHost.Screen);
+
+        OnHost.Tap("delete_plant_button");
+        Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Single().Press((int)Android.Content.DialogButtonType.Positive));
+        // Back on select plant, the plant is available for download again.
+        await OnHost.Shows("(Download)");
+        var repository = app.Get<ISQLiteAdHocRouteHierarchyRepository>();
+        Assert.Empty(await repository.GetAssetsForPlant("p-1"));
+        Assert.Null(await repository.GetSelectedPlant("c-1"));
+    }
+
+    [Fact]
+    public async Task AssetsWaitingPopupOpensFromTheUploadIconThatShowsTheNumberWaiting()
+    {
+        try
+        {
+            await OnTab("tab_hierarchy", async app =>
+            {
+                // One ad hoc collection saved offline, waiting for its upload.
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                var routes = app.Get<ISQLiteRoutesRepository>();
+                await routes.AddOrUpdate(new Route { Id = "adhoc-1", Name = "Ad hoc", IsAdHoc = true });
+                await routes.SetAdHocRouteSaved("adhoc-1");
+            });
+            await Wait.Until(() => Host.Texts(OnHost.View<Android.Widget.ImageView>("upload_image")).SequenceEqual(new[] { "1" }));
+            OnHost.Tap("upload_image");
+            await OnHost.Shows("-- popup\n    Waiting for upload\n    The measurements are uploaded when you are online.");
+        }
+        finally
+        {
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+        }
+    }
+
+    [Fact]
+    public async Task SelectAssetListsTheAssetsOfAScannedCodeAndThePickOpensIt()
+    {
+        var app = await OnTab("tab_routes", app =>
+        {
+            // The fan, under another location, carries the pump's code and is added to the pump round.
+            var data = app.Backend.Data;
+            data.Hierarchy.Single(n => n.Id == Seed.Asset2).Metadata = data.Hierarchy.Single(n => n.Id == Seed.Asset1).Metadata.ToList();
+            data.Templates.Single(t => t.Id == "t-1").PointOrder.Add(new GraphQLPointOrder { Id = Seed.PtCurrent });
+            return Task.CompletedTask;
+        });
+        OnHost.Tap("downloadButton");
+        await OnHost.Shows("Download completed");
+        Host.Run(() => Row("recyclerView", "Pump P-101 round").PerformClick());
+        // The list takes taps once loaded; its load ends by hiding the upload button (nothing collected).
+        await Wait.Until(() => OnHost.Screen.Contains("Drying section") && !OnHost.Screen.Contains("(Upload)"));
+        Host.Run(() => Row("fl_list", "Scan asset QR code").PerformClick());
+        await OnHost.Until<QRScannerActivity>();
+        await Wait.Until(() => MobileBarcodeScanner.Camera.Scanning);
+        MobileBarcodeScanner.Camera.Show("QR-P101");
+
+        await OnHost.Until<SelectAssetActivity>();
+        await OnHost.Shows("This QR code is linked to 2 assets.");
+        Assert.Contains("Pulp preparation\n  Refiner pump P-101", OnHost.Screen);
+        Assert.Contains("Drying section\n  Dryer fan F-201", OnHost.Screen);
+        Host.Run(() => Row("assetsRecyclerView", "Dryer fan F-201").PerformClick());
+        await OnHost.Until<PointsActivity>();
+        await OnHost.Shows("Dryer fan F-201");
+        Assert.Equal(Seed.Asset2, app.Get<IPointsPagePayload>().AssetId);
+    }
+}
