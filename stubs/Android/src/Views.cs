@@ -314,8 +314,11 @@ namespace Android.Views
         {
             if (child.parent != null) throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             child.parent = this;
+            child.LayoutParameters ??= GenerateDefaultLayoutParams();
             if (index < 0 || index > children.Count) children.Add(child); else children.Insert(index, child);
         }
+        /// <summary>The parameters a child added without any gets, as the layout's own kind.</summary>
+        protected virtual LayoutParams GenerateDefaultLayoutParams() => new(LayoutParams.WrapContent, LayoutParams.WrapContent);
         public void AddView(View child, LayoutParams p) { child.LayoutParameters = p; AddView(child); }
         public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
         public void AddView(View child, int index, LayoutParams p) { child.LayoutParameters = p; AddView(child, index); }

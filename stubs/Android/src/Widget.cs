@@ -32,6 +32,8 @@ namespace Android.Widget
         public Orientation Orientation { get; set; }
         public void SetGravity(GravityFlags gravity) { }
         public float WeightSum { get; set; }
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() =>
+            new LayoutParams(Orientation == Orientation.Vertical ? LayoutParams.MatchParent : LayoutParams.WrapContent, LayoutParams.WrapContent);
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }

@@ -1,0 +1,77 @@
+using Android.App;
+using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+using BrilaNor.Tests.Support;
+using BrilaNor.XNative.Droid;
+using BrilaNor.XNative.Droid.Activities;
+using BrilaNor.XNative.Droid.Activities.OnBoarding;
+using BrilaNor.XNative.Droid.Activities.Routes;
+
+namespace BrilaNor.Tests.Screens;
+
+// The route screens on the host: walking a route's points (J12), the filter (J25), the QR scanner (J21).
+public class RouteScreenTests
+{
+    /// <summary>The tabs for a stored user with TestData's route (and what more puts on the device), past what's new.</summary>
+    static async Task<TestApp> RoutesTab(Func<TestApp, Task> more = null)
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await TestData.Route(app);
+        if (more != null) await more(app);
+        await TestApp.NewStart();
+        Host.Launch(typeof(InitialActivity));
+        await OnHost.Until<OnBoardingActivity>();
+        OnHost.Back();
+        await OnHost.Until<MainActivity>();
+        await OnHost.Shows("Morning round");
+        return app;
+    }
+
+    /// <summary>Taps the row of the list that shows the text (or the view with the id in it).</summary>
+    static async Task TapRow(string list, string text, string id = null)
+    {
+        await OnHost.Shows(text);
+        Host.Run(() =>
+        {
+            var row = OnHost.View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView;
+            Assert.True((id == null ? row : row.FindViewById<Android.Views.View>(OnHost.Id(id))).PerformClick());
+        });
+    }
+
+    /// <summary>Taps the button once it is enabled (a point page blocks navigation while it loads).</summary>
+    static async Task Tap(string id)
+    {
+        await Wait.Until(() => OnHost.View<Android.Views.View>(id).Enabled);
+        OnHost.Tap(id);
+    }
+
+    /// <summary>Waits until the points page shows the asset and the point (null: no point name shown).</summary>
+    static Task Shows(string asset, string point) => Wait.Until(() =>
+        OnHost.View<TextView>("assetNameText")?.Text == asset &&
+        (OnHost.View<TextView>("pointNameText") is var p && p.Visibility == Android.Views.ViewStates.Visible ? p.Text : null) == point);
+
+    [Fact]
+    public async Task PointsStepThroughTheAssetAndItsPointsAndDoneCloses()
+    {
+        await RoutesTab();
+        await TapRow("recyclerView", "Morning round");
+        await TapRow("fl_list", "Pump station");
+        await TapRow("recycler_view", "Pump 1");
+        await OnHost.Until<PointsActivity>();
+        await Shows("Pump 1", null);
+        Assert.Equal("Pump station", OnHost.View<TextView>("titleText").Text);
+
+        await Tap("nextButton");
+        await Shows("Pump 1", "Bearing temperature");
+        await Tap("nextButton");
+        await Shows("Pump 1", "Belt condition");
+        await OnHost.Shows("Good");
+        await Tap("previousButton");
+        await Shows("Pump 1", "Bearing temperature");
+
+        await Tap("doneButton");
+        await OnHost.Until<MainActivity>();
+        Assert.DoesNotContain(Host.Activities, a => a is PointsActivity);
+    }
+}
