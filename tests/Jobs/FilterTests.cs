@@ -14,7 +14,7 @@ namespace BrilaNor.Tests.Jobs;
 public class FilterTests
 {
     /// <summary>A second route of another template, under plant-2 of site-2 of the same company.</summary>
-    private static async Task SecondRoute(TestApp app)
+    internal static async Task SecondRoute(TestApp app)
     {
         SQLiteHierarchyNodeInternal Node(string id, string parent, NodeType type, string name) =>
             new() { Id = id, ParentId = parent, Type = type, Name = name, RouteTemplateId = "template-2" };

@@ -74,4 +74,23 @@ public class RouteScreenTests
         await OnHost.Until<MainActivity>();
         Assert.DoesNotContain(Host.Activities, a => a is PointsActivity);
     }
+
+    [Fact]
+    public async Task FilterOnAPlantLeavesOnlyItsRoutes()
+    {
+        var app = await RoutesTab(Jobs.FilterTests.SecondRoute);
+        await OnHost.Shows("Evening round");
+        Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id("action_filter")));
+        await OnHost.Until<FilterActivity>();
+        await OnHost.Shows("North site");
+        Assert.Equal("Company", OnHost.View<TextView>("companyNameText").Text);
+
+        await TapRow("filterRecyclerView", "Plant", "selectedCheckBox");
+        await OnHost.Shows("[x] ");
+        await Wait.Until(() => app.Get<BrilaNor.Core.Services.IFilterStorageService>().IsAnyItemSelected());
+        OnHost.Back();
+        await OnHost.Until<MainActivity>();
+        await Wait.Until(() => !OnHost.Screen.Contains("Evening round"));
+        Assert.Contains("Morning round", OnHost.Screen);
+    }
 }
