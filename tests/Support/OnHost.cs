@@ -38,7 +38,8 @@ public static class OnHost
     /// <summary>Waits until the screen shows the text.</summary>
     public static async Task Shows(string text)
     {
-        for (var end = DateTime.UtcNow.AddSeconds(10); !Screen.Contains(text) && DateTime.UtcNow < end;) await Task.Delay(20);
-        Assert.Contains(text, Screen);
+        var screen = Screen;
+        for (var end = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
+        Assert.Contains(text, screen);
     }
 }
