@@ -39,6 +39,13 @@ public class RouteScreenTests
         });
     }
 
+    /// <summary>Opens the route; its locations take taps once loaded, when the upload button hides (nothing walked yet).</summary>
+    static async Task OpenRoute()
+    {
+        await TapRow("recyclerView", "Morning round");
+        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
+    }
+
     /// <summary>Taps the button once it is enabled (a point page blocks navigation while it loads).</summary>
     static async Task Tap(string id)
     {
@@ -55,7 +62,7 @@ public class RouteScreenTests
     public async Task PointsStepThroughTheAssetAndItsPointsAndDoneCloses()
     {
         await RoutesTab();
-        await TapRow("recyclerView", "Morning round");
+        await OpenRoute();
         await TapRow("fl_list", "Pump station");
         await TapRow("recycler_view", "Pump 1");
         await OnHost.Until<PointsActivity>();
@@ -90,7 +97,22 @@ public class RouteScreenTests
         await Wait.Until(() => app.Get<BrilaNor.Core.Services.IFilterStorageService>().IsAnyItemSelected());
         OnHost.Back();
         await OnHost.Until<MainActivity>();
-        await Wait.Until(() => !OnHost.Screen.Contains("Evening round"));
-        Assert.Contains("Morning round", OnHost.Screen);
+        await Wait.Until(() => OnHost.Screen is var screen && screen.Contains("Morning round") && !screen.Contains("Evening round"));
+    }
+
+    [Fact]
+    public async Task ScannedCodeOpensItsAsset()
+    {
+        // The pump's code, linked on the device as the edit-asset screen links it.
+        await RoutesTab(app => app.Get<BrilaNor.Core.SQLite.ISQLiteCustomNodeIdRepository>().ReplaceIfNewer(
+            TestData.AssetId, "PUMP-0001", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), BrilaNor.Core.Models.SQLite.CustomIdOrigin.Local));
+        await OpenRoute();
+        await TapRow("fl_list", "Scan asset QR code");
+        await OnHost.Until<QRScannerActivity>();
+        await Wait.Until(() => ZXing.Mobile.MobileBarcodeScanner.Camera.Scanning);
+        ZXing.Mobile.MobileBarcodeScanner.Camera.Show("PUMP-0001");
+        await OnHost.Until<PointsActivity>();
+        await Shows("Pump 1", null);
+        Assert.DoesNotContain(Host.Activities, a => a is QRScannerActivity);
     }
 }

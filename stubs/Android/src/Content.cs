@@ -181,6 +181,7 @@ namespace Android.Content.PM
             VersionName = Microsoft.Maui.ApplicationModel.AppInfo.VersionString
         };
 
-        public bool HasSystemFeature(string name) => false;
+        /// <summary>The host has a camera (ZXing.Mobile.MobileBarcodeScanner.Camera), the feature the app asks about.</summary>
+        public bool HasSystemFeature(string name) => name == FeatureCameraAny;
     }
 }
