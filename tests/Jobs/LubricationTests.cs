@@ -11,8 +11,7 @@ using static BrilaNor.Tests.Support.Wait;
 namespace BrilaNor.Tests.Jobs;
 
 // J16: on the lubrication point (5 gram planned) the connected grease gun is sent the point's
-// settings, dispenses, and the total it reports is stored as the point's measurement; in demo mode
-// (UseMockCGG) the demo gun dispenses the planned amount by itself.
+// settings, dispenses, and the total it reports is stored as the point's measurement.
 public class LubricationTests
 {
     [Fact]
@@ -24,24 +23,8 @@ public class LubricationTests
         Assert.Equal((4.68, "gram", AlarmStatus.NOT_CONFIGURED), (Math.Round(stored.Value, 3), stored.Unit, stored.MeasurementAlarmStatus));
     }
 
-    [Fact]
-    public async Task DemoGunDispensesThePlannedAmountInDemoMode()
-    {
-        AppFeatureFlags.SetFlags("app", new[] { "UseMockCGG" });
-        try
-        {
-            // Whole strokes of 1.17 g up to the 5 g planned.
-            var stored = await Lubricate("TLGB20 Demo", () => { }, () => { });
-            Assert.Equal(5.85, stored.Value, 3);
-        }
-        finally
-        {
-            typeof(AppFeatureFlags).GetProperty(nameof(AppFeatureFlags.UseMockCGG))!.SetValue(null, false);
-        }
-    }
-
     /// <summary>Connects the gun from the devices tab, opens the point and waits for the stored total.</summary>
-    static async Task<INumericValueMeasurement> Lubricate(string gunName, Action switchOn, Action pullTrigger)
+    internal static async Task<INumericValueMeasurement> Lubricate(string gunName, Action switchOn, Action pullTrigger)
     {
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
@@ -60,5 +43,19 @@ public class LubricationTests
         Assert.Equal(stored.Value.ToString("0.##"), screen.Last<string>(nameof(ILubricationView.SetActualAmount)));
         devices.Cleanup();
         return stored;
+    }
+}
+
+// J16 in demo mode: started with UseMockCGG (a launch flag, on for the rest of the process, so this
+// test runs last), the demo gun dispenses the planned amount by itself.
+public class DemoModeTests
+{
+    [Fact]
+    public async Task DemoGunDispensesThePlannedAmountInDemoMode()
+    {
+        AppFeatureFlags.SetFlags("app", new[] { "UseMockCGG" });
+        // Whole strokes of 1.17 g up to the 5 g planned.
+        var stored = await LubricationTests.Lubricate("TLGB20 Demo", () => { }, () => { });
+        Assert.Equal(5.85, stored.Value, 3);
     }
 }

@@ -7,10 +7,11 @@ using Xunit.Abstractions;
 namespace BrilaNor.Tests.Support;
 
 /// <summary>
-/// J42's rule holds once per process: its test runs before any other opens a route list.
+/// Two rules hold once per process: J42's test runs before any other opens a route list, and the
+/// demo mode, once on, stays on, so its test runs last.
 /// </summary>
 public class FirstRunFirst : ITestCollectionOrderer
 {
     public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
-        collections.OrderBy(c => !c.DisplayName.Contains("DeveloperMessageTests"));
+        collections.OrderBy(c => c.DisplayName.Contains("DeveloperMessageTests") ? 0 : c.DisplayName.Contains("DemoModeTests") ? 2 : 1);
 }
