@@ -19,7 +19,6 @@ namespace AndroidX.AppCompat.App
             if (toolbar != null) toolbar.NavigationClick += (s, e) => SelectMenuItem(Android.Resource.Id.Home);
         }
         public virtual bool OnSupportNavigateUp() { OnBackPressed(); return true; }
-        public AppCompatDelegate Delegate { get; } = new AppCompatDelegate();
     }
 
     public class ActionBar : Java.Lang.Object
@@ -36,13 +35,6 @@ namespace AndroidX.AppCompat.App
         public void SetHomeAsUpIndicator(int resId) { }
         public void Hide() { Showing = false; if (toolbar != null) toolbar.Visibility = ViewStates.Gone; }
         public void Show() { Showing = true; if (toolbar != null) toolbar.Visibility = ViewStates.Visible; }
-    }
-
-    public class AppCompatDelegate : Java.Lang.Object
-    {
-        public const int ModeNightNo = 1;
-        public const int ModeNightYes = 2;
-        public static int DefaultNightMode { get; set; } = ModeNightNo;
     }
 
     public class AppCompatDialogFragment : DialogFragment { }
@@ -80,36 +72,6 @@ namespace AndroidX.AppCompat.Widget
         public class NavigationClickEventArgs : EventArgs { }
     }
 
-    public class SwitchCompat : Android.Widget.CompoundButton
-    {
-        public SwitchCompat(Context context) : base(context) { }
-        public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class AppCompatButton : Android.Widget.Button
-    {
-        public AppCompatButton(Context context) : base(context) { }
-        public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class AppCompatImageView : ImageView
-    {
-        public AppCompatImageView(Context context) : base(context) { }
-        public AppCompatImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class AppCompatTextView : TextView
-    {
-        public AppCompatTextView(Context context) : base(context) { }
-        public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class AppCompatEditText : EditText
-    {
-        public AppCompatEditText(Context context) : base(context) { }
-        public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
-    }
 }
 
 namespace AndroidX.Core.Content
@@ -147,7 +109,6 @@ namespace AndroidX.Core.App
     public static class ActivityCompat
     {
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) { }
-        public static bool ShouldShowRequestPermissionRationale(Android.App.Activity activity, string permission) => false;
     }
 }
 
@@ -157,10 +118,6 @@ namespace AndroidX.Core.Graphics
     {
         public static int SetAlphaComponent(int color, int alpha) => (color & 0x00FFFFFF) | (alpha << 24);
     }
-}
-
-namespace AndroidX.Core
-{
 }
 
 namespace AndroidX.Core.View
@@ -186,15 +143,6 @@ namespace AndroidX.Core.View
         public static void SetContentDescription(IMenuItem item, Java.Lang.ICharSequence contentDescription) { }
     }
 
-    public static class ViewCompat
-    {
-        public static void SetAccessibilityDelegate(Android.Views.View v, Java.Lang.Object accessibilityDelegate) { }
-    }
-
-    public static class WindowCompat
-    {
-        public static void SetDecorFitsSystemWindows(Window window, bool decorFitsSystemWindows) => window.SetDecorFitsSystemWindows(decorFitsSystemWindows);
-    }
 }
 
 namespace AndroidX.Core.SplashScreen
@@ -402,26 +350,6 @@ namespace AndroidX.ConstraintLayout.Widget
         }
     }
 
-    public class ConstraintSet : Java.Lang.Object
-    {
-        public void Clone(ConstraintLayout constraintLayout) { }
-        public void ApplyTo(ConstraintLayout constraintLayout) { }
-        public void SetDimensionRatio(int viewId, string ratio) { }
-        public void Connect(int startId, int startSide, int endId, int endSide) { }
-    }
-}
-
-namespace AndroidX.CardView.Widget
-{
-    public class CardView : FrameLayout
-    {
-        public CardView(Context context) : base(context) { }
-        public CardView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public void SetCardBackgroundColor(Android.Graphics.Color color) { }
-        public void SetCardBackgroundColor(Android.Content.Res.ColorStateList color) { }
-        public float Radius { get; set; }
-        public float CardElevation { get; set; }
-    }
 }
 
 namespace AndroidX.SwipeRefreshLayout.Widget

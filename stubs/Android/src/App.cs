@@ -30,16 +30,6 @@ namespace Android.App
         public string Theme { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class IntentFilterAttribute : Attribute
-    {
-        public IntentFilterAttribute(string[] actions) => Actions = actions;
-        public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string DataHost { get; set; }
-    }
-
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2 }
 
     public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
@@ -105,7 +95,7 @@ namespace Android.App
             view.AttachToActivity(this);
         }
 
-        public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id) ?? Host.FindInDialogs<T>(this, id);
+        public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
         public View FindViewById(int id) => FindViewById<View>(id);
 
         public void RunOnUiThread(Action action) => Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(action);
@@ -265,8 +255,4 @@ namespace Android.App
         }
     }
 
-    public class ProgressDialog : AlertDialog
-    {
-        public ProgressDialog(Context context) : base(context) { }
-    }
 }

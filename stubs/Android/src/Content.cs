@@ -48,12 +48,6 @@ namespace Android.Content
     public interface ISharedPreferences : Android.Runtime.IJavaObject { }
     class SharedPreferences : Java.Lang.Object, ISharedPreferences { }
 
-    public class ComponentName : Java.Lang.Object
-    {
-        public ComponentName(Context context, System.Type type) => Type = type;
-        public System.Type Type { get; }
-    }
-
     [Flags]
     public enum ActivityFlags
     {
@@ -112,11 +106,6 @@ namespace Android.Content
     {
         void Dismiss();
         void Cancel();
-    }
-
-    public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
-    {
-        void OnClick(IDialogInterface dialog, int which);
     }
 
     public interface IDialogInterfaceOnCancelListener : Android.Runtime.IJavaObject

@@ -138,8 +138,6 @@ namespace AndroidX.Activity.Result.Contract
     public static class ActivityResultContracts
     {
         public class StartActivityForResult : ActivityResultContract { }
-        public class RequestPermission : ActivityResultContract { }
-        public class RequestMultiplePermissions : ActivityResultContract { }
     }
 }
 
@@ -355,7 +353,6 @@ namespace AndroidX.Fragment.App
         /// <summary>Runs the fragment's lifecycle calls up or down to the given state.</summary>
         internal void MoveTo(Fragment f, AndroidX.Lifecycle.Lifecycle.State target, bool viewToo = false)
         {
-            var S = typeof(AndroidX.Lifecycle.Lifecycle.State);
             var created = AndroidX.Lifecycle.Lifecycle.State.Created;
             var started = AndroidX.Lifecycle.Lifecycle.State.Started;
             var resumed = AndroidX.Lifecycle.Lifecycle.State.Resumed;

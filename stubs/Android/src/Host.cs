@@ -36,7 +36,6 @@ namespace Android.App
             lock (stack) stack.Clear();
             lock (dialogs) dialogs.Clear();
             lock (ExternalIntents) ExternalIntents.Clear();
-            lock (Toast.Shown) Toast.Shown.Clear();
             PopupWindow.Shown.Clear();
             lock (Google.Android.Material.Snackbar.Snackbar.Shown) Google.Android.Material.Snackbar.Snackbar.Shown.Clear();
             var app = (T)(typeof(T).GetConstructor(System.Type.EmptyTypes) is { } c ? c.Invoke(null)
@@ -161,8 +160,6 @@ namespace Android.App
 
         internal static void DismissDialog(Dialog dialog) { lock (dialogs) dialogs.Remove(dialog); }
 
-        internal static T FindInDialogs<T>(Activity activity, int id) where T : View => null;
-
         static readonly Dictionary<string, Java.Lang.Object> services = new();
 
         internal static Java.Lang.Object SystemService(string name)
@@ -206,10 +203,6 @@ namespace Android.App
             lock (Google.Android.Material.Snackbar.Snackbar.Shown)
             {
                 foreach (var s in Google.Android.Material.Snackbar.Snackbar.Shown) sb.AppendLine("  (snackbar) " + s.Text);
-            }
-            lock (Toast.Shown)
-            {
-                foreach (var text in Toast.Shown.TakeLast(1)) sb.AppendLine("  (toast) " + text);
             }
             return sb.ToString();
         }

@@ -104,12 +104,6 @@ namespace Java.Lang
         public Exception(string message) : base(message) { }
     }
 
-    public class Throwable : Exception
-    {
-        public Throwable() { }
-        public Throwable(string message) : base(message) { }
-    }
-
     public class IllegalStateException : Exception
     {
         public IllegalStateException(string message) : base(message) { }
@@ -120,10 +114,6 @@ namespace Java.Lang
         public static void Sleep(long millis) => System.Threading.Thread.Sleep((int)millis);
     }
 
-    public static class JavaSystem
-    {
-        public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-    }
 }
 
 namespace Java.Lang.Annotation
@@ -278,9 +268,6 @@ namespace Android.Runtime
         public string FullName { get; }
         public bool IsApplication { get; set; }
     }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class PreserveAttribute : Attribute { }
 
     public static class Extensions
     {

@@ -140,11 +140,6 @@ namespace Google.Android.Material.AppBar
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class MaterialToolbar : AndroidX.AppCompat.Widget.Toolbar
-    {
-        public MaterialToolbar(Context context) : base(context) { }
-        public MaterialToolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
 }
 
 namespace Google.Android.Material.Animation
@@ -305,12 +300,6 @@ namespace Google.Android.Material.BottomSheet
 {
     public class BottomSheetDialogFragment : AndroidX.AppCompat.App.AppCompatDialogFragment { }
 
-    public class BottomSheetDialog : global::Android.App.Dialog
-    {
-        public BottomSheetDialog(Context context) : base(context) { }
-        public BottomSheetDialog(Context context, int theme) : base(context) { }
-    }
-
     public class BottomSheetBehavior : Java.Lang.Object
     {
         public const int StateExpanded = 3;
@@ -353,15 +342,4 @@ namespace Google.Android.Material.ProgressIndicator
         public void Stop() { }
     }
 
-    public class CircularProgressIndicator : global::Android.Widget.ProgressBar
-    {
-        public CircularProgressIndicator(Context context) : base(context) { }
-        public CircularProgressIndicator(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class LinearProgressIndicator : global::Android.Widget.ProgressBar
-    {
-        public LinearProgressIndicator(Context context) : base(context) { }
-        public LinearProgressIndicator(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
 }

@@ -25,13 +25,6 @@ namespace Android.Animation
         public virtual void OnAnimationRepeat(Animator animation) { }
     }
 
-    public class ValueAnimator : Animator
-    {
-        public static ValueAnimator OfFloat(params float[] values) => new ValueAnimator();
-        public ValueAnimator SetDuration(long duration) => this;
-        public void Start() { }
-        public void Cancel() { }
-    }
 }
 
 namespace Android.Views.Animations
@@ -65,8 +58,6 @@ namespace Android.Views.Animations
     }
 
     public class LinearInterpolator : Java.Lang.Object { }
-    public class DecelerateInterpolator : Java.Lang.Object { }
-    public class AccelerateDecelerateInterpolator : Java.Lang.Object { }
 }
 
 namespace Android.Webkit
@@ -84,7 +75,6 @@ namespace Android.Webkit
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) { Data = data; Url = baseUrl; client?.OnPageFinished(this, baseUrl); }
         WebViewClient client;
         public void SetWebViewClient(WebViewClient c) => client = c;
-        public void SetWebChromeClient(WebChromeClient c) { }
         public bool CanGoBack() => false;
         public void GoBack() { }
         public void Reload() { }
@@ -114,7 +104,6 @@ namespace Android.Webkit
 
     public interface IWebResourceRequest : Android.Runtime.IJavaObject { Android.Net.Uri Url { get; } }
 
-    public class WebChromeClient : Java.Lang.Object { }
 }
 
 namespace Android.Widget
@@ -224,11 +213,6 @@ namespace Android.Provider
         public const string ActionSettings = "android.settings.SETTINGS";
     }
 
-    public static class MediaStore
-    {
-        public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
-        public const string ExtraOutput = "output";
-    }
 }
 
 namespace Android.Bluetooth
@@ -238,11 +222,6 @@ namespace Android.Bluetooth
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
         public bool IsEnabled => Plugin.BluetoothLE.CrossBleAdapter.Current?.Status == Plugin.BluetoothLE.AdapterStatus.PoweredOn;
         public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
-    }
-
-    public class BluetoothManager : Java.Lang.Object
-    {
-        public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
     }
 
     /// <summary>A GATT connection: a write goes to the device's characteristic, unacknowledged

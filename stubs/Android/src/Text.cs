@@ -33,19 +33,6 @@ namespace Android.Text
         public override string ToString() => text;
     }
 
-    public class SpannableStringBuilder : Java.Lang.Object, IEditable
-    {
-        readonly System.Text.StringBuilder sb = new();
-        public SpannableStringBuilder() { }
-        public SpannableStringBuilder(string text) => sb.Append(text);
-        public int Length() => sb.Length;
-        public char CharAt(int index) => sb[index];
-        public void Clear() => sb.Clear();
-        public IEditable Append(string text) { sb.Append(text); return this; }
-        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) { }
-        public override string ToString() => sb.ToString();
-    }
-
     [Flags]
     public enum SpanTypes { ExclusiveExclusive = 33, InclusiveExclusive = 17, ExclusiveInclusive = 34 }
 
@@ -100,11 +87,6 @@ namespace Android.Text
         public Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend) => null;
     }
 
-    public static class TextUtils
-    {
-        public static bool IsEmpty(string s) => string.IsNullOrEmpty(s);
-        public enum TruncateAt { End = 3 }
-    }
 }
 
 namespace Android.Text.Method
@@ -120,23 +102,11 @@ namespace Android.Text.Method
     {
         public static PasswordTransformationMethod Instance { get; } = new PasswordTransformationMethod();
     }
-    public class HideReturnsTransformationMethod : Java.Lang.Object, ITransformationMethod
-    {
-        public static HideReturnsTransformationMethod Instance { get; } = new HideReturnsTransformationMethod();
-    }
-    public class DigitsKeyListener : Java.Lang.Object
-    {
-        public static DigitsKeyListener GetInstance(string accepted) => new DigitsKeyListener();
-    }
 }
 
 namespace Android.Text.Style
 {
     public class ForegroundColorSpan : Java.Lang.Object { public ForegroundColorSpan(Android.Graphics.Color color) { } }
-    public class StyleSpan : Java.Lang.Object { public StyleSpan(Android.Graphics.TypefaceStyle style) { } }
-    public class UnderlineSpan : Java.Lang.Object { }
-    public class RelativeSizeSpan : Java.Lang.Object { public RelativeSizeSpan(float proportion) { } }
-    public abstract class ClickableSpan : Java.Lang.Object { public abstract void OnClick(View widget); }
 }
 
 namespace Android.Views.InputMethods

@@ -229,7 +229,6 @@ namespace Android.Views
         public interface IOnLongClickListener : Android.Runtime.IJavaObject { bool OnLongClick(View v); }
         public interface IOnTouchListener : Android.Runtime.IJavaObject { bool OnTouch(View v, MotionEvent e); }
         public interface IOnFocusChangeListener : Android.Runtime.IJavaObject { void OnFocusChange(View v, bool hasFocus); }
-        public interface IOnKeyListener : Android.Runtime.IJavaObject { bool OnKey(View v, Keycode keyCode, KeyEvent e); }
         public interface IOnLayoutChangeListener : Android.Runtime.IJavaObject
         {
             void OnLayoutChange(View v, int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom);
@@ -655,5 +654,4 @@ namespace Android.Views
         }
     }
 
-    public interface IContextMenu : IMenu { }
 }

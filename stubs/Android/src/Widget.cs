@@ -237,12 +237,6 @@ namespace Android.Widget
         internal override string ScreenText() => string.IsNullOrEmpty(base.Text) ? (Hint == null ? "[ ]" : "[" + Hint + "]") : "[" + (InputType.HasFlag(InputTypes.TextVariationPassword) ? new string('*', base.Text.Length) : base.Text) + "]";
     }
 
-    public class AutoCompleteTextView : EditText
-    {
-        public AutoCompleteTextView(Context context) : base(context) { }
-        public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public class Button : TextView
     {
         public Button(Context context) : base(context) { Clickable = true; }
@@ -294,12 +288,6 @@ namespace Android.Widget
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public Android.Content.Res.ColorStateList ThumbTintList { get; set; }
         public Android.Content.Res.ColorStateList TrackTintList { get; set; }
-    }
-
-    public class ToggleButton : CompoundButton
-    {
-        public ToggleButton(Context context) : base(context) { }
-        public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class RadioButton : CompoundButton
@@ -389,12 +377,6 @@ namespace Android.Widget
         public Android.Content.Res.ColorStateList IndeterminateTintList { get; set; }
     }
 
-    public class SeekBar : ProgressBar
-    {
-        public SeekBar(Context context) : base(context) { }
-        public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public abstract class AdapterView : ViewGroup
     {
         protected AdapterView(Context context) : base(context) { }
@@ -415,10 +397,6 @@ namespace Android.Widget
         {
             void OnItemSelected(AdapterView parent, View view, int position, long id);
             void OnNothingSelected(AdapterView parent);
-        }
-        public interface IOnItemClickListener : Android.Runtime.IJavaObject
-        {
-            void OnItemClick(AdapterView parent, View view, int position, long id);
         }
         public class ItemSelectedEventArgs : EventArgs
         {
@@ -470,12 +448,6 @@ namespace Android.Widget
         public string Prompt { get; set; }
     }
 
-    public class ListView : AdapterView<IListAdapter>
-    {
-        public ListView(Context context) : base(context) { }
-        public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public interface IAdapter : Android.Runtime.IJavaObject
     {
         int Count { get; }
@@ -484,10 +456,9 @@ namespace Android.Widget
         View GetView(int position, View convertView, ViewGroup parent);
     }
 
-    public interface IListAdapter : IAdapter { }
     public interface ISpinnerAdapter : IAdapter { View GetDropDownView(int position, View convertView, ViewGroup parent); }
 
-    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
+    public abstract class BaseAdapter : Java.Lang.Object, ISpinnerAdapter
     {
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
@@ -591,18 +562,6 @@ namespace Android.Widget
         public static List<PopupWindow> Shown { get; } = new();
     }
 
-    public enum ToastLength { Short = 0, Long = 1 }
-
-    public class Toast : Java.Lang.Object
-    {
-        readonly string text;
-        Toast(string text) => this.text = text;
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId));
-        public void Show() { lock (Shown) Shown.Add(text); }
-        /// <summary>Every toast's text, in order.</summary>
-        public static List<string> Shown { get; } = new();
-    }
 }
 
 namespace Android.Widget
