@@ -9,7 +9,8 @@ using BrilaNor.XNative.Droid.Activities.Routes;
 
 namespace BrilaNor.Tests.Screens;
 
-// The route screens on the host: walking a route's points (J12), the filter (J25), the QR scanner (J21).
+// The route screens on the host: walking a route's points (J12), the filter (J25), the QR scanner (J21),
+// a point's PDF (J45).
 public class RouteScreenTests
 {
     /// <summary>The tabs for a stored user with TestData's route (and what more puts on the device), past what's new.</summary>
@@ -40,9 +41,9 @@ public class RouteScreenTests
     }
 
     /// <summary>Opens the route; its locations take taps once loaded, when the upload button hides (nothing walked yet).</summary>
-    static async Task OpenRoute()
+    static async Task OpenRoute(string route = "Morning round")
     {
-        await TapRow("recyclerView", "Morning round");
+        await TapRow("recyclerView", route);
         await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
     }
 
@@ -114,5 +115,41 @@ public class RouteScreenTests
         await OnHost.Until<PointsActivity>();
         await Shows("Pump 1", null);
         Assert.DoesNotContain(Host.Activities, a => a is QRScannerActivity);
+    }
+
+    [Fact]
+    public async Task AdditionalFileButtonOpensThePointsPdfAndCloseReturns()
+    {
+        // Signed in against the server's stand-in, the routes downloaded from the routes tab.
+        var app = await TestApp.StartWithBackendAsync();
+        await SyncSteps.SignIn(app);
+        Host.Launch(typeof(InitialActivity));
+        await OnHost.Until<OnBoardingActivity>();
+        OnHost.Back();
+        await OnHost.Until<MainActivity>();
+        OnHost.Tap("downloadButton");
+        await OnHost.Shows("Download completed");
+        await OpenRoute("Pump P-101 round");
+        await TapRow("fl_list", "Pulp preparation");
+        await TapRow("recycler_view", "Refiner pump P-101");
+        await OnHost.Until<PointsActivity>();
+        await Shows("Refiner pump P-101", null);
+        await Tap("nextButton");
+        await Shows("Refiner pump P-101", "Bearing temperature");
+
+        // The point's manual (manual.pdf: one page of 300 x 160 points), fitted to the screen's width.
+        await Wait.Until(() => OnHost.View<Android.Views.View>("additionalFileButton").Visibility == Android.Views.ViewStates.Visible);
+        await Tap("additionalFileButton");
+        await OnHost.Until<PdfViewer>();
+        await OnHost.Shows("pump-manual.pdf");
+        Assert.Equal("1/1", OnHost.View<TextView>("currentPage").Text);
+        var page = OnHost.View<Com.Ixnenex.Zoomage.ZoomageView>("imageView").Bitmap;
+        var width = Android.Content.Res.Resources.App.DisplayMetrics.WidthPixels;
+        Assert.Equal((width, (int)(width / 300f * 160), false), (page.Width, page.Height, page.IsRecycled));
+
+        OnHost.Tap("btnPdfClose");
+        await OnHost.Until<PointsActivity>();
+        await Shows("Refiner pump P-101", "Bearing temperature");
+        Assert.DoesNotContain(Host.Activities, a => a is PdfViewer);
     }
 }

@@ -543,23 +543,20 @@ namespace Android.Views
     /// AndroidX/Material/library classes, and the app's managed class names.</summary>
     static class ViewTypes
     {
-        static Dictionary<string, System.Type> byName;
+        static readonly Dictionary<string, System.Type> byName = new(StringComparer.OrdinalIgnoreCase);
+        static readonly HashSet<Assembly> read = new();
 
         internal static System.Type Find(string name)
         {
-            if (byName == null)
+            // The classes of the assemblies loaded so far, also of those loaded since the last lookup.
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(read.Add))
             {
-                var map = new Dictionary<string, System.Type>(StringComparer.OrdinalIgnoreCase);
-                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                System.Type[] types;
+                try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+                foreach (var t in types.Where(t => typeof(View).IsAssignableFrom(t) && t.FullName != null))
                 {
-                    System.Type[] types;
-                    try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
-                    foreach (var t in types.Where(t => typeof(View).IsAssignableFrom(t) && t.FullName != null))
-                    {
-                        map.TryAdd(t.FullName.Replace('+', '.'), t);
-                    }
+                    byName.TryAdd(t.FullName.Replace('+', '.'), t);
                 }
-                byName = map;
             }
             foreach (var candidate in new[] { name, "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name,
                          name.StartsWith("com.") ? name[4..] : name })
