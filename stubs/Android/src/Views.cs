@@ -161,11 +161,9 @@ namespace Android.Views
         {
             if (IsFocused == focused) return;
             IsFocused = focused;
-            OnFocusChanged(focused);
             focusListener?.OnFocusChange(this, focused);
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true, focused));
         }
-        internal virtual void OnFocusChanged(bool focused) { }
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewTraversal(id);
         public View FindViewById(int id) => FindViewTraversal(id);

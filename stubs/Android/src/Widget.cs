@@ -383,7 +383,6 @@ namespace Android.Widget
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public IOnItemSelectedListener OnItemSelectedListener { get; set; }
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<ItemClickEventArgs> ItemClick;
         public int SelectedItemPosition { get; protected set; } = -1;
         internal void RaiseSelected(int position, View view)
         {
@@ -391,7 +390,6 @@ namespace Android.Widget
             OnItemSelectedListener?.OnItemSelected(this, view, position, position);
             ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, view, position, position));
         }
-        internal void RaiseClick(int position, View view) => ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, position));
 
         public interface IOnItemSelectedListener : Android.Runtime.IJavaObject
         {
@@ -405,10 +403,6 @@ namespace Android.Widget
             public View View { get; }
             public int Position { get; }
             public long Id { get; }
-        }
-        public class ItemClickEventArgs : ItemSelectedEventArgs
-        {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
         }
     }
 
