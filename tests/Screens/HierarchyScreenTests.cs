@@ -26,10 +26,7 @@ public class HierarchyScreenTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
         if (setup != null) await setup(app);
-        Host.Launch(typeof(InitialActivity));
-        await OnHost.Until<OnBoardingActivity>();
-        OnHost.Back();
-        await OnHost.Until<MainActivity>();
+        await OnHost.LaunchToTabs();
         Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id(tab));
         return app;
     }
@@ -42,13 +39,6 @@ public class HierarchyScreenTests
         Assert.True(await app.Get<IAssetsDownloader>().DownloadAssetsForPlant("p-1"));
     }
 
-    /// <summary>The item view of the list's row that shows the text.</summary>
-    private static Android.Views.View Row(string list, string text) =>
-        OnHost.View<RecyclerView>(list).Holders.Select(h => h.ItemView).First(v => Host.Texts(v).Contains(text));
-
-    private static void TapIn(Android.Views.View row, string id) =>
-        Host.Run(() => Assert.True(row.FindViewById<Android.Views.View>(OnHost.Id(id)).PerformClick()));
-
     [Fact]
     public async Task RootListsTheSelectedPlantsLocationsAndATapOpensTheirAssets()
     {
@@ -57,7 +47,7 @@ public class HierarchyScreenTests
         Assert.Contains("PM3 Paper Machine", OnHost.Screen);
         Assert.Contains("Pulp preparation", OnHost.Screen);
 
-        Host.Run(() => Row("recycler_view", "Drying section").PerformClick());
+        await OnHost.TapRow("recycler_view", "Drying section");
         await OnHost.Shows("Dryer fan F-201");
         Assert.DoesNotContain("Refiner pump P-101", OnHost.Screen);
     }
@@ -70,7 +60,7 @@ public class HierarchyScreenTests
         await OnHost.Shows("(Download)");
         Assert.Contains("Available\n  Nordvik Mill\n  PM3 Paper Machine", OnHost.Screen);
 
-        TapIn(Row("recycler_view", "PM3 Paper Machine"), "ActionButton");
+        await OnHost.TapRow("recycler_view", "PM3 Paper Machine", "ActionButton");
         await OnHost.Shows("Downloaded\n  PM3 Paper Machine");
         Assert.Equal("p-1", (await app.Get<ISQLiteAdHocRouteHierarchyRepository>().GetSelectedPlant("c-1")).Id);
         OnHost.Back();
@@ -85,12 +75,12 @@ public class HierarchyScreenTests
         await OnHost.Shows("Drying section");
         OnHost.Tap("selected_plant_layout");
         await OnHost.Shows("Downloaded");
-        TapIn(Row("recycler_view", "PM3 Paper Machine"), "InfoButton");
+        await OnHost.TapRow("recycler_view", "PM3 Paper Machine", "InfoButton");
         await OnHost.Shows("Number of assets\n  2");
         Assert.Contains("PM3 Paper Machine\n  Site\n  Nordvik Mill", OnHost.Screen);
 
         OnHost.Tap("delete_plant_button");
-        Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Single().Press((int)Android.Content.DialogButtonType.Positive));
+        OnHost.Press(Android.Content.DialogButtonType.Positive);
         // Back on select plant, the plant is available for download again.
         await OnHost.Shows("(Download)");
         var repository = app.Get<ISQLiteAdHocRouteHierarchyRepository>();
@@ -134,10 +124,10 @@ public class HierarchyScreenTests
         });
         OnHost.Tap("downloadButton");
         await OnHost.Shows("Download completed");
-        Host.Run(() => Row("recyclerView", "Pump P-101 round").PerformClick());
+        await OnHost.TapRow("recyclerView", "Pump P-101 round");
         // The list takes taps once loaded; its load ends by hiding the upload button (nothing collected).
         await Wait.Until(() => OnHost.Screen.Contains("Drying section") && !OnHost.Screen.Contains("(Upload)"));
-        Host.Run(() => Row("fl_list", "Scan asset QR code").PerformClick());
+        await OnHost.TapRow("fl_list", "Scan asset QR code");
         await OnHost.Until<QRScannerActivity>();
         await Wait.Until(() => MobileBarcodeScanner.Camera.Scanning);
         MobileBarcodeScanner.Camera.Show("QR-P101");
@@ -146,7 +136,7 @@ public class HierarchyScreenTests
         await OnHost.Shows("This QR code is linked to 2 assets.");
         Assert.Contains("Pulp preparation\n  Refiner pump P-101", OnHost.Screen);
         Assert.Contains("Drying section\n  Dryer fan F-201", OnHost.Screen);
-        Host.Run(() => Row("assetsRecyclerView", "Dryer fan F-201").PerformClick());
+        await OnHost.TapRow("assetsRecyclerView", "Dryer fan F-201");
         await OnHost.Until<PointsActivity>();
         await OnHost.Shows("Dryer fan F-201");
         Assert.Equal(Seed.Asset2, app.Get<IPointsPagePayload>().AssetId);

@@ -21,29 +21,15 @@ public class RouteScreenTests
         await TestData.Route(app);
         if (more != null) await more(app);
         await TestApp.NewStart();
-        Host.Launch(typeof(InitialActivity));
-        await OnHost.Until<OnBoardingActivity>();
-        OnHost.Back();
-        await OnHost.Until<MainActivity>();
+        await OnHost.LaunchToTabs();
         await OnHost.Shows("Morning round");
         return app;
-    }
-
-    /// <summary>Taps the row of the list that shows the text (or the view with the id in it).</summary>
-    static async Task TapRow(string list, string text, string id = null)
-    {
-        await OnHost.Shows(text);
-        Host.Run(() =>
-        {
-            var row = OnHost.View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView;
-            Assert.True((id == null ? row : row.FindViewById<Android.Views.View>(OnHost.Id(id))).PerformClick());
-        });
     }
 
     /// <summary>Opens the route; its locations take taps once loaded, when the upload button hides (nothing walked yet).</summary>
     static async Task OpenRoute(string route = "Morning round")
     {
-        await TapRow("recyclerView", route);
+        await OnHost.TapRow("recyclerView", route);
         await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
     }
 
@@ -64,8 +50,8 @@ public class RouteScreenTests
     {
         await RoutesTab();
         await OpenRoute();
-        await TapRow("fl_list", "Pump station");
-        await TapRow("recycler_view", "Pump 1");
+        await OnHost.TapRow("fl_list", "Pump station");
+        await OnHost.TapRow("recycler_view", "Pump 1");
         await OnHost.Until<PointsActivity>();
         await Shows("Pump 1", null);
         Assert.Equal("Pump station", OnHost.View<TextView>("titleText").Text);
@@ -93,7 +79,7 @@ public class RouteScreenTests
         await OnHost.Shows("North site");
         Assert.Equal("Company", OnHost.View<TextView>("companyNameText").Text);
 
-        await TapRow("filterRecyclerView", "Plant", "selectedCheckBox");
+        await OnHost.TapRow("filterRecyclerView", "Plant", "selectedCheckBox");
         await OnHost.Shows("[x] ");
         await Wait.Until(() => app.Get<BrilaNor.Core.Services.IFilterStorageService>().IsAnyItemSelected());
         OnHost.Back();
@@ -108,7 +94,7 @@ public class RouteScreenTests
         await RoutesTab(app => app.Get<BrilaNor.Core.SQLite.ISQLiteCustomNodeIdRepository>().ReplaceIfNewer(
             TestData.AssetId, "PUMP-0001", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), BrilaNor.Core.Models.SQLite.CustomIdOrigin.Local));
         await OpenRoute();
-        await TapRow("fl_list", "Scan asset QR code");
+        await OnHost.TapRow("fl_list", "Scan asset QR code");
         await OnHost.Until<QRScannerActivity>();
         await Wait.Until(() => ZXing.Mobile.MobileBarcodeScanner.Camera.Scanning);
         ZXing.Mobile.MobileBarcodeScanner.Camera.Show("PUMP-0001");
@@ -123,15 +109,12 @@ public class RouteScreenTests
         // Signed in against the server's stand-in, the routes downloaded from the routes tab.
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
-        Host.Launch(typeof(InitialActivity));
-        await OnHost.Until<OnBoardingActivity>();
-        OnHost.Back();
-        await OnHost.Until<MainActivity>();
+        await OnHost.LaunchToTabs();
         OnHost.Tap("downloadButton");
         await OnHost.Shows("Download completed");
         await OpenRoute("Pump P-101 round");
-        await TapRow("fl_list", "Pulp preparation");
-        await TapRow("recycler_view", "Refiner pump P-101");
+        await OnHost.TapRow("fl_list", "Pulp preparation");
+        await OnHost.TapRow("recycler_view", "Refiner pump P-101");
         await OnHost.Until<PointsActivity>();
         await Shows("Refiner pump P-101", null);
         await Tap("nextButton");

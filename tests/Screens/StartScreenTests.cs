@@ -22,11 +22,8 @@ public class StartScreenTests
         await TestData.SignedInUser(app);
         await TestData.Route(app);
         await TestApp.NewStart();
-        Android.App.Host.Launch(typeof(InitialActivity));
         // The first start on the tabs shows what's new over them once.
-        await OnHost.Until<OnBoardingActivity>();
-        OnHost.Back();
-        await OnHost.Until<MainActivity>();
+        await OnHost.LaunchToTabs();
         await OnHost.Shows("Morning round");
     }
 

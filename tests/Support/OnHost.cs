@@ -1,6 +1,10 @@
 using Android.App;
 using Android.Views;
 using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+using BrilaNor.XNative.Droid;
+using BrilaNor.XNative.Droid.Activities;
+using BrilaNor.XNative.Droid.Activities.OnBoarding;
 
 namespace BrilaNor.Tests.Support;
 
@@ -23,6 +27,30 @@ public static class OnHost
     public static void Type(string id, string text) => Host.Run(() => View<EditText>(id).Type(text));
 
     public static void Tap(string id) => Host.Run(() => Assert.True(View<View>(id).PerformClick(), id + " has no click handler"));
+
+    /// <summary>Taps the row of the list that shows the text (or the view with the id in it), once shown.</summary>
+    public static async Task TapRow(string list, string text, string id = null)
+    {
+        await Shows(text);
+        Host.Run(() =>
+        {
+            var row = View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView;
+            Assert.True((id == null ? row : row.FindViewById<View>(Id(id))).PerformClick());
+        });
+    }
+
+    /// <summary>Presses the button of the alert dialog on screen.</summary>
+    public static void Press(Android.Content.DialogButtonType button) =>
+        Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Single().Press((int)button));
+
+    /// <summary>Starts from the launcher for a signed-in user and goes past what's new to the tabs.</summary>
+    public static async Task<MainActivity> LaunchToTabs()
+    {
+        Host.Launch(typeof(InitialActivity));
+        await Until<OnBoardingActivity>();
+        Back();
+        return await Until<MainActivity>();
+    }
 
     /// <summary>The device's back button.</summary>
     public static void Back() => Host.Run(() => Top.OnBackPressed());
