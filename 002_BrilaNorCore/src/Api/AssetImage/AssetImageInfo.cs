@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BrilaNor.Core.Models;
 
 namespace BrilaNor.Core.Api.AssetImage
 {
@@ -23,6 +22,15 @@ namespace BrilaNor.Core.Api.AssetImage
     {
         public string BrilaNorLocalId { get; set; }
         public string NodeId { get; set; }
-        public Dictionary<string, XYCoordinate> MeasurementLocations { get; set; }
+        public Dictionary<string, AssetImageCoordinate> MeasurementLocations { get; set; }
+    }
+
+    /// <summary>
+    /// A marker's position on the image as the backend sends it; either coordinate may be missing.
+    /// </summary>
+    public class AssetImageCoordinate
+    {
+        public double? X { get; set; }
+        public double? Y { get; set; }
     }
 }

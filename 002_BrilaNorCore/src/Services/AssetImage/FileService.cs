@@ -115,7 +115,7 @@ public class FileService : IFileService
     /// <summary>
     /// Drops locations whose coordinate is null; returns null when given null.
     /// </summary>
-    private Dictionary<string, XYCoordinate> FilterValidMeasurementLocations(Dictionary<string, XYCoordinate>? dict)
+    private Dictionary<string, AssetImageCoordinate> FilterValidMeasurementLocations(Dictionary<string, AssetImageCoordinate>? dict)
     {
         if (dict == null)
         {
@@ -342,8 +342,8 @@ public class FileService : IFileService
                 {
                     fileInfo.MetaData.MeasurementLocations.Add(key, new XYCoordinate()
                     {
-                        X = value.X,
-                        Y = value.Y
+                        X = value.X ?? 0.0,
+                        Y = value.Y ?? 0.0
                     });
                 }
             }
