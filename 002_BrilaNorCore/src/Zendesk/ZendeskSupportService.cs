@@ -42,7 +42,7 @@ namespace BrilaNor.Core.Zendesk
             if (!network.IsConnected)
             {
                 outbox.Add(new ZendeskOutboxItem { RequestType = requestType, TicketId = ticketId, Request = request });
-                return null;
+                return new ZendeskResponse { Success = false };
             }
 
             try

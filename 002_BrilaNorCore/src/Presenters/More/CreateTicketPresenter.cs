@@ -165,12 +165,12 @@ namespace BrilaNor.Core.Presenters.More
             
             // Only a new request takes the created ticket from the response; a reply already holds
             // its ticket in the payload.
-            if (response?.Success == true && RequestType == ZendeskRequestType.NewRequest)
+            if (response.Success && RequestType == ZendeskRequestType.NewRequest)
             {
                 createTicketPayload.Ticket = response.ResultingTicket.Ticket.Clone();
             }
 
-            createTicketPayload.RequestSucceeded = response?.Success == true;
+            createTicketPayload.RequestSucceeded = response.Success;
 
             IsSending = false;
             view.OnEnableControls(true);
