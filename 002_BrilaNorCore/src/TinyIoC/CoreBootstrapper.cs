@@ -54,11 +54,9 @@ namespace BrilaNor.Core.TinyIoC
         public static void Bootstrap(IServiceCollection services)
         {
             services.AddSingleton<ISessionUserService, SessionUserService>();
-            services.AddSingleton(sp => new List<ILogListener>
-            {
-                new LogListener(sp.GetRequiredService<IDbLogRepository>()),
-                new DebugLogListener()
-            });
+            // The database listener is added in Start: it takes the ping API, which takes the
+            // logger, which takes this list.
+            services.AddSingleton(sp => new List<ILogListener> { new DebugLogListener() });
             services.AddSingleton<ILogger, DefaultLogger>();
             services.AddSingleton<LogSynchronizer>();
             services.AddSingleton<IPlatformInfo, PlatformInfo>();
@@ -177,8 +175,8 @@ namespace BrilaNor.Core.TinyIoC
 
         /// <summary>
         /// What the app does before its first screen: installs the container, creates the master
-        /// and log databases, starts the ad hoc route upload watcher, the log upload and the support
-        /// outbox.
+        /// and log databases, adds the listener that queues logs there, starts the ad hoc route
+        /// upload watcher, the log upload and the support outbox.
         /// </summary>
         public static async Task Start(IServiceProvider provider)
         {
@@ -186,6 +184,7 @@ namespace BrilaNor.Core.TinyIoC
             var databaseCreationService = provider.GetRequiredService<ISQLiteDatabaseCreationService>();
             await databaseCreationService.CreateMasterTables();
             databaseCreationService.CreateLogTables();
+            provider.GetRequiredService<List<ILogListener>>().Insert(0, ActivatorUtilities.CreateInstance<LogListener>(provider));
             provider.GetRequiredService<IAdHocRouteUploadService>();
             provider.GetRequiredService<LogSynchronizer>().Start();
             provider.GetRequiredService<IZendeskOutboxWorker>().Init();

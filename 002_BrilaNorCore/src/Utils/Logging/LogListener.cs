@@ -1,5 +1,6 @@
 using System;
 using Foundation;
+using BrilaNor.Core.Api.Ping;
 using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.SQLite;
 
@@ -13,7 +14,9 @@ namespace BrilaNor.Core.Utils.Logging
     {
         private readonly IDbLogRepository logRepository;
 
-        public LogListener(IDbLogRepository logRepository)
+        public LogListener(
+            IDbLogRepository logRepository,
+            IPingApi pingApi)
         {
             this.logRepository = logRepository;
         }
