@@ -140,8 +140,8 @@ namespace BrilaNor.Core.Presenters
                 return string.Empty;
             }
 
-            // Root ancestors are dropped and the order is reversed; ancestors A, B, Root read "B /
-            // A".
+            // Company ancestors are dropped and the order is reversed; ancestors A, B, Company read
+            // "B / A".
             return string.Join(" / ", functionalLocation.Ancestors
                 .Where(a => a.Type != NodeType.Company)
                 .Select(a => a.Name)
