@@ -55,7 +55,8 @@ internal static class AuthEndpoints
             }
         });
 
-        // Issues a code for a known email (kept in memory); an unknown email gets 200 and no code.
+        // Issues a code for a known email (kept in memory; the mail the backend sends it in goes to
+        // the console); an unknown email gets 200 and no code.
         auth.MapPost("/forgot-password", (ForgotPasswordRequest request) =>
         {
             lock (server.Sync)
@@ -65,7 +66,9 @@ internal static class AuthEndpoints
                 var count = server.ResetRequests.GetValueOrDefault(user.Email);
                 if (count >= MaxResetRequests) return BackendServer.Error(400, "attempt limit exceeded");
                 server.ResetRequests[user.Email] = count + 1;
-                server.ResetCodes[user.Email] = (RandomNumberGenerator.GetInt32(1_000_000).ToString("D6"), DateTimeOffset.UtcNow + server.ResetCodeLifetime);
+                var code = RandomNumberGenerator.GetInt32(1_000_000).ToString("D6");
+                server.ResetCodes[user.Email] = (code, DateTimeOffset.UtcNow + server.ResetCodeLifetime);
+                Console.WriteLine($"Mail to {user.Email}: your password reset code is {code}");
                 return Results.Ok();
             }
         });
@@ -101,10 +104,6 @@ internal static class AuthEndpoints
                 return BackendServer.Json(new ExchangeMsalTokenResponse { IdentityToken = tokens.IdentityToken, AccessToken = tokens.AccessToken });
             }
         });
-
-        // Stand-in only, for tests: the reset code last issued to an email (not part of the app's API).
-        server.App.MapGet("/test/reset-code", (string email) =>
-            server.GetResetCode(email) is { } code ? BackendServer.Json(new { code }) : BackendServer.Error(404, "no reset code"));
     }
 
     private static IResult Answer(BraretoAuthTokens tokens) =>
