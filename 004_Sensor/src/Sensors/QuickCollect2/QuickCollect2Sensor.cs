@@ -26,20 +26,20 @@ namespace Sensor.Sensors.QuickCollect2;
 public class QuickCollect2Sensor : IQuickCollectSensor
 {
     // Valyrian2Packet identifiers on the Data Transfer characteristic.
-    internal const ushort OverallIdentifier = 0x5001;
-    internal const ushort SpectrumIdentifier = 0x5002;
-    internal const ushort TwfIdentifier = 0x5003;
+    internal const ushort OVERALL_IDENTIFIER = 0x5001;
+    internal const ushort SPECTRUM_IDENTIFIER = 0x5002;
+    internal const ushort TWF_IDENTIFIER = 0x5003;
 
     // One-byte commands on the Command characteristic (the 43-byte measure command starts with 0x01).
-    private const byte StopCommand = 0x02;
-    private const byte LedOffCommand = 0x03;
-    private const byte ResetCommand = 0x04;
-    private const byte DisableInactivityTimerCommand = 0x05;
+    private const byte CMD_STOP = 0x02;
+    private const byte CMD_LED_OFF = 0x03;
+    private const byte CMD_RESET = 0x04;
+    private const byte CMD_DISABLE_INACTIVITY_TIMER = 0x05;
 
     /// <summary>
     /// Room for the 4-byte packet header and 240 data bytes in one notification.
     /// </summary>
-    private const int RequestedMtu = 247;
+    private const int REQUESTED_MTU = 247;
 
     private static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
     private static readonly TimeSpan CommandTimeout = TimeSpan.FromSeconds(5);
@@ -252,7 +252,7 @@ public class QuickCollect2Sensor : IQuickCollectSensor
         IGattCharacteristic command, diagnostics, dataTransfer;
         try
         {
-            await device.RequestMtu(RequestedMtu);
+            await device.RequestMtu(REQUESTED_MTU);
             var service = await device.GetKnownService(QuickCollect2GattMap.QuickCollect2Service);
             var characteristics = await service.GetKnownCharacteristics(
                 QuickCollect2GattMap.DiagnosticsCharacteristic,
@@ -527,7 +527,7 @@ public class QuickCollect2Sensor : IQuickCollectSensor
 
         if (sendStop)
         {
-            command?.Write([StopCommand]).Subscribe(_ => { }, e => logger.Warn(e, "Stopping the measurement failed"));
+            command?.Write([CMD_STOP]).Subscribe(_ => { }, e => logger.Warn(e, "Stopping the measurement failed"));
         }
     }
 
@@ -571,7 +571,7 @@ public class QuickCollect2Sensor : IQuickCollectSensor
             SetMeasureStatus(QuickCollectMeasureStatus.Idle);
         }
 
-        command?.Write([StopCommand]).Subscribe(_ => { }, _ => { });
+        command?.Write([CMD_STOP]).Subscribe(_ => { }, _ => { });
         var error = Error(e.BluetoothDeviceErrorCode, "QuickCollect 2 measurement failed", e.Exception);
         logger.Warn(e.Exception, error.Message);
         onFailed?.Invoke();
@@ -697,11 +697,11 @@ public class QuickCollect2Sensor : IQuickCollectSensor
         onStatus(WriteCommandStatus.Success);
     }
 
-    public void TurnOffLED(Action<WriteCommandStatus> action) => SendCommand(LedOffCommand, action);
+    public void TurnOffLED(Action<WriteCommandStatus> action) => SendCommand(CMD_LED_OFF, action);
 
-    public void Reset() => SendCommand(ResetCommand, null);
+    public void Reset() => SendCommand(CMD_RESET, null);
 
-    public void DisableInactivityTimer() => SendCommand(DisableInactivityTimerCommand, status =>
+    public void DisableInactivityTimer() => SendCommand(CMD_DISABLE_INACTIVITY_TIMER, status =>
     {
         if (status == WriteCommandStatus.Success)
         {

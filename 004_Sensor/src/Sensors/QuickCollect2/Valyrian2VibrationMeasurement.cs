@@ -13,9 +13,9 @@ internal class Valyrian2VibrationMeasurement : IValyrian2Measurement
 {
     private static readonly Dictionary<ushort, CompletedDataType> DataTypes = new()
     {
-        { QuickCollect2Sensor.OverallIdentifier, CompletedDataType.Overall },
-        { QuickCollect2Sensor.SpectrumIdentifier, CompletedDataType.Spectrum },
-        { QuickCollect2Sensor.TwfIdentifier, CompletedDataType.Twf }
+        { QuickCollect2Sensor.OVERALL_IDENTIFIER, CompletedDataType.Overall },
+        { QuickCollect2Sensor.SPECTRUM_IDENTIFIER, CompletedDataType.Spectrum },
+        { QuickCollect2Sensor.TWF_IDENTIFIER, CompletedDataType.Twf }
     };
 
     private readonly IList<Valyrian2MeasurementRequest> requests;
