@@ -70,4 +70,18 @@ public static class OnHost
         for (var end = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
         Assert.Contains(text, screen);
     }
+
+    /// <summary>Taps the visible view in the one with the id that shows the text (a choice, a button without an id).</summary>
+    public static void TapText(string id, string text) => Host.Run(() =>
+        Assert.True(Tree(View<View>(id)).OfType<TextView>().First(v => v.Text == text).PerformClick(), text + " has no click handler"));
+
+    static IEnumerable<View> Tree(View view) =>
+        view.Visibility != ViewStates.Visible ? [] : view is ViewGroup group ? group.Children.ToList().SelectMany(Tree).Prepend(view) : [view];
+
+    /// <summary>The keyboard's done key on the field.</summary>
+    public static void Done(string id) => Host.Run(() => View<EditText>(id).OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
+
+    /// <summary>The drawable the image view (or the options menu's item with the id) shows, by its resource name.</summary>
+    public static string Drawable(string id) =>
+        (View<ImageView>(id)?.Drawable ?? (Top as AndroidX.Activity.ComponentActivity)?.OptionsMenu.FindItem(Id(id))?.Icon)?.ResourceName;
 }
