@@ -5,22 +5,10 @@ using Foundation;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J43: the backend's app-version record gates the login screen and offers updates on the tabs.
+// J43's branch beyond its screen test (Screens/BackgroundJobsTests, the forced update on login): a
+// newer version that is not required is offered by a banner on the tabs that links to the store.
 public class AppVersionTests
 {
-    [Fact]
-    public async Task MinimumAboveTheAppsVersionDisablesLogin()
-    {
-        var app = await TestApp.StartWithBackendAsync();
-        var version = new Version(app.Get<IPlatformInfo>().AppVersion);
-        app.Backend.Data.AppVersion.android.version.min = $"{version.Major}.{version.Minor}.{version.Build + 1}";
-        var (view, screen) = FakeView.Create<ILoginView>();
-
-        await new LoginPresenter(view).InitView();
-
-        Assert.Single(screen.Of(nameof(ILoginView.DisableLoginElements)));
-    }
-
     [Fact]
     public async Task NewerMinorVersionShowsTheUpdateBanner()
     {

@@ -9,7 +9,8 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J13: a numeric value is evaluated against the point's alarm limits and stored.
+// J13's alarm level beyond its screen test (Screens/RouteJobsScreenTests, a value in the danger
+// window): a value at or above the window's high limit is an alert.
 public class NumericPointTests
 {
     [Fact]

@@ -15,60 +15,10 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J23: a walked route (numeric, single choice, note, photo, a custom id, a compliance on another
-// route) reaches the server through the routes tab's upload button, and is marked synced on the device.
+// J23's rules beyond its screen test (Screens/RouteJobsScreenTests): a measurement of a point removed
+// on the server is dropped with a notice; QR codes linked offline meet a newer code on the server.
 public class UploadTests
 {
-    [Fact]
-    public async Task WalkedRoutesAreUploadedAndMarkedSynced()
-    {
-        var app = await TestApp.StartWithBackendAsync();
-        var (_, screen) = await SignInAndDownload(app);
-        var measurements = app.Get<IMeasurementService>();
-        var alarms = app.Get<IAlarmService>();
-
-        // r-1: bearing temperature, oil level, a note and a photo on the temperature point, a QR
-        // code linked offline; then the route is completed by hand. r-2: its only asset is under
-        // maintenance, which completes it.
-        await measurements.SetNumericMeasurement(Seed.PtNum, "r-1", 80, "C", await alarms.CalculateAlarmStatus(Seed.PtNum, "r-1", 80));
-        await measurements.SaveSingleChoice(Seed.PtSingle, new RouteId("r-1"), "Low", await alarms.GetAlarmStatusByAnswer(Seed.PtSingle, "r-1", "Low"));
-        await app.Get<ISQLiteMetadataRepository>().AddOrUpdate(new MetaData("r-1", Seed.PtNum, MetaDataType.Note) { Note = "Gauge glass cracked" });
-        var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 };
-        Assert.True(await app.Get<IMetaDataService>().SaveMetaData(new MetaData("r-1", Seed.PtNum, MetaDataType.Photo) { MIMEType = "image/jpeg" }, jpeg));
-        Connectivity.NetworkAccess = NetworkAccess.None;
-        try { Assert.Equal(SetCustomNodeIdResult.Local, await app.Get<ICustomNodeIdService>().SetCustomNodeId(Seed.Asset1, "QR-NEW-101")); }
-        finally { Connectivity.NetworkAccess = NetworkAccess.Internet; }
-        await app.Get<IRoutesService>().ForceCompleteRoute("r-1");
-        await app.Get<IComplianceService>().SaveCompliance(new List<string> { Seed.Asset2 }, ComplianceStatus.UNDER_MAINTENANCE, "r-2");
-
-        // The upload button.
-        await Upload(screen);
-        Assert.Empty(screen.Of(nameof(IUploadView.OnUploadShowUploadFinishedWithErrors)));
-        Assert.Empty(screen.Of(nameof(IUploadView.OnUploadMeasurementsFailed)));
-
-        // On the server.
-        var store = app.Backend.Store;
-        var posted = store.Measurements.ToDictionary(m => (m.PointID, m.MeasurementType));
-        var numeric = posted[(Seed.PtNum, "numeric")];
-        Assert.Equal((80.0, "C", "r-1"), (numeric.NumericData.Value, numeric.NumericData.Unit, numeric.Tags.RouteId));
-        Assert.Equal("Low", posted[(Seed.PtSingle, "single_choice")].SingleChoiceData.Answer);
-        Assert.Equal("Gauge glass cracked", posted[(Seed.PtNum, "note")].Note);
-        Assert.Equal((Convert.ToBase64String(jpeg), "image/jpeg"), (posted[(Seed.PtNum, "media")].Media, posted[(Seed.PtNum, "media")].MIMEType));
-        Assert.Equal(ComplianceStatus.UNDER_MAINTENANCE, posted[(Seed.Asset2, "missing_data")].MissingData.Reason);
-        Assert.Equal(5, posted.Count);
-        Assert.Contains(store.RouteStatuses, s => (s.RouteID, s.Status) == ("r-1", ApiRouteStatus.PARTIALLY_COMPLETED));
-        Assert.Contains(store.RouteStatuses, s => (s.RouteID, s.Status) == ("r-2", ApiRouteStatus.COMPLETED));
-        Assert.Equal((Seed.Asset1, "QR-NEW-101", true), store.QRCodes.Select(q => (q.AssetId, q.QRCode, q.DidUpdate)).Single());
-
-        // On the device: nothing left to upload. The route statuses went first: the route's
-        // metadata were not yet synced then, so they were not cleared with the route.
-        Assert.Empty(await app.Get<ISQLiteMeasurementRepository>().GetAllUnsynced());
-        Assert.Empty(await app.Get<ISQLiteMetadataRepository>().GetAllUnsynced());
-        Assert.Equal(2, (await app.Get<ISQLiteMetadataRepository>().GetAllSynced()).Count);
-        Assert.Empty(await app.Get<ISQLiteCustomNodeIdRepository>().GetLocalChanges());
-        Assert.DoesNotContain(await app.Get<ISQLiteRoutesRepository>().GetUnSyncedRoutes(), r => r.Id is "r-1" or "r-2");
-    }
-
     private static async Task Upload(FakeView screen)
     {
         Assert.True(await ((Func<Task<bool>>)screen.Of("set_OnUploadClicked").Last()[0])());

@@ -42,7 +42,7 @@ public class RouteJobsScreenTests
         await TestData.Route(app);
         await TestApp.NewStart();
         await OnHost.LaunchToTabs();
-        await OnHost.TapRow("recyclerView", "Morning round");
+        await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.TapRow("recycler_view", point);
         await OnHost.Until<PointsActivity>();
@@ -108,8 +108,8 @@ public class RouteJobsScreenTests
     public async Task AValueOnARoutesLocationSendsTheRouteInProgress()
     {
         var app = await Downloaded();
-        await OnHost.TapRow("recyclerView", "Dryer check");
-        await OnHost.Shows("Nordvik Mill / PM3 Paper Machine");
+        await OnHost.OpenRoute("Dryer check");
+        Assert.Contains("Nordvik Mill / PM3 Paper Machine\n  Drying section", OnHost.Screen);
         await OnHost.TapRow("fl_list", "Drying section");
         await OnHost.Shows("Dryer fan F-201");
         Assert.DoesNotContain("Refiner pump P-101", OnHost.Screen);
@@ -169,8 +169,7 @@ public class RouteJobsScreenTests
         // Walked (stored on the device as the point, note, asset and QR screens store it) while the
         // pump round is open: the round finished with two values and a note, the fan out of service,
         // its code linked offline; then back to the list.
-        await OnHost.TapRow("recyclerView", "Pump P-101 round");
-        await OnHost.Shows("Pulp preparation");
+        await OnHost.OpenRoute("Pump P-101 round");
         var measurements = app.Get<IMeasurementService>();
         var alarms = app.Get<IAlarmService>();
         await measurements.SetNumericMeasurement(Seed.PtNum, "r-1", 71, "C", await alarms.CalculateAlarmStatus(Seed.PtNum, "r-1", 71));
@@ -183,7 +182,7 @@ public class RouteJobsScreenTests
         finally { Connectivity.NetworkAccess = NetworkAccess.Internet; }
 
         OnHost.Back();
-        await Wait.Until(() => OnHost.View<CircularProgressAndroid>("uploadButton")?.ButtonState == SyncButtonState.SyncButtonStateInitial);
+        await Wait.Until(() => OnHost.View<CircularProgressAndroid>("uploadButton") is { Enabled: true, ButtonState: SyncButtonState.SyncButtonStateInitial });
         OnHost.Tap("uploadButton");
 
         var store = app.Backend.Store;
@@ -218,6 +217,8 @@ public class DeveloperMessageTests
             Assert.Contains("Future versions of BrilaNor will require Android O or newer.", OnHost.Screen);
             OnHost.Press(Android.Content.DialogButtonType.Neutral);
             Assert.Empty(Host.Dialogs);
+            // Closed, it is stored as not to be shown again.
+            await Wait.Until(async () => await app.Get<BrilaNor.Core.Data.Repository.IDeveloperMessageRepository>().GetNextMessage() == null);
 
             // Another route list in the same run: the hierarchy tab and back.
             Host.Run(() => OnHost.View<Google.Android.Material.BottomNavigation.BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_hierarchy"));

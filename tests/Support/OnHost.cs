@@ -84,4 +84,11 @@ public static class OnHost
     /// <summary>The drawable the image view (or the options menu's item with the id) shows, by its resource name.</summary>
     public static string Drawable(string id) =>
         (View<ImageView>(id)?.Drawable ?? (Top as AndroidX.Activity.ComponentActivity)?.OptionsMenu.FindItem(Id(id))?.Icon)?.ResourceName;
+
+    /// <summary>Opens the route from the routes tab; its locations take taps once loaded, when the upload button hides (nothing walked yet).</summary>
+    public static async Task OpenRoute(string route)
+    {
+        await TapRow("recyclerView", route);
+        await Wait.Until(() => View<View>("upload_button")?.Visibility == ViewStates.Gone);
+    }
 }
