@@ -1,6 +1,8 @@
 using Android.App;
 using Android.Widget;
 using BrilaNor.Core.Api.Routes;
+using BrilaNor.Core.Components;
+using BrilaNor.Core.Data.Repository;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Services;
@@ -8,12 +10,12 @@ using BrilaNor.Core.Services.Alarm;
 using BrilaNor.Core.Services.AssetImage;
 using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Core.SQLite;
-using BrilaNor.Core.Components;
 using BrilaNor.Tests.Support;
 using BrilaNor.XNative.Droid;
 using BrilaNor.XNative.Droid.Activities;
 using BrilaNor.XNative.Droid.Activities.Routes;
 using BrilaNor.XNative.Droid.CustomViewComponents;
+using Google.Android.Material.BottomNavigation;
 using Microsoft.Maui.Networking;
 
 namespace BrilaNor.Tests.Screens;
@@ -69,9 +71,11 @@ public class RouteJobsScreenTests
         Assert.DoesNotContain("Packing line check", OnHost.Screen);
         Assert.DoesNotContain("(overdue)", OnHost.Screen);
 
-        var instances = app.Backend.Data.Instances.ToDictionary(i => i.Id, i => i.Status);
-        Assert.Equal(("RECEIVED", "SENT"), (instances["r-1"], instances["r-4"]));
-        Assert.NotEqual("SENT", instances["r-3"]);
+        // Received: the new route acknowledged, the overdue one (its template has a newer route) closed as it stands.
+        var statuses = app.Backend.Store.RouteStatuses.Select(s => (s.RouteID, s.Status)).ToList();
+        Assert.Contains(("r-1", ApiRouteStatus.RECEIVED), statuses);
+        Assert.Contains(("r-3", ApiRouteStatus.START), statuses);
+        Assert.DoesNotContain(statuses, s => s.RouteID == "r-4");
         var files = app.Get<IFileService>();
         Assert.Null(await files.LocalAssetImage(Seed.Asset1));
         Assert.True(files.ExistsLocally(Assert.Single(await files.GetFileInfos(Seed.PtLube))));
@@ -155,7 +159,7 @@ public class RouteJobsScreenTests
         OnHost.TapText("fragment_point_multiple_choice_options", "Heat");
         OnHost.TapText("fragment_point_multiple_choice_options", "Leak");
         await OnHost.Shows("Tighten the seal");
-        Assert.Contains("[x] Leak\n  [x] Heat", OnHost.Screen.Replace("    ", "  "));
+        Assert.Contains("[x] Leak\n  [x] Heat", OnHost.Screen);
         await Wait.Until(async () => (await Stored<IMultiChoiceMeasurement>(app, TestData.MultiChoicePointId))?.Answers.Length == 2);
         var stored = await Stored<IMultiChoiceMeasurement>(app, TestData.MultiChoicePointId);
         Assert.Equal(new[] { "Heat", "Leak" }, stored.Answers.Order());
@@ -218,11 +222,11 @@ public class DeveloperMessageTests
             OnHost.Press(Android.Content.DialogButtonType.Neutral);
             Assert.Empty(Host.Dialogs);
             // Closed, it is stored as not to be shown again.
-            await Wait.Until(async () => await app.Get<BrilaNor.Core.Data.Repository.IDeveloperMessageRepository>().GetNextMessage() == null);
+            await Wait.Until(async () => await app.Get<IDeveloperMessageRepository>().GetNextMessage() == null);
 
             // Another route list in the same run: the hierarchy tab and back.
-            Host.Run(() => OnHost.View<Google.Android.Material.BottomNavigation.BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_hierarchy"));
-            Host.Run(() => OnHost.View<Google.Android.Material.BottomNavigation.BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_routes"));
+            Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_hierarchy"));
+            Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_routes"));
             await OnHost.Shows("No ongoing routes");
             Host.Idle();
             Assert.Empty(Host.Dialogs);
