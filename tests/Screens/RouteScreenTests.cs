@@ -26,13 +26,6 @@ public class RouteScreenTests
         return app;
     }
 
-    /// <summary>Opens the route; its locations take taps once loaded, when the upload button hides (nothing walked yet).</summary>
-    static async Task OpenRoute(string route = "Morning round")
-    {
-        await OnHost.TapRow("recyclerView", route);
-        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
-    }
-
     /// <summary>Taps the button once it is enabled (a point page blocks navigation while it loads).</summary>
     static async Task Tap(string id)
     {
@@ -49,7 +42,7 @@ public class RouteScreenTests
     public async Task PointsStepThroughTheAssetAndItsPointsAndDoneCloses()
     {
         await RoutesTab();
-        await OpenRoute();
+        await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.TapRow("recycler_view", "Pump 1");
         await OnHost.Until<PointsActivity>();
@@ -93,7 +86,7 @@ public class RouteScreenTests
         // The pump's code, linked on the device as the edit-asset screen links it.
         await RoutesTab(app => app.Get<BrilaNor.Core.SQLite.ISQLiteCustomNodeIdRepository>().ReplaceIfNewer(
             TestData.AssetId, "PUMP-0001", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), BrilaNor.Core.Models.SQLite.CustomIdOrigin.Local));
-        await OpenRoute();
+        await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Scan asset QR code");
         await OnHost.Until<QRScannerActivity>();
         await Wait.Until(() => ZXing.Mobile.MobileBarcodeScanner.Camera.Scanning);
@@ -112,7 +105,7 @@ public class RouteScreenTests
         await OnHost.LaunchToTabs();
         OnHost.Tap("downloadButton");
         await OnHost.Shows("Download completed");
-        await OpenRoute("Pump P-101 round");
+        await OnHost.OpenRoute("Pump P-101 round");
         await OnHost.TapRow("fl_list", "Pulp preparation");
         await OnHost.TapRow("recycler_view", "Refiner pump P-101");
         await OnHost.Until<PointsActivity>();
