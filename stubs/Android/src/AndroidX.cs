@@ -28,7 +28,11 @@ namespace AndroidX.AppCompat.App
         public bool HomeAsUp { get; private set; }
         public bool Showing { get; private set; } = true;
         public string Title { get => toolbar?.Title; set { if (toolbar != null) toolbar.Title = value; } }
-        public string Subtitle { get => toolbar?.Subtitle; set { if (toolbar != null) toolbar.Subtitle = value; } }
+        string subtitle;
+        /// <summary>The subtitle, on the toolbar or else on the window's own action bar.</summary>
+        public string Subtitle { get => toolbar != null ? toolbar.Subtitle : subtitle; set { if (toolbar != null) toolbar.Subtitle = value; else subtitle = value; } }
+        /// <summary>The window's own action bar (no toolbar set), which the host prints with the title.</summary>
+        internal bool OnWindow => toolbar == null;
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
         public void SetDisplayShowHomeEnabled(bool showHomeEnabled) { }
         public void SetDisplayShowTitleEnabled(bool showTitle) { }
@@ -68,7 +72,7 @@ namespace AndroidX.AppCompat.Widget
         /// <summary>A tap on the navigation (back) icon.</summary>
         public void PressNavigation() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
         public IMenu Menu { get; } = new Menu();
-        internal override string ScreenText() => Title;
+        internal override string ScreenText() => string.IsNullOrEmpty(Subtitle) ? Title : Title + " - " + Subtitle;
         public class NavigationClickEventArgs : EventArgs { }
     }
 

@@ -51,7 +51,7 @@ namespace Android.App
         internal Action<Result, Intent> resultCallback;
         internal Result resultCode = Result.Canceled;
         internal Intent resultData;
-        internal View contentView;
+        Android.Widget.FrameLayout contentFrame;
 
         public Intent Intent { get; set; } = new Intent();
         public bool IsFinishing { get; private set; }
@@ -91,11 +91,11 @@ namespace Android.App
         public virtual void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
         public virtual void SetContentView(View view)
         {
-            contentView = view;
-            view.AttachToActivity(this);
+            ContentView.RemoveAllViews();
+            ContentView.AddView(view);
         }
 
-        public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
+        public T FindViewById<T>(int id) where T : View => ContentView.FindViewById<T>(id);
         public View FindViewById(int id) => FindViewById<View>(id);
 
         public void RunOnUiThread(Action action) => Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(action);
@@ -131,7 +131,19 @@ namespace Android.App
         internal void PerformDestroy() { IsFinishing = true; OnDestroy(); IsDestroyed = true; State = LifeState.Destroyed; }
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
         internal void MarkFinishing() => IsFinishing = true;
-        internal View ContentView => contentView;
+        /// <summary>The window's content frame (android.R.id.content): the content view and the fragments added to it.</summary>
+        internal Android.Widget.FrameLayout ContentView
+        {
+            get
+            {
+                if (contentFrame == null)
+                {
+                    contentFrame = new Android.Widget.FrameLayout(this) { Id = Android.Resource.Id.Content };
+                    contentFrame.AttachToActivity(this);
+                }
+                return contentFrame;
+            }
+        }
     }
 
     public class ContextThemeWrapper : ContextWrapper

@@ -35,8 +35,13 @@ namespace Android.Content
     {
         public ContextWrapper() { }
         public ContextWrapper(Context baseContext) => BaseContext = baseContext;
-        public Context BaseContext { get; }
+        public Context BaseContext { get; private set; }
+        protected virtual void AttachBaseContext(Context @base) => BaseContext = @base;
+        internal void Attach(Context @base) => AttachBaseContext(@base);
     }
+
+    /// <summary>The host's own context that it puts behind an activity it creates.</summary>
+    sealed class ContextImpl : Context { }
 
     public enum FileCreationMode { Private = 0 }
 

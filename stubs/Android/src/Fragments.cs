@@ -12,7 +12,10 @@ namespace AndroidX.Lifecycle
 {
     public class Lifecycle : Java.Lang.Object
     {
-        public State CurrentState { get; internal set; } = State.Initialized;
+        State state = State.Initialized;
+        public State CurrentState { get => state; internal set { state = value; Changed?.Invoke(); } }
+        /// <summary>The owner's observers (the fragment manager's result listeners).</summary>
+        internal event Action Changed;
         public sealed class State : Java.Lang.Object
         {
             readonly int order;
@@ -299,15 +302,25 @@ namespace AndroidX.Fragment.App
         }
         public const int PopBackStackInclusive = 1;
 
+        /// <summary>The listener observes its owner: a result set before reaches it once the owner has started.</summary>
         public void SetFragmentResultListener(string requestKey, ILifecycleOwner lifecycleOwner, IFragmentResultListener listener)
         {
             resultListeners[requestKey] = (lifecycleOwner, listener);
-            if (pendingResults.Remove(requestKey, out var pending)) listener.OnFragmentResult(requestKey, pending);
+            lifecycleOwner.Lifecycle.Changed += () => DeliverPending(requestKey, lifecycleOwner);
+            MainPost(() => DeliverPending(requestKey, lifecycleOwner));
         }
+        void DeliverPending(string requestKey, ILifecycleOwner owner)
+        {
+            if (resultListeners.TryGetValue(requestKey, out var l) && l.owner == owner && Started(owner) && pendingResults.Remove(requestKey, out var pending))
+            {
+                l.listener.OnFragmentResult(requestKey, pending);
+            }
+        }
+        static bool Started(ILifecycleOwner owner) => owner.Lifecycle.CurrentState.IsAtLeast(AndroidX.Lifecycle.Lifecycle.State.Started);
         public void ClearFragmentResultListener(string requestKey) => resultListeners.Remove(requestKey);
         public void SetFragmentResult(string requestKey, Bundle result)
         {
-            if (resultListeners.TryGetValue(requestKey, out var l)) l.listener.OnFragmentResult(requestKey, result);
+            if (resultListeners.TryGetValue(requestKey, out var l) && Started(l.owner)) l.listener.OnFragmentResult(requestKey, result);
             else pendingResults[requestKey] = result;
         }
 

@@ -84,6 +84,7 @@ namespace Android.App
             MainLoop.Post(() =>
             {
                 var activity = (Activity)Activator.CreateInstance(intent.ComponentType)!;
+                activity.Attach(new ContextImpl());
                 activity.Intent = intent;
                 activity.caller = caller;
                 activity.requestCode = requestCode ?? -1;
@@ -185,7 +186,9 @@ namespace Android.App
         {
             var sb = new StringBuilder();
             var top = Top;
-            sb.AppendLine("== " + (top?.GetType().Name ?? "(no activity)") + (top?.Title is { Length: > 0 } t ? " - " + t : ""));
+            var bar = (top as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar;
+            sb.AppendLine("== " + (top?.GetType().Name ?? "(no activity)") + (top?.Title is { Length: > 0 } t ? " - " + t : "")
+                + (bar is { OnWindow: true, Showing: true, Subtitle: { Length: > 0 } st } ? " - " + st : ""));
             if (top?.ContentView != null)
             {
                 foreach (var text in Texts(top.ContentView)) sb.AppendLine("  " + text);

@@ -64,8 +64,14 @@ namespace Android.Views
         public int Top { get; set; }
         public int Right => Left + Width;
         public int Bottom => Top + Height;
-        public virtual int Width => LayoutParameters?.Width > 0 ? LayoutParameters.Width : 0;
-        public virtual int Height => LayoutParameters?.Height > 0 ? LayoutParameters.Height : 0;
+        // The size a layout gives: a fixed size, the parent's for match_parent (the window's for the
+        // content frame), else what the view's content needs.
+        public virtual int Width => Size(LayoutParameters?.Width, parent?.Width, Android.Content.Res.Resources.App.DisplayMetrics.WidthPixels, ContentWidth);
+        public virtual int Height => Size(LayoutParameters?.Height, parent?.Height, Android.Content.Res.Resources.App.DisplayMetrics.HeightPixels, ContentHeight);
+        int Size(int? given, int? parentSize, int window, int content) =>
+            given > 0 ? given.Value : given == ViewGroup.LayoutParams.MatchParent || activity != null ? parentSize ?? (activity != null ? window : 0) : content;
+        internal virtual int ContentWidth => 0;
+        internal virtual int ContentHeight => 0;
         public int MeasuredWidth => Width;
         public int MeasuredHeight => Height;
         public int PaddingLeft { get; private set; }
@@ -122,7 +128,12 @@ namespace Android.Views
         public IOnFocusChangeListener OnFocusChangeListener { get => focusListener; set => focusListener = value; }
         public void SetOnLongClickListener(IOnLongClickListener l) => longClickListener = l;
         IOnLongClickListener longClickListener;
-        public void AddOnLayoutChangeListener(IOnLayoutChangeListener l) => layoutListeners.Add(l);
+        /// <summary>The listener hears the view's next layout, once it is in a window.</summary>
+        public void AddOnLayoutChangeListener(IOnLayoutChangeListener l)
+        {
+            layoutListeners.Add(l);
+            Post(() => { if (IsAttachedToWindow && layoutListeners.Contains(l)) l.OnLayoutChange(this, Left, Top, Right, Bottom, 0, 0, 0, 0); });
+        }
         public void RemoveOnLayoutChangeListener(IOnLayoutChangeListener l) => layoutListeners.Remove(l);
 
         /// <summary>A tap: the click listener and the Click event, as a user's press gives them.</summary>

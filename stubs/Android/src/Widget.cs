@@ -122,8 +122,19 @@ namespace Android.Widget
             {
                 text = a.Text(this) ?? "";
                 Hint = a.Get("hint") is { } h ? Resources.Resolve(h) : null;
+                if (a.Get("inputType") is { } t) InputType = t.Split('|').Select(f => InputTypeFlags[f]).Aggregate((x, y) => x | y);
             }
         }
+
+        /// <summary>The flags of android:inputType by their names in a layout.</summary>
+        static readonly Dictionary<string, InputTypes> InputTypeFlags = new()
+        {
+            ["none"] = InputTypes.Null, ["text"] = InputTypes.ClassText, ["textPassword"] = InputTypes.ClassText | InputTypes.TextVariationPassword,
+            ["textVisiblePassword"] = InputTypes.ClassText | InputTypes.TextVariationVisiblePassword, ["textEmailAddress"] = InputTypes.ClassText | InputTypes.TextVariationEmailAddress,
+            ["number"] = InputTypes.ClassNumber, ["numberDecimal"] = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal,
+            ["numberSigned"] = InputTypes.ClassNumber | InputTypes.NumberFlagSigned, ["numberPassword"] = InputTypes.ClassNumber | InputTypes.NumberVariationPassword,
+            ["phone"] = InputTypes.ClassPhone,
+        };
         public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
 
         public virtual string Text
@@ -161,8 +172,20 @@ namespace Android.Widget
         public Android.Graphics.PaintFlags PaintFlags { get; set; }
         public GravityFlags Gravity { get; set; }
         public new TextAlignment TextAlignment { get; set; }
-        public InputTypes InputType { get; set; }
-        public void SetRawInputType(InputTypes type) => InputType = type;
+        InputTypes inputType;
+        /// <summary>The input type; a password type masks the text (the password transformation), as setInputType does.</summary>
+        public InputTypes InputType
+        {
+            get => inputType;
+            set
+            {
+                inputType = value;
+                var password = ((int)value & 0xfff) is 0x81 or 0x12;
+                if (password) TransformationMethod = Android.Text.Method.PasswordTransformationMethod.Instance;
+                else if (TransformationMethod is Android.Text.Method.PasswordTransformationMethod) TransformationMethod = null;
+            }
+        }
+        public void SetRawInputType(InputTypes type) => inputType = type;
         public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
         public void SetSingleLine(bool singleLine) { }
         public void SetSingleLine() { }
@@ -234,7 +257,7 @@ namespace Android.Widget
         public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
         /// <summary>What the user types: the field takes focus and its text becomes the typed text.</summary>
         public void Type(string typed) { RequestFocus(); Text = typed; }
-        internal override string ScreenText() => string.IsNullOrEmpty(base.Text) ? (Hint == null ? "[ ]" : "[" + Hint + "]") : "[" + (InputType.HasFlag(InputTypes.TextVariationPassword) ? new string('*', base.Text.Length) : base.Text) + "]";
+        internal override string ScreenText() => string.IsNullOrEmpty(base.Text) ? (Hint == null ? "[ ]" : "[" + Hint + "]") : "[" + (TransformationMethod is Android.Text.Method.PasswordTransformationMethod ? new string('*', base.Text.Length) : base.Text) + "]";
     }
 
     public class Button : TextView
@@ -353,6 +376,8 @@ namespace Android.Widget
         public void SetMaxHeight(int maxHeight) { }
         public void SetMaxWidth(int maxWidth) { }
         internal override string ScreenText() => Bitmap?.Texts.Count > 0 ? string.Join(" ", Bitmap.Texts) : null;
+        internal override int ContentWidth => Bitmap?.Width ?? 0;
+        internal override int ContentHeight => Bitmap?.Height ?? 0;
     }
 
     public class ImageButton : ImageView
