@@ -11,8 +11,9 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J3: log in with user name and password (or a first-login new password, or an SSO token) against
-// the backend. J1: the next start resumes the session (tabs) until the user logs out (login).
+// J3's rules beside its screen test (StartScreenTests): the user name is trimmed and matched without
+// case, a first login sets a new password, an SSO token is exchanged, tokens are renewed. J1: the
+// next start resumes the session (tabs) until the user logs out (login).
 public class LoginTests
 {
     [Fact]
@@ -26,11 +27,6 @@ public class LoginTests
         // with the server's answer), so only the in-step case can be shown: no warning.
         Assert.Empty(screen.Of(nameof(ILoginView.ShowWarningMessage)));
         Assert.Empty(screen.Of(nameof(ILoginView.DisableLoginElements)));
-
-        presenter.Username = "ida.inspector@example.com";
-        presenter.Password = "Wrong#2024";
-        await presenter.OnLoginTapped();
-        Assert.Same(TK.Login.InvalidCredentialsTitle, screen.Of(nameof(ILoginView.ShowErrorMessage)).Single()[1]);
 
         presenter.Username = " Ida.Inspector@Example.com ";
         presenter.Password = "Inspect#2024";

@@ -5,21 +5,9 @@ using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J4: reset the password with an e-mailed code (forgot, verify, update and log in).
+// J4's error path beside its screen test (AccountScreenTests): a wrong code changes nothing.
 public class ResetPasswordTests
 {
-    [Fact]
-    public async Task CodeFromTheEmailSetsTheNewPasswordAndLogsIn()
-    {
-        var app = await TestApp.StartWithBackendAsync();
-        await RequestCode("ida.inspector@example.com");
-        var screen = await VerifyAndUpdate(app.Backend.GetResetCode("ida.inspector@example.com"), "Renewed#2025");
-
-        Assert.Single(screen.Of(nameof(IUpdatePasswordView.Finish)));
-        Assert.Equal("u-1", app.Get<ISessionUserService>().ActiveUser.Id);
-        Assert.Equal("Renewed#2025", app.Backend.Data.Users.Single(u => u.Id == "u-1").Password);
-    }
-
     [Fact]
     public async Task WrongCodeShowsIncorrectVerificationCode()
     {

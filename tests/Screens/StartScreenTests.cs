@@ -27,7 +27,8 @@ public class StartScreenTests
         await OnHost.Shows("Morning round");
     }
 
-    // J3 on the host: the user types name and password on the login screen and taps Log in.
+    // J3 on the host: the user types name and password on the login screen and taps Log in; a
+    // wrong password shows the error there, the masked password field keeps its text hidden.
     [Fact]
     public async Task TypedCredentialsLogInToTheTabs()
     {
@@ -36,6 +37,12 @@ public class StartScreenTests
         await OnHost.Until<LoginActivity>();
         Assert.False(OnHost.View<Android.Widget.Button>("btnLogin").Enabled);
         OnHost.Type("userEditText", SyncSteps.Email);
+        OnHost.Type("passwordEditText", "Wrong#2024");
+        Assert.Contains("[**********]", OnHost.Screen);
+        OnHost.Tap("btnLogin");
+        await OnHost.Shows("(snackbar) Invalid user name or password");
+        Assert.IsType<LoginActivity>(OnHost.Top);
+
         OnHost.Type("passwordEditText", SyncSteps.Password);
         OnHost.Tap("btnLogin");
         await OnHost.Until<OnBoardingActivity>();

@@ -70,4 +70,23 @@ public static class OnHost
         for (var end = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
         Assert.Contains(text, screen);
     }
+
+    /// <summary>Picks the item with the text from the list of the alert dialog on screen.</summary>
+    public static async Task Pick(string item)
+    {
+        await Shows(item);
+        Host.Run(() =>
+        {
+            var dialog = Host.Dialogs.OfType<AlertDialog>().Single();
+            dialog.PickItem(dialog.Items.ToList().IndexOf(item));
+        });
+    }
+
+    /// <summary>Taps the view on the top activity that shows the text.</summary>
+    public static void TapText(string text) => Host.Run(() =>
+    {
+        static IEnumerable<View> All(View v) => new[] { v }.Concat(v is ViewGroup g ? g.Children.SelectMany(All) : Array.Empty<View>());
+        var view = All(Top.FindViewById<View>(Android.Resource.Id.Content)).OfType<TextView>().First(v => v.IsShown && v.Text == text);
+        Assert.True(view.PerformClick(), text + " has no click handler");
+    });
 }

@@ -233,6 +233,9 @@ namespace Android.App
             handler?.Invoke(this, new DialogClickEventArgs(whichButton));
         }
 
+        /// <summary>The dialog's list items, as shown.</summary>
+        public IReadOnlyList<string> Items => items ?? Array.Empty<string>();
+
         /// <summary>A pick of one of the dialog's list items.</summary>
         public void PickItem(int which)
         {

@@ -372,7 +372,8 @@ namespace AndroidX.Fragment.App
             if (target.IsAtLeast(created) && !lc.CurrentState.IsAtLeast(created))
             {
                 f.OnAttach(Activity);
-                if (!f.created) { f.OnCreate(null); f.created = true; }
+                // A dialog fragment added into a container is shown there, not as a dialog.
+                if (!f.created) { if (f is DialogFragment d) d.ShowsDialog = f.containerId == 0; f.OnCreate(null); f.created = true; }
                 lc.CurrentState = created;
             }
             if (target.IsAtLeast(created) && f.View == null && lc.CurrentState.IsAtLeast(created) && !f.removing)
@@ -386,7 +387,7 @@ namespace AndroidX.Fragment.App
                     f.OnViewCreated(view, null);
                     f.OnActivityCreated(null);
                 }
-                (f as DialogFragment)?.ShowDialog();
+                if (f is DialogFragment { ShowsDialog: true } dialog) dialog.ShowDialog();
             }
             if (target.IsAtLeast(started) && !lc.CurrentState.IsAtLeast(started)) { f.OnStart(); lc.CurrentState = started; f.childDispatch(started); }
             if (target.IsAtLeast(resumed) && !lc.CurrentState.IsAtLeast(resumed)) { f.OnResume(); lc.CurrentState = resumed; f.childDispatch(resumed); }
