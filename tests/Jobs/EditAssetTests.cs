@@ -1,4 +1,3 @@
-using BrilaNor.Core.Api.GraphQL;
 using BrilaNor.Core.Models;
 using BrilaNor.Core.Presenters;
 using BrilaNor.Core.SQLite;
@@ -9,8 +8,9 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J21: offline, a scanned QR code is linked to the asset locally and the button turns to Unlink;
-// online, unlink and link reach the server's asset, and a route's asset is found by its code.
+// J21's paths beside its screen tests (AccountScreenTests: unlink and link online; RouteScreenTests,
+// HierarchyScreenTests: a scanned code opens its asset or a pick of two): offline, a scanned code
+// is linked locally (a code with ',' or '=' refused); an unknown code finds no asset.
 public class EditAssetTests
 {
     /// <summary>The route's functional location list, from which a scanned code opens the asset.</summary>
@@ -68,78 +68,19 @@ public class EditAssetTests
         return scanner;
     }
 
+    // A code no asset of the route carries finds nothing.
     [Fact]
-    public async Task OnlineUnlinkAndLinkReachTheServerAndTheScannedCodeFindsTheAsset()
+    public async Task UnknownCodeFindsNoAsset()
     {
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignInAndDownload(app);
-        var pumpId = Seed.Asset1;
-        var pump = app.Backend.Data.Hierarchy.Single(n => n.Id == pumpId);
-
-        // The downloaded code (QR-P101) finds the pump on the route's location list.
         var (flocs, flocsView) = await OpenRoute("r-1");
         flocs.ScanAssetQRCodeTapped();
         await Until(() => flocsView.Scans == 1);
-        Scan("QR-P101");
-        await Until(() => flocsView.Opened == 1);
-        Assert.Equal(pumpId, app.Get<IPointsPagePayload>().AssetId);
-
-        // Unlink, then link a new code: each goes to the server's asset at once.
-        app.Get<EditAssetPayload>().PopulateRoute(pumpId, "r-1");
-        var view = new View();
-        var presenter = new EditAssetPresenter(view);
-        await presenter.InitView();
-        await Until(() => view.Actions.Count == 1);
-        Assert.Equal(LinkAction.Unlink, view.Actions[0]);
-        presenter.Unlink();
-        await Until(() => view.Actions.Count == 2);
-        Assert.Equal(LinkAction.Link, view.Actions[1]);
-        Assert.Null(pump.Metadata.Single(m => m.Key == "customNodeId").Value);
-        presenter.Link();
-        await Until(() => view.Scans == 1);
-        Scan("PUMP-0001");
-        await Until(() => view.Actions.Count == 3);
-        Assert.Equal(LinkAction.Unlink, view.Actions[2]);
-        Assert.Equal("PUMP-0001", pump.Metadata.Single(m => m.Key == "customNodeId").Value);
-        Assert.Equal(new[] { (pumpId, (string)null, true), (pumpId, "PUMP-0001", true) },
-            app.Backend.Store.QRCodes.Select(q => (q.AssetId, q.QRCode, q.DidUpdate)));
-        Assert.Empty(await app.Get<ISQLiteCustomNodeIdRepository>().GetLocalChanges());
-        Assert.Empty(view.Messages);
-
-        // The old code finds nothing now; the new one finds the pump.
-        flocs.ScanAssetQRCodeTapped();
-        Scan("QR-P101");
+        Scan("QR-NONE");
         await Until(() => flocsView.Errors.Count == 1);
         Assert.Equal(TK.FunctionalLocations.AssetNotFound.Key, flocsView.Errors[0].Key);
-        flocs.ScanAssetQRCodeTapped();
-        Scan("PUMP-0001");
-        await Until(() => flocsView.Opened == 2);
-    }
-
-    [Fact]
-    public async Task CodeOnTwoAssetsOfTheRouteIsPickedFromTheList()
-    {
-        var app = await TestApp.StartWithBackendAsync();
-        // The fan, under another location, carries the pump's code and is added to the pump round.
-        var data = app.Backend.Data;
-        data.Hierarchy.Single(n => n.Id == Seed.Asset2).Metadata = data.Hierarchy.Single(n => n.Id == Seed.Asset1).Metadata.ToList();
-        data.Templates.Single(t => t.Id == "t-1").PointOrder.Add(new GraphQLPointOrder { Id = Seed.PtCurrent });
-        await SyncSteps.SignInAndDownload(app);
-
-        var (flocs, flocsView) = await OpenRoute("r-1");
-        flocs.ScanAssetQRCodeTapped();
-        var scanner = Scan("QR-P101");
-        await Until(() => scanner.Of(nameof(IQRScannerView.OnShowSelectableAssets)).Count == 1);
-        var (pickView, pick) = FakeView.Create<ISelectAssetView>();
-        var select = new SelectAssetPresenter(pickView);
-        select.InitView();
-        var groups = pick.Last<List<AssetGroup>>(nameof(ISelectAssetView.SetAssetGroups));
-        Assert.Equal(new[] { ("Pulp preparation", "Refiner pump P-101"), ("Drying section", "Dryer fan F-201") },
-            groups.OrderBy(g => g.ParentFlocName == "Drying section").Select(g => (g.ParentFlocName, Assert.Single(g.Assets).Name)));
-        select.AssetSelected(groups.Single(g => g.ParentFlocName == "Drying section").Assets[0]);
-        Assert.Single(pick.Of(nameof(ISelectAssetView.DismissModalView)));
-        Assert.Equal(1, flocsView.Opened);
-        Assert.Equal(Seed.Asset2, app.Get<IPointsPagePayload>().AssetId);
+        Assert.Equal(0, flocsView.Opened);
     }
 
     [Fact]

@@ -159,7 +159,8 @@ public class AccountScreenTests
         Assert.Equal("PUMP-0042", pump.Metadata.Single(m => m.Key == "customNodeId").Value);
     }
 
-    // J22: the trend of the bearing temperature from the point's menu: the server's readings plotted.
+    // J22: the trend of the bearing temperature from the point's menu: the server's readings plotted
+    // with its alarm limits.
     [Fact]
     public async Task TrendOfAPointPlotsTheServersReadings()
     {
@@ -173,6 +174,8 @@ public class AccountScreenTests
         var plot = (OxyPlot.Android.PlotView)OnHost.View<LinearLayout>("MainContent").GetChildAt(0);
         var series = Assert.IsType<OxyPlot.Series.LineSeries>(Assert.Single(plot.Model.Series));
         Assert.Equal(new[] { 61.5, 64.0, 78.2 }, series.Points.Select(p => p.Y));
+        // With the point's alarm limits as lines.
+        Assert.Equal(new[] { 90.0, 75, 0, 10 }, plot.Model.Annotations.OfType<OxyPlot.Annotations.LineAnnotation>().Select(a => a.Y));
         OnHost.Tap("CloseButton");
         await OnHost.Until<PointsActivity>();
     }
