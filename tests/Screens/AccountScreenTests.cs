@@ -203,5 +203,9 @@ public class AccountScreenTests
 
         OnHost.Tap("btn_close");
         await Wait.Until(() => OnHost.View<RelativeLayout>("relativeLayout1") == null);
+        // Done closes the page (its location stops listening for sensors).
+        await Wait.Until(() => OnHost.View<View>("doneButton").Enabled);
+        OnHost.Tap("doneButton");
+        await OnHost.Until<MainActivity>();
     }
 }
