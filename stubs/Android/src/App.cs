@@ -1,6 +1,7 @@
 // Stands in for Android.App of Mono.Android. Host does the Android host's part: it keeps the
-// Application and the activity stack, creates an activity for an intent and runs its lifecycle on
-// the main thread, hands results back, and prints what is on screen.
+// Application and the activity stack, creates an activity for an intent (with its base context and
+// the window's content frame, android.R.id.content) and runs its lifecycle on the main thread,
+// hands results back, and prints what is on screen.
 using Android.Content;
 using Android.OS;
 using Android.Views;

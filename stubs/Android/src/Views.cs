@@ -1,6 +1,7 @@
 // Stands in for Android.Views of Mono.Android: a View tree that keeps what it is given, finds views
-// by id, runs click/touch/focus listeners, and a LayoutInflater that reads the app's layout XML
-// and creates the views it names (framework, AndroidX/Material and the app's own classes).
+// by id, runs click/touch/focus listeners and, once in a window, layout listeners (sizes: fixed,
+// the parent's for match_parent, the content's else), and a LayoutInflater that reads the app's
+// layout XML and creates the views it names (framework, AndroidX/Material and the app's own classes).
 using System.Reflection;
 using System.Xml.Linq;
 using Android.Content;
@@ -69,7 +70,7 @@ namespace Android.Views
         public virtual int Width => Size(LayoutParameters?.Width, parent?.Width, Android.Content.Res.Resources.App.DisplayMetrics.WidthPixels, ContentWidth);
         public virtual int Height => Size(LayoutParameters?.Height, parent?.Height, Android.Content.Res.Resources.App.DisplayMetrics.HeightPixels, ContentHeight);
         int Size(int? given, int? parentSize, int window, int content) =>
-            given > 0 ? given.Value : given == ViewGroup.LayoutParams.MatchParent || activity != null ? parentSize ?? (activity != null ? window : 0) : content;
+            given > 0 ? given.Value : activity != null ? window : given == ViewGroup.LayoutParams.MatchParent ? parentSize ?? 0 : content;
         internal virtual int ContentWidth => 0;
         internal virtual int ContentHeight => 0;
         public int MeasuredWidth => Width;
