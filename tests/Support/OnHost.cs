@@ -71,9 +71,9 @@ public static class OnHost
         Assert.Contains(text, screen);
     }
 
-    /// <summary>Taps the visible view in the one with the id that shows the text (a choice, a button without an id).</summary>
+    /// <summary>Taps the visible view in the one with the id (null: the top activity's content) that shows the text (a choice, a button without an id).</summary>
     public static void TapText(string id, string text) => Host.Run(() =>
-        Assert.True(Tree(View<View>(id)).OfType<TextView>().First(v => v.Text == text).PerformClick(), text + " has no click handler"));
+        Assert.True(Tree(id == null ? Top.FindViewById<View>(Android.Resource.Id.Content) : View<View>(id)).OfType<TextView>().First(v => v.Text == text).PerformClick(), text + " has no click handler"));
 
     static IEnumerable<View> Tree(View view) =>
         view.Visibility != ViewStates.Visible ? [] : view is ViewGroup group ? group.Children.ToList().SelectMany(Tree).Prepend(view) : [view];
@@ -91,4 +91,15 @@ public static class OnHost
         await TapRow("recyclerView", route);
         await Wait.Until(() => View<View>("upload_button")?.Visibility == ViewStates.Gone);
     }
+    /// <summary>Picks the item with the text from the list of the alert dialog on screen.</summary>
+    public static async Task Pick(string item)
+    {
+        await Shows(item);
+        Host.Run(() =>
+        {
+            var dialog = Host.Dialogs.OfType<AlertDialog>().Single();
+            dialog.PickItem(dialog.Items.ToList().IndexOf(item));
+        });
+    }
+
 }

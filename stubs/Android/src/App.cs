@@ -1,6 +1,7 @@
 // Stands in for Android.App of Mono.Android. Host does the Android host's part: it keeps the
-// Application and the activity stack, creates an activity for an intent and runs its lifecycle on
-// the main thread, hands results back, and prints what is on screen.
+// Application and the activity stack, creates an activity for an intent (with its base context and
+// the window's content frame, android.R.id.content) and runs its lifecycle on the main thread,
+// hands results back, and prints what is on screen.
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -51,7 +52,7 @@ namespace Android.App
         internal Action<Result, Intent> resultCallback;
         internal Result resultCode = Result.Canceled;
         internal Intent resultData;
-        internal View contentView;
+        Android.Widget.FrameLayout contentFrame;
 
         public Intent Intent { get; set; } = new Intent();
         public bool IsFinishing { get; private set; }
@@ -91,11 +92,11 @@ namespace Android.App
         public virtual void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
         public virtual void SetContentView(View view)
         {
-            contentView = view;
-            view.AttachToActivity(this);
+            ContentView.RemoveAllViews();
+            ContentView.AddView(view);
         }
 
-        public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
+        public T FindViewById<T>(int id) where T : View => ContentView.FindViewById<T>(id);
         public View FindViewById(int id) => FindViewById<View>(id);
 
         public void RunOnUiThread(Action action) => Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(action);
@@ -131,7 +132,19 @@ namespace Android.App
         internal void PerformDestroy() { IsFinishing = true; OnDestroy(); IsDestroyed = true; State = LifeState.Destroyed; }
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
         internal void MarkFinishing() => IsFinishing = true;
-        internal View ContentView => contentView;
+        /// <summary>The window's content frame (android.R.id.content): the content view and the fragments added to it.</summary>
+        internal Android.Widget.FrameLayout ContentView
+        {
+            get
+            {
+                if (contentFrame == null)
+                {
+                    contentFrame = new Android.Widget.FrameLayout(this) { Id = Android.Resource.Id.Content };
+                    contentFrame.AttachToActivity(this);
+                }
+                return contentFrame;
+            }
+        }
     }
 
     public class ContextThemeWrapper : ContextWrapper
@@ -220,6 +233,9 @@ namespace Android.App
             Dismiss();
             handler?.Invoke(this, new DialogClickEventArgs(whichButton));
         }
+
+        /// <summary>The dialog's list items, as shown.</summary>
+        public IReadOnlyList<string> Items => items ?? Array.Empty<string>();
 
         /// <summary>A pick of one of the dialog's list items.</summary>
         public void PickItem(int which)
