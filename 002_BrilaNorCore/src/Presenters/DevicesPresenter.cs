@@ -437,7 +437,7 @@ namespace BrilaNor.Core.Presenters
             if (status == ConnectionStatus.Connected)
             {
                 view.OnDeviceConnected();
-                OnQuickCollectSensorConnected?.Invoke(sensor as IQuickCollectSensor);
+                if (sensor is IQuickCollectSensor quickCollectSensor) OnQuickCollectSensorConnected?.Invoke(quickCollectSensor);
                 // Scanning was stopped for the connect, so it is resumed here.
                 ResumeScan();
                 if (viewModel.IsQuickCollectSensor && !viewModel.SerialNumber.IsNullOrEmpty())
