@@ -1,16 +1,16 @@
 // Stands in for Microsoft.Maui.Essentials on non-Android builds (its net10.0 assembly throws
-// NotImplementedInReferenceAssemblyException off-device): the share sheet. No share sheet exists
-// on the host, so the request is only recorded for tests to read.
+// NotImplementedInReferenceAssemblyException off-device): the share sheet, which the platform
+// (stubs/Android's host) starts as Android does: a chooser over an ACTION_SEND intent with the text.
 namespace Microsoft.Maui.ApplicationModel.DataTransfer;
 
 public static class Share
 {
-    /// <summary>Stand-in only: the request last passed to RequestAsync.</summary>
-    public static ShareTextRequest LastRequest { get; set; }
+    /// <summary>The platform's share sheet.</summary>
+    internal static Action<ShareTextRequest> Platform { get; set; }
 
     public static Task RequestAsync(ShareTextRequest request)
     {
-        LastRequest = request;
+        Platform?.Invoke(request);
         return Task.CompletedTask;
     }
 }

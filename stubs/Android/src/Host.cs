@@ -30,6 +30,8 @@ namespace Android.App
         public static T Create<T>() where T : Application
         {
             MainThread.UnhandledException = Android.Runtime.AndroidEnvironment.Raise;
+            Microsoft.Maui.ApplicationModel.DataTransfer.Share.Platform = r => StartActivity(Application,
+                Intent.CreateChooser(new Intent(Intent.ActionSend).SetType("text/plain").PutExtra(Intent.ExtraText, r.Text), r.Title), null, null);
             Plugin.BluetoothLE.GattCharacteristic.Platform = c => (new Android.Bluetooth.BluetoothGattCharacteristic(c),
                 new Plugin.BluetoothLE.Internals.DeviceContext { Gatt = new Android.Bluetooth.BluetoothGatt() });
             // A new process: nothing of an earlier run is on screen.
