@@ -83,12 +83,12 @@ public class MeasurementSupportFragment : BaseFragment, IMeasurementSupportView
     public MeasurementSupportFragment()
     {
         presenter = new MeasurementSupportPresenter(this);
-        Title = DebugSupport.Translate();
     }
 
     public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
     {
         var view = inflater.Inflate(Resource.Layout.measurement_support_fragment, container, false);
+        Title = DebugSupport.Translate();
         swipeRefreshLayout = view.FindViewById<SwipeRefreshLayout>(Resource.Id.measurement_support_swipe_refresh);
         unsyncedCountText =
             view.FindViewById<TextView>(Resource.Id.measurement_support_overview_information);
