@@ -70,4 +70,11 @@ public static class OnHost
         for (var end = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
         Assert.Contains(text, screen);
     }
+
+    /// <summary>The row of the list that shows the text, once shown.</summary>
+    public static async Task<View> Row(string list, string text)
+    {
+        await Shows(text);
+        return View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView;
+    }
 }
