@@ -31,12 +31,8 @@ public static class OnHost
     /// <summary>Taps the row of the list that shows the text (or the view with the id in it), once shown.</summary>
     public static async Task TapRow(string list, string text, string id = null)
     {
-        await Shows(text);
-        Host.Run(() =>
-        {
-            var row = View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView;
-            Assert.True((id == null ? row : row.FindViewById<View>(Id(id))).PerformClick());
-        });
+        var row = await Row(list, text);
+        Host.Run(() => Assert.True((id == null ? row : row.FindViewById<View>(Id(id))).PerformClick()));
     }
 
     /// <summary>Presses the button of the alert dialog on screen.</summary>
@@ -91,6 +87,7 @@ public static class OnHost
         await TapRow("recyclerView", route);
         await Wait.Until(() => View<View>("upload_button")?.Visibility == ViewStates.Gone);
     }
+
     /// <summary>Picks the item with the text from the list of the alert dialog on screen.</summary>
     public static async Task Pick(string item)
     {
@@ -102,4 +99,10 @@ public static class OnHost
         });
     }
 
+    /// <summary>The row of the list that shows the text, once shown.</summary>
+    public static async Task<View> Row(string list, string text)
+    {
+        await Shows(text);
+        return View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView;
+    }
 }
