@@ -5,7 +5,8 @@ namespace Plugin.BluetoothLE;
 public static class CrossBleAdapter
 {
     /// <summary>
-    /// The adapter in use; set by the platform before the first sensor service is made.
+    /// The adapter in use: the simulated radio unless the host sets another before the first sensor
+    /// service is made.
     /// </summary>
-    public static IAdapter Current { get; set; }
+    public static IAdapter Current { get; set; } = new Simulation.SimulatedAdapter();
 }

@@ -1,5 +1,5 @@
 // Stands in for the Plugin.BluetoothLE package (simulated radio for hosts without Bluetooth): an
-// adapter that finds the simulated devices added to it. A host sets CrossBleAdapter.Current to one.
+// adapter that finds the simulated devices added to it. CrossBleAdapter.Current is one unless the host sets another.
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
