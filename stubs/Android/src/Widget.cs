@@ -422,7 +422,7 @@ namespace Android.Widget
                 for (var i = 0; i < value.Count; i++) AddView(value.GetView(i, null, this));
                 // A spinner selects its first item and reports it after the layout pass, so to a
                 // listener attached after the adapter.
-                if (value.Count > 0 && this is Spinner) { SelectedItemPosition = 0; Post(() => { if (adapter == value && SelectedItemPosition == 0) RaiseSelected(0, GetChildAt(0)); }); }
+                if (value.Count > 0 && this is Spinner) { SelectedItemPosition = 0; Post(() => { if (ReferenceEquals(adapter, value) && SelectedItemPosition == 0) RaiseSelected(0, GetChildAt(0)); }); }
             }
         }
         public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 ? adapter?.GetItem(SelectedItemPosition) : null;
