@@ -70,4 +70,20 @@ public static class OnHost
         for (var end = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
         Assert.Contains(text, screen);
     }
+
+    /// <summary>The view with the id in the row of the list that shows the text, once shown.</summary>
+    public static async Task<T> InRow<T>(string list, string text, string id) where T : View
+    {
+        await Shows(text);
+        T view = null;
+        Host.Run(() => view = View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView.FindViewById<T>(Id(id)));
+        return view;
+    }
+
+    /// <summary>Taps the view with the id in the popup window on screen, once shown.</summary>
+    public static async Task TapInPopup(string id)
+    {
+        await Wait.Until(() => PopupWindow.Shown.ToList().Any(p => p.ContentView?.FindViewById<View>(Id(id)) != null));
+        Host.Run(() => Assert.True(PopupWindow.Shown.ToList().Select(p => p.ContentView?.FindViewById<View>(Id(id))).First(v => v != null).PerformClick(), id + " has no click handler"));
+    }
 }
