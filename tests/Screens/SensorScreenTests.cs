@@ -5,6 +5,7 @@ using Google.Android.Material.BottomNavigation;
 using BrilaNor.Core.Services;
 using BrilaNor.Tests.Support;
 using BrilaNor.XNative.Droid;
+using Microsoft.Maui.ApplicationModel.Communication;
 using Plugin.BluetoothLE.Simulation;
 
 namespace BrilaNor.Tests.Screens;
@@ -138,5 +139,88 @@ public class SensorScreenTests
         await OnHost.Shows("Done");
         Assert.Contains("TotalQuantity: 1.169", OnHost.Screen);
         Assert.Contains("TotalQuantity: 2.339", OnHost.Screen);
+    }
+
+    static void Menu(string id) => Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id(id)));
+
+    static void SelectTab(string tab) => Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id(tab));
+
+    /// <summary>The status icon of the live reading's card, as a drawable's name.</summary>
+    static bool Status(string card, string drawable) =>
+        OnHost.View<Google.Android.Material.Card.MaterialCardView>(card).FindViewById<ImageView>(OnHost.Id("icon_status")).ImageResource ==
+        Android.Content.Res.Resources.App.GetIdentifier(drawable, "drawable", null);
+
+    [Fact]
+    public async Task LiveReadingShowsTheSensorsReadingsAgainstTheMachineSetUp()
+    {
+        await OnTab("tab_devices", new QuickCollect1Device(Guid.NewGuid()) { Velocity = 12 });
+        await Connect("CMDT-391 100123");
+        SelectTab("tab_live_reading");
+        await OnHost.Shows("mm/s");
+        Menu("item_menu_settings");
+        await OnHost.Shows("MACHINE ID");
+        Host.Run(() => { var id = OnHost.View<EditText>("input"); id.Type("Fan 12"); id.ClearFocus(); });
+
+        // A large machine on a flexible mount; a machine size's info on its own page.
+        await OnHost.TapRow("liveReadingSettings_list", "Velocity (mm/s)");
+        await OnHost.TapRow("velocitySettings_list", "Large machine");
+        await OnHost.TapRow("velocitySettings_list", "Flexible");
+        var info = await OnHost.InRow<ImageView>("velocitySettings_list", "Large machine", "velocitySettingsCheckboxRow_infoImageView");
+        Host.Run(() => info.PerformClick());
+        await OnHost.Shows("Above 300 kW, or shaft height above 315 mm.");
+        OnHost.Back();
+        OnHost.Back();
+
+        // Bearing bore 60 mm at 2900 rpm: the gE limits follow.
+        await OnHost.TapRow("liveReadingSettings_list", "Enveloped acceleration (gE)");
+        var bore = await OnHost.InRow<EditText>("recyclerview_ge_entry", "[ ]", "edt_row_item");
+        Host.Run(() => bore.Type("60"));
+        var rpm = await OnHost.InRow<EditText>("recyclerview_ge_entry", "[ ]", "edt_row_item");
+        Host.Run(() => rpm.Type("2900"));
+        await OnHost.Shows("Danger\n  12.107\n  Alert\n  4.048");
+        OnHost.Back();
+
+        // Temperature alert at 30 °C.
+        await OnHost.TapRow("liveReadingSettings_list", "Temperature (°C)");
+        var alert = await OnHost.InRow<EditText>("tempSettings_recyclerView", "[72]", "tempSettingsDigitRow_input");
+        Host.Run(() => alert.Type("30"));
+        OnHost.Back();
+        await OnHost.Shows("[Fan 12]");
+        Assert.Contains("Velocity (mm/s)\n  Danger\n  11.1\n  Alert\n  7.1\n", OnHost.Screen);
+        Assert.Contains("Temperature (°C)\n  Danger\n  82\n  Alert\n  30\n", OnHost.Screen);
+
+        // About 12.6 mm/s past the danger limit, 0.5 gE under the alert limit, 38 °C past the alert limit.
+        OnHost.Back();
+        await Wait.Until(() => Status("card_velocity", "ic_alarm_danger_red") && Status("card_ge", "ic_alarm_none") && Status("card_temperature", "ic_alarm_alert_yellow"));
+        Assert.Matches(@"Velocity\n  1[23]\.\d+ mm/s", OnHost.Screen);
+    }
+
+    [Fact]
+    public async Task CollectedReadingsAreShownAndMailedAsCsv()
+    {
+        await OnTab("tab_devices", new QuickCollect1Device(Guid.NewGuid()) { Velocity = 8 });
+        await Connect("CMDT-391 100123");
+        SelectTab("tab_live_reading");
+        await OnHost.Shows("mm/s");
+        OnHost.Tap("button_measure");
+        await OnHost.Until<BrilaNor.XNative.Droid.Activities.LiveReading.LiveReadingResultsActivity>();
+        await OnHost.Shows("Measurement results");
+        Assert.Matches(@"Velocity\n  8\.\d+ mm/s\n", OnHost.Screen);
+
+        var before = Email.LastMessage;
+        OnHost.Tap("button_left");
+        await Wait.Until(() => Email.LastMessage != before);
+        var mail = Email.LastMessage;
+        // No machine set up: no limits, so the status is unknown.
+        Assert.StartsWith("Live reading: Unknown", mail.Subject);
+        Assert.Equal(new[] { "MachineUnknown_StatusUnknown_gE.csv", "MachineUnknown_StatusUnknown_Velocity.csv" }, mail.Attachments.Select(a => Path.GetFileName(a.FullPath)));
+        // The velocity spectrum: 801 lines, the largest at the running speed (24.75 Hz, on the 25 Hz line).
+        var velocity = File.ReadAllLines(mail.Attachments[1].FullPath).Where(l => l.Length > 0 && char.IsDigit(l[0]))
+            .Select(l => l.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).ToList();
+        Assert.Equal(801, velocity.Count);
+        Assert.Equal(25.0, velocity.MaxBy(v => v[1])[0]);
+
+        OnHost.Tap("button_right");
+        await OnHost.Until<MainActivity>();
     }
 }
