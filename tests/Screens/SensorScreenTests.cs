@@ -2,7 +2,10 @@ using Android.App;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomNavigation;
+using BrilaNor.Core.Models;
+using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Services;
+using BrilaNor.Core.Services.Measurements;
 using BrilaNor.Tests.Support;
 using BrilaNor.XNative.Droid;
 using Microsoft.Maui.ApplicationModel.Communication;
@@ -153,8 +156,9 @@ public class SensorScreenTests
     [Fact]
     public async Task LiveReadingShowsTheSensorsReadingsAgainstTheMachineSetUp()
     {
-        await OnTab("tab_devices", new QuickCollect1Device(Guid.NewGuid()) { Velocity = 12 });
-        await Connect("CMDT-391 100123");
+        // A QuickCollect 2: 17 mm/s peak, 1.1 gE peak, 36.5 °C.
+        await OnTab("tab_devices", new QuickCollect2Device(Guid.NewGuid(), "CMDT-392", "39200417", model: 1, coreFirmware: "1.4.2") { VelocityAmplitude = 17 });
+        await Connect("CMDT-392");
         SelectTab("tab_live_reading");
         await OnHost.Shows("mm/s");
         Menu("item_menu_settings");
@@ -189,10 +193,10 @@ public class SensorScreenTests
         Assert.Contains("Velocity (mm/s)\n  Danger\n  11.1\n  Alert\n  7.1\n", OnHost.Screen);
         Assert.Contains("Temperature (°C)\n  Danger\n  82\n  Alert\n  30\n", OnHost.Screen);
 
-        // About 12.6 mm/s past the danger limit, 0.5 gE under the alert limit, 38 °C past the alert limit.
+        // 12 mm/s RMS past the danger limit, 2.2 gE under the alert limit, 36.5 °C past the alert limit.
         OnHost.Back();
         await Wait.Until(() => Status("card_velocity", "ic_alarm_danger_red") && Status("card_ge", "ic_alarm_none") && Status("card_temperature", "ic_alarm_alert_yellow"));
-        Assert.Matches(@"Velocity\n  1[23]\.\d+ mm/s", OnHost.Screen);
+        Assert.Matches(@"Velocity\n  1[12]\.\d+ mm/s", OnHost.Screen);
     }
 
     [Fact]
@@ -222,5 +226,81 @@ public class SensorScreenTests
 
         OnHost.Tap("button_right");
         await OnHost.Until<MainActivity>();
+    }
+
+    /// <summary>From the routes tab: downloads, opens the seed's route and the pump's points.</summary>
+    static async Task OpenPump()
+    {
+        SelectTab("tab_routes");
+        // The button takes taps once the tab's list has resumed.
+        await Wait.Until(() => { var tapped = false; Host.Run(() => tapped = OnHost.View<Android.Views.View>("downloadButton")?.PerformClick() == true); return tapped; });
+        await OnHost.Shows("Download completed");
+        await OnHost.TapRow("recyclerView", "Pump P-101 round");
+        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
+        await OnHost.TapRow("fl_list", "Pulp preparation");
+        await OnHost.Shows("Refiner pump P-101");
+    }
+
+    [Fact]
+    public async Task LubricationPointSendsTheGunItsSettingsAndStoresTheDispensedTotal()
+    {
+        var gun = new TLGB20Device(Guid.NewGuid(), "TLGB20 Bay 9", "TL-20-0099");
+        var app = await OnTab("tab_devices", gun, backend: true);
+        await Connect("TLGB20 Bay 9");
+        await OpenPump();
+        await OnHost.TapRow("recycler_view", "Motor bearing grease");
+        await OnHost.Until<BrilaNor.XNative.Droid.Activities.Routes.PointsActivity>();
+        // The point's 5 g are sent to the gun, which then takes strokes: three of 1.3 cm³ at 0.9 g/cm³.
+        await OnHost.Shows("Sending settings to the sensor");
+        await Wait.Until(() => !OnHost.Screen.Contains("Sending settings to the sensor"));
+        gun.PullTrigger(3);
+        await OnHost.Shows("[3.51]");
+        INumericValueMeasurement stored = null;
+        await Wait.Until(async () => (stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<INumericValueMeasurement>(Seed.PtLube, "r-1")) != null);
+        Assert.Equal((3.51, "gram"), (Math.Round(stored.Value, 3), stored.Unit));
+    }
+
+    [Fact]
+    public async Task VibrationPointConnectsTheDefaultSensorFailsTheIcpCheckThenMeasures()
+    {
+        var sensor = new QuickCollect1Device(Guid.NewGuid()) { Velocity = 4 };
+        var app = await OnTab("tab_devices", sensor, backend: true);
+        await Connect("CMDT-391 100123");
+        await OnHost.TapRow("recycler_view", "CMDT-391 100123");
+        var setAsDefault = await OnHost.InRow<Switch>("sectionsRecyclerView", "Set as default", "switchView");
+        Host.Run(() => setAsDefault.PerformClick());
+        OnHost.Tap("deviceInfo_disconnect");
+        await OnHost.TapInPopup("popup_ok_button");
+        await OnHost.Shows("(Default)");
+        await OpenPump();
+        await OnHost.TapRow("recycler_view", "Motor DE");
+        await OnHost.Until<BrilaNor.XNative.Droid.Activities.Routes.PointsActivity>();
+        await OnHost.Shows("(Collect data)");
+        Assert.Contains("[1480]", OnHost.Screen);
+
+        // An external sensor with an open circuit: the ICP check fails the measurement, nothing is stored.
+        sensor.IcpStatus = 3;
+        OnHost.Tap("measureTimeButton");
+        await OnHost.Until<BrilaNor.XNative.Droid.Activities.Routes.CollectedDataActivity>();
+        await OnHost.Shows("Some measurements failed. Retake them or continue.");
+        Assert.Null(await Stored<IMeasurement>(Seed.PtVel));
+
+        // Retaken once it is mended: 4 mm/s at running speed and 35 % of it at twice that, 4.2 mm/s.
+        sensor.IcpStatus = 0;
+        OnHost.Tap("retakeButton");
+        await OnHost.Shows("(Continue)");
+        Assert.Matches(@"Velocity\n  4\.[1-3]\d* mm/s\n", OnHost.Screen);
+        var (acc, vel, env) = (await Stored<ISignatureMeasurement>(Seed.PtAcc), await Stored<ISignatureMeasurement>(Seed.PtVel), await Stored<ISignatureMeasurement>(Seed.PtEnv));
+        var temp = await Stored<INumericValueMeasurement>(Seed.PtTemp);
+        Assert.Equal((4096, 1601, 801, 401), (acc.TimeWaveForm.Count, acc.Spectrum.Count, vel.Spectrum.Count, env.Spectrum.Count));
+        Assert.Equal((AlarmStatus.GOOD, 38.0), (vel.MeasurementAlarmStatus, Math.Round(temp.Value)));
+
+        // The location is the asset's last: continuing leaves the points.
+        OnHost.Tap("continueButton");
+        await OnHost.Until<MainActivity>();
+        Assert.DoesNotContain(Host.Activities, a => a is BrilaNor.XNative.Droid.Activities.Routes.PointsActivity);
+
+        async Task<T> Stored<T>(string pointId) where T : IMeasurement =>
+            await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<T>(pointId, "r-1");
     }
 }
