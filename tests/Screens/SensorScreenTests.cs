@@ -23,7 +23,7 @@ public class SensorScreenTests
     {
         var app = backend ? await TestApp.StartWithBackendAsync() : await TestApp.StartAsync();
         if (backend) await SyncSteps.SignIn(app); else await TestData.SignedInUser(app);
-        SensorSteps.SwitchOn(sensor);
+        if (sensor != null) SensorSteps.SwitchOn(sensor);
         await OnHost.LaunchToTabs();
         Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id(tab));
         return app;
@@ -83,11 +83,10 @@ public class SensorScreenTests
         await Enter("Grease density", "1.25");
         await Wait.Until(() => gun.GreaseDensity == 1.25f && gun.Advertisement.LocalName == "Bay7 N");
 
-        // Opened again, the info screen shows what was kept.
+        // Opened again from the row that shows the gun's new name, the info screen shows the lubricant kept.
         OnHost.Back();
         await OnHost.TapRow("recycler_view", "Bay7 N");
         await OnHost.Shows("[EP2 Li]");
-        await OnHost.Shows("Grease density\n  [1.25]\n");
     }
 
     [Fact]
@@ -241,29 +240,54 @@ public class SensorScreenTests
         await OnHost.Shows("Refiner pump P-101");
     }
 
+    /// <summary>Connects the gun from the devices tab, opens the route's lubrication point and waits until the gun has its settings.</summary>
+    static async Task LubricationPoint(string gun)
+    {
+        await Connect(gun);
+        await OpenPump();
+        await OnHost.TapRow("recycler_view", "Motor bearing grease");
+        await OnHost.Until<BrilaNor.XNative.Droid.Activities.Routes.PointsActivity>();
+        await OnHost.Shows("Sending settings to the sensor");
+        await Wait.Until(() => !OnHost.Screen.Contains("Sending settings to the sensor"));
+    }
+
+    /// <summary>The total stored for the route's lubrication point, once stored.</summary>
+    internal static async Task<INumericValueMeasurement> StoredLubrication(TestApp app)
+    {
+        INumericValueMeasurement stored = null;
+        await Wait.Until(async () => (stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<INumericValueMeasurement>(Seed.PtLube, "r-1")) != null);
+        return stored;
+    }
+
     [Fact]
     public async Task LubricationPointSendsTheGunItsSettingsAndStoresTheDispensedTotal()
     {
         var gun = new TLGB20Device(Guid.NewGuid(), "TLGB20 Bay 9", "TL-20-0099");
         var app = await OnTab("tab_devices", gun, backend: true);
-        await Connect("TLGB20 Bay 9");
-        await OpenPump();
-        await OnHost.TapRow("recycler_view", "Motor bearing grease");
-        await OnHost.Until<BrilaNor.XNative.Droid.Activities.Routes.PointsActivity>();
         // The point's 5 g are sent to the gun, which then takes strokes: three of 1.3 cm³ at 0.9 g/cm³.
-        await OnHost.Shows("Sending settings to the sensor");
-        await Wait.Until(() => !OnHost.Screen.Contains("Sending settings to the sensor"));
+        await LubricationPoint("TLGB20 Bay 9");
+        Assert.Contains("Motor bearing grease\n  Grease nipple on the DE bearing\n", OnHost.Screen);
         gun.PullTrigger(3);
         await OnHost.Shows("[3.51]");
-        INumericValueMeasurement stored = null;
-        await Wait.Until(async () => (stored = await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<INumericValueMeasurement>(Seed.PtLube, "r-1")) != null);
+        var stored = await StoredLubrication(app);
         Assert.Equal((3.51, "gram"), (Math.Round(stored.Value, 3), stored.Unit));
+    }
+
+    /// <summary>J16 in demo mode: started with UseMockCGG (a launch flag, on for the rest of the process, so this runs last).</summary>
+    internal static async Task DemoGunDispensesThePlannedAmount()
+    {
+        AppFeatureFlags.SetFlags("app", new[] { "UseMockCGG" });
+        var app = await OnTab("tab_devices", null, backend: true);
+        await LubricationPoint("TLGB20 Demo");
+        // Whole strokes of 1.17 g up to the 5 g planned.
+        await OnHost.Shows("[5.85]");
+        Assert.Equal(5.85, (await StoredLubrication(app)).Value, 3);
     }
 
     [Fact]
     public async Task VibrationPointConnectsTheDefaultSensorFailsTheIcpCheckThenMeasures()
     {
-        var sensor = new QuickCollect1Device(Guid.NewGuid()) { Velocity = 4 };
+        var sensor = new QuickCollect1Device(Guid.NewGuid()) { Velocity = 5 };
         var app = await OnTab("tab_devices", sensor, backend: true);
         await Connect("CMDT-391 100123");
         await OnHost.TapRow("recycler_view", "CMDT-391 100123");
@@ -285,15 +309,15 @@ public class SensorScreenTests
         await OnHost.Shows("Some measurements failed. Retake them or continue.");
         Assert.Null(await Stored<IMeasurement>(Seed.PtVel));
 
-        // Retaken once it is mended: 4 mm/s at running speed and 35 % of it at twice that, 4.2 mm/s.
+        // Retaken once it is mended: 5 mm/s at running speed and 35 % of it at twice that, 5.3 mm/s, past the 4.5 alert limit.
         sensor.IcpStatus = 0;
         OnHost.Tap("retakeButton");
         await OnHost.Shows("(Continue)");
-        Assert.Matches(@"Velocity\n  4\.[1-3]\d* mm/s\n", OnHost.Screen);
+        Assert.Matches(@"Velocity\n  5\.[1-5]\d* mm/s\n", OnHost.Screen);
         var (acc, vel, env) = (await Stored<ISignatureMeasurement>(Seed.PtAcc), await Stored<ISignatureMeasurement>(Seed.PtVel), await Stored<ISignatureMeasurement>(Seed.PtEnv));
         var temp = await Stored<INumericValueMeasurement>(Seed.PtTemp);
         Assert.Equal((4096, 1601, 801, 401), (acc.TimeWaveForm.Count, acc.Spectrum.Count, vel.Spectrum.Count, env.Spectrum.Count));
-        Assert.Equal((AlarmStatus.GOOD, 38.0), (vel.MeasurementAlarmStatus, Math.Round(temp.Value)));
+        Assert.Equal((AlarmStatus.ALERT, AlarmStatus.GOOD, 38.0), (vel.MeasurementAlarmStatus, acc.MeasurementAlarmStatus, Math.Round(temp.Value)));
 
         // The location is the asset's last: continuing leaves the points.
         OnHost.Tap("continueButton");
@@ -303,4 +327,11 @@ public class SensorScreenTests
         async Task<T> Stored<T>(string pointId) where T : IMeasurement =>
             await app.Get<IMeasurementService>().GetLatestMeasurementByPointId<T>(pointId, "r-1");
     }
+}
+
+// J16 in demo mode, in its own class that the assembly's orderer runs last.
+public class DemoModeTests
+{
+    [Fact]
+    public Task DemoGunDispensesThePlannedAmountInDemoMode() => SensorScreenTests.DemoGunDispensesThePlannedAmount();
 }

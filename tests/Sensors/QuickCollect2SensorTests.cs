@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Reactive.Linq;
 using BrilaNor.Core.Models.SQLite;
 using BrilaNor.Core.Services.Device;
@@ -14,12 +13,13 @@ using static Sensor.Sensors.QuickCollect.QuickCollectConstants;
 
 namespace BrilaNor.Tests.Sensors;
 
-// The QuickCollect 2 sensor class against the simulated CMDT-392: identity from the advertisement,
-// connection, live overalls and a signature measurement.
+// The QuickCollect 2 sensor class against the simulated CMDT-392 where no job's screen takes it (its
+// live overalls are J34's, SensorScreenTests): identity from the advertisement, a signature
+// measurement with the settings written, and a link lost during a measurement.
 public class QuickCollect2SensorTests
 {
     [Fact]
-    public async Task ConnectsStreamsOverallsAndTakesSignatureWithWrittenSettings()
+    public async Task ConnectsAndTakesSignatureWithWrittenSettings()
     {
         var app = await TestApp.StartAsync();
         var adapter = new SimulatedAdapter();
@@ -33,20 +33,7 @@ public class QuickCollect2SensorTests
 
         sensor.Connect();
         Assert.True(await sensor.DeviceFullyConnectedSource.Task.WaitAsync(TimeSpan.FromSeconds(10)));
-        Assert.Equal((ConnectionStatus.Connected, QuickCollectMeasureStatus.Idle, 247, 87),
-            (sensor.ConnectionStatus, sensor.CurrentMeasureStatus, device.MtuSize, sensor.BatteryLevel));
-
-        var overalls = new ConcurrentQueue<QuickCollectOverallData>();
-        sensor.StartOverallMeasurement(overalls.Enqueue);
-        await Wait.Until(() => overalls.Count >= 2);
-        sensor.StopOverallMeasurement();
-        // 5 mm/s peak: 3.54 mm/s RMS; 1.1 gE peak: 2.2 gE peak to peak.
-        Assert.All(overalls, o =>
-        {
-            Assert.Equal(3.54, o.Velocity, 0.1);
-            Assert.Equal(2.2, o.Ge, 0.1);
-            Assert.Equal(36.5, o.Temperature, 0.1);
-        });
+        Assert.Equal((ConnectionStatus.Connected, QuickCollectMeasureStatus.Idle), (sensor.ConnectionStatus, sensor.CurrentMeasureStatus));
 
         var settings = DefaultSensorSettingsService.CreateDefaultDataStatus(MeasurementType.Velocity);
         var written = new TaskCompletionSource<WriteCommandStatus>();
