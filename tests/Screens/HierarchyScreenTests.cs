@@ -43,8 +43,7 @@ public class HierarchyScreenTests
     public async Task RootListsTheSelectedPlantsLocationsAndATapOpensTheirAssets()
     {
         await OnTab("tab_hierarchy", DownloadedPlant);
-        await OnHost.Shows("Drying section");
-        Assert.Contains("PM3 Paper Machine", OnHost.Screen);
+        await OnHost.Shows("Drying section", "PM3 Paper Machine");
         Assert.Contains("Pulp preparation", OnHost.Screen);
 
         await OnHost.TapRow("recycler_view", "Drying section");
@@ -57,15 +56,13 @@ public class HierarchyScreenTests
     {
         var app = await OnTab("tab_hierarchy");
         OnHost.Tap("selected_plant_layout");
-        await OnHost.Shows("(Download)");
-        Assert.Contains("Available\n  Nordvik Mill\n  PM3 Paper Machine", OnHost.Screen);
+        await OnHost.Shows("(Download)", "Available\n  Nordvik Mill\n  PM3 Paper Machine");
 
         await OnHost.TapRow("recycler_view", "PM3 Paper Machine", "ActionButton");
         await OnHost.Shows("Downloaded\n  PM3 Paper Machine");
         Assert.Equal("p-1", (await app.Get<ISQLiteAdHocRouteHierarchyRepository>().GetSelectedPlant("c-1")).Id);
         OnHost.Back();
-        await OnHost.Shows("Pulp preparation");
-        Assert.Contains("Selected plant\n  PM3 Paper Machine", OnHost.Screen);
+        await OnHost.Shows("Pulp preparation", "Selected plant\n  PM3 Paper Machine");
     }
 
     [Fact]
@@ -76,8 +73,7 @@ public class HierarchyScreenTests
         OnHost.Tap("selected_plant_layout");
         await OnHost.Shows("Downloaded");
         await OnHost.TapRow("recycler_view", "PM3 Paper Machine", "InfoButton");
-        await OnHost.Shows("Number of assets\n  2");
-        Assert.Contains("PM3 Paper Machine\n  Site\n  Nordvik Mill", OnHost.Screen);
+        await OnHost.Shows("Number of assets\n  2", "PM3 Paper Machine\n  Site\n  Nordvik Mill");
 
         OnHost.Tap("delete_plant_button");
         OnHost.Press(Android.Content.DialogButtonType.Positive);
@@ -133,8 +129,7 @@ public class HierarchyScreenTests
         MobileBarcodeScanner.Camera.Show("QR-P101");
 
         await OnHost.Until<SelectAssetActivity>();
-        await OnHost.Shows("This QR code is linked to 2 assets.");
-        Assert.Contains("Pulp preparation\n  Refiner pump P-101", OnHost.Screen);
+        await OnHost.Shows("This QR code is linked to 2 assets.", "Pulp preparation\n  Refiner pump P-101");
         Assert.Contains("Drying section\n  Dryer fan F-201", OnHost.Screen);
         await OnHost.TapRow("assetsRecyclerView", "Dryer fan F-201");
         await OnHost.Until<PointsActivity>();

@@ -90,9 +90,8 @@ public class RouteJobsScreenTests
         await TestData.Route(app, due.ToUnixTimeMilliseconds());
         await TestApp.NewStart();
         await OnHost.LaunchToTabs();
-        await OnHost.Shows("Overdue " + due.LocalDateTime.ToString("d MMM yyyy"));
-        Assert.Contains("Morning round", OnHost.Screen);
-        var date = OnHost.View<AndroidX.RecyclerView.Widget.RecyclerView>("recyclerView").Holders.Single().ItemView.FindViewById<TextView>(OnHost.Id("routeDueDate"));
+        await OnHost.Shows("Overdue " + due.LocalDateTime.ToString("d MMM yyyy"), "Morning round");
+        var date = await OnHost.InRow<TextView>("recyclerView", "Morning round", "routeDueDate");
         Assert.Equal(Foundation.Colors.Danger600.ToArgb(), date.CurrentTextColor);
         Assert.Equal("filter_button", OnHost.Drawable("action_filter"));
 
@@ -158,8 +157,7 @@ public class RouteJobsScreenTests
         await OnHost.Shows("[ ] Heat");
         OnHost.TapText("fragment_point_multiple_choice_options", "Heat");
         OnHost.TapText("fragment_point_multiple_choice_options", "Leak");
-        await OnHost.Shows("Tighten the seal");
-        Assert.Contains("[x] Leak\n  [x] Heat", OnHost.Screen);
+        await OnHost.Shows("Tighten the seal", "[x] Leak\n  [x] Heat");
         await Wait.Until(async () => (await Stored<IMultiChoiceMeasurement>(app, TestData.MultiChoicePointId))?.Answers.Length == 2);
         var stored = await Stored<IMultiChoiceMeasurement>(app, TestData.MultiChoicePointId);
         Assert.Equal(new[] { "Heat", "Leak" }, stored.Answers.Order());
@@ -217,8 +215,7 @@ public class DeveloperMessageTests
             await TestData.SignedInUser(app);
             await TestApp.NewStart();
             await OnHost.LaunchToTabs();
-            await OnHost.Shows("Upgrade Android");
-            Assert.Contains("Future versions of BrilaNor will require Android O or newer.", OnHost.Screen);
+            await OnHost.Shows("Upgrade Android", "Future versions of BrilaNor will require Android O or newer.");
             OnHost.Press(Android.Content.DialogButtonType.Neutral);
             Assert.Empty(Host.Dialogs);
             // Closed, it is stored as not to be shown again.

@@ -31,8 +31,16 @@ public static class OnHost
     /// <summary>Taps the row of the list that shows the text (or the view with the id in it), once shown.</summary>
     public static async Task TapRow(string list, string text, string id = null)
     {
-        var row = await Row(list, text);
-        Host.Run(() => Assert.True((id == null ? row : row.FindViewById<View>(Id(id))).PerformClick()));
+        View row = null;
+        await Wait.Until(() =>
+        {
+            Host.Run(() =>
+            {
+                row = RowNow(list, text);
+                if (row != null) Assert.True((id == null ? row : row.FindViewById<View>(Id(id))).PerformClick());
+            });
+            return row != null;
+        });
     }
 
     /// <summary>Presses the button of the alert dialog on screen.</summary>
@@ -59,12 +67,12 @@ public static class OnHost
         return (T)Top;
     }
 
-    /// <summary>Waits until the screen shows the text.</summary>
-    public static async Task Shows(string text)
+    /// <summary>Waits until the screen shows the texts, all at once.</summary>
+    public static async Task Shows(params string[] texts)
     {
         var screen = Screen;
-        for (var end = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
-        Assert.Contains(text, screen);
+        for (var end = DateTime.UtcNow.AddSeconds(10); !texts.All(screen.Contains) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
+        foreach (var text in texts) Assert.Contains(text, screen);
     }
 
     /// <summary>Taps the visible view in the one with the id (null: the top activity's content) that shows the text (a choice, a button without an id).</summary>
@@ -102,7 +110,24 @@ public static class OnHost
     /// <summary>The row of the list that shows the text, once shown.</summary>
     public static async Task<View> Row(string list, string text)
     {
-        await Shows(text);
-        return View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView;
+        View row = null;
+        await Wait.Until(() =>
+        {
+            Host.Run(() => row = RowNow(list, text));
+            return row != null;
+        });
+        return row;
+    }
+
+    static View RowNow(string list, string text) => View<RecyclerView>(list)?.Holders.FirstOrDefault(h => Host.Texts(h.ItemView).Contains(text))?.ItemView;
+
+    /// <summary>The view with the id in the row of the list that shows the text, once shown.</summary>
+    public static async Task<T> InRow<T>(string list, string text, string id) where T : View => (await Row(list, text)).FindViewById<T>(Id(id));
+
+    /// <summary>Taps the view with the id in the popup window on screen, once shown.</summary>
+    public static async Task TapInPopup(string id)
+    {
+        await Wait.Until(() => PopupWindow.Shown.ToList().Any(p => p.ContentView?.FindViewById<View>(Id(id)) != null));
+        Host.Run(() => Assert.True(PopupWindow.Shown.ToList().Select(p => p.ContentView?.FindViewById<View>(Id(id))).First(v => v != null).PerformClick(), id + " has no click handler"));
     }
 }
