@@ -213,19 +213,18 @@ namespace Android.App
             return b;
         }
 
-        /// <summary>A press on one of the dialog's buttons (DialogInterface.ButtonPositive ...).</summary>
+        /// <summary>A press on one of the dialog's buttons (DialogInterface.ButtonPositive ...): its handler runs, then the dialog is dismissed.</summary>
         public void Press(int whichButton)
         {
-            var handler = buttons[whichButton].handler;
+            buttons[whichButton].handler?.Invoke(this, new DialogClickEventArgs(whichButton));
             Dismiss();
-            handler?.Invoke(this, new DialogClickEventArgs(whichButton));
         }
 
-        /// <summary>A pick of one of the dialog's list items.</summary>
-        public void PickItem(int which)
+        /// <summary>A pick of the dialog's list item that shows the text: its handler runs, then the dialog is dismissed.</summary>
+        public void PickItem(string item)
         {
+            itemsHandler?.Invoke(this, new DialogClickEventArgs(Array.IndexOf(items, item)));
             Dismiss();
-            itemsHandler?.Invoke(this, new DialogClickEventArgs(which));
         }
 
         internal override IEnumerable<string> Texts() =>
