@@ -262,7 +262,9 @@ namespace AndroidX.RecyclerView.Widget
             public void NotifyItemRemoved(int position) => Each(r => r.Rebind());
             public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Each(r => r.Rebind());
             public void NotifyItemMoved(int fromPosition, int toPosition) => Each(r => r.Rebind());
-            void Each(Action<RecyclerView> a) { foreach (var r in recyclers.ToList()) a(r); }
+            void Each(Action<RecyclerView> a) { foreach (var r in recyclers.ToList()) a(r); Changed?.Invoke(); }
+            /// <summary>A ViewPager2 showing the adapter's pages.</summary>
+            internal Action Changed;
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -405,8 +407,16 @@ namespace AndroidX.ViewPager2.Widget
         public AndroidX.RecyclerView.Widget.RecyclerView.Adapter Adapter
         {
             get => adapter;
-            set { adapter = value; current = -1; pages.Clear(); if (value?.ItemCount > 0) SetCurrentItem(0, false); }
+            set
+            {
+                if (adapter != null) adapter.Changed -= Refresh;
+                adapter = value; current = -1; pages.Clear();
+                if (value != null) value.Changed += Refresh;
+                Refresh();
+            }
         }
+        /// <summary>After a change of the adapter's items, the first page shows once there is one.</summary>
+        void Refresh() { if (current < 0 && adapter?.ItemCount > 0) SetCurrentItem(0, false); }
         public int CurrentItem { get => current; set => SetCurrentItem(value, true); }
         public void SetCurrentItem(int item, bool smoothScroll)
         {
