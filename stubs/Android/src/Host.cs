@@ -1,6 +1,6 @@
 // The Android host's part that the app needs to run here: the Application, the activity stack and
-// the lifecycle calls, results back to the caller, dialogs on screen, system services and a print
-// of the screen (the activity on top and the texts of its visible views).
+// the lifecycle calls, results back to the caller, dialogs on screen, system services, the app's own
+// folders and a print of the screen (the activity on top and the texts of its visible views).
 using System.Text;
 using Android.Content;
 using Android.OS;
@@ -38,6 +38,10 @@ namespace Android.App
             lock (ExternalIntents) ExternalIntents.Clear();
             PopupWindow.Shown.Clear();
             lock (Google.Android.Material.Snackbar.Snackbar.Shown) Google.Android.Material.Snackbar.Snackbar.Shown.Clear();
+            // The app's own folders, as a device gives them: what .NET reads on Linux for the home,
+            // Personal (MyDocuments) and LocalApplicationData all name the app's data folder.
+            var data = Microsoft.Maui.Storage.FileSystem.AppDataDirectory;
+            foreach (var name in new[] { "BRILANOR_APPDATA", "HOME", "XDG_DOCUMENTS_DIR", "XDG_DATA_HOME" }) Environment.SetEnvironmentVariable(name, data);
             var app = (T)(typeof(T).GetConstructor(System.Type.EmptyTypes) is { } c ? c.Invoke(null)
                 : Activator.CreateInstance(typeof(T), IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
             Application = app;
