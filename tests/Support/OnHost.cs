@@ -70,4 +70,19 @@ public static class OnHost
         for (var end = DateTime.UtcNow.AddSeconds(10); !screen.Contains(text) && DateTime.UtcNow < end; screen = Screen) await Task.Delay(20);
         Assert.Contains(text, screen);
     }
+
+    /// <summary>Picks the item that shows the text in the list dialog on screen.</summary>
+    public static void Pick(string item) =>
+        Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Single().PickItem(item));
+
+    /// <summary>Types into the input the dialog on screen focuses (an input added without an id).</summary>
+    public static void TypeInDialog(string text) =>
+        Host.Run(() => ((EditText)Host.Dialogs.Single().CurrentFocus).Type(text));
+
+    /// <summary>Presses and holds the row of the list that shows the text, once shown.</summary>
+    public static async Task LongPressRow(string list, string text)
+    {
+        await Shows(text);
+        Host.Run(() => View<RecyclerView>(list).Holders.First(h => Host.Texts(h.ItemView).Contains(text)).ItemView.PerformLongClick());
+    }
 }

@@ -163,6 +163,9 @@ namespace Android.App
         public virtual void SetContentView(View view) => contentView = view;
         public virtual void SetContentView(int layoutResID) => contentView = LayoutInflater.From(Context).Inflate(layoutResID, null);
         public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
+        /// <summary>The view that takes what is typed: a window focuses its first focusable view when shown.</summary>
+        public View CurrentFocus => contentView == null ? null : FirstFocusable(contentView);
+        static View FirstFocusable(View v) => v.Focusable ? v : (v as ViewGroup)?.Children.Select(FirstFocusable).FirstOrDefault(f => f != null);
         public virtual void Show() { IsShowing = true; Host.ShowDialog(this); ShowEvent?.Invoke(this, EventArgs.Empty); }
         public virtual void Dismiss()
         {

@@ -1,0 +1,114 @@
+using Android.App;
+using Android.Content;
+using BrilaNor.Core.Models;
+using BrilaNor.Core.Models.SQLite;
+using BrilaNor.Core.Services.RouteTemplates;
+using BrilaNor.Core.SQLite;
+using BrilaNor.Tests.Support;
+using BrilaNor.XNative.Droid;
+using BrilaNor.XNative.Droid.Activities;
+using BrilaNor.XNative.Droid.Activities.OnBoarding;
+
+namespace BrilaNor.Tests.Screens;
+
+// The jobs whose screens end in a dialog's button or list item, and the tab shell around them:
+// J2 (login-expired prompt), J6 (what's new), J24 (rewalk), J26 (delete a route).
+public class DialogScreenTests
+{
+    // J6: the first start on the tabs shows what's new, page by page, once.
+    [Fact]
+    public async Task WhatsNewShowsItsPagesOnceAndGotItCloses()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await TestApp.NewStart();
+        Host.Launch(typeof(InitialActivity));
+        await OnHost.Until<OnBoardingActivity>();
+        await OnHost.Shows("Create assets\n  Add assets to your hierarchy from the app.");
+        Assert.Contains("Next", OnHost.Screen);
+
+        OnHost.Tap("ContinueOnBoardingButton");
+        await OnHost.Shows("Scan QR codes\n  Link a QR code to an asset to find it quickly.");
+        Assert.DoesNotContain("Create assets", OnHost.Screen);
+        Assert.Contains("Got it", OnHost.Screen);
+        OnHost.Tap("ContinueOnBoardingButton");
+        await OnHost.Until<MainActivity>();
+
+        await TestApp.NewStart();
+        Host.Launch(typeof(InitialActivity));
+        await OnHost.Until<MainActivity>();
+        Assert.DoesNotContain(Host.Activities, a => a is OnBoardingActivity);
+    }
+
+    // J2: a week after the last sign-in the tabs show the login-expired banner; its Log in asks for
+    // the password, and the sign-in it does removes the banner.
+    [Fact]
+    public async Task LoginExpiredBannersLogInRefreshesTheSession()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        await SyncSteps.SignIn(app);
+        await OnHost.LaunchToTabs();
+        OnHost.Tap("downloadButton");
+        await OnHost.Shows("Download completed");
+        // A week later, the app started again.
+        await app.Get<ISQLiteSettingsRepository>().UpdateRefreshTokenTimestamp(SyncSteps.Email, DateTime.UtcNow.AddDays(-7));
+        await TestApp.NewStart();
+        Host.Launch(typeof(InitialActivity));
+        await OnHost.Until<MainActivity>();
+        await OnHost.Shows("Login expired\n  (Log in)");
+
+        OnHost.Tap("alert_banner_button");
+        await OnHost.Shows("The session of " + SyncSteps.Email + " has expired.");
+        OnHost.TypeInDialog(SyncSteps.Password);
+        OnHost.Press(DialogButtonType.Positive);
+        await Wait.Until(() => !OnHost.Screen.Contains("Login expired") && !OnHost.Screen.Contains("Logging in"));
+        Assert.Empty(Host.Dialogs);
+        Assert.False(await app.Get<BrilaNor.Core.Services.ISessionUserService>().HasActiveUserRefreshTokenExpired());
+    }
+
+    // J24: the routes list's Rewalk route lists the downloaded templates; the confirmed pick
+    // creates a route of the template on the device and opens its locations.
+    [Fact]
+    public async Task RewalkOfADownloadedTemplateOpensTheNewRoutesLocations()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        await SyncSteps.SignIn(app);
+        await OnHost.LaunchToTabs();
+        OnHost.Tap("downloadButton");
+        await OnHost.Shows("Download completed");
+        await OnHost.Shows("Rewalk route");
+        OnHost.Tap("rewalkRoutesButton");
+
+        await OnHost.TapRow("recyclerChild", "Pump P-101 round");
+        await OnHost.Shows("Rewalk route\n    Cancel");
+        OnHost.Pick("Rewalk route");
+        await OnHost.Shows("Pulp preparation");
+        var routes = await app.Get<ISQLiteRoutesRepository>().GetAllRoutes();
+        var rewalk = Assert.Single(routes, r => r.IsLocallyCreated);
+        Assert.Equal("t-1", rewalk.ExternalTaskID);
+        Assert.Equal(8, (await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds(rewalk.Id)).Count);
+    }
+
+    // J26: a long press on a route made on the device asks before it deletes it; a downloaded
+    // route is not deleted.
+    [Fact]
+    public async Task LongPressDeletesALocallyMadeRouteOnceConfirmed()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await TestData.Route(app);
+        await app.Get<ISQLiteRouteTemplatesRepository>().AddTemplate(new SQLiteRouteTemplate { Id = TestData.TemplateId, Name = "Night shift round" }, true);
+        var local = await app.Get<IRouteTemplateService>().CreateRouteInstance(TestData.TemplateId, DateTimeOffset.UtcNow.AddDays(2).ToUnixTimeMilliseconds());
+        await TestApp.NewStart();
+        await OnHost.LaunchToTabs();
+
+        await OnHost.LongPressRow("recyclerView", "Morning round");
+        Assert.Empty(Host.Dialogs);
+        await OnHost.LongPressRow("recyclerView", "Night shift round");
+        await OnHost.Shows("Do you want to delete the route Night shift round?");
+        OnHost.Press(DialogButtonType.Positive);
+        await Wait.Until(() => !OnHost.Screen.Contains("Night shift round"));
+        Assert.Contains("Morning round", OnHost.Screen);
+        Assert.Null(await app.Get<ISQLiteRoutesRepository>().GetRouteById(new RouteId(local.Id)));
+    }
+}
