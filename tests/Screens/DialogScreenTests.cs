@@ -8,6 +8,7 @@ using BrilaNor.Tests.Support;
 using BrilaNor.XNative.Droid;
 using BrilaNor.XNative.Droid.Activities;
 using BrilaNor.XNative.Droid.Activities.OnBoarding;
+using BrilaNor.XNative.Droid.Activities.Routes;
 
 namespace BrilaNor.Tests.Screens;
 
@@ -110,5 +111,68 @@ public class DialogScreenTests
         await Wait.Until(() => !OnHost.Screen.Contains("Night shift round"));
         Assert.Contains("Morning round", OnHost.Screen);
         Assert.Null(await app.Get<ISQLiteRoutesRepository>().GetRouteById(new RouteId(local.Id)));
+    }
+
+    // J10: a location lists its asset with the point cards; a card opens its point, and the
+    // location's menu leads to the compliance screen of the category picked.
+    [Fact]
+    public async Task LocationListsItsAssetsPointsAndItsMenuPicksACompliance()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await TestData.Route(app);
+        await TestApp.NewStart();
+        await OnHost.LaunchToTabs();
+        await OnHost.TapRow("recyclerView", "Morning round");
+        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
+        await OnHost.TapRow("fl_list", "Pump station");
+        await OnHost.Shows("Pump 1");
+        Assert.Contains("Bearing temperature", OnHost.Screen);
+        Assert.Contains("Findings", OnHost.Screen);
+
+        await OnHost.TapRow("recycler_view", "Belt condition");
+        await OnHost.Until<PointsActivity>();
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("pointNameText")?.Text == "Belt condition");
+        OnHost.Back();
+        await OnHost.Until<MainActivity>();
+
+        Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id("main_menu_toolbar_button_more")));
+        await OnHost.Shows("Not monitored\n    Out of service");
+        OnHost.Pick("Out of service");
+        await OnHost.Shows("Under maintenance");
+        Assert.Empty(Host.Dialogs);
+        var compliance = app.Get<ISetCompliancePayload>();
+        Assert.Equal(TestData.AssetId, Assert.Single(compliance.AssetIds));
+    }
+
+    // J18: the collected data of a measurement location, one row a point; Delete, confirmed,
+    // removes it and returns to the point.
+    [Fact]
+    public async Task CollectedDataOfALocationShowsItsRowsAndDeleteRemovesThem()
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        await SyncSteps.SignIn(app);
+        await OnHost.LaunchToTabs();
+        OnHost.Tap("downloadButton");
+        await OnHost.Shows("Download completed");
+        var measurements = app.Get<BrilaNor.Core.Services.Measurements.IMeasurementService>();
+        await measurements.SaveMeasurement(await measurements.CreateMeasurement(Seed.PtVel, "r-1", 6.2, 1480, MeasurementType.Velocity, null, null, "QC-7", false));
+        await measurements.SaveMeasurement(await measurements.CreateTemperatureMeasurement(Seed.PtTemp, "r-1", 52.5, "QC-7"));
+
+        await OnHost.TapRow("recyclerView", "Pump P-101 round");
+        await OnHost.TapRow("fl_list", "Pulp preparation");
+        await OnHost.TapRow("recycler_view", "Motor DE");
+        await OnHost.Until<PointsActivity>();
+        await Wait.Until(() => OnHost.View<Android.Views.View>("btnPointsData")?.Visibility == Android.Views.ViewStates.Visible);
+        OnHost.Tap("btnPointsData");
+        await OnHost.Until<CollectedDataActivity>();
+        await OnHost.Shows("6.2 mm/s");
+        Assert.Contains("52.5 °C", OnHost.Screen);
+
+        OnHost.Tap("deleteButton");
+        await OnHost.Shows("Do you want to delete the collected data?");
+        OnHost.Press(DialogButtonType.Positive);
+        await OnHost.Until<PointsActivity>();
+        Assert.False(await app.Get<ISQLiteMeasurementRepository>().HasMeasurements("r-1"));
     }
 }
