@@ -175,4 +175,45 @@ public class DialogScreenTests
         await OnHost.Until<PointsActivity>();
         Assert.False(await app.Get<ISQLiteMeasurementRepository>().HasMeasurements("r-1"));
     }
+
+    // J20: the point's metadata sheet: a note typed and saved, a photo taken, a clip recorded,
+    // each counted on the sheet.
+    [Fact]
+    public async Task MetadataSheetTakesANoteAPhotoAndAnAudioClip()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await TestData.Route(app);
+        await TestApp.NewStart();
+        await OnHost.LaunchToTabs();
+        await OnHost.TapRow("recyclerView", "Morning round");
+        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
+        await OnHost.TapRow("fl_list", "Pump station");
+        await OnHost.TapRow("recycler_view", "Findings");
+        await OnHost.Until<PointsActivity>();
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("pointNameText")?.Text == "Findings");
+
+        OnHost.Tap("noteButton");
+        await Wait.Until(() => OnHost.View<Android.Views.View>("add_note_button") != null);
+        OnHost.Tap("add_note_button");
+        OnHost.Type("note_edit_text", "Guard bolt missing");
+        OnHost.Tap("save_new_note_button");
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("note_count").Text == "1");
+        await OnHost.Shows("Guard bolt missing");
+
+        OnHost.Tap("photo_button");
+        await Wait.Until(() => OnHost.View<Android.Views.View>("btn_photo_button") != null);
+        OnHost.Tap("btn_photo_button");
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("photo_count").Text == "1");
+
+        OnHost.Tap("audio_button");
+        await Wait.Until(() => OnHost.View<Android.Views.View>("record_switch_button") != null);
+        OnHost.Tap("record_switch_button");
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("audio_recording_duration").Text == "00:01");
+        OnHost.Tap("record_switch_button");
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("audio_count").Text == "1");
+
+        var counts = await app.Get<BrilaNor.Core.Services.MetaData.IMetaDataService>().GetCounts(TestData.MultiChoicePointId, TestData.RouteId);
+        Assert.Equal((1, 1, 1), (counts[MetaDataType.Note], counts[MetaDataType.Photo], counts[MetaDataType.Audio]));
+    }
 }
