@@ -17,7 +17,8 @@ using ZXing.Mobile;
 namespace BrilaNor.Tests.Screens;
 
 // J27, J28 and J21's pick of an asset on the host: the hierarchy tab's root, select plant, plant
-// details, the assets-waiting popup, and select asset after a scan.
+// details (update, remove), the assets-waiting popup, an asset's ad hoc collection to its summary,
+// and select asset after a scan.
 public class HierarchyScreenTests
 {
     /// <summary>Signs in as the seed user, then (after the setup) starts the app and opens the tab.</summary>
@@ -69,7 +70,7 @@ public class HierarchyScreenTests
     }
 
     [Fact]
-    public async Task PlantDetailsShowThePlantAndRemoveItsDownload()
+    public async Task PlantDetailsShowThePlantUpdateItAndRemoveItsDownload()
     {
         var app = await OnTab("tab_hierarchy", DownloadedPlant);
         await OnHost.Shows("Drying section");
@@ -78,6 +79,11 @@ public class HierarchyScreenTests
         await OnHost.TapRow("recycler_view", "PM3 Paper Machine", "InfoButton");
         await OnHost.Shows("Number of assets\n  2");
         Assert.Contains("PM3 Paper Machine\n  Site\n  Nordvik Mill", OnHost.Screen);
+
+        // The fan is removed on the server; Update drops it.
+        app.Backend.Data.Hierarchy.RemoveAll(n => n.Id is Seed.Asset2 or Seed.PtCurrent);
+        OnHost.Tap("update_plant_button");
+        await OnHost.Shows("Number of assets\n  1");
 
         OnHost.Tap("delete_plant_button");
         OnHost.Press(Android.Content.DialogButtonType.Positive);
@@ -140,5 +146,33 @@ public class HierarchyScreenTests
         await OnHost.Until<PointsActivity>();
         await OnHost.Shows("Dryer fan F-201");
         Assert.Equal(Seed.Asset2, app.Get<IPointsPagePayload>().AssetId);
+    }
+
+    // J28: an asset of the selected plant starts an ad hoc collection; its summary shows the
+    // point left out as skipped, and the save's popup closes on the asset's collected data.
+    [Fact]
+    public async Task AdHocCollectionOfAnAssetShowsTheSkippedPointOnItsSummaryAndIsSaved()
+    {
+        var app = await OnTab("tab_hierarchy", DownloadedPlant);
+        await OnHost.TapRow("recycler_view", "Drying section");
+        await OnHost.TapRow("recycler_view", "Dryer fan F-201");
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("asset_name_label")?.Text == "Dryer fan F-201");
+        OnHost.Tap("collect_data_button");
+        await OnHost.Until<PointsActivity>();
+        await Wait.Until(() => OnHost.View<Android.Widget.TextView>("pointNameText")?.Text == "Fan motor current");
+
+        // Next takes the tap once the page has loaded (it is disabled while the page loads).
+        await Wait.Until(() => { var tapped = false; Host.Run(() => tapped = OnHost.View<Android.Views.View>("nextButton").PerformClick()); return tapped; });
+        await OnHost.Shows("Fan motor current\n  Skipped");
+        OnHost.Tap("saveButton");
+        await OnHost.Shows("Measurements saved");
+        Host.Run(() => Assert.True(Android.Widget.PopupWindow.Shown.Single().ContentView.FindViewById<Android.Views.View>(OnHost.Id("popupOkButton")).PerformClick()));
+        await OnHost.Until<MainActivity>();
+
+        // Closed on the asset's collected data: the collection is saved, with nothing measured to list.
+        await OnHost.Shows("No collected data");
+        await Wait.Until(() => OnHost.Top.Title == "Dryer fan F-201");
+        var saved = Assert.Single(await app.Get<ISQLiteRoutesRepository>().GetAllRoutes(), r => r.IsAdHoc);
+        Assert.True(saved.IsSaved);
     }
 }
