@@ -14,8 +14,9 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J28: browse a stored plant (locations -> assets -> asset), start an ad hoc collection, see its
-// summary, save it and find it in the asset's status list.
+// J28's rules the screen test (Screens/HierarchyScreenTests) does not take: a measured ad hoc
+// collection takes the point's copied threshold and is listed in the asset's status; a plant whose
+// access was removed is unselected with one alert.
 public class HierarchyTests
 {
     /// <summary>
@@ -53,53 +54,21 @@ public class HierarchyTests
     }
 
     [Fact]
-    public async Task BrowseToAnAssetCollectSaveAndSeeItsStatus()
+    public async Task MeasuredAdHocCollectionTakesTheCopiedThresholdAndIsListedInTheAssetsStatus()
     {
         var app = await TestApp.StartAsync();
         await TestData.SignedInUser(app);
         await Plant(app);
-
-        var (flcView, flcScreen) = FakeView.Create<IHierarchyFunctionalLocationsView>();
-        var flcs = new HierarchyFunctionalLocationsPresenter(flcView);
-        flcs.InitView();
-        flcs.ConnectListeners();
-        await flcs.Populate();
-        Assert.Equal("Plant", flcScreen.Last<string>(nameof(IHierarchyFunctionalLocationsView.SetSelectedPlant)));
-        var flc = Assert.Single(flcScreen.Last<List<HierarchyFlcViewModel>>(nameof(IHierarchyFunctionalLocationsView.SetFlcs)));
-        Assert.Equal("Boiler house", flc.Name);
-        flcs.FlcTapped(flc.FlcId);
-        flcs.DisconnectListeners();
-
-        var (assetsView, assetsScreen) = FakeView.Create<IHierarchyAssetsView>();
-        var assets = new HierarchyAssetsPresenter(assetsView, flcScreen.Last<string>(nameof(IHierarchyFunctionalLocationsView.ShowFunctionalLocation)));
-        assets.InitView();
-        await assets.Populate();
-        var listed = Assert.Single(assetsScreen.Last<List<HierarchyAssetViewModel>>(nameof(IHierarchyAssetsView.SetAssets)));
-        Assert.Equal(("Feed pump", "FP-1"), (listed.Name, listed.Description));
-        assets.AssetTapped(listed.AssetId);
-
+        app.Get<IHierarchyAssetPayload>().Populate("as-pump");
         var (assetView, assetScreen) = FakeView.Create<IHierarchyAssetView>();
         var asset = new HierarchyAssetPresenter(assetView);
         await asset.Populate();
-        Assert.Equal("Feed pump", assetScreen.Last<string>(nameof(IHierarchyAssetView.SetAssetName)));
-        Assert.True(assetScreen.Last<bool>(nameof(IHierarchyAssetView.SetCollectionEnabled)));
-        var sections = assetScreen.Last<List<AssetDetailsSectionViewModel>>(nameof(IHierarchyAssetView.SetSection));
-        Assert.Equal("0", sections[0].RowViewModels.Single().Value.Key);
-        Assert.Equal("Boiler house", sections[1].RowViewModels[0].Value.Key);
-
-        var (statusView, statusScreen) = FakeView.Create<IHierarchyStatusView>();
-        await new HierarchyStatusPresenter(statusView).Populate();
-        Assert.Empty(statusScreen.Last<List<AdHocRouteStatus>>(nameof(IHierarchyStatusView.SetRouteStatuses)));
 
         // Collect: an ad hoc route over the asset's points opens on the first point.
         asset.OnCollectDataButtonTapped();
         await Until(() => assetScreen.Of(nameof(IHierarchyAssetView.NavigateToMeasurementView)).Count == 1);
         var points = app.Get<IPointsPagePayload>();
-        Assert.Equal(("fl-boiler", "as-pump", Seed.PtTemp), (points.FlocId, points.AssetId, points.PointId));
         Assert.Equal(new[] { Seed.PtTemp, "pt-seal" }, await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds(points.RouteId));
-
-        var point = await app.Get<ISQLiteHierarchyRepository>().GetNodeById(Seed.PtTemp, points.RouteId);
-        Assert.Equal(("Temperature", MeasurementType.Numeric, "C"), (point.Name, point.MeasurementType, point.Unit));
 
         // The temperature point is measured as the numeric point screen stores it (alarm from the
         // copied threshold); the seal is skipped.
@@ -115,10 +84,9 @@ public class HierarchyTests
         summary.OnSaveTapped();
         await Until(() => summaryScreen.Of(nameof(IHierarchySummaryView.ShowMeasurementsSavedPopup)).Count == 1);
 
+        var (statusView, statusScreen) = FakeView.Create<IHierarchyStatusView>();
         await new HierarchyStatusPresenter(statusView).Populate();
         Assert.Equal(points.RouteId, Assert.Single(statusScreen.Last<List<AdHocRouteStatus>>(nameof(IHierarchyStatusView.SetRouteStatuses))).RouteId);
-        await flcs.Populate();
-        Assert.Equal(1, flcScreen.Last<int>(nameof(IHierarchyFunctionalLocationsView.ShowNumberOfAssetsWaiting)));
         await asset.Populate();
         Assert.Equal("1", assetScreen.Last<List<AssetDetailsSectionViewModel>>(nameof(IHierarchyAssetView.SetSection))[0].RowViewModels.Single().Value.Key);
     }

@@ -7,7 +7,8 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J20: a note, a photo and an audio clip on a point are stored and counted on the metadata sheet.
+// J20's rule the screen test (Screens/DialogScreenTests) does not take: at most five photos under
+// one asset.
 public class MetadataTests
 {
     /// <summary>The camera screen: taking a photo hands the JPEG bytes back to the presenter.</summary>
@@ -29,63 +30,6 @@ public class MetadataTests
         public void ShowPhotoActions(List<XString> options, Action<int> onSelect) { }
         public Task<bool> ConfirmDeletePhotos(XString message) => Task.FromResult(true);
         public void SetAutomationIds(string photoButtonId) { }
-    }
-
-    [Fact]
-    public async Task NotePhotoAndAudioAreStoredAndCounted()
-    {
-        var app = await TestApp.StartAsync();
-        await TestData.SignedInUser(app);
-        await TestData.Route(app);
-        // The points screen fills the payload before it opens the sheet (PointsPresenter.PrepareMetadataPayload).
-        var payload = app.Get<IMetadataPayload>();
-        payload.PointId = TestData.NumericPointId;
-        payload.RouteId = TestData.RouteId;
-        payload.Type = MetaDataType.Note;
-        var (sheetView, sheet) = FakeView.Create<IMetadataView>();
-        new MetadataPresenter(sheetView).InitView();
-
-        // Note: add, type, save.
-        var (notesView, notes) = FakeView.Create<INotesView>();
-        var (editView, edit) = FakeView.Create<IEditNoteView>();
-        var notesPresenter = new NotesMetadataPresenter(notesView);
-        var editPresenter = new EditNoteMetadataPresenter(editView);
-        notesPresenter.InitView();
-        notesPresenter.AddNote();
-        editPresenter.InitView();
-        editPresenter.ValidateNote("Oil on the floor\nnear the seal");
-        editPresenter.NoteChanged("Oil on the floor\nnear the seal");
-        await Until(() => edit.Of(nameof(IEditNoteView.DismissEditNoteView)).Count == 1);
-        notesPresenter.InitView();
-        await Until(() => notes.Of(nameof(INotesView.SetNotes)).Count == 2);
-        Assert.Equal("Oil on the floor...", Assert.Single(notes.Last<List<Note>>(nameof(INotesView.SetNotes))).TextContent);
-        Assert.True(edit.Last<bool>(nameof(IEditNoteView.SaveButtonEnabled)));
-
-        // Photo: take one, then open it full screen.
-        var photoView = new PhotoView();
-        var photos = photoView.Presenter = new PhotosMetadataPresenter(photoView);
-        photos.InitView();
-        photos.PhotoButtonTapped();
-        await Until(() => sheet.Of(nameof(IMetadataView.SetPhotoCount)).Any(a => (string)a[0] == "1"));
-        await Until(() => photoView.Thumbnails.Count == 1);
-        photos.ViewPhoto(photoView.Thumbnails[0].MetadataId);
-        await Until(() => photoView.Shown != null);
-        Assert.Equal(new byte[] { 0xFF, 0xD8, 1, 2 }, photoView.Shown);
-
-        // Audio: record, stop.
-        var (audioView, audio) = FakeView.Create<IAudioView>();
-        var audioPresenter = new AudioMetadataPresenter(audioView);
-        audioPresenter.InitView();
-        audioPresenter.OnRecordButtonTapped();
-        await Until(() => audio.Of(nameof(IAudioView.SetRecordingTimeLabel)).Any(a => (string)a[0] == "00:01"));
-        audioPresenter.StopRecording();
-        await Until(() => audio.Of(nameof(IAudioView.AddAudioItem)).Count == 1);
-        Assert.Equal("00:01", audio.Last<AudioItem>(nameof(IAudioView.AddAudioItem)).Label);
-
-        await Until(() => sheet.Of(nameof(IMetadataView.SetAudioCount)).Any(a => (string)a[0] == "1"));
-        Assert.Equal("1", sheet.Last<string>(nameof(IMetadataView.SetNoteCount)));
-        Assert.Equal("1", sheet.Last<string>(nameof(IMetadataView.SetPhotoCount)));
-        Assert.Single(sheet.Of(nameof(IMetadataView.ShowNotes)));
     }
 
     [Fact]
