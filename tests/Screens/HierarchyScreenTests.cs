@@ -164,6 +164,7 @@ public class HierarchyScreenTests
         // Next takes the tap once the page has loaded (it is disabled while the page loads).
         await Wait.Until(() => { var tapped = false; Host.Run(() => tapped = OnHost.View<Android.Views.View>("nextButton").PerformClick()); return tapped; });
         await OnHost.Shows("Fan motor current\n  Skipped");
+        Assert.Contains("(Save)", OnHost.Screen);
         OnHost.Tap("saveButton");
         await OnHost.Shows("Measurements saved");
         Host.Run(() => Assert.True(Android.Widget.PopupWindow.Shown.Single().ContentView.FindViewById<Android.Views.View>(OnHost.Id("popupOkButton")).PerformClick()));
