@@ -215,5 +215,7 @@ public class DialogScreenTests
 
         var counts = await app.Get<BrilaNor.Core.Services.MetaData.IMetaDataService>().GetCounts(TestData.MultiChoicePointId, TestData.RouteId);
         Assert.Equal((1, 1, 1), (counts[MetaDataType.Note], counts[MetaDataType.Photo], counts[MetaDataType.Audio]));
+        // The photo and the clip are files of the app's own folder (its documents), not shared ones.
+        Assert.Equal(2, Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("BRILANOR_APPDATA"), "Objects")).Length);
     }
 }
