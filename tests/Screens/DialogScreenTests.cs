@@ -16,6 +16,13 @@ namespace BrilaNor.Tests.Screens;
 // J2 (login-expired prompt), J6 (what's new), J24 (rewalk), J26 (delete a route).
 public class DialogScreenTests
 {
+    /// <summary>Waits until the routes list has loaded (it takes no taps while it loads, the download button neither).</summary>
+    static Task RoutesLoaded() => Wait.Until(() => OnHost.View<Android.Views.View>("downloadButton")?.Enabled == true);
+
+    /// <summary>Waits until the route's row is no longer dimmed (a route opens once no download or upload runs).</summary>
+    static Task RouteEnabled(string route) => Wait.Until(() => OnHost.View<AndroidX.RecyclerView.Widget.RecyclerView>("recyclerView").Holders
+        .Any(h => Host.Texts(h.ItemView).Contains(route) && h.ItemView.FindViewById<Android.Views.View>(OnHost.Id("routeName")).Alpha == 1));
+
     // J6: the first start on the tabs shows what's new, page by page, once.
     [Fact]
     public async Task WhatsNewShowsItsPagesOnceAndGotItCloses()
@@ -34,6 +41,8 @@ public class DialogScreenTests
         Assert.Contains("Got it", OnHost.Screen);
         OnHost.Tap("ContinueOnBoardingButton");
         await OnHost.Until<MainActivity>();
+        await OnHost.Shows("No ongoing routes");
+        await RoutesLoaded();
 
         await TestApp.NewStart();
         Host.Launch(typeof(InitialActivity));
@@ -51,6 +60,7 @@ public class DialogScreenTests
         await OnHost.LaunchToTabs();
         OnHost.Tap("downloadButton");
         await OnHost.Shows("Download completed");
+        await RoutesLoaded();
         // A week later, the app started again.
         await app.Get<ISQLiteSettingsRepository>().UpdateRefreshTokenTimestamp(SyncSteps.Email, DateTime.UtcNow.AddDays(-7));
         await TestApp.NewStart();
@@ -77,12 +87,13 @@ public class DialogScreenTests
         await OnHost.LaunchToTabs();
         OnHost.Tap("downloadButton");
         await OnHost.Shows("Download completed");
+        await RoutesLoaded();
         await OnHost.Shows("Rewalk route");
         OnHost.Tap("rewalkRoutesButton");
 
         await OnHost.TapRow("recyclerChild", "Pump P-101 round");
         await OnHost.Shows("Rewalk route\n    Cancel");
-        OnHost.Pick("Rewalk route");
+        await OnHost.Pick("Rewalk route");
         await OnHost.Shows("Pulp preparation");
         var routes = await app.Get<ISQLiteRoutesRepository>().GetAllRoutes();
         var rewalk = Assert.Single(routes, r => r.IsLocallyCreated);
@@ -102,15 +113,21 @@ public class DialogScreenTests
         var local = await app.Get<IRouteTemplateService>().CreateRouteInstance(TestData.TemplateId, DateTimeOffset.UtcNow.AddDays(2).ToUnixTimeMilliseconds());
         await TestApp.NewStart();
         await OnHost.LaunchToTabs();
+        await RoutesLoaded();
 
         await OnHost.LongPressRow("recyclerView", "Morning round");
         Assert.Empty(Host.Dialogs);
         await OnHost.LongPressRow("recyclerView", "Night shift round");
         await OnHost.Shows("Do you want to delete the route Night shift round?");
         OnHost.Press(DialogButtonType.Positive);
-        await Wait.Until(() => !OnHost.Screen.Contains("Night shift round"));
-        Assert.Contains("Morning round", OnHost.Screen);
-        Assert.Null(await app.Get<ISQLiteRoutesRepository>().GetRouteById(new RouteId(local.Id)));
+        await Wait.Until(async () => await app.Get<ISQLiteRoutesRepository>().GetRouteById(new RouteId(local.Id)) == null);
+        // The list as it loads again (after a route opened and closed) holds only the other route.
+        await OnHost.TapRow("recyclerView", "Morning round");
+        await OnHost.Shows("Pump station");
+        OnHost.Back();
+        await RoutesLoaded();
+        await OnHost.Shows("Morning round");
+        Assert.DoesNotContain("Night shift round", OnHost.Screen);
     }
 
     // J10: a location lists its asset with the point cards; a card opens its point, and the
@@ -123,6 +140,7 @@ public class DialogScreenTests
         await TestData.Route(app);
         await TestApp.NewStart();
         await OnHost.LaunchToTabs();
+        await RoutesLoaded();
         await OnHost.TapRow("recyclerView", "Morning round");
         await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
         await OnHost.TapRow("fl_list", "Pump station");
@@ -138,7 +156,7 @@ public class DialogScreenTests
 
         Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id("main_menu_toolbar_button_more")));
         await OnHost.Shows("Not monitored\n    Out of service");
-        OnHost.Pick("Out of service");
+        await OnHost.Pick("Out of service");
         await OnHost.Shows("Under maintenance");
         Assert.Empty(Host.Dialogs);
         var compliance = app.Get<ISetCompliancePayload>();
@@ -155,25 +173,38 @@ public class DialogScreenTests
         await OnHost.LaunchToTabs();
         OnHost.Tap("downloadButton");
         await OnHost.Shows("Download completed");
+        await RoutesLoaded();
         var measurements = app.Get<BrilaNor.Core.Services.Measurements.IMeasurementService>();
         await measurements.SaveMeasurement(await measurements.CreateMeasurement(Seed.PtVel, "r-1", 6.2, 1480, MeasurementType.Velocity, null, null, "QC-7", false));
         await measurements.SaveMeasurement(await measurements.CreateTemperatureMeasurement(Seed.PtTemp, "r-1", 52.5, "QC-7"));
 
+        await RouteEnabled("Pump P-101 round");
         await OnHost.TapRow("recyclerView", "Pump P-101 round");
-        await OnHost.TapRow("fl_list", "Pulp preparation");
+        // The locations take taps once loaded: tapped until the location's assets show.
+        await OnHost.Shows("Pulp preparation");
+        await Wait.Until(() =>
+        {
+            if (OnHost.Screen.Contains("Motor DE")) return true;
+            Host.Run(() => OnHost.View<AndroidX.RecyclerView.Widget.RecyclerView>("fl_list")?.Holders.FirstOrDefault(h => Host.Texts(h.ItemView).Contains("Pulp preparation"))?.ItemView.PerformClick());
+            return false;
+        });
         await OnHost.TapRow("recycler_view", "Motor DE");
         await OnHost.Until<PointsActivity>();
         await Wait.Until(() => OnHost.View<Android.Views.View>("btnPointsData")?.Visibility == Android.Views.ViewStates.Visible);
         OnHost.Tap("btnPointsData");
         await OnHost.Until<CollectedDataActivity>();
         await OnHost.Shows("6.2 mm/s");
-        Assert.Contains("52.5 °C", OnHost.Screen);
+        await OnHost.Shows("52.5 °C");
 
         OnHost.Tap("deleteButton");
         await OnHost.Shows("Do you want to delete the collected data?");
         OnHost.Press(DialogButtonType.Positive);
         await OnHost.Until<PointsActivity>();
         Assert.False(await app.Get<ISQLiteMeasurementRepository>().HasMeasurements("r-1"));
+        // Back on the point, with no sensor connected to measure again.
+        await OnHost.Shows("Device not connected");
+        Host.Run(() => Assert.True(Android.Widget.PopupWindow.Shown.Single().ContentView.FindViewById<Android.Views.View>(OnHost.Id("popup_cancel_button")).PerformClick()));
+        await Wait.Until(() => !OnHost.Screen.Contains("Device not connected"));
     }
 
     // J20: the point's metadata sheet: a note typed and saved, a photo taken, a clip recorded,
@@ -186,6 +217,7 @@ public class DialogScreenTests
         await TestData.Route(app);
         await TestApp.NewStart();
         await OnHost.LaunchToTabs();
+        await RoutesLoaded();
         await OnHost.TapRow("recyclerView", "Morning round");
         await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
         await OnHost.TapRow("fl_list", "Pump station");

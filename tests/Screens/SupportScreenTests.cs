@@ -29,7 +29,7 @@ public class SupportScreenTests
         var app = await OnSupport();
         OnHost.Tap("faqButton");
         await OnHost.Shows("Download your routes");
-        Assert.Contains("Connect a vibration sensor", OnHost.Screen);
+        await OnHost.Shows("Connect a vibration sensor");
         OnHost.Back();
 
         await OnHost.Shows("My requests");
@@ -57,7 +57,7 @@ public class SupportScreenTests
         OnHost.Type("support_create_ticket_message", "The upload stays at 80 % in the basement.");
         OnHost.Tap("support_create_ticket_attach_button");
         await OnHost.Shows("Take photo");
-        OnHost.Pick("Take photo");
+        await OnHost.Pick("Take photo");
         await Wait.Until(() => OnHost.View<Android.Widget.LinearLayout>("support_create_ticket_attachments_layout").ChildCount == 1);
         Assert.True(OnHost.View<Android.Widget.Button>("support_create_ticket_send_button").Enabled);
         OnHost.Tap("support_create_ticket_send_button");

@@ -71,9 +71,16 @@ public static class OnHost
         Assert.Contains(text, screen);
     }
 
-    /// <summary>Picks the item that shows the text in the list dialog on screen.</summary>
-    public static void Pick(string item) =>
-        Host.Run(() => Host.Dialogs.OfType<AlertDialog>().Single().PickItem(item));
+    /// <summary>Picks the item with the text from the list of the alert dialog on screen.</summary>
+    public static async Task Pick(string item)
+    {
+        await Shows(item);
+        Host.Run(() =>
+        {
+            var dialog = Host.Dialogs.OfType<AlertDialog>().Single();
+            dialog.PickItem(dialog.Items.ToList().IndexOf(item));
+        });
+    }
 
     /// <summary>Types into the input the dialog on screen focuses (an input added without an id).</summary>
     public static void TypeInDialog(string text) =>

@@ -223,10 +223,13 @@ namespace Android.App
             Dismiss();
         }
 
-        /// <summary>A pick of the dialog's list item that shows the text: its handler runs, then the dialog is dismissed.</summary>
-        public void PickItem(string item)
+        /// <summary>The dialog's list items, as shown.</summary>
+        public IReadOnlyList<string> Items => items ?? Array.Empty<string>();
+
+        /// <summary>A pick of one of the dialog's list items: its handler runs, then the dialog is dismissed.</summary>
+        public void PickItem(int which)
         {
-            itemsHandler?.Invoke(this, new DialogClickEventArgs(Array.IndexOf(items, item)));
+            itemsHandler?.Invoke(this, new DialogClickEventArgs(which));
             Dismiss();
         }
 
