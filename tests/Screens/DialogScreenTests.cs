@@ -205,6 +205,8 @@ public class DialogScreenTests
         await OnHost.Shows("Device not connected");
         Host.Run(() => Assert.True(Android.Widget.PopupWindow.Shown.Single().ContentView.FindViewById<Android.Views.View>(OnHost.Id("popup_cancel_button")).PerformClick()));
         await Wait.Until(() => !OnHost.Screen.Contains("Device not connected"));
+        OnHost.Back();
+        await OnHost.Until<MainActivity>();
     }
 
     // J20: the point's metadata sheet: a note typed and saved, a photo taken, a clip recorded,
