@@ -31,17 +31,20 @@ public static class OnHost
     /// <summary>Taps the row of the list that shows the text (or the view with the id in it), once shown.</summary>
     public static async Task TapRow(string list, string text, string id = null)
     {
-        View row = null;
-        await Wait.Until(() =>
-        {
-            Host.Run(() =>
-            {
-                row = RowNow(list, text);
-                if (row != null) Assert.True((id == null ? row : row.FindViewById<View>(Id(id))).PerformClick());
-            });
-            return row != null;
-        });
+        await OnRow(list, text, row => Assert.True((id == null ? row : row.FindViewById<View>(Id(id))).PerformClick()));
     }
+
+    /// <summary>Does it with the row of the list that shows the text on the main thread, once the row is there.</summary>
+    static Task OnRow(string list, string text, Action<View> action) => Wait.Until(() =>
+    {
+        View row = null;
+        Host.Run(() =>
+        {
+            row = RowNow(list, text);
+            if (row != null) action(row);
+        });
+        return row != null;
+    });
 
     /// <summary>Presses the button of the alert dialog on screen.</summary>
     public static void Press(Android.Content.DialogButtonType button) =>
@@ -111,11 +114,7 @@ public static class OnHost
     public static async Task<View> Row(string list, string text)
     {
         View row = null;
-        await Wait.Until(() =>
-        {
-            Host.Run(() => row = RowNow(list, text));
-            return row != null;
-        });
+        await OnRow(list, text, r => row = r);
         return row;
     }
 
@@ -129,5 +128,15 @@ public static class OnHost
     {
         await Wait.Until(() => PopupWindow.Shown.ToList().Any(p => p.ContentView?.FindViewById<View>(Id(id)) != null));
         Host.Run(() => Assert.True(PopupWindow.Shown.ToList().Select(p => p.ContentView?.FindViewById<View>(Id(id))).First(v => v != null).PerformClick(), id + " has no click handler"));
+    }
+
+    /// <summary>Types into the input the dialog on screen focuses (an input added without an id).</summary>
+    public static void TypeInDialog(string text) =>
+        Host.Run(() => ((EditText)Host.Dialogs.Single().CurrentFocus).Type(text));
+
+    /// <summary>Presses and holds the row of the list that shows the text, once shown.</summary>
+    public static async Task LongPressRow(string list, string text)
+    {
+        await OnRow(list, text, row => row.PerformLongClick());
     }
 }

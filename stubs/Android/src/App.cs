@@ -176,6 +176,9 @@ namespace Android.App
         public virtual void SetContentView(View view) => contentView = view;
         public virtual void SetContentView(int layoutResID) => contentView = LayoutInflater.From(Context).Inflate(layoutResID, null);
         public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
+        /// <summary>The view that takes what is typed: a window focuses its first focusable view when shown.</summary>
+        public View CurrentFocus => contentView == null ? null : FirstFocusable(contentView);
+        static View FirstFocusable(View v) => v.Focusable ? v : (v as ViewGroup)?.Children.Select(FirstFocusable).FirstOrDefault(f => f != null);
         public virtual void Show() { IsShowing = true; Host.ShowDialog(this); ShowEvent?.Invoke(this, EventArgs.Empty); }
         public virtual void Dismiss()
         {
@@ -226,22 +229,21 @@ namespace Android.App
             return b;
         }
 
-        /// <summary>A press on one of the dialog's buttons (DialogInterface.ButtonPositive ...).</summary>
+        /// <summary>A press on one of the dialog's buttons (DialogInterface.ButtonPositive ...): its handler runs, then the dialog is dismissed.</summary>
         public void Press(int whichButton)
         {
-            var handler = buttons[whichButton].handler;
+            buttons[whichButton].handler?.Invoke(this, new DialogClickEventArgs(whichButton));
             Dismiss();
-            handler?.Invoke(this, new DialogClickEventArgs(whichButton));
         }
 
         /// <summary>The dialog's list items, as shown.</summary>
         public IReadOnlyList<string> Items => items ?? Array.Empty<string>();
 
-        /// <summary>A pick of one of the dialog's list items.</summary>
+        /// <summary>A pick of one of the dialog's list items: its handler runs, then the dialog is dismissed.</summary>
         public void PickItem(int which)
         {
-            Dismiss();
             itemsHandler?.Invoke(this, new DialogClickEventArgs(which));
+            Dismiss();
         }
 
         internal override IEnumerable<string> Texts() =>
