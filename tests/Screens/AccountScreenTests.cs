@@ -114,13 +114,8 @@ public class AccountScreenTests
     [Fact]
     public async Task OutOfServiceSetFromTheAssetPageIsStoredAndShown()
     {
-        var app = await TestApp.StartAsync();
-        await TestData.SignedInUser(app);
-        await TestData.Route(app);
-        await TestApp.NewStart();
-        await OnHost.LaunchToTabs();
-        await OnHost.TapRow("recyclerView", "Morning round");
-        await Wait.Until(() => OnHost.View<View>("upload_button")?.Visibility == ViewStates.Gone);
+        var app = await OnHost.RoutesTab();
+        await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.TapRow("recycler_view", "Pump 1");
         await OnHost.Until<PointsActivity>();

@@ -106,13 +106,12 @@ public class DialogScreenTests
     [Fact]
     public async Task LongPressDeletesALocallyMadeRouteOnceConfirmed()
     {
-        var app = await TestApp.StartAsync();
-        await TestData.SignedInUser(app);
-        await TestData.Route(app);
-        await app.Get<ISQLiteRouteTemplatesRepository>().AddTemplate(new SQLiteRouteTemplate { Id = TestData.TemplateId, Name = "Night shift round" }, true);
-        var local = await app.Get<IRouteTemplateService>().CreateRouteInstance(TestData.TemplateId, DateTimeOffset.UtcNow.AddDays(2).ToUnixTimeMilliseconds());
-        await TestApp.NewStart();
-        await OnHost.LaunchToTabs();
+        Route local = null;
+        var app = await OnHost.RoutesTab(async app =>
+        {
+            await app.Get<ISQLiteRouteTemplatesRepository>().AddTemplate(new SQLiteRouteTemplate { Id = TestData.TemplateId, Name = "Night shift round" }, true);
+            local = await app.Get<IRouteTemplateService>().CreateRouteInstance(TestData.TemplateId, DateTimeOffset.UtcNow.AddDays(2).ToUnixTimeMilliseconds());
+        });
         await RoutesLoaded();
 
         await OnHost.LongPressRow("recyclerView", "Morning round");
@@ -135,14 +134,9 @@ public class DialogScreenTests
     [Fact]
     public async Task LocationListsItsAssetsPointsAndItsMenuPicksACompliance()
     {
-        var app = await TestApp.StartAsync();
-        await TestData.SignedInUser(app);
-        await TestData.Route(app);
-        await TestApp.NewStart();
-        await OnHost.LaunchToTabs();
+        var app = await OnHost.RoutesTab();
         await RoutesLoaded();
-        await OnHost.TapRow("recyclerView", "Morning round");
-        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
+        await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.Shows("Pump 1");
         Assert.Contains("Bearing temperature", OnHost.Screen);
@@ -214,14 +208,9 @@ public class DialogScreenTests
     [Fact]
     public async Task MetadataSheetTakesANoteAPhotoAndAnAudioClip()
     {
-        var app = await TestApp.StartAsync();
-        await TestData.SignedInUser(app);
-        await TestData.Route(app);
-        await TestApp.NewStart();
-        await OnHost.LaunchToTabs();
+        var app = await OnHost.RoutesTab();
         await RoutesLoaded();
-        await OnHost.TapRow("recyclerView", "Morning round");
-        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
+        await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.TapRow("recycler_view", "Findings");
         await OnHost.Until<PointsActivity>();

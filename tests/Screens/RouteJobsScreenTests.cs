@@ -39,11 +39,7 @@ public class RouteJobsScreenTests
     /// <summary>The point of TestData's route on its page, opened from the tabs of the stored user.</summary>
     static async Task<TestApp> OnPoint(string point)
     {
-        var app = await TestApp.StartAsync();
-        await TestData.SignedInUser(app);
-        await TestData.Route(app);
-        await TestApp.NewStart();
-        await OnHost.LaunchToTabs();
+        var app = await OnHost.RoutesTab();
         await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.TapRow("recycler_view", point);
@@ -188,7 +184,7 @@ public class RouteJobsScreenTests
         OnHost.Tap("uploadButton");
 
         var store = app.Backend.Store;
-        await Wait.Until(() => store.RouteStatuses.Any(s => (s.RouteID, s.Status) == ("r-2", ApiRouteStatus.COMPLETED)) && store.Measurements.Count == 4);
+        await Wait.Until(() => store.RouteStatuses.Any(s => (s.RouteID, s.Status) == ("r-2", ApiRouteStatus.COMPLETED)) && store.Measurements.Count == 4 && store.QRCodes.Any());
         var posted = store.Measurements.ToDictionary(m => (m.PointID, m.MeasurementType));
         Assert.Equal((71.0, "r-1"), (posted[(Seed.PtNum, "numeric")].NumericData.Value, posted[(Seed.PtNum, "numeric")].Tags.RouteId));
         Assert.Equal("Empty", posted[(Seed.PtSingle, "single_choice")].SingleChoiceData.Answer);

@@ -13,19 +13,6 @@ namespace BrilaNor.Tests.Screens;
 // a point's PDF (J45).
 public class RouteScreenTests
 {
-    /// <summary>The tabs for a stored user with TestData's route (and what more puts on the device), past what's new.</summary>
-    static async Task<TestApp> RoutesTab(Func<TestApp, Task> more = null)
-    {
-        var app = await TestApp.StartAsync();
-        await TestData.SignedInUser(app);
-        await TestData.Route(app);
-        if (more != null) await more(app);
-        await TestApp.NewStart();
-        await OnHost.LaunchToTabs();
-        await OnHost.Shows("Morning round");
-        return app;
-    }
-
     /// <summary>Taps the button once it is enabled (a point page blocks navigation while it loads).</summary>
     static async Task Tap(string id)
     {
@@ -41,7 +28,7 @@ public class RouteScreenTests
     [Fact]
     public async Task PointsStepThroughTheAssetAndItsPointsAndDoneCloses()
     {
-        await RoutesTab();
+        await OnHost.RoutesTab();
         await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.TapRow("recycler_view", "Pump 1");
@@ -65,7 +52,7 @@ public class RouteScreenTests
     [Fact]
     public async Task FilterOnAPlantLeavesOnlyItsRoutes()
     {
-        var app = await RoutesTab(Jobs.FilterTests.SecondRoute);
+        var app = await OnHost.RoutesTab(Jobs.FilterTests.SecondRoute);
         await OnHost.Shows("Evening round");
         Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id("action_filter")));
         await OnHost.Until<FilterActivity>();
@@ -84,7 +71,7 @@ public class RouteScreenTests
     public async Task ScannedCodeOpensItsAsset()
     {
         // The pump's code, linked on the device as the edit-asset screen links it.
-        await RoutesTab(app => app.Get<BrilaNor.Core.SQLite.ISQLiteCustomNodeIdRepository>().ReplaceIfNewer(
+        await OnHost.RoutesTab(app => app.Get<BrilaNor.Core.SQLite.ISQLiteCustomNodeIdRepository>().ReplaceIfNewer(
             TestData.AssetId, "PUMP-0001", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), BrilaNor.Core.Models.SQLite.CustomIdOrigin.Local));
         await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Scan asset QR code");

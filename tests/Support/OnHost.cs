@@ -59,6 +59,19 @@ public static class OnHost
         return await Until<MainActivity>();
     }
 
+    /// <summary>The tabs for a stored user with TestData's route (and what more puts on the device), past what's new.</summary>
+    public static async Task<TestApp> RoutesTab(Func<TestApp, Task> more = null)
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        await TestData.Route(app);
+        if (more != null) await more(app);
+        await TestApp.NewStart();
+        await LaunchToTabs();
+        await Shows("Morning round");
+        return app;
+    }
+
     /// <summary>The device's back button.</summary>
     public static void Back() => Host.Run(() => Top.OnBackPressed());
 
