@@ -10,7 +10,8 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J25: picking a plant, or a site, in the filter leaves only that plant's routes in the route list.
+// J25 (the plant picked on its screen: RouteScreenTests): a site picked in the filter leaves only its
+// plants' routes in the route list.
 public class FilterTests
 {
     /// <summary>A second route of another template, under plant-2 of site-2 of the same company.</summary>
@@ -33,7 +34,7 @@ public class FilterTests
     }
 
     [Fact]
-    public async Task SelectedPlantOrSiteLeavesOnlyItsRoutes()
+    public async Task SelectedSiteLeavesOnlyItsPlantsRoutes()
     {
         var app = await TestApp.StartAsync();
         await TestData.SignedInUser(app);
@@ -55,13 +56,6 @@ public class FilterTests
         Assert.Equal(new[] { "North site", "Mill", "Site", "Plant" }, items.Select(i => i.DisplayName));
         Assert.Equal("Company", (string)filter.Of(nameof(IFilterView.OnUpdateFilterItems)).Last()[1]);
 
-        presenter.SelectItem(items.FindIndex(i => i.Id == TestData.PlantId), true);
-        await Until(() => app.Get<IFilterStorageService>().IsAnyItemSelected());
-        await routeList.Populate();
-        Assert.Equal(new[] { "Morning round" }, Listed());
-        Assert.False(routes.Last<bool>(nameof(IRoutesView.OnUpdateFilterStatus)));
-
-        presenter.ClearSelection();
         presenter.SelectItem(items.FindIndex(i => i.Id == "site-2"), true);
         await Until(async () => (await app.Get<IFilterStorageService>().GetSelectedPlantIds()).SequenceEqual(new[] { "plant-2" }));
         await routeList.Populate();
