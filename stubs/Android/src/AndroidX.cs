@@ -18,7 +18,6 @@ namespace AndroidX.AppCompat.App
             SupportActionBar = new ActionBar(toolbar);
             if (toolbar != null) toolbar.NavigationClick += (s, e) => SelectMenuItem(Android.Resource.Id.Home);
         }
-        public virtual bool OnSupportNavigateUp() { OnBackPressed(); return true; }
     }
 
     public class ActionBar : Java.Lang.Object
@@ -27,7 +26,6 @@ namespace AndroidX.AppCompat.App
         internal ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => this.toolbar = toolbar;
         public bool HomeAsUp { get; private set; }
         public bool Showing { get; private set; } = true;
-        public string Title { get => toolbar?.Title; set { if (toolbar != null) toolbar.Title = value; } }
         string subtitle;
         /// <summary>The subtitle, on the toolbar or else on the window's own action bar.</summary>
         public string Subtitle { get => toolbar != null ? toolbar.Subtitle : subtitle; set { if (toolbar != null) toolbar.Subtitle = value; else subtitle = value; } }
@@ -35,10 +33,7 @@ namespace AndroidX.AppCompat.App
         internal bool OnWindow => toolbar == null;
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
         public void SetDisplayShowHomeEnabled(bool showHomeEnabled) { }
-        public void SetDisplayShowTitleEnabled(bool showTitle) { }
-        public void SetHomeAsUpIndicator(int resId) { }
         public void Hide() { Showing = false; if (toolbar != null) toolbar.Visibility = ViewStates.Gone; }
-        public void Show() { Showing = true; if (toolbar != null) toolbar.Visibility = ViewStates.Visible; }
     }
 
     public class AppCompatDialogFragment : DialogFragment { }
@@ -49,9 +44,7 @@ namespace AndroidX.AppCompat.App
         public new class Builder : Android.App.AlertDialog.Builder
         {
             public Builder(Context context) : base(new AlertDialog(context)) { }
-            public Builder(Context context, int themeResId) : this(context) { }
             public new AlertDialog Create() => (AlertDialog)dialog;
-            public new AlertDialog Show() { dialog.Show(); return (AlertDialog)dialog; }
         }
     }
 }
@@ -60,18 +53,11 @@ namespace AndroidX.AppCompat.Widget
 {
     public class Toolbar : Android.Views.ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public string Title { get; set; }
         public string Subtitle { get; set; }
         public event EventHandler<NavigationClickEventArgs> NavigationClick;
         public void SetNavigationIcon(int resId) { }
-        public void SetNavigationIcon(Android.Graphics.Drawables.Drawable icon) { }
-        public void SetTitleTextColor(Android.Graphics.Color color) { }
-        public void SetNavigationOnClickListener(View.IOnClickListener l) => NavigationClick += (s, e) => l.OnClick(this);
-        /// <summary>A tap on the navigation (back) icon.</summary>
-        public void PressNavigation() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
-        public IMenu Menu { get; } = new Menu();
         internal override string ScreenText() => string.IsNullOrEmpty(Subtitle) ? Title : Title + " - " + Subtitle;
         public class NavigationClickEventArgs : EventArgs { }
     }
@@ -84,8 +70,6 @@ namespace AndroidX.Core.Content
     {
         public static int GetColor(Context context, int id) => context.Resources.GetColor(id, null);
         public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id, null);
-        public static Android.Content.Res.ColorStateList GetColorStateList(Context context, int id) => new(GetColor(context, id));
-        public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => Android.Content.PM.Permission.Granted;
     }
 }
 
@@ -93,8 +77,6 @@ namespace AndroidX.Core.Content.Res
 {
     public static class ResourcesCompat
     {
-        public static Android.Graphics.Drawables.Drawable GetDrawable(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => res.GetDrawable(id, theme);
-        public static int GetColor(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => res.GetColor(id, theme);
     }
 }
 
@@ -103,7 +85,6 @@ namespace AndroidX.Core.Text
     public static class HtmlCompat
     {
         public const int FromHtmlModeLegacy = 0;
-        public const int FromHtmlModeCompact = 63;
         public static Android.Text.ISpanned FromHtml(string source, int flags) => Android.Text.Html.FromHtml(source, (Android.Text.FromHtmlOptions)flags);
     }
 }
@@ -112,7 +93,6 @@ namespace AndroidX.Core.App
 {
     public static class ActivityCompat
     {
-        public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode) { }
     }
 }
 
@@ -120,7 +100,6 @@ namespace AndroidX.Core.Graphics
 {
     public static class ColorUtils
     {
-        public static int SetAlphaComponent(int color, int alpha) => (color & 0x00FFFFFF) | (alpha << 24);
     }
 }
 
@@ -131,20 +110,14 @@ namespace AndroidX.Core.View
         void OnCreateMenu(IMenu menu, MenuInflater menuInflater);
         bool OnMenuItemSelected(IMenuItem menuItem);
         void OnPrepareMenu(IMenu menu) { }
-        void OnMenuClosed(IMenu menu) { }
     }
 
     public interface IMenuHost : Android.Runtime.IJavaObject
     {
-        void AddMenuProvider(IMenuProvider provider);
-        void RemoveMenuProvider(IMenuProvider provider);
-        void InvalidateMenu();
     }
 
     public static class MenuItemCompat
     {
-        public static void SetContentDescription(IMenuItem item, string contentDescription) { }
-        public static void SetContentDescription(IMenuItem item, Java.Lang.ICharSequence contentDescription) { }
     }
 
 }
@@ -168,9 +141,7 @@ namespace AndroidX.RecyclerView.Widget
 {
     public class RecyclerView : Android.Views.ViewGroup
     {
-        public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public RecyclerView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
 
         Adapter adapter;
         LayoutManager layoutManager;
@@ -178,8 +149,6 @@ namespace AndroidX.RecyclerView.Widget
         readonly List<ItemDecoration> decorations = new();
         public bool HasFixedSize { get; set; }
         public bool NestedScrollingEnabled { get; set; } = true;
-        public void SetHasFixedSize(bool hasFixedSize) => HasFixedSize = hasFixedSize;
-        public Adapter GetAdapter() => adapter;
         public void SetAdapter(Adapter value)
         {
             adapter?.recyclers.Remove(this);
@@ -190,16 +159,7 @@ namespace AndroidX.RecyclerView.Widget
         public LayoutManager GetLayoutManager() => layoutManager;
         public void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
         public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
-        public void RemoveItemDecoration(ItemDecoration decor) => decorations.Remove(decor);
-        public int ItemDecorationCount => decorations.Count;
-        public void ScrollToPosition(int position) { }
         public void SmoothScrollToPosition(int position) { }
-        public void AddOnScrollListener(OnScrollListener listener) { }
-        public void ClearOnScrollListeners() { }
-        public ItemAnimator GetItemAnimator() => null;
-        public void SetItemAnimator(ItemAnimator animator) { }
-        public ViewHolder FindViewHolderForAdapterPosition(int position) => holders.FirstOrDefault(h => h.position == position);
-        public ViewHolder FindViewHolderForLayoutPosition(int position) => FindViewHolderForAdapterPosition(position);
         public ViewHolder GetChildViewHolder(Android.Views.View child) => holders.FirstOrDefault(h => h.ItemView == child);
         public int GetChildAdapterPosition(Android.Views.View child) => GetChildViewHolder(child)?.position ?? NoPosition;
         public int GetChildLayoutPosition(Android.Views.View child) => GetChildAdapterPosition(child);
@@ -253,19 +213,13 @@ namespace AndroidX.RecyclerView.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual void OnBindViewHolder(ViewHolder holder, int position, IList<Java.Lang.Object> payloads) => OnBindViewHolder(holder, position);
             public virtual int GetItemViewType(int position) => 0;
-            public virtual long GetItemId(int position) => -1;
             public virtual void OnViewRecycled(Java.Lang.Object holder) { }
-            public virtual void OnAttachedToRecyclerView(RecyclerView recyclerView) { }
-            public bool HasStableIds { get; set; }
             public void NotifyDataSetChanged() => Each(r => r.Rebind());
             public void NotifyItemChanged(int position) => Each(r => r.RebindItem(position, null));
-            public void NotifyItemChanged(int position, Java.Lang.Object payload) => Each(r => r.RebindItem(position, payload));
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Each(r => r.Rebind());
             public void NotifyItemInserted(int position) => Each(r => r.Rebind());
             public void NotifyItemRangeInserted(int positionStart, int itemCount) => Each(r => r.Rebind());
             public void NotifyItemRemoved(int position) => Each(r => r.Rebind());
             public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Each(r => r.Rebind());
-            public void NotifyItemMoved(int fromPosition, int toPosition) => Each(r => r.Rebind());
             void Each(Action<RecyclerView> a) { foreach (var r in recyclers.ToList()) a(r); Changed?.Invoke(); }
             /// <summary>A ViewPager2 showing the adapter's pages.</summary>
             internal Action Changed;
@@ -279,57 +233,34 @@ namespace AndroidX.RecyclerView.Widget
             internal int itemViewType;
             internal Adapter owner;
             public int LayoutPosition => position;
-            public int AdapterPosition => position;
             public int BindingAdapterPosition => position;
-            public int AbsoluteAdapterPosition => position;
-            public int ItemViewType => itemViewType;
-            public Adapter BindingAdapter => owner;
-            public bool IsRecyclable { get; set; } = true;
-            public void SetIsRecyclable(bool recyclable) => IsRecyclable = recyclable;
         }
 
         public abstract class LayoutManager : Java.Lang.Object
         {
-            public virtual bool CanScrollVertically() => true;
             public virtual IParcelable OnSaveInstanceState() => new Bundle();
             public virtual void OnRestoreInstanceState(IParcelable state) { }
         }
 
         public abstract class ItemDecoration : Java.Lang.Object { }
-
-        public abstract class OnScrollListener : Java.Lang.Object
-        {
-            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
-            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
-        }
-
-        public abstract class ItemAnimator : Java.Lang.Object { }
     }
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
         public LinearLayoutManager(Context context) { }
-        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) => Orientation = orientation;
-        public int Orientation { get; set; } = Vertical;
-        public void ScrollToPositionWithOffset(int position, int offset) { }
-        public int FindFirstVisibleItemPosition() => 0;
     }
 
     public class GridLayoutManager : LinearLayoutManager
     {
         public GridLayoutManager(Context context, int spanCount) : base(context) => SpanCount = spanCount;
-        public GridLayoutManager(Context context, int spanCount, int orientation, bool reverseLayout) : base(context, orientation, reverseLayout) => SpanCount = spanCount;
         public int SpanCount { get; set; }
     }
 
     public class DividerItemDecoration : RecyclerView.ItemDecoration
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
         public DividerItemDecoration(Context context, int orientation) { }
-        public void SetDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
         public Android.Graphics.Drawables.Drawable Drawable { get; set; }
     }
 }
@@ -342,18 +273,6 @@ namespace AndroidX.ConstraintLayout.Widget
         protected ConstraintLayout(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ConstraintLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
-            public string DimensionRatio { get; set; }
-            public int TopToTop { get; set; }
-            public int BottomToBottom { get; set; }
-            public int StartToStart { get; set; }
-            public int EndToEnd { get; set; }
-            public float HorizontalBias { get; set; }
-            public float VerticalBias { get; set; }
-        }
     }
 
 }
@@ -362,21 +281,9 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 {
     public class SwipeRefreshLayout : Android.Views.ViewGroup
     {
-        public SwipeRefreshLayout(Context context) : base(context) { }
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public bool Refreshing { get; set; }
         public event EventHandler Refresh;
-        IOnRefreshListener listener;
-        public void SetOnRefreshListener(IOnRefreshListener l) => listener = l;
-        public void SetColorSchemeColors(params int[] colors) { }
-        /// <summary>The user's pull-to-refresh gesture.</summary>
-        public void Pull()
-        {
-            Refreshing = true;
-            listener?.OnRefresh();
-            Refresh?.Invoke(this, EventArgs.Empty);
-        }
-        public interface IOnRefreshListener : Android.Runtime.IJavaObject { void OnRefresh(); }
     }
 }
 
@@ -386,8 +293,6 @@ namespace AndroidX.ViewPager2.Adapter
     {
         internal FragmentManager Manager { get; }
         protected FragmentStateAdapter(FragmentActivity fragmentActivity) => Manager = fragmentActivity.SupportFragmentManager;
-        protected FragmentStateAdapter(global::AndroidX.Fragment.App.Fragment fragment) => Manager = fragment.ChildFragmentManager;
-        protected FragmentStateAdapter(FragmentManager fragmentManager, AndroidX.Lifecycle.Lifecycle lifecycle) => Manager = fragmentManager;
         public abstract global::AndroidX.Fragment.App.Fragment CreateFragment(int position);
         public override AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType) => throw new NotSupportedException();
         public override void OnBindViewHolder(AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder holder, int position) { }
@@ -399,15 +304,11 @@ namespace AndroidX.ViewPager2.Widget
     /// <summary>Shows one page at a time: for a fragment adapter, the page's fragment in itself.</summary>
     public class ViewPager2 : Android.Views.ViewGroup
     {
-        public ViewPager2(Context context) : base(context) { }
         public ViewPager2(Context context, IAttributeSet attrs) : base(context, attrs) { }
         AndroidX.RecyclerView.Widget.RecyclerView.Adapter adapter;
         readonly List<OnPageChangeCallback> callbacks = new();
         readonly Dictionary<int, global::AndroidX.Fragment.App.Fragment> pages = new();
         int current = -1;
-        public int Orientation { get; set; }
-        public bool UserInputEnabled { get; set; } = true;
-        public int OffscreenPageLimit { get; set; }
         public AndroidX.RecyclerView.Widget.RecyclerView.Adapter Adapter
         {
             get => adapter;
@@ -436,12 +337,9 @@ namespace AndroidX.ViewPager2.Widget
         }
         static int nextId = 0x00A00000;
         public void RegisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Add(callback);
-        public void UnregisterOnPageChangeCallback(OnPageChangeCallback callback) => callbacks.Remove(callback);
         public abstract class OnPageChangeCallback : Java.Lang.Object
         {
             public virtual void OnPageSelected(int position) { }
-            public virtual void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels) { }
-            public virtual void OnPageScrollStateChanged(int state) { }
         }
     }
 }
@@ -453,10 +351,6 @@ namespace AndroidX.ExifInterface.Media
     public class ExifInterface : Java.Lang.Object
     {
         public const string TagOrientation = "Orientation";
-        public const int OrientationNormal = 1;
-        public const int OrientationRotate90 = 6;
-        public const int OrientationRotate180 = 3;
-        public const int OrientationRotate270 = 8;
         readonly Dictionary<string, string> tags = new();
         readonly string path;
         public ExifInterface(string filename) : this(File.ReadAllBytes(filename)) => path = filename;
@@ -467,7 +361,6 @@ namespace AndroidX.ExifInterface.Media
             if (orientation > 0) tags[TagOrientation] = orientation.ToString();
         }
         static byte[] ReadAll(System.IO.Stream s) { var m = new MemoryStream(); s.CopyTo(m); return m.ToArray(); }
-        public int GetAttributeInt(string tag, int defaultValue) => tags.TryGetValue(tag, out var v) && int.TryParse(v, out var i) ? i : defaultValue;
         public string GetAttribute(string tag) => tags.TryGetValue(tag, out var v) ? v : null;
         public void SetAttribute(string tag, string value) => tags[tag] = value;
         /// <summary>Tags are kept with the object; nothing is written into the file here.</summary>

@@ -16,11 +16,7 @@ namespace Android.App
         public string Theme { get; set; }
         public string Name { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -31,18 +27,14 @@ namespace Android.App
         public string Theme { get; set; }
     }
 
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2 }
-
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     public class Application : ContextWrapper
     {
-        public Application() { }
         public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
         /// <summary>The running Application, set by the host before OnCreate.</summary>
         public static Context Context { get; internal set; }
         public virtual void OnCreate() { }
-        public virtual void OnTerminate() { }
     }
 
     public partial class Activity : ContextThemeWrapper
@@ -62,8 +54,6 @@ namespace Android.App
         public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
         public string Title { get; set; }
-        public Activity Parent => null;
-        public virtual Android.App.ActionBar ActionBar => null;
         internal LifeState State { get; set; }
         internal enum LifeState { Created, Started, Resumed, Paused, Stopped, Destroyed }
 
@@ -77,17 +67,12 @@ namespace Android.App
         protected virtual void OnPostCreate(Bundle savedInstanceState) { }
         protected virtual void OnSaveInstanceState(Bundle outState) { }
         protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
-        protected virtual void OnNewIntent(Intent intent) { }
         public virtual void OnBackPressed() => Finish();
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
         public virtual void OnTopResumedActivityChanged(bool isTopResumedActivity) { }
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
         public virtual bool OnCreateOptionsMenu(IMenu menu) => false;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
-        public virtual bool DispatchKeyEvent(KeyEvent e) => false;
-        public virtual bool OnTouchEvent(MotionEvent e) => false;
-        public virtual void InvalidateOptionsMenu() { }
 
         public virtual void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
         public virtual void SetContentView(View view)
@@ -100,12 +85,9 @@ namespace Android.App
         public View FindViewById(int id) => FindViewById<View>(id);
 
         public void RunOnUiThread(Action action) => Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(action);
-        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
 
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, intent, requestCode, null);
-        public virtual void StartActivityForResult(System.Type type, int requestCode) => StartActivityForResult(new Intent(this, type), requestCode);
 
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
         public void SetResult(Result resultCode, Intent data)
         {
             this.resultCode = resultCode;
@@ -113,14 +95,7 @@ namespace Android.App
         }
 
         public virtual void Finish() => Host.Finish(this);
-        public void FinishAffinity() => Host.FinishAll();
-        public void FinishAndRemoveTask() => Host.Finish(this);
-        public void SetTitle(int titleId) => Title = GetString(titleId);
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-        public virtual void SetTitle(string title) => Title = title;
-        public virtual void RequestPermissions(string[] permissions, int requestCode) { }
-        public bool ShouldShowRequestPermissionRationale(string permission) => false;
-        public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
 
         // The lifecycle as the host drives it.
         internal void PerformCreate(Bundle state) { OnCreate(state); State = LifeState.Created; OnPostCreate(state); }
@@ -149,32 +124,17 @@ namespace Android.App
 
     public class ContextThemeWrapper : ContextWrapper
     {
-        public virtual void SetTheme(int resid) { }
-    }
-
-    public class ActionBar : Java.Lang.Object
-    {
-        public virtual void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
-        public bool HomeAsUp { get; private set; }
-        public virtual string Title { get; set; }
-        public virtual void Hide() => Showing = false;
-        public virtual void Show() => Showing = true;
-        public bool Showing { get; private set; } = true;
     }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         public Dialog(Context context) => Context = context;
-        public Dialog(Context context, int themeResId) => Context = context;
         public Context Context { get; }
         public bool IsShowing { get; private set; }
-        public virtual Window Window { get; } = new Window();
         internal View contentView;
         public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
         public event EventHandler ShowEvent;
         public virtual void SetContentView(View view) => contentView = view;
-        public virtual void SetContentView(int layoutResID) => contentView = LayoutInflater.From(Context).Inflate(layoutResID, null);
         public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
         /// <summary>The view that takes what is typed: a window focuses its first focusable view when shown.</summary>
         public View CurrentFocus => contentView == null ? null : FirstFocusable(contentView);
@@ -188,19 +148,11 @@ namespace Android.App
             DismissEvent?.Invoke(this, EventArgs.Empty);
             dismissListener?.OnDismiss(this);
         }
-        public virtual void Cancel()
-        {
-            CancelEvent?.Invoke(this, EventArgs.Empty);
-            cancelListener?.OnCancel(this);
-            Dismiss();
-        }
         public void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
         public bool Cancelable { get; private set; } = true;
         IDialogInterfaceOnCancelListener cancelListener;
         IDialogInterfaceOnDismissListener dismissListener;
         public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
-        public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
         /// <summary>What the dialog shows, for the host's print of the screen.</summary>
         internal virtual IEnumerable<string> Texts() => contentView == null ? Array.Empty<string>() : Host.Texts(contentView);
     }
@@ -213,9 +165,6 @@ namespace Android.App
         internal readonly Dictionary<int, (string text, EventHandler<DialogClickEventArgs> handler)> buttons = new();
         internal EventHandler<DialogClickEventArgs> itemsHandler;
         readonly Dictionary<int, Android.Widget.Button> buttonViews = new();
-        public void SetTitle(string value) => title = value;
-        public void SetMessage(string value) => message = value;
-        public void SetView(View view) => contentView = view;
 
         public Android.Widget.Button GetButton(int whichButton)
         {
@@ -253,22 +202,16 @@ namespace Android.App
         public class Builder : Java.Lang.Object
         {
             protected readonly AlertDialog dialog;
-            public Builder(Context context) => dialog = new AlertDialog(context);
             protected Builder(AlertDialog dialog) => this.dialog = dialog;
-            public Builder(Context context, int themeResId) : this(context) { }
             public Builder SetTitle(string title) { dialog.title = title; return this; }
-            public Builder SetTitle(int titleId) { dialog.title = dialog.Context.GetString(titleId); return this; }
             public Builder SetMessage(string message) { dialog.message = message; return this; }
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
             public Builder SetView(View view) { dialog.contentView = view; return this; }
-            public Builder SetView(int layoutResId) { dialog.SetContentView(layoutResId); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons[DialogInterface.ButtonPositive] = (text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons[DialogInterface.ButtonNegative] = (text, handler); return this; }
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons[DialogInterface.ButtonNeutral] = (text, handler); return this; }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { dialog.items = items; dialog.itemsHandler = handler; return this; }
             public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { dialog.SetOnCancelListener(listener); return this; }
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { dialog.SetOnDismissListener(listener); return this; }
-            public AlertDialog Create() => dialog;
             public AlertDialog Show() { dialog.Show(); return dialog; }
         }
     }

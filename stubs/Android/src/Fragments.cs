@@ -40,7 +40,6 @@ namespace AndroidX.Activity
         public bool Enabled { get; set; }
         public abstract void HandleOnBackPressed();
         internal OnBackPressedDispatcher dispatcher;
-        public void Remove() => dispatcher?.callbacks.Remove(this);
     }
 
     public class OnBackPressedDispatcher : Java.Lang.Object
@@ -70,9 +69,7 @@ namespace AndroidX.Activity
         /// <summary>The options menu as the providers and OnCreateOptionsMenu fill it.</summary>
         public Menu OptionsMenu { get; } = new Menu();
         public void AddMenuProvider(AndroidX.Core.View.IMenuProvider provider) { menuProviders.Add(provider); InvalidateMenu(); }
-        public void AddMenuProvider(AndroidX.Core.View.IMenuProvider provider, ILifecycleOwner owner) => AddMenuProvider(provider);
         public void AddMenuProvider(AndroidX.Core.View.IMenuProvider provider, ILifecycleOwner owner, Lifecycle.Lifecycle.State state) => AddMenuProvider(provider);
-        public void RemoveMenuProvider(AndroidX.Core.View.IMenuProvider provider) { menuProviders.Remove(provider); InvalidateMenu(); }
         public void InvalidateMenu()
         {
             OptionsMenu.Clear();
@@ -81,7 +78,6 @@ namespace AndroidX.Activity
             OnPrepareOptionsMenu(OptionsMenu);
             foreach (var p in menuProviders.ToList()) p.OnPrepareMenu(OptionsMenu);
         }
-        public override void InvalidateOptionsMenu() => InvalidateMenu();
 
         /// <summary>A tap on an item of the options menu (or the toolbar's home button).</summary>
         public bool SelectMenuItem(int id)
@@ -90,9 +86,6 @@ namespace AndroidX.Activity
             foreach (var p in menuProviders.ToList()) if (p.OnMenuItemSelected(item)) return true;
             return OnOptionsItemSelected(item);
         }
-
-        public Result.ActivityResultLauncher RegisterForActivityResult(Result.Contract.ActivityResultContract contract, Result.IActivityResultCallback callback) =>
-            new Result.ActivityResultLauncher(this, contract, callback);
 
         protected override void OnCreate(Bundle savedInstanceState) { base.OnCreate(savedInstanceState); Lifecycle.CurrentState = AndroidX.Lifecycle.Lifecycle.State.Created; }
         protected override void OnStart() { base.OnStart(); Lifecycle.CurrentState = AndroidX.Lifecycle.Lifecycle.State.Started; }
@@ -127,10 +120,8 @@ namespace AndroidX.Activity.Result
             this.contract = contract;
             this.callback = callback;
         }
-        public Contract.ActivityResultContract Contract => contract;
         public void Launch(Java.Lang.Object input) =>
             Host.StartActivity(context, (Intent)input, null, (code, data) => callback.OnActivityResult(new ActivityResult((int)code, data)));
-        public void Unregister() { }
     }
 }
 
@@ -151,7 +142,6 @@ namespace AndroidX.Fragment.App
     public partial class Fragment : Java.Lang.Object, ILifecycleOwner, View.IOnClickListener
     {
         public Fragment() { }
-        public Fragment(int contentLayoutId) => contentLayoutId_ = contentLayoutId;
         readonly int contentLayoutId_;
         internal FragmentManager manager;
         internal int containerId;
@@ -163,36 +153,20 @@ namespace AndroidX.Fragment.App
         public View View { get; internal set; }
         public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
-        public int Id => containerId;
         public bool IsAdded => manager != null && !removing;
-        public bool IsVisible => IsAdded && View != null && !IsHidden;
         public bool IsHidden { get; internal set; }
-        public bool IsResumed => Lifecycle.CurrentState == AndroidX.Lifecycle.Lifecycle.State.Resumed;
-        public bool IsDetached => manager == null;
-        public bool IsRemoving => removing;
         internal bool removing;
-        public Fragment ParentFragment => manager?.ParentFragment;
         public Lifecycle.Lifecycle Lifecycle { get; } = new Lifecycle.Lifecycle();
-        public ILifecycleOwner ViewLifecycleOwner => this;
         public FragmentManager ParentFragmentManager => manager ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not associated with a fragment manager.");
-        public FragmentManager FragmentManager => manager;
         public FragmentManager ChildFragmentManager => child ??= new FragmentManager(this);
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.App;
         public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
-        public bool UserVisibleHint { get; set; } = true;
-        public bool RetainInstance { get; set; }
         public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not attached to an activity.");
         public Context RequireContext() => RequireActivity();
-        public View RequireView() => View ?? throw new Java.Lang.IllegalStateException($"Fragment {this} did not return a View from onCreateView().");
-        public Bundle RequireArguments() => Arguments ?? throw new Java.Lang.IllegalStateException($"Fragment {this} does not have any arguments.");
-        public string GetString(int resId) => Resources.GetString(resId);
-        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
-        public void SetHasOptionsMenu(bool hasMenu) { }
         public void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
         public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivityFor(RequireActivity(), intent, requestCode, this);
         public AndroidX.Activity.Result.ActivityResultLauncher RegisterForActivityResult(AndroidX.Activity.Result.Contract.ActivityResultContract contract, AndroidX.Activity.Result.IActivityResultCallback callback) =>
             new AndroidX.Activity.Result.ActivityResultLauncher(new LazyContext(this), contract, callback);
-        public void RequestPermissions(string[] permissions, int requestCode) { }
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -208,12 +182,7 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
         public virtual void OnHiddenChanged(bool hidden) { }
-        public virtual void OnSaveInstanceState(Bundle outState) { }
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
-        public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
-        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
         public virtual void OnClick(View v) { }
 
         /// <summary>The context of a launcher registered before the fragment is attached.</summary>
@@ -228,19 +197,12 @@ namespace AndroidX.Fragment.App
 
     public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener
     {
-        public const int StyleNormal = 0;
-        public const int StyleNoTitle = 1;
-        public const int StyleNoFrame = 2;
         public Dialog Dialog { get; private set; }
         public bool Cancelable { get; set; } = true;
         public bool ShowsDialog { get; set; } = true;
-        public void SetStyle(int style, int theme) { }
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(RequireContext());
-        public Dialog RequireDialog() => Dialog ?? throw new Java.Lang.IllegalStateException($"DialogFragment {this} does not have a Dialog.");
         public virtual void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
-        public void ShowNow(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).CommitNow();
         public virtual void Dismiss() => manager?.BeginTransaction().Remove(this).Commit();
-        public void DismissAllowingStateLoss() => Dismiss();
         public virtual void OnCancel(IDialogInterface dialog) { }
         public virtual void OnDismiss(IDialogInterface dialog) { }
 
@@ -288,11 +250,7 @@ namespace AndroidX.Fragment.App
         public IList<Fragment> Fragments => fragments.ToList();
         public int BackStackEntryCount => backStack.Count;
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentByTag(string tag) => fragments.LastOrDefault(f => f.Tag == tag);
-        public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.containerId == id);
-        public bool ExecutePendingTransactions() { return true; }
         public void PopBackStack() => MainPost(() => PopBackStackImmediate());
-        public void PopBackStack(string name, int flags) => MainPost(() => { while (backStack.Count > 0 && PopBackStackImmediate() && backStack.Count > 0 && backStack.Peek().name != name && flags == 1) { } });
         public bool PopBackStackImmediate()
         {
             if (backStack.Count == 0) return false;
@@ -300,7 +258,6 @@ namespace AndroidX.Fragment.App
             for (var i = undo.Count - 1; i >= 0; i--) undo[i]();
             return true;
         }
-        public const int PopBackStackInclusive = 1;
 
         /// <summary>The listener observes its owner: a result set before reaches it once the owner has started.</summary>
         public void SetFragmentResultListener(string requestKey, ILifecycleOwner lifecycleOwner, IFragmentResultListener listener)
@@ -317,7 +274,6 @@ namespace AndroidX.Fragment.App
             }
         }
         static bool Started(ILifecycleOwner owner) => owner.Lifecycle.CurrentState.IsAtLeast(AndroidX.Lifecycle.Lifecycle.State.Started);
-        public void ClearFragmentResultListener(string requestKey) => resultListeners.Remove(requestKey);
         public void SetFragmentResult(string requestKey, Bundle result)
         {
             if (resultListeners.TryGetValue(requestKey, out var l) && Started(l.owner)) l.listener.OnFragmentResult(requestKey, result);
@@ -424,21 +380,12 @@ namespace AndroidX.Fragment.App
         bool addToBackStack;
         internal FragmentTransaction(FragmentManager manager) => this.manager = manager;
         public FragmentTransaction Add(int containerViewId, Fragment fragment) => Op("add", fragment, containerViewId, null);
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op("add", fragment, containerViewId, tag);
         public FragmentTransaction Add(Fragment fragment, string tag) => Op("add", fragment, 0, tag);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Op("replace", fragment, containerViewId, null);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Op("replace", fragment, containerViewId, tag);
         public FragmentTransaction Remove(Fragment fragment) => Op("remove", fragment, 0, null);
-        public FragmentTransaction Hide(Fragment fragment) => Op("hide", fragment, 0, null);
-        public FragmentTransaction Show(Fragment fragment) => Op("show", fragment, 0, null);
-        public FragmentTransaction Detach(Fragment fragment) => Op("remove", fragment, 0, null);
-        public FragmentTransaction Attach(Fragment fragment) => Op("add", fragment, fragment.containerId, fragment.Tag);
         public FragmentTransaction AddToBackStack(string name) { addToBackStack = true; backStackName = name; return this; }
         public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
         public FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
-        public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetPrimaryNavigationFragment(Fragment fragment) => this;
         FragmentTransaction Op(string op, Fragment f, int container, string tag) { ops.Add((op, f, container, tag)); return this; }
 
         /// <summary>Commits run on the main thread after what is queued before them, as on Android.</summary>

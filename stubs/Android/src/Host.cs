@@ -146,11 +146,6 @@ namespace Android.App
             });
         }
 
-        internal static void FinishAll()
-        {
-            foreach (var a in Activities) Finish(a);
-        }
-
         static void Destroy(Activity activity)
         {
             lock (stack)

@@ -23,8 +23,6 @@ namespace Java.Lang
     {
         public Class(System.Type type) => Type = type;
         public System.Type Type { get; }
-        public string Name => Type.FullName;
-        public string SimpleName => Type.Name;
         public string CanonicalName => Type.FullName;
     }
 
@@ -40,8 +38,6 @@ namespace Java.Lang
         readonly string value;
         public String(string value) => this.value = value;
         public override object Value => value;
-        public int Length() => value.Length;
-        public char CharAt(int index) => value[index];
         public override string ToString() => value;
     }
 
@@ -50,7 +46,6 @@ namespace Java.Lang
         readonly int value;
         Integer(int value) => this.value = value;
         public static Integer ValueOf(int value) => new Integer(value);
-        public int IntValue() => value;
         public override object Value => value;
     }
 
@@ -59,30 +54,23 @@ namespace Java.Lang
         readonly long value;
         Long(long value) => this.value = value;
         public static Long ValueOf(long value) => new Long(value);
-        public long LongValue() => value;
         public override object Value => value;
     }
 
     public sealed class Float : Boxed
     {
         readonly float value;
-        public Float(float value) => this.value = value;
-        public float FloatValue() => value;
         public override object Value => value;
     }
 
     public sealed class Boolean : Boxed
     {
         readonly bool value;
-        public Boolean(bool value) => this.value = value;
-        public bool BooleanValue() => value;
         public override object Value => value;
     }
 
     public interface ICharSequence : Android.Runtime.IJavaObject
     {
-        int Length();
-        char CharAt(int index);
         string ToString();
     }
 
@@ -109,11 +97,6 @@ namespace Java.Lang
         public IllegalStateException(string message) : base(message) { }
     }
 
-    public class Thread : Object
-    {
-        public static void Sleep(long millis) => System.Threading.Thread.Sleep((int)millis);
-    }
-
 }
 
 namespace Java.Lang.Annotation
@@ -126,17 +109,12 @@ namespace Java.IO
     public class File : Java.Lang.Object
     {
         public File(string path) => AbsolutePath = System.IO.Path.GetFullPath(path);
-        public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name)) { }
-        public File(string dir, string name) : this(System.IO.Path.Combine(dir, name)) { }
         public string AbsolutePath { get; }
         public string Path => AbsolutePath;
-        public string Name => System.IO.Path.GetFileName(AbsolutePath);
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public long Length() => System.IO.File.Exists(AbsolutePath) ? new System.IO.FileInfo(AbsolutePath).Length : 0;
         /// <summary>The file goes when the process ends.</summary>
         public void DeleteOnExit() => AppDomain.CurrentDomain.ProcessExit += (s, e) => Delete();
         public bool Delete() { if (!Exists()) return false; System.IO.File.Delete(AbsolutePath); return true; }
-        public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
         public static File CreateTempFile(string prefix, string suffix, File directory)
         {
             var path = System.IO.Path.Combine(directory?.AbsolutePath ?? System.IO.Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N") + (suffix ?? ".tmp"));
@@ -154,19 +132,9 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    public class Locale : Java.Lang.Object
-    {
-        public Locale(string language) => Language = language;
-        public string Language { get; }
-        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
-    }
-
     public class UUID : Java.Lang.Object
     {
         readonly Guid value;
-        UUID(Guid value) => this.value = value;
-        public static UUID FromString(string s) => new UUID(Guid.Parse(s));
-        public static UUID RandomUUID() => new UUID(Guid.NewGuid());
         public override string ToString() => value.ToString();
     }
 }
@@ -210,9 +178,6 @@ namespace Java.Interop
     public struct JniArgumentValue
     {
         public JniArgumentValue(int value) => bits = value;
-        public JniArgumentValue(float value) => bits = BitConverter.SingleToInt32Bits(value);
-        public JniArgumentValue(bool value) => bits = value ? 1 : 0;
-        public JniArgumentValue(IntPtr value) => bits = value;
         readonly long bits;
     }
 
@@ -222,11 +187,6 @@ namespace Java.Interop
         internal JniInstanceMethods(JniPeerMembers members) => this.members = members;
         public JniObjectReference StartCreateInstance(string signature, System.Type declaringType, params JniArgumentValue[] parameters) => default;
         public void FinishCreateInstance(string signature, Android.Runtime.IJavaObject self, params JniArgumentValue[] parameters) { }
-        public unsafe void InvokeVirtualVoidMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
-        public unsafe int InvokeVirtualInt32Method(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
-        public unsafe float InvokeVirtualSingleMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
-        public unsafe bool InvokeVirtualBooleanMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
-        public unsafe JniObjectReference InvokeVirtualObjectMethod(string id, Android.Runtime.IJavaObject self, JniArgumentValue* parameters) => throw members.NoVm(id);
     }
 
     public class JniStaticMethods
@@ -241,10 +201,9 @@ namespace Android.Runtime
 {
     public interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1 }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
     public sealed class RegisterAttribute : Attribute
@@ -255,7 +214,6 @@ namespace Android.Runtime
         public string Signature { get; }
         public string Connector { get; }
         public bool DoNotGenerateAcw { get; set; }
-        public int ApiSince { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]

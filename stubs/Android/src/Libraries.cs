@@ -23,7 +23,6 @@ namespace SkiaSharp.Views.Android
         public SKCanvasView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         protected SKCanvasView(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
-        public bool IgnorePixelScaling { get; set; }
         public SKSize CanvasSize { get; private set; }
         public void InvalidateSurface() => Invalidate();
         public override void Invalidate()
@@ -42,9 +41,7 @@ namespace OxyPlot.Android
     public class PlotView : global::Android.Views.View
     {
         public PlotView(Context context) : base(context) { }
-        public PlotView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public PlotModel Model { get; set; }
-        public void InvalidatePlot(bool updateData = true) => ((IPlotModel)Model)?.Update(updateData);
         internal override string ScreenText() => Model?.Title;
     }
 }
@@ -60,7 +57,6 @@ namespace Plugin.AudioRecorder
         public bool StopRecordingAfterTimeout { get; set; }
         public bool StopRecordingOnSilence { get; set; } = true;
         public TimeSpan TotalAudioTimeout { get; set; } = TimeSpan.FromSeconds(30);
-        public TimeSpan AudioSilenceTimeout { get; set; } = TimeSpan.FromSeconds(2);
         public string FilePath { get; set; }
         public bool IsRecording { get; private set; }
         public event EventHandler<string> AudioInputReceived;
@@ -90,8 +86,6 @@ namespace Plugin.AudioRecorder
             if (continueProcessing) Task.Run(() => AudioInputReceived?.Invoke(this, file));
             return Task.CompletedTask;
         }
-
-        public string GetAudioFilePath() => file;
 
         public Stream GetAudioFileStream() => file == null ? null : File.OpenRead(file);
 
@@ -126,8 +120,6 @@ namespace Microsoft.Maui.ApplicationModel
         public static Context AppContext { get; private set; }
         public static global::Android.App.Activity CurrentActivity => global::Android.App.Host.Top;
         public static void Init(global::Android.App.Application application) => AppContext = application;
-        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) => AppContext ??= activity.ApplicationContext;
-        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) { }
     }
 }
 
@@ -141,7 +133,7 @@ namespace Plugin.BluetoothLE.Internals
 
 namespace Android.Media
 {
-    public enum Orientation { Undefined = 0, Normal = 1, FlipHorizontal = 2, Rotate180 = 3, FlipVertical = 4, Transpose = 5, Rotate90 = 6, Transverse = 7, Rotate270 = 8 }
+    public enum Orientation { Undefined = 0, Rotate180 = 3, FlipVertical = 4, Rotate90 = 6, Rotate270 = 8 }
 
     public class ExifInterface : Java.Lang.Object
     {
@@ -192,8 +184,6 @@ namespace ZXing.Mobile
         public bool UseCustomOverlay { get; set; }
         public global::Android.Views.View CustomOverlay { get; set; }
         public bool IsTorchOn { get; private set; }
-        public string TopText { get; set; }
-        public string BottomText { get; set; }
 
         public Task<ZXing.Result> Scan()
         {
@@ -202,8 +192,6 @@ namespace ZXing.Mobile
         }
 
         public void Torch(bool on) => IsTorchOn = on;
-        public void ToggleTorch() => IsTorchOn = !IsTorchOn;
-        public void Cancel() => scanning?.TrySetResult(null);
 
         public static class Camera
         {

@@ -29,7 +29,6 @@ namespace Google.Android.Material.Snackbar
         public bool IsShown { get; private set; }
         public string Text => text.Text;
         public static Snackbar Make(View view, string text, int duration) => new Snackbar(view, text, duration);
-        public static Snackbar Make(View view, int resId, int duration) => new Snackbar(view, view.Context.GetString(resId), duration);
         public Snackbar SetAction(string text, Action<View> clickHandler)
         {
             action.Text = text;
@@ -38,9 +37,6 @@ namespace Google.Android.Material.Snackbar
             return this;
         }
         public Snackbar SetActionTextColor(global::Android.Graphics.Color color) => this;
-        public Snackbar SetTextColor(global::Android.Graphics.Color color) { text.SetTextColor(color); return this; }
-        public Snackbar SetBackgroundTint(int color) => this;
-        public Snackbar SetAnchorView(View anchorView) => this;
         public void Show() { IsShown = true; lock (Shown) Shown.Add(this); }
         public void Dismiss() { IsShown = false; lock (Shown) Shown.Remove(this); }
         /// <summary>The snackbars on screen.</summary>
@@ -54,26 +50,15 @@ namespace Google.Android.Material.TextField
     {
         public const int EndIconNone = 0;
         public const int EndIconPasswordToggle = 1;
-        public const int EndIconClearText = 2;
-        public TextInputLayout(Context context) : base(context) { }
         public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) => Hint = (attrs as LayoutAttributes)?.Get("hint") is { } h ? Resources.Resolve(h) : null;
         public string Hint { get; set; }
         public string Error { get; set; }
-        public bool ErrorEnabled { get; set; }
-        public string HelperText { get; set; }
-        public bool HintEnabled { get; set; } = true;
         public int EndIconMode { get; set; }
-        public bool PasswordVisibilityToggleEnabled { get; set; }
-        public bool CounterEnabled { get; set; }
-        public int CounterMaxLength { get; set; }
-        public EditText EditText => Children.OfType<EditText>().FirstOrDefault();
-        public void SetBoxStrokeColorStateList(global::Android.Content.Res.ColorStateList colors) { }
         internal override string ScreenText() => Error;
     }
 
     public class TextInputEditText : EditText
     {
-        public TextInputEditText(Context context) : base(context) { }
         public TextInputEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public TextInputEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
     }
@@ -83,9 +68,6 @@ namespace Google.Android.Material.Button
 {
     public class MaterialButton : global::Android.Widget.Button
     {
-        public const int IconGravityStart = 1;
-        public const int IconGravityTextStart = 2;
-        public const int IconGravityEnd = 3;
         public const int IconGravityTextEnd = 4;
         public MaterialButton(Context context) : base(context) { }
         public MaterialButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -93,15 +75,8 @@ namespace Google.Android.Material.Button
         protected MaterialButton(IntPtr javaReference, global::Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public global::Android.Graphics.Drawables.Drawable Icon { get; set; }
         public int IconGravity { get; set; }
-        public int IconPadding { get; set; }
-        public int IconSize { get; set; }
-        public global::Android.Content.Res.ColorStateList IconTint { get; set; }
         public int InsetTop { get; set; }
         public int InsetBottom { get; set; }
-        public int CornerRadius { get; set; }
-        public global::Android.Content.Res.ColorStateList StrokeColor { get; set; }
-        public int StrokeWidth { get; set; }
-        public void SetIconResource(int iconResourceId) => Icon = Resources.GetDrawable(iconResourceId, null);
     }
 }
 
@@ -109,17 +84,7 @@ namespace Google.Android.Material.Card
 {
     public class MaterialCardView : FrameLayout
     {
-        public MaterialCardView(Context context) : base(context) { }
         public MaterialCardView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public global::Android.Content.Res.ColorStateList CardBackgroundColor { get; set; }
-        public void SetCardBackgroundColor(global::Android.Graphics.Color color) => CardBackgroundColor = new(color.ToArgb());
-        public void SetCardBackgroundColor(global::Android.Content.Res.ColorStateList color) => CardBackgroundColor = color;
-        public int StrokeColor { get; set; }
-        public int StrokeWidth { get; set; }
-        public float Radius { get; set; }
-        public float CardElevation { get; set; }
-        public bool Checkable { get; set; }
-        public bool Checked { get; set; }
     }
 }
 
@@ -127,7 +92,6 @@ namespace Google.Android.Material.ImageView
 {
     public class ShapeableImageView : global::Android.Widget.ImageView
     {
-        public ShapeableImageView(Context context) : base(context) { }
         public ShapeableImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
@@ -137,7 +101,6 @@ namespace Google.Android.Material.AppBar
     public class AppBarLayout : LinearLayout
     {
         public AppBarLayout(Context context) : base(context) { }
-        public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
 }
@@ -146,7 +109,6 @@ namespace Google.Android.Material.Animation
 {
     public static class AnimationUtils
     {
-        public static global::Android.Views.Animations.LinearInterpolator LinearInterpolator { get; } = new();
     }
 }
 
@@ -155,7 +117,6 @@ namespace Google.Android.Material.BottomNavigation
     /// <summary>The bottom tab bar: its menu's items, and the selection handed to the listener.</summary>
     public class BottomNavigationView : FrameLayout
     {
-        public BottomNavigationView(Context context) : base(context) { }
         public BottomNavigationView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             var menu = (attrs as LayoutAttributes)?.Get("menu");
@@ -185,7 +146,7 @@ namespace Google.Android.Material.Navigation
     public static class NavigationBarView
     {
         public interface IOnItemSelectedListener : global::Android.Runtime.IJavaObject { bool OnNavigationItemSelected(IMenuItem item); }
-        public class ItemSelectedEventArgs : EventArgs { public ItemSelectedEventArgs(IMenuItem item) => Item = item; public IMenuItem Item { get; } public bool Handled { get; set; } = true; }
+        public class ItemSelectedEventArgs : EventArgs { public ItemSelectedEventArgs(IMenuItem item) => Item = item; public IMenuItem Item { get; } }
     }
 }
 
@@ -195,9 +156,7 @@ namespace Google.Android.Material.Tabs
     {
         readonly List<Tab> tabs = new();
         readonly List<IOnTabSelectedListener> listeners = new();
-        public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public int TabCount => tabs.Count;
         public int SelectedTabPosition { get; private set; } = -1;
         public Tab NewTab() => new Tab(this);
         public void AddTab(Tab tab) => AddTab(tab, tabs.Count == 0);
@@ -219,8 +178,6 @@ namespace Google.Android.Material.Tabs
             if (old != null) foreach (var l in listeners.ToList()) l.OnTabUnselected(old);
             if (tab != null) foreach (var l in listeners.ToList()) l.OnTabSelected(tab);
         }
-        public int TabMode { get; set; }
-        public int TabGravity { get; set; }
         internal override string ScreenText() => string.Join(" | ", tabs.Select(t => t.Position == SelectedTabPosition ? "<" + t.Text + ">" : t.Text));
 
         public class Tab : Java.Lang.Object
@@ -229,17 +186,10 @@ namespace Google.Android.Material.Tabs
             internal Tab(TabLayout parent) => this.parent = parent;
             public string Text { get; set; }
             public int Position { get; internal set; }
-            public Java.Lang.Object Tag { get; set; }
             public string ContentDescription { get; set; }
-            public View CustomView { get; set; }
-            public global::Android.Graphics.Drawables.Drawable Icon { get; set; }
             public TabView View { get; } = new TabView(null);
-            public bool IsSelected => parent.SelectedTabPosition == Position;
             public Tab SetText(string text) { Text = text; return this; }
-            public Tab SetTag(Java.Lang.Object tag) { Tag = tag; return this; }
             public Tab SetContentDescription(string text) { ContentDescription = text; return this; }
-            public Tab SetCustomView(View view) { CustomView = view; return this; }
-            public Tab SetIcon(int resId) => this;
             public void Select() => parent.SelectTab(this);
         }
 
@@ -277,7 +227,6 @@ namespace Google.Android.Material.Tabs
             tabs.AddOnTabSelectedListener(new Listener(pager));
             pager.RegisterOnPageChangeCallback(new Callback(tabs));
         }
-        public void Detach() { }
         public interface ITabConfigurationStrategy : global::Android.Runtime.IJavaObject { void OnConfigureTab(TabLayout.Tab tab, int position); }
         sealed class Listener : Java.Lang.Object, TabLayout.IOnTabSelectedListener
         {
@@ -304,14 +253,12 @@ namespace Google.Android.Material.BottomSheet
     {
         public const int StateExpanded = 3;
         public const int StateCollapsed = 4;
-        public const int StateHidden = 5;
         public static BottomSheetBehavior From(View view) => new BottomSheetBehavior();
         public int State { get; set; } = StateCollapsed;
         public int PeekHeight { get; set; }
         public bool Hideable { get; set; }
         public bool Draggable { get; set; } = true;
         public bool FitToContents { get; set; } = true;
-        public bool SkipCollapsed { get; set; }
     }
 }
 
@@ -320,7 +267,6 @@ namespace Google.Android.Material.Dialog
     public class MaterialAlertDialogBuilder : AndroidX.AppCompat.App.AlertDialog.Builder
     {
         public MaterialAlertDialogBuilder(Context context) : base(context) { }
-        public MaterialAlertDialogBuilder(Context context, int overrideThemeResId) : base(context) { }
     }
 }
 
@@ -331,14 +277,12 @@ namespace Google.Android.Material.ProgressIndicator
         public CircularProgressIndicatorSpec(Context context, IAttributeSet attrs) { }
         public int IndicatorSize { get; set; }
         public int IndicatorInset { get; set; }
-        public int TrackThickness { get; set; }
     }
 
     public class IndeterminateDrawable : global::Android.Graphics.Drawables.Drawable
     {
         public static IndeterminateDrawable CreateCircularDrawable(Context context, CircularProgressIndicatorSpec spec) => new IndeterminateDrawable();
         public void SetColorFilter(global::Android.Graphics.ColorFilter colorFilter) { }
-        public bool Start() => true;
         public void Stop() { }
     }
 

@@ -10,10 +10,6 @@ namespace Android.Animation
     {
         public interface IAnimatorListener : Android.Runtime.IJavaObject
         {
-            void OnAnimationStart(Animator animation);
-            void OnAnimationEnd(Animator animation);
-            void OnAnimationCancel(Animator animation);
-            void OnAnimationRepeat(Animator animation);
         }
     }
 
@@ -21,8 +17,6 @@ namespace Android.Animation
     {
         public virtual void OnAnimationStart(Animator animation) { }
         public virtual void OnAnimationEnd(Animator animation) { }
-        public virtual void OnAnimationCancel(Animator animation) { }
-        public virtual void OnAnimationRepeat(Animator animation) { }
     }
 
 }
@@ -31,33 +25,9 @@ namespace Android.Views.Animations
 {
     public class Animation : Java.Lang.Object
     {
-        public long Duration { get; set; }
-        public bool FillAfter { get; set; }
-        public int RepeatCount { get; set; }
-        public IAnimationListener listener;
-        public void SetAnimationListener(IAnimationListener l) => listener = l;
-        /// <summary>No frames here: the animation starts and ends at once.</summary>
-        internal void RunOn(View view)
-        {
-            listener?.OnAnimationStart(this);
-            view.Post(() => listener?.OnAnimationEnd(this));
-        }
-        public interface IAnimationListener : Android.Runtime.IJavaObject
-        {
-            void OnAnimationStart(Animation animation);
-            void OnAnimationEnd(Animation animation);
-            void OnAnimationRepeat(Animation animation);
-        }
     }
 
-    public class AlphaAnimation : Animation { public AlphaAnimation(float fromAlpha, float toAlpha) { } }
-
-    public static class AnimationUtils
-    {
-        public static Animation LoadAnimation(Context context, int id) => new Animation();
-    }
-
-    public class LinearInterpolator : Java.Lang.Object { }
+    public class AlphaAnimation : Animation { }
 }
 
 namespace Android.Webkit
@@ -71,14 +41,8 @@ namespace Android.Webkit
         public string Url { get; private set; }
         public string Data { get; private set; }
         public void LoadUrl(string url) { Url = url; Data = null; client?.OnPageFinished(this, url); }
-        public void LoadData(string data, string mimeType, string encoding) { Data = data; Url = null; client?.OnPageFinished(this, null); }
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) { Data = data; Url = baseUrl; client?.OnPageFinished(this, baseUrl); }
         WebViewClient client;
-        public void SetWebViewClient(WebViewClient c) => client = c;
-        public bool CanGoBack() => false;
-        public void GoBack() { }
-        public void Reload() { }
-        public void Destroy() { }
         internal override string ScreenText() => Data != null ? Android.Text.Html.PlainText(Data) : Url;
     }
 
@@ -92,17 +56,13 @@ namespace Android.Webkit
         public bool AllowFileAccess { get; set; }
         public bool AllowFileAccessFromFileURLs { get; set; }
         public bool AllowUniversalAccessFromFileURLs { get; set; }
-        public bool DomStorageEnabled { get; set; }
         public void SetSupportZoom(bool support) { }
     }
 
     public class WebViewClient : Java.Lang.Object
     {
         public virtual void OnPageFinished(WebView view, string url) { }
-        public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
     }
-
-    public interface IWebResourceRequest : Android.Runtime.IJavaObject { Android.Net.Uri Url { get; } }
 
 }
 
@@ -124,10 +84,6 @@ namespace Android.Net
         readonly string text;
         Uri(string text) { this.text = text; System.Uri.TryCreate(text, UriKind.RelativeOrAbsolute, out uri); }
         public static Uri Parse(string uriString) => new Uri(uriString);
-        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
-        public string Scheme => uri?.IsAbsoluteUri == true ? uri.Scheme : null;
-        public string Path => uri?.IsAbsoluteUri == true ? uri.LocalPath : text;
-        public string Host => uri?.IsAbsoluteUri == true ? uri.Host : null;
         public override string ToString() => text;
     }
 }
@@ -146,13 +102,11 @@ namespace Android.Media
         public event EventHandler Completion;
         public event EventHandler Prepared;
         public void SetDataSource(string path) => source = path;
-        public void SetDataSource(Context context, Android.Net.Uri uri) => source = uri.Path;
         public void Prepare()
         {
             Duration = WavMillis(source);
             Prepared?.Invoke(this, EventArgs.Empty);
         }
-        public void PrepareAsync() => Prepare();
         public void Start()
         {
             IsPlaying = true;
@@ -166,14 +120,8 @@ namespace Android.Media
                 Completion?.Invoke(this, EventArgs.Empty);
             });
         }
-        public void Pause() { IsPlaying = false; playing?.Cancel(); }
         public void Stop() { IsPlaying = false; playing?.Cancel(); }
-        public void Reset() { Stop(); source = null; }
         public void Release() => Stop();
-        public void SeekTo(int msec) => CurrentPosition = msec;
-        public void SetAudioStreamType(Stream streamtype) { }
-        public void SetVolume(float left, float right) { }
-        public bool Looping { get; set; }
 
         static int WavMillis(string path)
         {
@@ -187,8 +135,6 @@ namespace Android.Media
             catch (IOException) { return 0; }
         }
     }
-
-    public enum Stream { Music = 3 }
 }
 
 namespace Android.Locations
@@ -196,7 +142,6 @@ namespace Android.Locations
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
         /// <summary>A host without location services: no provider is on.</summary>
         public bool IsProviderEnabled(string provider) => false;
         public bool IsLocationEnabled => false;
@@ -210,20 +155,12 @@ namespace Android.Provider
         public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
         public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
-        public const string ActionSettings = "android.settings.SETTINGS";
     }
 
 }
 
 namespace Android.Bluetooth
 {
-    public class BluetoothAdapter : Java.Lang.Object
-    {
-        public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
-        public bool IsEnabled => Plugin.BluetoothLE.CrossBleAdapter.Current?.Status == Plugin.BluetoothLE.AdapterStatus.PoweredOn;
-        public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
-    }
-
     /// <summary>A GATT connection: a write goes to the device's characteristic, unacknowledged
     /// when its write type says so.</summary>
     public class BluetoothGatt : Java.Lang.Object
@@ -248,7 +185,7 @@ namespace Android.Bluetooth
         public byte[] Value { get; private set; }
     }
 
-    public enum GattWriteType { Default = 2, NoResponse = 1, Signed = 4 }
+    public enum GattWriteType { NoResponse = 1 }
 }
 
 namespace Android.InputMethodServices

@@ -59,12 +59,9 @@ namespace Android.Content.Res
         public string Folder { get; }
         public string PackageName { get; }
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
-        public Configuration Configuration { get; } = new Configuration();
 
         public int GetIdentifier(string name, string defType, string defPackage) =>
             ids.TryGetValue((defType, name.Replace('.', '_')), out var id) ? id : 0;
-
-        public string GetResourceEntryName(int id) => Name(id, null).name;
 
         public (string type, string name) Name(int id, string type)
         {
@@ -94,15 +91,9 @@ namespace Android.Content.Res
             return strings.TryGetValue(name, out var s) ? Resolve(s) : throw new NotFoundException("String resource " + name);
         }
 
-        public string GetQuantityString(int id, int quantity, params Java.Lang.Object[] formatArgs) => GetString(id, formatArgs);
-
         public int GetColor(int id, Theme theme) => ParseColor(Resolve(colors[Name(id, "color").name]));
 
-        public int GetColor(int id) => GetColor(id, null);
-
         public int GetDimensionPixelSize(int id) => (int)Math.Round(ParseDimension(Resolve(dimens[Name(id, "dimen").name])));
-
-        public float GetDimension(int id) => ParseDimension(Resolve(dimens[Name(id, "dimen").name]));
 
         public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) =>
             new Android.Graphics.Drawables.Drawable { ResourceName = Name(id, null).name };
@@ -194,22 +185,6 @@ namespace Android.Content.Res
         }
     }
 
-    public class Configuration : Java.Lang.Object
-    {
-        public float FontScale { get; set; } = 1;
-        public UiMode UiMode { get; set; } = UiMode.NightNo;
-    }
-
-    [Flags]
-    public enum UiMode { NightNo = 0x10, NightYes = 0x20, NightMask = 0x30 }
-
-    public class ColorStateList : Java.Lang.Object
-    {
-        public ColorStateList(int color) => DefaultColor = color;
-        public int DefaultColor { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color.ToArgb());
-    }
-
     public class DisplayMetrics : Android.Util.DisplayMetrics { }
 }
 
@@ -220,7 +195,6 @@ namespace Android.Util
         public float Density { get; set; } = 1;
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 1920;
-        public float ScaledDensity { get; set; } = 1;
         public int DensityDpi { get; set; } = 160;
     }
 
@@ -228,31 +202,10 @@ namespace Android.Util
     {
         public int Data { get; set; }
         public static int ComplexToDimensionPixelSize(int data, DisplayMetrics metrics) => (int)(data * metrics.Density);
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) =>
-            unit == ComplexUnitType.Px ? value : value * metrics.Density;
     }
-
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
 
     public interface IAttributeSet : Android.Runtime.IJavaObject
     {
-        int AttributeCount { get; }
-        string GetAttributeValue(string namespaceUri, string attribute);
-    }
-
-    public static class Log
-    {
-        public static int Debug(string tag, string msg) { Console.Error.WriteLine($"D/{tag}: {msg}"); return 0; }
-        public static int Info(string tag, string msg) { Console.Error.WriteLine($"I/{tag}: {msg}"); return 0; }
-        public static int Warn(string tag, string msg) { Console.Error.WriteLine($"W/{tag}: {msg}"); return 0; }
-        public static int Error(string tag, string msg) { Console.Error.WriteLine($"E/{tag}: {msg}"); return 0; }
-    }
-
-    public class Size : Java.Lang.Object
-    {
-        public Size(int width, int height) { Width = width; Height = height; }
-        public int Width { get; }
-        public int Height { get; }
     }
 }
 
@@ -271,14 +224,6 @@ namespace Android
         public static class Layout
         {
             public const int SimpleSpinnerItem = 0x01090008;
-            public const int SimpleSpinnerDropDownItem = 0x01090009;
-            public const int SimpleListItem1 = 0x01090003;
-        }
-
-        public static class Attribute
-        {
-            public const int ActionBarSize = 0x010102eb;
-            public const int SelectableItemBackground = 0x0101030e;
         }
 
         internal static int Framework(string type, string name) => (type, name) switch

@@ -13,31 +13,22 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterVertical = 16, CenterHorizontal = 1, Center = 17, Start = 8388611, End = 8388613, FillHorizontal = 7 }
+    public enum GravityFlags { Center = 17 }
 
     [Flags]
-    public enum SoftInput { AdjustUnspecified = 0, AdjustResize = 16, AdjustPan = 32, AdjustNothing = 48, StateHidden = 2, StateAlwaysHidden = 3 }
+    public enum SoftInput { AdjustResize = 16, AdjustNothing = 48 }
 
     [Flags]
-    public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, DrawsSystemBarBackgrounds = unchecked((int)0x80000000), TranslucentStatus = 0x04000000, Secure = 0x2000, LayoutNoLimits = 0x200 }
+    public enum SystemUiFlags { LightStatusBar = 0x2000 }
 
-    [Flags]
-    public enum SystemUiFlags { Visible = 0, LightStatusBar = 0x2000, Fullscreen = 4, HideNavigation = 2, Immersive = 0x800, ImmersiveSticky = 0x1000, LayoutStable = 256 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
 
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4 }
-
-    public enum Keycode { Back = 4, Enter = 66 }
-
-    public enum KeyEventActions { Down = 0, Up = 1 }
-
-    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4 }
+    public enum Keycode { Back = 4 }
 
     public partial class View : Java.Lang.Object
     {
         public View(Context context) => Context = context;
         public View(Context context, IAttributeSet attrs) : this(context) => ApplyAttributes(attrs);
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context, attrs) { }
         protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) { }
 
         public Context Context { get; private set; }
@@ -45,20 +36,13 @@ namespace Android.Views
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
-        public bool LongClickable { get; set; }
         public bool Focusable { get; set; }
-        public bool FocusableInTouchMode { get; set; }
         public virtual bool Selected { get; set; }
-        public bool Activated { get; set; }
         public float Alpha { get; set; } = 1;
         public float Elevation { get; set; }
         public float Rotation { get; set; }
-        public float ScaleX { get; set; } = 1;
-        public float ScaleY { get; set; } = 1;
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
-        public float TranslationZ { get; set; }
-        public float ImportantForAccessibility { get; set; }
         public Java.Lang.Object Tag { get; set; }
         public string ContentDescription { get; set; }
         public int Left { get; set; }
@@ -84,13 +68,10 @@ namespace Android.Views
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
         public IViewParent Parent => parent;
         internal ViewGroup parent;
-        public View RootView => parent?.RootView ?? this;
         public bool IsFocused { get; private set; }
         public bool HasFocus => IsFocused;
-        public bool IsShown => Visibility == ViewStates.Visible && (parent == null || parent.IsShown);
         public bool IsAttachedToWindow => activity != null || (parent?.IsAttachedToWindow ?? false);
         public Android.Graphics.Drawables.Drawable Background { get; set; }
-        public Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
         public virtual Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.App;
         public Handler Handler => new Handler();
@@ -105,9 +86,6 @@ namespace Android.Views
         public void SetY(float y) => TranslationY = y - Top;
         public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect) { var m = Android.Content.Res.Resources.App.DisplayMetrics; outRect.Right = m.WidthPixels; outRect.Bottom = m.HeightPixels; }
         public void JumpDrawablesToCurrentState() { }
-        public bool SoundEffectsEnabled { get; set; }
-        public bool HapticFeedbackEnabled { get; set; }
-        public IWindowInsetsController WindowInsetsController => null;
 
         Android.App.Activity activity;
         internal void AttachToActivity(Android.App.Activity a) => activity = a;
@@ -116,8 +94,6 @@ namespace Android.Views
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
-        public event EventHandler<KeyEventArgs> KeyPress;
         IOnClickListener clickListener;
         IOnTouchListener touchListener;
         IOnFocusChangeListener focusListener;
@@ -125,9 +101,6 @@ namespace Android.Views
 
         public void SetOnClickListener(IOnClickListener l) { clickListener = l; Clickable = true; }
         public void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
-        public void SetOnFocusChangeListener(IOnFocusChangeListener l) => focusListener = l;
-        public IOnFocusChangeListener OnFocusChangeListener { get => focusListener; set => focusListener = value; }
-        public void SetOnLongClickListener(IOnLongClickListener l) => longClickListener = l;
         IOnLongClickListener longClickListener;
         /// <summary>The listener hears the view's next layout, once it is in a window.</summary>
         public void AddOnLayoutChangeListener(IOnLayoutChangeListener l)
@@ -158,13 +131,6 @@ namespace Android.Views
             return handled;
         }
 
-        public bool DispatchTouchEvent(MotionEvent e)
-        {
-            if (touchListener?.OnTouch(this, e) == true) return true;
-            if (Touch != null) { var args = new TouchEventArgs(true, e); Touch(this, args); if (args.Handled) return true; }
-            return OnTouchEvent(e);
-        }
-
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         public virtual bool RequestFocus() { SetFocus(true); return true; }
@@ -179,44 +145,20 @@ namespace Android.Views
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewTraversal(id);
         public View FindViewById(int id) => FindViewTraversal(id);
-        public T RequireViewById<T>(int id) where T : View => FindViewById<T>(id) ?? throw new Java.Lang.IllegalStateException("ID does not reference a View inside this View");
-        public View FindViewWithTag(Java.Lang.Object tag) => Descendants().FirstOrDefault(v => Equals(v.Tag, tag));
         internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
-        internal virtual IEnumerable<View> Descendants() { yield return this; }
 
         public bool Post(Action action) => Handler.Post(action);
-        public bool Post(Java.Lang.IRunnable action) => Handler.Post(action);
-        public bool PostDelayed(Action action, long delayMillis) => Handler.PostDelayed(action, delayMillis);
         public bool PostDelayed(Java.Lang.IRunnable action, long delayMillis) => Handler.PostDelayed(action, delayMillis);
         public virtual void Invalidate() { }
-        public void PostInvalidate() => Invalidate();
-        public virtual void RequestLayout() { }
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
         public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
         public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
         public virtual void SetBackgroundColor(Android.Graphics.Color color) => Background = new Android.Graphics.Drawables.ColorDrawable(color);
         public virtual void SetBackgroundResource(int resid) => Background = Resources.GetDrawable(resid, null);
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
-        public void SetContentDescription(string text) => ContentDescription = text;
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
-        public void StartAnimation(Animations.Animation animation) => animation.RunOn(this);
-        public void ClearAnimation() { }
-        public void Measure(int widthMeasureSpec, int heightMeasureSpec) { }
-        public void Layout(int l, int t, int r, int b) { Left = l; Top = t; }
-        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
-        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
-        public bool PerformHapticFeedback(FeedbackConstants feedbackConstant) => true;
-        public Android.Graphics.Bitmap DrawingCache => null;
-        public void SetLayerType(LayerType layerType, Android.Graphics.Paint paint) { }
-        public void SetOnApplyWindowInsetsListener(IOnApplyWindowInsetsListener listener) { }
         protected virtual void OnDraw(Android.Graphics.Canvas canvas) { }
-        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) { }
-        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
-        protected virtual void OnAttachedToWindow() { }
         protected virtual void OnDetachedFromWindow() { }
-        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
         public virtual bool DispatchKeyEventPreIme(KeyEvent e) => false;
-        public void SetMeasuredDimension(int measuredWidth, int measuredHeight) { }
         internal void Detached() => OnDetachedFromWindow();
 
         /// <summary>The text this view shows, for the host's print of the screen.</summary>
@@ -243,65 +185,28 @@ namespace Android.Views
         {
             void OnLayoutChange(View v, int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom);
         }
-        public interface IOnApplyWindowInsetsListener : Android.Runtime.IJavaObject { WindowInsets OnApplyWindowInsets(View v, WindowInsets insets); }
 
         public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) => Handled = handled; public bool Handled { get; set; } }
-        public class TouchEventArgs : EventArgs { public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; } public bool Handled { get; set; } public MotionEvent Event { get; } }
+        public class TouchEventArgs : EventArgs { }
         public class FocusChangeEventArgs : EventArgs { public FocusChangeEventArgs(bool handled, bool hasFocus) { Handled = handled; HasFocus = hasFocus; } public bool Handled { get; set; } public bool HasFocus { get; } }
-        public class KeyEventArgs : EventArgs { public bool Handled { get; set; } public Keycode KeyCode { get; set; } public KeyEvent Event { get; set; } }
-        public class LayoutChangeEventArgs : EventArgs { }
-
-        public static class MeasureSpec
-        {
-            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => size;
-            public static int GetSize(int measureSpec) => measureSpec;
-        }
     }
 
-    public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
+    public enum StatusBarVisibility { }
 
-    public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
+    public enum OverScrollMode { Never = 2 }
 
     sealed class WindowTokenImpl : Java.Lang.Object, Android.Views.InputMethods.IBinder { internal static readonly WindowTokenImpl Instance = new(); }
 
-    public enum MeasureSpecMode { Unspecified = 0, Exactly = 0x40000000, AtMost = unchecked((int)0x80000000) }
-
-    public enum LayerType { None = 0, Software = 1, Hardware = 2 }
-
-    public enum FeedbackConstants { LongPress = 0, VirtualKey = 1, KeyboardTap = 3, ContextClick = 6 }
-
     public interface IViewParent : Android.Runtime.IJavaObject { }
-
-    public interface IWindowInsetsController : Android.Runtime.IJavaObject { void SetSystemBarsAppearance(int appearance, int mask); }
-
-    public class WindowInsets : Java.Lang.Object { }
 
     public class ViewPropertyAnimator : Java.Lang.Object
     {
         readonly View view;
         Android.Animation.Animator.IAnimatorListener listener;
-        Action endAction;
         internal ViewPropertyAnimator(View view) => this.view = view;
         public ViewPropertyAnimator Alpha(float value) { view.Alpha = value; return this; }
-        public ViewPropertyAnimator TranslationX(float value) { view.TranslationX = value; return this; }
-        public ViewPropertyAnimator TranslationY(float value) { view.TranslationY = value; return this; }
-        public ViewPropertyAnimator Rotation(float value) { view.Rotation = value; return this; }
-        public ViewPropertyAnimator ScaleX(float value) { view.ScaleX = value; return this; }
-        public ViewPropertyAnimator ScaleY(float value) { view.ScaleY = value; return this; }
         public ViewPropertyAnimator SetDuration(long duration) => this;
-        public ViewPropertyAnimator SetStartDelay(long delay) => this;
-        public ViewPropertyAnimator SetInterpolator(Java.Lang.Object interpolator) => this;
         public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener l) { listener = l; return this; }
-        public ViewPropertyAnimator WithEndAction(Action action) { endAction = action; return this; }
-        public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable action) { endAction = action.Run; return this; }
-        /// <summary>The animation has no frames here: it ends at once, on the main thread.</summary>
-        public void Start() => view.Post(() =>
-        {
-            listener?.OnAnimationStart(null);
-            listener?.OnAnimationEnd(null);
-            endAction?.Invoke();
-        });
-        public void Cancel() { }
     }
 
     public partial class ViewGroup : View, IViewParent
@@ -309,15 +214,11 @@ namespace Android.Views
         readonly List<View> children = new();
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         protected ViewGroup(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public IReadOnlyList<View> Children => children;
         public int ChildCount => children.Count;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
         public int IndexOfChild(View child) => children.IndexOf(child);
-        public bool ClipToPadding { get; set; }
-        public bool ClipChildren { get; set; }
-        public DescendantFocusability DescendantFocusability { get; set; }
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
         {
@@ -328,13 +229,8 @@ namespace Android.Views
         }
         /// <summary>The parameters a child added without any gets, as the layout's own kind.</summary>
         protected virtual LayoutParams GenerateDefaultLayoutParams() => new(LayoutParams.WrapContent, LayoutParams.WrapContent);
-        public void AddView(View child, LayoutParams p) { child.LayoutParameters = p; AddView(child); }
-        public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
-        public void AddView(View child, int index, LayoutParams p) { child.LayoutParameters = p; AddView(child, index); }
         public virtual void RemoveView(View child) { if (children.Remove(child)) { child.parent = null; child.Detached(); } }
-        public void RemoveViewAt(int index) => RemoveView(children[index]);
         public virtual void RemoveAllViews() { foreach (var c in children.ToList()) RemoveView(c); }
-        public void RemoveAllViewsInLayout() => RemoveAllViews();
         internal override View FindViewTraversal(int id)
         {
             if (Id == id) return this;
@@ -345,15 +241,12 @@ namespace Android.Views
             }
             return null;
         }
-        internal override IEnumerable<View> Descendants() => new View[] { this }.Concat(children.ToList().SelectMany(c => c.Descendants()));
 
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
             public const int WrapContent = -2;
-            public const int FillParent = -1;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
             public int Width { get; set; }
             public int Height { get; set; }
         }
@@ -361,60 +254,31 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public MarginLayoutParams(LayoutParams source) : base(source) { }
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
             public int MarginStart { get; set; }
             public int MarginEnd { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
         }
     }
 
-    public enum DescendantFocusability { BeforeDescendants = 0x20000, AfterDescendants = 0x40000, BlockDescendants = 0x60000 }
-
-    public enum FocusSearchDirection { Backward = 1, Forward = 2, Left = 17, Up = 33, Right = 66, Down = 130 }
+    public enum FocusSearchDirection { Down = 130 }
 
     public class ViewTreeObserver : Java.Lang.Object
     {
         readonly List<IOnGlobalLayoutListener> listeners = new();
-        public bool IsAlive => true;
         public event EventHandler GlobalLayout;
         public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener l) { listeners.Add(l); new Handler().Post(l.OnGlobalLayout); }
         public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener l) => listeners.Remove(l);
-        public void RemoveGlobalOnLayoutListener(IOnGlobalLayoutListener l) => listeners.Remove(l);
         public interface IOnGlobalLayoutListener : Android.Runtime.IJavaObject { void OnGlobalLayout(); }
     }
 
     public class Window : Java.Lang.Object
     {
-        public WindowManagerFlags Flags { get; private set; }
         public SoftInput SoftInputMode { get; private set; }
         public View DecorView { get; } = new FrameLayoutRoot();
-        public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | flags;
         public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
         public void SetStatusBarColor(Android.Graphics.Color color) { }
-        public void SetNavigationBarColor(Android.Graphics.Color color) { }
         public void SetDecorFitsSystemWindows(bool decorFitsSystemWindows) { }
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable drawable) { }
-        public void SetBackgroundDrawableResource(int resId) { }
-        public void SetLayout(int width, int height) { }
-        public void SetGravity(GravityFlags gravity) { }
-        public IWindowInsetsController InsetsController => null;
-        public View CurrentFocus => null;
         class FrameLayoutRoot : ViewGroup { public FrameLayoutRoot() : base(null) { } }
-    }
-
-    public class WindowManagerLayoutParams : ViewGroup.LayoutParams
-    {
-        public WindowManagerLayoutParams() : base(-1, -1) { }
-        public float DimAmount { get; set; }
-        public GravityFlags Gravity { get; set; }
-        public float ScreenBrightness { get; set; }
     }
 
     public interface IWindowManager : Android.Runtime.IJavaObject
@@ -438,7 +302,6 @@ namespace Android.Views
             outMetrics.HeightPixels = m.HeightPixels;
             outMetrics.Density = m.Density;
         }
-        public void GetRealMetrics(DisplayMetrics outMetrics) => GetMetrics(outMetrics);
     }
 
     public class WindowMetrics : Java.Lang.Object
@@ -455,20 +318,15 @@ namespace Android.Views
 
     public class MotionEvent : Java.Lang.Object
     {
-        public MotionEvent(MotionEventActions action, float x, float y) { Action = action; ActionMasked = action; RawX = x; RawY = y; }
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked { get; }
         public float RawX { get; }
         public float RawY { get; }
         public float GetX() => RawX;
         public float GetY() => RawY;
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
     }
 
     public class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
-        public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
     }
 
@@ -477,8 +335,6 @@ namespace Android.Views
     {
         readonly Dictionary<string, string> values;
         internal LayoutAttributes(XElement e) => values = e.Attributes().GroupBy(a => a.Name.LocalName).ToDictionary(g => g.Key, g => g.First().Value);
-        public int AttributeCount => values.Count;
-        public string GetAttributeValue(string namespaceUri, string attribute) => Get(attribute);
         public string Get(string name) => values.TryGetValue(name, out var v) ? v : null;
         public string Text(View view) => Get("text") is { } t ? view.Resources.Resolve(t) : null;
         internal int Size(string name) => Get(name) switch
@@ -495,7 +351,6 @@ namespace Android.Views
         LayoutInflater(Context context) => this.context = context;
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
         public static LayoutInflater FromContext(Context context) => new LayoutInflater(context);
-        public Context Context => context;
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
@@ -580,30 +435,16 @@ namespace Android.Views
     public interface IMenu : Android.Runtime.IJavaObject
     {
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem Add(string title);
         IMenuItem FindItem(int id);
-        IMenuItem GetItem(int index);
-        int Size();
-        void Clear();
-        void RemoveItem(int id);
     }
 
     public interface IMenuItem : Android.Runtime.IJavaObject
     {
         int ItemId { get; }
-        string TitleFormatted { get; }
         IMenuItem SetTitle(string title);
         IMenuItem SetVisible(bool visible);
-        IMenuItem SetEnabled(bool enabled);
         IMenuItem SetIcon(int iconRes);
-        IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon);
-        IMenuItem SetShowAsAction(ShowAsAction actionEnum);
-        IMenuItem SetActionView(View view);
-        IMenuItem SetChecked(bool isChecked);
         IMenuItem SetContentDescription(string contentDescription);
-        bool IsVisible { get; }
-        bool IsEnabled { get; }
-        View ActionView { get; }
         Android.Graphics.Drawables.Drawable Icon { get; }
     }
 
@@ -613,12 +454,8 @@ namespace Android.Views
         readonly List<MenuItem> items = new();
         public IReadOnlyList<MenuItem> Items => items;
         public IMenuItem Add(int groupId, int itemId, int order, string title) { var i = new MenuItem(itemId, title); items.Add(i); return i; }
-        public IMenuItem Add(string title) => Add(0, 0, 0, title);
         public IMenuItem FindItem(int id) => items.FirstOrDefault(i => i.ItemId == id);
-        public IMenuItem GetItem(int index) => items[index];
-        public int Size() => items.Count;
         public void Clear() => items.Clear();
-        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
     }
 
     public class MenuItem : Java.Lang.Object, IMenuItem
@@ -627,18 +464,10 @@ namespace Android.Views
         public int ItemId { get; }
         public string TitleFormatted { get; private set; }
         public bool IsVisible { get; private set; } = true;
-        public bool IsEnabled { get; private set; } = true;
-        public bool IsChecked { get; private set; }
-        public View ActionView { get; private set; }
         public Android.Graphics.Drawables.Drawable Icon { get; private set; }
         public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
         public IMenuItem SetIcon(int iconRes) { Icon = Android.Content.Res.Resources.App.GetDrawable(iconRes, null); return this; }
-        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
-        public IMenuItem SetShowAsAction(ShowAsAction actionEnum) => this;
-        public IMenuItem SetActionView(View view) { ActionView = view; return this; }
-        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
         public IMenuItem SetContentDescription(string contentDescription) { ContentDescription = contentDescription; return this; }
         public string ContentDescription { get; private set; }
     }

@@ -10,14 +10,10 @@ namespace Android.Widget
     public class FrameLayout : ViewGroup
     {
         public FrameLayout(Context context) : base(context) { }
-        protected FrameLayout(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) => Gravity = gravity;
-            public GravityFlags Gravity { get; set; }
         }
     }
 
@@ -30,58 +26,33 @@ namespace Android.Widget
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) => Orientation = (attrs as LayoutAttributes)?.Get("orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
         public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
         public Orientation Orientation { get; set; }
-        public void SetGravity(GravityFlags gravity) { }
-        public float WeightSum { get; set; }
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() =>
             new LayoutParams(Orientation == Orientation.Vertical ? LayoutParams.MatchParent : LayoutParams.WrapContent, LayoutParams.WrapContent);
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) => Weight = weight;
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
-            public float Weight { get; set; }
-            public GravityFlags Gravity { get; set; }
         }
     }
 
     public class RelativeLayout : ViewGroup
     {
         public RelativeLayout(Context context) : base(context) { }
-        protected RelativeLayout(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
-            public void AddRule(LayoutRules verb) { }
-            public void AddRule(LayoutRules verb, int subject) { }
-            public void RemoveRule(LayoutRules verb) { }
-        }
     }
-
-    public enum LayoutRules { AlignParentBottom = 12, AlignParentTop = 10, CenterInParent = 13, Below = 3, Above = 2, AlignParentEnd = 21, AlignParentStart = 20 }
 
     public class ScrollView : FrameLayout
     {
-        public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
-        public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
         public bool FullScroll(FocusSearchDirection direction) => true;
-        public int ScrollX { get; private set; }
-        public int ScrollY { get; private set; }
     }
 
     public class HorizontalScrollView : FrameLayout
     {
-        public HorizontalScrollView(Context context) : base(context) { }
         public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class ViewAnimator : FrameLayout
     {
-        public ViewAnimator(Context context) : base(context) { }
         public ViewAnimator(Context context, IAttributeSet attrs) : base(context, attrs) { }
         int displayed;
         public int DisplayedChild
@@ -95,20 +66,14 @@ namespace Android.Widget
         public void ShowPrevious() => DisplayedChild = (displayed + ChildCount - 1) % Math.Max(1, ChildCount);
         public void SetInAnimation(Context context, int resourceID) { }
         public void SetOutAnimation(Context context, int resourceID) { }
-        public Android.Views.Animations.Animation InAnimation { get; set; }
-        public Android.Views.Animations.Animation OutAnimation { get; set; }
     }
 
     public class ViewSwitcher : ViewAnimator
     {
-        public ViewSwitcher(Context context) : base(context) { }
         public ViewSwitcher(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public View NextView => GetChildAt((DisplayedChild + 1) % Math.Max(1, ChildCount));
     }
 
-    public enum TextAlignment { Center = 4, TextStart = 2, TextEnd = 3, ViewStart = 5 }
-
-    public enum TruncateAt { End = 3, Marquee = 4, Middle = 2, Start = 1 }
+    public enum TextAlignment { Center = 4 }
 
     public class TextView : View
     {
@@ -135,7 +100,6 @@ namespace Android.Widget
             ["numberSigned"] = InputTypes.ClassNumber | InputTypes.NumberFlagSigned, ["numberPassword"] = InputTypes.ClassNumber | InputTypes.NumberVariationPassword,
             ["phone"] = InputTypes.ClassPhone,
         };
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
 
         public virtual string Text
         {
@@ -154,23 +118,9 @@ namespace Android.Widget
         }
         public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
         public string Hint { get; set; }
-        public Java.Lang.ICharSequence HintFormatted { get => Hint == null ? null : new Java.Lang.String(Hint); set => Hint = value?.ToString(); }
-        public virtual void SetText(string value, BufferType type) => Text = value;
-        public void SetText(int resid) => Text = Resources.GetString(resid);
-        public void SetText(Java.Lang.ICharSequence value, BufferType type) => Text = value?.ToString();
-        public void Append(string value) => Text += value;
         public int CurrentTextColor { get; private set; }
-        public Android.Content.Res.ColorStateList TextColors => new(CurrentTextColor);
         public void SetTextColor(Android.Graphics.Color color) => CurrentTextColor = color.ToArgb();
-        public void SetTextColor(Android.Content.Res.ColorStateList colors) => CurrentTextColor = colors.DefaultColor;
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
-        public float TextSize { get; set; } = 14;
         public void SetTextAppearance(int resId) { }
-        public void SetTextAppearance(Context context, int resId) { }
-        public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) => Typeface = tf;
-        public Android.Graphics.Typeface Typeface { get; set; }
-        public Android.Graphics.PaintFlags PaintFlags { get; set; }
-        public GravityFlags Gravity { get; set; }
         public new TextAlignment TextAlignment { get; set; }
         InputTypes inputType;
         /// <summary>The input type; a password type masks the text (the password transformation), as setInputType does.</summary>
@@ -186,28 +136,14 @@ namespace Android.Widget
             }
         }
         public void SetRawInputType(InputTypes type) => inputType = type;
-        public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
-        public void SetSingleLine(bool singleLine) { }
         public void SetSingleLine() { }
         public void SetAllCaps(bool allCaps) { }
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
         public int MaxLines { get; private set; } = int.MaxValue;
-        public void SetLines(int lines) { }
-        public void SetMinLines(int lines) { }
-        public void SetLineSpacing(float add, float mult) { }
-        public int LineCount => Text.Split('\n').Length;
-        public TruncateAt Ellipsize { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
         public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
-        public bool LinksClickable { get; set; }
         public void SetFilters(IInputFilter[] filters) => Filters = filters;
         public IInputFilter[] Filters { get; private set; } = Array.Empty<IInputFilter>();
-        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
-        public void SetCompoundDrawablesWithIntrinsicBounds(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom) { }
-        public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int start, int top, int end, int bottom) { }
-        public int CompoundDrawablePadding { get; set; }
-        public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
-        public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
@@ -238,23 +174,12 @@ namespace Android.Widget
             public Android.Views.InputMethods.ImeAction ActionId { get; }
             public KeyEvent Event { get; }
         }
-
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
     }
 
     public class EditText : TextView
     {
         public EditText(Context context) : base(context) { Focusable = true; }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { Focusable = true; }
-        public IEditable EditableText => new Editable(Text);
-        public override void SetText(string value, BufferType type) => Text = value;
-        public void SetText(string value) => Text = value;
-        public void SetSelection(int index) => SelectionStart = index;
-        public void SelectAll() => SelectionStart = 0;
-        public int SelectionStart { get; private set; }
-        public string Error { get; set; }
-        public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
         /// <summary>What the user types: the field takes focus and its text becomes the typed text.</summary>
         public void Type(string typed) { RequestFocus(); Text = typed; }
         internal override string ScreenText() => string.IsNullOrEmpty(base.Text) ? (Hint == null ? "[ ]" : "[" + Hint + "]") : "[" + (TransformationMethod is Android.Text.Method.PasswordTransformationMethod ? new string('*', base.Text.Length) : base.Text) + "]";
@@ -264,7 +189,6 @@ namespace Android.Widget
     {
         public Button(Context context) : base(context) { Clickable = true; }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { Clickable = true; }
         protected Button(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         internal override string ScreenText() => string.IsNullOrEmpty(Text) ? null : "(" + Text + ")" + (Enabled ? "" : " disabled");
     }
@@ -289,15 +213,13 @@ namespace Android.Widget
         internal override void OnClickBehaviour() => Toggle();
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
         IOnCheckedChangeListener checkedListener;
-        public void SetOnCheckedChangeListener(IOnCheckedChangeListener l) => checkedListener = l;
-        public Android.Content.Res.ColorStateList ButtonTintList { get; set; }
         internal override string ScreenText() => (Checked ? "[x] " : "[ ] ") + Text;
 
         public interface IOnCheckedChangeListener : Android.Runtime.IJavaObject { void OnCheckedChanged(CompoundButton buttonView, bool isChecked); }
         public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(bool isChecked) => IsChecked = isChecked; public bool IsChecked { get; } }
     }
 
-    public interface ICheckable : Android.Runtime.IJavaObject { bool Checked { get; set; } void Toggle(); }
+    public interface ICheckable : Android.Runtime.IJavaObject { }
 
     public class CheckBox : CompoundButton
     {
@@ -307,16 +229,12 @@ namespace Android.Widget
 
     public class Switch : CompoundButton
     {
-        public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Android.Content.Res.ColorStateList ThumbTintList { get; set; }
-        public Android.Content.Res.ColorStateList TrackTintList { get; set; }
     }
 
     public class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context) { }
-        public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
         internal override void OnClickBehaviour()
         {
             if (Checked) return;
@@ -327,14 +245,7 @@ namespace Android.Widget
 
     public class RadioGroup : LinearLayout
     {
-        public RadioGroup(Context context) : base(context) { Orientation = Orientation.Vertical; }
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public int CheckedRadioButtonId => Children.OfType<RadioButton>().FirstOrDefault(r => r.Checked)?.Id ?? -1;
-        public void Check(int id)
-        {
-            if (FindViewById<RadioButton>(id) is { } r) { r.Checked = true; OnChildChecked(r); }
-        }
-        public void ClearCheck() { foreach (var r in Children.OfType<RadioButton>()) r.Checked = false; }
         internal void OnChildChecked(RadioButton selected)
         {
             foreach (var r in Children.OfType<RadioButton>().Where(r => r != selected)) r.Checked = false;
@@ -342,23 +253,15 @@ namespace Android.Widget
             CheckedChange?.Invoke(this, new CheckedChangeEventArgs(selected.Id));
         }
         IOnCheckedChangeListener listener;
-        public void SetOnCheckedChangeListener(IOnCheckedChangeListener l) => listener = l;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
         public interface IOnCheckedChangeListener : Android.Runtime.IJavaObject { void OnCheckedChanged(RadioGroup group, int checkedId); }
         public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(int checkedId) => CheckedId = checkedId; public int CheckedId { get; } }
-        public new class LayoutParams : LinearLayout.LayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-        }
     }
-
-    public enum ImageViewScaleType { Center, CenterCrop, CenterInside, FitCenter, FitXy, Matrix, FitStart, FitEnd }
 
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         protected ImageView(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
         public Android.Graphics.Bitmap Bitmap { get; private set; }
@@ -366,15 +269,6 @@ namespace Android.Widget
         public virtual void SetImageResource(int resId) { ImageResource = resId; Drawable = resId == 0 ? null : Resources.GetDrawable(resId, null); Bitmap = null; }
         public virtual void SetImageBitmap(Android.Graphics.Bitmap bm) { Bitmap = bm; Drawable = bm == null ? null : new Android.Graphics.Drawables.BitmapDrawable(Resources, bm); }
         public virtual void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { Drawable = drawable; Bitmap = (drawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap; }
-        public void SetImageURI(Android.Net.Uri uri) => SetImageBitmap(Android.Graphics.BitmapFactory.DecodeFile(uri.Path));
-        public void SetColorFilter(Android.Graphics.Color color) { }
-        public void SetColorFilter(Android.Graphics.Color color, Android.Graphics.PorterDuff.Mode mode) { }
-        public void SetScaleType(ImageViewScaleType scaleType) { }
-        public void SetAdjustViewBounds(bool adjustViewBounds) { }
-        public Android.Graphics.Matrix ImageMatrix { get; set; } = new Android.Graphics.Matrix();
-        public Android.Content.Res.ColorStateList ImageTintList { get; set; }
-        public void SetMaxHeight(int maxHeight) { }
-        public void SetMaxWidth(int maxWidth) { }
         internal override string ScreenText() => Bitmap?.Texts.Count > 0 ? string.Join(" ", Bitmap.Texts) : null;
         internal override int ContentWidth => Bitmap?.Width ?? 0;
         internal override int ContentHeight => Bitmap?.Height ?? 0;
@@ -382,29 +276,19 @@ namespace Android.Widget
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { Clickable = true; }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
     }
 
     public class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
         public int Progress { get; set; }
-        public int Max { get; set; } = 100;
-        public int Min { get; set; }
         public bool Indeterminate { get; set; }
         public void SetProgress(int progress, bool animate) => Progress = progress;
-        public Android.Graphics.Drawables.Drawable IndeterminateDrawable { get; set; }
-        public Android.Graphics.Drawables.Drawable ProgressDrawable { get; set; }
-        public Android.Content.Res.ColorStateList ProgressTintList { get; set; }
-        public Android.Content.Res.ColorStateList IndeterminateTintList { get; set; }
     }
 
     public abstract class AdapterView : ViewGroup
     {
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public IOnItemSelectedListener OnItemSelectedListener { get; set; }
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
@@ -433,7 +317,6 @@ namespace Android.Widget
 
     public class AdapterView<T> : AdapterView where T : IAdapter
     {
-        public AdapterView(Context context) : base(context) { }
         public AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         T adapter;
         public virtual T Adapter
@@ -450,43 +333,34 @@ namespace Android.Widget
                 if (value.Count > 0 && this is Spinner) { SelectedItemPosition = 0; Post(() => { if (ReferenceEquals(adapter, value) && SelectedItemPosition == 0) RaiseSelected(0, GetChildAt(0)); }); }
             }
         }
-        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 ? adapter?.GetItem(SelectedItemPosition) : null;
         public void SetSelection(int position) { if (position != SelectedItemPosition) RaiseSelected(position, GetChildAt(position)); }
-        public void SetSelection(int position, bool animate) => SetSelection(position);
         internal override string ScreenText() => null;
     }
 
     public class AbsSpinner : AdapterView<ISpinnerAdapter>
     {
-        public AbsSpinner(Context context) : base(context) { }
         public AbsSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Spinner : AbsSpinner
     {
-        public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public string Prompt { get; set; }
     }
 
     public interface IAdapter : Android.Runtime.IJavaObject
     {
         int Count { get; }
         Java.Lang.Object GetItem(int position);
-        long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
     }
 
-    public interface ISpinnerAdapter : IAdapter { View GetDropDownView(int position, View convertView, ViewGroup parent); }
+    public interface ISpinnerAdapter : IAdapter { }
 
     public abstract class BaseAdapter : Java.Lang.Object, ISpinnerAdapter
     {
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
-        public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
-        public void NotifyDataSetChanged() { }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -503,58 +377,42 @@ namespace Android.Widget
         public ArrayAdapter(Context context, int textViewResourceId, System.Collections.IEnumerable objects) : this(context, textViewResourceId) { foreach (var o in objects) items.Add(o); }
         public override int Count => items.Count;
         public override Java.Lang.Object GetItem(int position) => items[position] as Java.Lang.Object ?? new Java.Lang.String(items[position]?.ToString());
-        public override long GetItemId(int position) => position;
         public override View GetView(int position, View convertView, ViewGroup parent) => new TextView(context) { Text = items[position]?.ToString() };
         public void SetDropDownViewResource(int resource) { }
-        public void Add(Java.Lang.Object item) => items.Add(item);
-        public void Clear() => items.Clear();
         public void AddAll(System.Collections.ICollection collection) { foreach (var i in collection) items.Add(i); }
-        public int GetPosition(Java.Lang.Object item) => items.FindIndex(i => i?.ToString() == item?.ToString());
     }
 
     public class ArrayAdapter<T> : ArrayAdapter
     {
         public ArrayAdapter(Context context, int textViewResourceId) : base(context, textViewResourceId) { }
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects) { }
         public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects) { }
-        public void Add(T item) => items.Add(item);
-        public int GetPosition(T item) => items.IndexOf(item);
         public new T GetItem(int position) => (T)items[position];
     }
 
     public class SearchView : LinearLayout
     {
-        public SearchView(Context context) : base(context) { }
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         IOnQueryTextListener listener;
         public string Query { get; private set; } = "";
         public string QueryHint { get; set; }
-        public bool Iconified { get; set; }
         public void SetQueryHint(string hint) => QueryHint = hint;
         public void SetOnQueryTextListener(IOnQueryTextListener l) => listener = l;
-        public void SetIconifiedByDefault(bool iconified) { }
         public void SetQuery(string query, bool submit)
         {
             Query = query ?? "";
             listener?.OnQueryTextChange(Query);
             if (submit) listener?.OnQueryTextSubmit(Query);
         }
-        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
-        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
         internal override string ScreenText() => "[" + (Query.Length > 0 ? Query : QueryHint) + "]";
         public interface IOnQueryTextListener : Android.Runtime.IJavaObject
         {
             bool OnQueryTextChange(string newText);
             bool OnQueryTextSubmit(string query);
         }
-        public class QueryTextChangeEventArgs : EventArgs { public string NewText { get; set; } public bool Handled { get; set; } }
-        public class QueryTextSubmitEventArgs : EventArgs { public string Query { get; set; } public bool Handled { get; set; } }
     }
 
     public class PopupWindow : Java.Lang.Object
     {
-        public PopupWindow() { }
-        public PopupWindow(Context context) { }
         public PopupWindow(View contentView, int width, int height) : this(contentView, width, height, false) { }
         public PopupWindow(View contentView, int width, int height, bool focusable) { ContentView = contentView; Width = width; Height = height; Focusable = focusable; }
         public View ContentView { get; set; }
@@ -562,16 +420,9 @@ namespace Android.Widget
         public int Height { get; set; }
         public bool Focusable { get; set; }
         public bool OutsideTouchable { get; set; }
-        public bool Touchable { get; set; }
-        public int AnimationStyle { get; set; }
-        public float Elevation { get; set; }
         public bool IsShowing { get; private set; }
         public event EventHandler DismissEvent;
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable background) { }
         public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) { IsShowing = true; Shown.Add(this); }
-        public void ShowAsDropDown(View anchor) => ShowAtLocation(anchor, GravityFlags.NoGravity, 0, 0);
-        public void ShowAsDropDown(View anchor, int xoff, int yoff) => ShowAsDropDown(anchor);
-        public void Update() { }
         public void Dismiss()
         {
             if (!IsShowing) return;
@@ -589,15 +440,9 @@ namespace Android.Widget
 {
     public class Toolbar : Android.Views.ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public string Title { get; set; }
-        public event EventHandler<NavigationClickEventArgs> NavigationClick;
-        public void SetNavigationIcon(int resId) { }
         public void SetTitleTextColor(Android.Graphics.Color color) { }
-        /// <summary>A tap on the navigation (back) icon.</summary>
-        public void PressNavigation() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
         internal override string ScreenText() => Title;
-        public class NavigationClickEventArgs : EventArgs { }
     }
 }

@@ -82,16 +82,6 @@ public class QuickCollect1Device : SimulatedDevice
 
     public int Mk24Revision { get; set; } = 41;
 
-    public int BatteryLevel
-    {
-        get => batteryLevel;
-        set
-        {
-            batteryLevel = value;
-            battery.Notify(new[] { (byte)value });
-        }
-    }
-
     /// <summary>External sensor (ICP) status, 3 bits: 0 = none connected, sensor disabled; 1 = connected and fine.</summary>
     public byte IcpStatus { get; set; }
 

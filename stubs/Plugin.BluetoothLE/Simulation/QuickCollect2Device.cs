@@ -93,35 +93,6 @@ public class QuickCollect2Device : SimulatedDevice
     /// </summary>
     public byte[] LastMeasureCommand { get; private set; }
 
-    public int BatteryLevel
-    {
-        get => batteryLevel;
-        set
-        {
-            batteryLevel = value;
-            var data = (byte[])Advertisement.ManufacturerData.Clone();
-            data[18] = (byte)value;
-            Advertisement.ManufacturerData = data;
-            diagnostics.Value = DiagnosticsValue();
-            diagnostics.Notify(diagnostics.Value);
-        }
-    }
-
-    /// <summary>
-    /// External sensor ICP status, as QuickCollectConstants.ExternalSensorICPStatus numbers it (0 no
-    /// external sensor).
-    /// </summary>
-    public byte IcpStatus
-    {
-        get => icpStatus;
-        set
-        {
-            icpStatus = value;
-            diagnostics.Value = DiagnosticsValue();
-            diagnostics.Notify(diagnostics.Value);
-        }
-    }
-
     static byte[] VersionBytes(string version) => version.Split('.').Select(byte.Parse).ToArray();
 
     byte[] DiagnosticsValue() => new[] { (byte)batteryLevel, icpStatus };

@@ -29,25 +29,6 @@ public class SimulatedAdapter : IAdapter
             devices.Add(device);
     }
 
-    public void Remove(SimulatedDevice device)
-    {
-        lock (devices)
-            devices.Remove(device);
-    }
-
-    /// <summary>
-    /// Changes the adapter's status, as the user switching Bluetooth does; off ends scans and connections.
-    /// </summary>
-    public void SetStatus(AdapterStatus value)
-    {
-        status.OnNext(value);
-        if (value == AdapterStatus.PoweredOn)
-            return;
-        StopScan();
-        foreach (var device in Devices())
-            device.DropConnection();
-    }
-
     public IObservable<AdapterStatus> WhenStatusChanged() => status.ObserveOn(ThreadPoolScheduler.Instance);
 
     public IObservable<IScanResult> Scan(ScanConfig config) => Observable.Defer(() =>

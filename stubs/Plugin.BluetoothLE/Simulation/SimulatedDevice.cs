@@ -53,8 +53,6 @@ public class SimulatedDevice : IDevice
 
     public virtual bool IsAdvertising => InRange && Status == ConnectionStatus.Disconnected;
 
-    public IReadOnlyList<SimulatedService> Services => services;
-
     internal SimulatedAdapter Adapter { get; set; }
 
     protected SimulatedService AddService(Guid uuid)

@@ -18,8 +18,6 @@ public class TLGB20Device : SimulatedDevice
     // LubricationUnit (3 = cm³)
     const byte Gram = 1, Oz = 2;
     const float GramsPerOunce = 28.349523f;
-    // TLGB20ActionButtonPressedCommand
-    const byte Next = 0;
 
     readonly SimulatedCharacteristic deviceName, command, response, settings, status, data, button, configuration;
     byte lubricationStatus = Initialized;
@@ -72,8 +70,6 @@ public class TLGB20Device : SimulatedDevice
     /// </summary>
     public float GreaseDensity => densityHundredths / 100f;
 
-    public bool FlashlightOn => flashlightOn;
-
     /// <summary>
     /// The user pumps the gun: once lubrication settings were received, it notifies Lubricating, the
     /// total quantity after each stroke (in the unit of the settings), then Done.
@@ -88,11 +84,6 @@ public class TLGB20Device : SimulatedDevice
             Scheduler.Schedule(StrokeInterval, () => Stroke(strokes));
         });
     }
-
-    /// <summary>
-    /// The user presses the gun's Next button.
-    /// </summary>
-    public void PressNextButton() => button.Notify(new[] { Next });
 
     protected override byte[] OnRead(SimulatedCharacteristic characteristic) =>
         characteristic == configuration
