@@ -133,13 +133,12 @@ namespace Android.App
         public bool IsShowing { get; private set; }
         internal View contentView;
         public event EventHandler DismissEvent;
-        public event EventHandler ShowEvent;
         public virtual void SetContentView(View view) => contentView = view;
         public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
         /// <summary>The view that takes what is typed: a window focuses its first focusable view when shown.</summary>
         public View CurrentFocus => contentView == null ? null : FirstFocusable(contentView);
         static View FirstFocusable(View v) => v.Focusable ? v : (v as ViewGroup)?.Children.Select(FirstFocusable).FirstOrDefault(f => f != null);
-        public virtual void Show() { IsShowing = true; Host.ShowDialog(this); ShowEvent?.Invoke(this, EventArgs.Empty); }
+        public virtual void Show() { IsShowing = true; Host.ShowDialog(this); }
         public virtual void Dismiss()
         {
             if (!IsShowing) return;

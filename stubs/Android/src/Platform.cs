@@ -100,12 +100,10 @@ namespace Android.Media
         public int Duration { get; private set; }
         public int CurrentPosition { get; private set; }
         public event EventHandler Completion;
-        public event EventHandler Prepared;
         public void SetDataSource(string path) => source = path;
         public void Prepare()
         {
             Duration = WavMillis(source);
-            Prepared?.Invoke(this, EventArgs.Empty);
         }
         public void Start()
         {

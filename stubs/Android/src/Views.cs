@@ -96,7 +96,6 @@ namespace Android.Views
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         IOnClickListener clickListener;
         IOnTouchListener touchListener;
-        IOnFocusChangeListener focusListener;
         readonly List<IOnLayoutChangeListener> layoutListeners = new();
 
         public void SetOnClickListener(IOnClickListener l) { clickListener = l; Clickable = true; }
@@ -139,7 +138,6 @@ namespace Android.Views
         {
             if (IsFocused == focused) return;
             IsFocused = focused;
-            focusListener?.OnFocusChange(this, focused);
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true, focused));
         }
 
@@ -180,7 +178,6 @@ namespace Android.Views
         public interface IOnClickListener : Android.Runtime.IJavaObject { void OnClick(View v); }
         public interface IOnLongClickListener : Android.Runtime.IJavaObject { bool OnLongClick(View v); }
         public interface IOnTouchListener : Android.Runtime.IJavaObject { bool OnTouch(View v, MotionEvent e); }
-        public interface IOnFocusChangeListener : Android.Runtime.IJavaObject { void OnFocusChange(View v, bool hasFocus); }
         public interface IOnLayoutChangeListener : Android.Runtime.IJavaObject
         {
             void OnLayoutChange(View v, int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom);

@@ -110,7 +110,6 @@ namespace Android.Widget
                 text = value ?? "";
                 if (before == text) return;
                 foreach (var w in watchers.ToList()) w.OnTextChanged(new Java.Lang.String(text), 0, before.Length, text.Length);
-                BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(before), 0, before.Length, text.Length));
                 TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), 0, before.Length, text.Length));
                 foreach (var w in watchers.ToList()) w.AfterTextChanged(new Editable(text));
                 AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new Editable(text)));
@@ -145,7 +144,6 @@ namespace Android.Widget
         public void SetFilters(IInputFilter[] filters) => Filters = filters;
         public IInputFilter[] Filters { get; private set; } = Array.Empty<IInputFilter>();
         public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
         public event EventHandler<EditorActionEventArgs> EditorAction;
         IOnEditorActionListener editorListener;
@@ -205,17 +203,14 @@ namespace Android.Widget
             {
                 if (isChecked == value) return;
                 isChecked = value;
-                checkedListener?.OnCheckedChanged(this, value);
                 CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
             }
         }
         public void Toggle() => Checked = !Checked;
         internal override void OnClickBehaviour() => Toggle();
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-        IOnCheckedChangeListener checkedListener;
         internal override string ScreenText() => (Checked ? "[x] " : "[ ] ") + Text;
 
-        public interface IOnCheckedChangeListener : Android.Runtime.IJavaObject { void OnCheckedChanged(CompoundButton buttonView, bool isChecked); }
         public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(bool isChecked) => IsChecked = isChecked; public bool IsChecked { get; } }
     }
 
@@ -249,12 +244,9 @@ namespace Android.Widget
         internal void OnChildChecked(RadioButton selected)
         {
             foreach (var r in Children.OfType<RadioButton>().Where(r => r != selected)) r.Checked = false;
-            listener?.OnCheckedChanged(this, selected.Id);
             CheckedChange?.Invoke(this, new CheckedChangeEventArgs(selected.Id));
         }
-        IOnCheckedChangeListener listener;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-        public interface IOnCheckedChangeListener : Android.Runtime.IJavaObject { void OnCheckedChanged(RadioGroup group, int checkedId); }
         public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(int checkedId) => CheckedId = checkedId; public int CheckedId { get; } }
     }
 
