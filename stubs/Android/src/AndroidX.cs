@@ -44,7 +44,7 @@ namespace AndroidX.AppCompat.App
         public new class Builder : Android.App.AlertDialog.Builder
         {
             public Builder(Context context) : base(new AlertDialog(context)) { }
-            public new AlertDialog Create() => (AlertDialog)dialog;
+            public AlertDialog Create() => (AlertDialog)dialog;
         }
     }
 }

@@ -120,7 +120,7 @@ namespace Android.Widget
         public int CurrentTextColor { get; private set; }
         public void SetTextColor(Android.Graphics.Color color) => CurrentTextColor = color.ToArgb();
         public void SetTextAppearance(int resId) { }
-        public new TextAlignment TextAlignment { get; set; }
+        public TextAlignment TextAlignment { get; set; }
         InputTypes inputType;
         /// <summary>The input type; a password type masks the text (the password transformation), as setInputType does.</summary>
         public InputTypes InputType
