@@ -75,9 +75,7 @@ namespace AndroidX.Core.Content
 
 namespace AndroidX.Core.Content.Res
 {
-    public static class ResourcesCompat
-    {
-    }
+    public static class ResourcesCompat { }
 }
 
 namespace AndroidX.Core.Text
@@ -91,16 +89,12 @@ namespace AndroidX.Core.Text
 
 namespace AndroidX.Core.App
 {
-    public static class ActivityCompat
-    {
-    }
+    public static class ActivityCompat { }
 }
 
 namespace AndroidX.Core.Graphics
 {
-    public static class ColorUtils
-    {
-    }
+    public static class ColorUtils { }
 }
 
 namespace AndroidX.Core.View
@@ -112,13 +106,9 @@ namespace AndroidX.Core.View
         void OnPrepareMenu(IMenu menu) { }
     }
 
-    public interface IMenuHost : Android.Runtime.IJavaObject
-    {
-    }
+    public interface IMenuHost : Android.Runtime.IJavaObject { }
 
-    public static class MenuItemCompat
-    {
-    }
+    public static class MenuItemCompat { }
 
 }
 

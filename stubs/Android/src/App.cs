@@ -122,9 +122,7 @@ namespace Android.App
         }
     }
 
-    public class ContextThemeWrapper : ContextWrapper
-    {
-    }
+    public class ContextThemeWrapper : ContextWrapper { }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
     {

@@ -73,9 +73,7 @@ namespace Android.Content
         public static Intent CreateChooser(Intent target, string title) => target;
     }
 
-    public interface IDialogInterface : Android.Runtime.IJavaObject
-    {
-    }
+    public interface IDialogInterface : Android.Runtime.IJavaObject { }
 
     public interface IDialogInterfaceOnCancelListener : Android.Runtime.IJavaObject
     {
@@ -95,9 +93,7 @@ namespace Android.Content
 
     public enum DialogButtonType { Positive = -1, Neutral = -3 }
 
-    public class ActivityNotFoundException : Java.Lang.Exception
-    {
-    }
+    public class ActivityNotFoundException : Java.Lang.Exception { }
 
     public static class DialogInterface
     {

@@ -199,9 +199,7 @@ namespace Java.Interop
 
 namespace Android.Runtime
 {
-    public interface IJavaObject : IDisposable
-    {
-    }
+    public interface IJavaObject : IDisposable { }
 
     public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1 }
 

@@ -107,9 +107,7 @@ namespace Google.Android.Material.AppBar
 
 namespace Google.Android.Material.Animation
 {
-    public static class AnimationUtils
-    {
-    }
+    public static class AnimationUtils { }
 }
 
 namespace Google.Android.Material.BottomNavigation

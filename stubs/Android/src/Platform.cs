@@ -8,9 +8,7 @@ namespace Android.Animation
 {
     public abstract class Animator : Java.Lang.Object
     {
-        public interface IAnimatorListener : Android.Runtime.IJavaObject
-        {
-        }
+        public interface IAnimatorListener : Android.Runtime.IJavaObject { }
     }
 
     public abstract class AnimatorListenerAdapter : Java.Lang.Object, Animator.IAnimatorListener
@@ -23,9 +21,7 @@ namespace Android.Animation
 
 namespace Android.Views.Animations
 {
-    public class Animation : Java.Lang.Object
-    {
-    }
+    public class Animation : Java.Lang.Object { }
 
     public class AlphaAnimation : Animation { }
 }

@@ -204,9 +204,7 @@ namespace Android.Util
         public static int ComplexToDimensionPixelSize(int data, DisplayMetrics metrics) => (int)(data * metrics.Density);
     }
 
-    public interface IAttributeSet : Android.Runtime.IJavaObject
-    {
-    }
+    public interface IAttributeSet : Android.Runtime.IJavaObject { }
 }
 
 namespace Android

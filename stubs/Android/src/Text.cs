@@ -62,9 +62,7 @@ namespace Android.Text
         public IEditable Editable { get; }
     }
 
-    public interface IInputFilter : Android.Runtime.IJavaObject
-    {
-    }
+    public interface IInputFilter : Android.Runtime.IJavaObject { }
 
     public class InputFilterLengthFilter : Java.Lang.Object, IInputFilter
     {

@@ -1,5 +1,5 @@
 // Stands in for Android.Views of Mono.Android: a View tree that keeps what it is given, finds views
-// by id, runs click/touch/focus listeners and, once in a window, layout listeners (sizes: fixed,
+// by id, runs click/focus listeners and, once in a window, layout listeners (sizes: fixed,
 // the parent's for match_parent, the content's else), and a LayoutInflater that reads the app's
 // layout XML and creates the views it names (framework, AndroidX/Material and the app's own classes).
 using System.Reflection;
