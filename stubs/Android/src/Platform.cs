@@ -22,8 +22,6 @@ namespace Android.Animation
 namespace Android.Views.Animations
 {
     public class Animation : Java.Lang.Object { }
-
-    public class AlphaAnimation : Animation { }
 }
 
 namespace Android.Webkit
