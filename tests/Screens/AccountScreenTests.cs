@@ -24,8 +24,7 @@ public class AccountScreenTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
         await OnHost.LaunchToTabs();
-        OnHost.Tap("downloadButton");
-        await OnHost.Shows("Download completed");
+        await OnHost.Download();
         await OnHost.TapRow("recyclerView", "Pump P-101 round");
         await Wait.Until(() => OnHost.View<View>("upload_button")?.Visibility == ViewStates.Gone);
         await OnHost.TapRow("fl_list", "Pulp preparation");
@@ -81,7 +80,7 @@ public class AccountScreenTests
         await app.Get<IUserSettings>().SetSelectedCompany("c-1", "Nordvik Paper");
         await OnHost.LaunchToTabs();
         await OnHost.Shows("== MainActivity - Routes - Nordvik Paper");
-        Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_more"));
+        await OnHost.SelectTab("tab_more");
         await OnHost.Shows("Company\n  Nordvik Paper");
         await OnHost.TapRow("more_fragment_list", "Nordvik Paper");
         await OnHost.Until<SelectCompanyActivity>();

@@ -16,9 +16,6 @@ namespace BrilaNor.Tests.Screens;
 // J2 (login-expired prompt), J6 (what's new), J24 (rewalk), J26 (delete a route).
 public class DialogScreenTests
 {
-    /// <summary>Waits until the routes list has loaded (it takes no taps while it loads, the download button neither).</summary>
-    static Task RoutesLoaded() => Wait.Until(() => OnHost.View<Android.Views.View>("downloadButton")?.Enabled == true);
-
     /// <summary>Waits until the route's row is no longer dimmed (a route opens once no download or upload runs).</summary>
     static Task RouteEnabled(string route) => Wait.Until(() => OnHost.View<AndroidX.RecyclerView.Widget.RecyclerView>("recyclerView").Holders
         .Any(h => Host.Texts(h.ItemView).Contains(route) && h.ItemView.FindViewById<Android.Views.View>(OnHost.Id("routeName")).Alpha == 1));
@@ -42,7 +39,7 @@ public class DialogScreenTests
         OnHost.Tap("ContinueOnBoardingButton");
         await OnHost.Until<MainActivity>();
         await OnHost.Shows("No ongoing routes");
-        await RoutesLoaded();
+        await OnHost.RoutesLoaded();
 
         await TestApp.NewStart();
         Host.Launch(typeof(InitialActivity));
@@ -58,9 +55,8 @@ public class DialogScreenTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
         await OnHost.LaunchToTabs();
-        OnHost.Tap("downloadButton");
-        await OnHost.Shows("Download completed");
-        await RoutesLoaded();
+        await OnHost.Download();
+        await OnHost.RoutesLoaded();
         // A week later, the app started again.
         await app.Get<ISQLiteSettingsRepository>().UpdateRefreshTokenTimestamp(SyncSteps.Email, DateTime.UtcNow.AddDays(-7));
         await TestApp.NewStart();
@@ -85,9 +81,8 @@ public class DialogScreenTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
         await OnHost.LaunchToTabs();
-        OnHost.Tap("downloadButton");
-        await OnHost.Shows("Download completed");
-        await RoutesLoaded();
+        await OnHost.Download();
+        await OnHost.RoutesLoaded();
         await OnHost.Shows("Rewalk route");
         OnHost.Tap("rewalkRoutesButton");
 
@@ -112,7 +107,7 @@ public class DialogScreenTests
             await app.Get<ISQLiteRouteTemplatesRepository>().AddTemplate(new SQLiteRouteTemplate { Id = TestData.TemplateId, Name = "Night shift round" }, true);
             local = await app.Get<IRouteTemplateService>().CreateRouteInstance(TestData.TemplateId, DateTimeOffset.UtcNow.AddDays(2).ToUnixTimeMilliseconds());
         });
-        await RoutesLoaded();
+        await OnHost.RoutesLoaded();
 
         await OnHost.LongPressRow("recyclerView", "Morning round");
         Assert.Empty(Host.Dialogs);
@@ -124,7 +119,7 @@ public class DialogScreenTests
         await OnHost.TapRow("recyclerView", "Morning round");
         await OnHost.Shows("Pump station");
         OnHost.Back();
-        await RoutesLoaded();
+        await OnHost.RoutesLoaded();
         await OnHost.Shows("Morning round");
         Assert.DoesNotContain("Night shift round", OnHost.Screen);
     }
@@ -135,7 +130,7 @@ public class DialogScreenTests
     public async Task LocationListsItsAssetsPointsAndItsMenuPicksACompliance()
     {
         var app = await OnHost.RoutesTab();
-        await RoutesLoaded();
+        await OnHost.RoutesLoaded();
         await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.Shows("Pump 1");
@@ -165,9 +160,8 @@ public class DialogScreenTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
         await OnHost.LaunchToTabs();
-        OnHost.Tap("downloadButton");
-        await OnHost.Shows("Download completed");
-        await RoutesLoaded();
+        await OnHost.Download();
+        await OnHost.RoutesLoaded();
         var measurements = app.Get<BrilaNor.Core.Services.Measurements.IMeasurementService>();
         await measurements.SaveMeasurement(await measurements.CreateMeasurement(Seed.PtVel, "r-1", 6.2, 1480, MeasurementType.Velocity, null, null, "QC-7", false));
         await measurements.SaveMeasurement(await measurements.CreateTemperatureMeasurement(Seed.PtTemp, "r-1", 52.5, "QC-7"));
@@ -209,7 +203,7 @@ public class DialogScreenTests
     public async Task MetadataSheetTakesANoteAPhotoAndAnAudioClip()
     {
         var app = await OnHost.RoutesTab();
-        await RoutesLoaded();
+        await OnHost.RoutesLoaded();
         await OnHost.OpenRoute("Morning round");
         await OnHost.TapRow("fl_list", "Pump station");
         await OnHost.TapRow("recycler_view", "Findings");

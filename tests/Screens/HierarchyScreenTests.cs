@@ -28,7 +28,7 @@ public class HierarchyScreenTests
         await SyncSteps.SignIn(app);
         if (setup != null) await setup(app);
         await OnHost.LaunchToTabs();
-        Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id(tab));
+        await OnHost.SelectTab(tab);
         return app;
     }
 
@@ -124,8 +124,7 @@ public class HierarchyScreenTests
             data.Templates.Single(t => t.Id == "t-1").PointOrder.Add(new GraphQLPointOrder { Id = Seed.PtCurrent });
             return Task.CompletedTask;
         });
-        OnHost.Tap("downloadButton");
-        await OnHost.Shows("Download completed");
+        await OnHost.Download();
         await OnHost.TapRow("recyclerView", "Pump P-101 round");
         // The list takes taps once loaded; its load ends by hiding the upload button (nothing collected).
         await Wait.Until(() => OnHost.Screen.Contains("Drying section") && !OnHost.Screen.Contains("(Upload)"));

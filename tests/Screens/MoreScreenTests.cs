@@ -28,7 +28,7 @@ public class MoreScreenTests
         if (more != null) await more(app);
         await TestApp.NewStart();
         await OnHost.LaunchToTabs();
-        Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_more"));
+        await OnHost.SelectTab("tab_more");
         await OnHost.Shows(TestData.Email);
         return app;
     }

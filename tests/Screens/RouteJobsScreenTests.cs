@@ -31,8 +31,7 @@ public class RouteJobsScreenTests
         await SyncSteps.SignIn(app);
         if (more != null) await more(app);
         await OnHost.LaunchToTabs();
-        OnHost.Tap("downloadButton");
-        await OnHost.Shows("Download completed");
+        await OnHost.Download();
         return app;
     }
 
@@ -218,8 +217,8 @@ public class DeveloperMessageTests
             await Wait.Until(async () => await app.Get<IDeveloperMessageRepository>().GetNextMessage() == null);
 
             // Another route list in the same run: the hierarchy tab and back.
-            Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_hierarchy"));
-            Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_routes"));
+            await OnHost.SelectTab("tab_hierarchy");
+            await OnHost.SelectTab("tab_routes");
             await OnHost.Shows("No ongoing routes");
             Host.Idle();
             Assert.Empty(Host.Dialogs);

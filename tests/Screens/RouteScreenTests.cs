@@ -90,8 +90,7 @@ public class RouteScreenTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
         await OnHost.LaunchToTabs();
-        OnHost.Tap("downloadButton");
-        await OnHost.Shows("Download completed");
+        await OnHost.Download();
         await OnHost.OpenRoute("Pump P-101 round");
         await OnHost.TapRow("fl_list", "Pulp preparation");
         await OnHost.TapRow("recycler_view", "Refiner pump P-101");

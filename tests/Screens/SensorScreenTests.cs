@@ -25,7 +25,7 @@ public class SensorScreenTests
         if (backend) await SyncSteps.SignIn(app); else await TestData.SignedInUser(app);
         if (sensor != null) SensorSteps.SwitchOn(sensor);
         await OnHost.LaunchToTabs();
-        Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id(tab));
+        await OnHost.SelectTab(tab);
         return app;
     }
 
@@ -142,8 +142,6 @@ public class SensorScreenTests
 
     static void Menu(string id) => Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id(id)));
 
-    static void SelectTab(string tab) => Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id(tab));
-
     /// <summary>The status icon of the live reading's card, as a drawable's name.</summary>
     static bool Status(string card, string drawable) =>
         OnHost.View<Google.Android.Material.Card.MaterialCardView>(card).FindViewById<ImageView>(OnHost.Id("icon_status")).ImageResource ==
@@ -155,7 +153,7 @@ public class SensorScreenTests
         // A QuickCollect 2: 17 mm/s peak, 1.1 gE peak, 36.5 °C.
         await OnTab("tab_devices", new QuickCollect2Device(Guid.NewGuid(), "CMDT-392", "39200417", model: 1, coreFirmware: "1.4.2") { VelocityAmplitude = 17 });
         await Connect("CMDT-392");
-        SelectTab("tab_live_reading");
+        await OnHost.SelectTab("tab_live_reading");
         await OnHost.Shows("mm/s");
         Menu("item_menu_settings");
         await OnHost.Shows("MACHINE ID");
@@ -199,7 +197,7 @@ public class SensorScreenTests
     {
         await OnTab("tab_devices", new QuickCollect1Device(Guid.NewGuid()) { Velocity = 8 });
         await Connect("CMDT-391 100123");
-        SelectTab("tab_live_reading");
+        await OnHost.SelectTab("tab_live_reading");
         await OnHost.Shows("mm/s");
         OnHost.Tap("button_measure");
         await OnHost.Until<BrilaNor.XNative.Droid.Activities.LiveReading.LiveReadingResultsActivity>();
@@ -226,12 +224,11 @@ public class SensorScreenTests
     /// <summary>From the routes tab: downloads, opens the seed's route and the pump's points.</summary>
     static async Task OpenPump()
     {
-        SelectTab("tab_routes");
+        await OnHost.SelectTab("tab_routes");
         // The button takes taps once the tab's list has resumed.
         await Wait.Until(() => { var tapped = false; Host.Run(() => tapped = OnHost.View<Android.Views.View>("downloadButton")?.PerformClick() == true); return tapped; });
         await OnHost.Shows("Download completed");
-        await OnHost.TapRow("recyclerView", "Pump P-101 round");
-        await Wait.Until(() => OnHost.View<Android.Views.View>("upload_button")?.Visibility == Android.Views.ViewStates.Gone);
+        await OnHost.OpenRoute("Pump P-101 round");
         await OnHost.TapRow("fl_list", "Pulp preparation");
         await OnHost.Shows("Refiner pump P-101");
     }

@@ -14,7 +14,7 @@ public class SupportScreenTests
         var app = await TestApp.StartWithBackendAsync();
         await SyncSteps.SignIn(app);
         await OnHost.LaunchToTabs();
-        Host.Run(() => OnHost.View<BottomNavigationView>("bottomNavigation").SelectedItemId = OnHost.Id("tab_more"));
+        await OnHost.SelectTab("tab_more");
         // The section's title reads Support too; its row comes after the title's.
         await OnHost.Shows("Debug support");
         Host.Run(() => Assert.True(OnHost.View<AndroidX.RecyclerView.Widget.RecyclerView>("more_fragment_list").Holders

@@ -72,6 +72,24 @@ public static class OnHost
         return app;
     }
 
+    /// <summary>Waits until the routes list has loaded (it takes no taps while it loads, the download button neither).</summary>
+    public static Task RoutesLoaded() => Wait.Until(() => View<View>("downloadButton") is not { Enabled: false });
+
+    /// <summary>Taps the routes tab's download once the list has loaded, and waits until it is done.</summary>
+    public static async Task Download()
+    {
+        await RoutesLoaded();
+        Tap("downloadButton");
+        await Shows("Download completed");
+    }
+
+    /// <summary>Picks the tab in the bottom navigation; the routes list first ends its load (a load cut off by a log-out fails).</summary>
+    public static async Task SelectTab(string tab)
+    {
+        await RoutesLoaded();
+        Host.Run(() => View<Google.Android.Material.BottomNavigation.BottomNavigationView>("bottomNavigation").SelectedItemId = Id(tab));
+    }
+
     /// <summary>The device's back button.</summary>
     public static void Back() => Host.Run(() => Top.OnBackPressed());
 
