@@ -119,6 +119,9 @@ public class AccountScreenTests
         await OnHost.TapRow("recycler_view", "Pump 1");
         await OnHost.Until<PointsActivity>();
         await OnHost.Shows("Can collect data");
+        // The switch takes a change once the page has loaded its state (it is disabled meanwhile).
+        await Wait.Until(() => OnHost.View<Switch>("cancollect_switch").Enabled);
+        Host.Idle();
 
         Host.Run(() => OnHost.View<Switch>("cancollect_switch").PerformClick());
         await OnHost.Pick("Out of service");
