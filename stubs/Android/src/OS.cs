@@ -36,7 +36,7 @@ namespace Android.OS
         public Handler() { }
         public Handler(Looper looper) { }
         public bool Post(Action action) { MainLoop.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { MainLoop.PostDelayed(action, delayMillis, this); return true; }
+        public bool PostDelayed(Action action, long delayMillis) { MainLoop.PostDelayed(action, delayMillis); return true; }
         public bool PostDelayed(Java.Lang.IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
         public Looper Looper => Looper.MainLooper;
     }
@@ -44,20 +44,10 @@ namespace Android.OS
     /// <summary>The main looper's queue: posted work always waits its turn on the main thread.</summary>
     public static class MainLoop
     {
-        static readonly List<(object owner, CancellationTokenSource cts)> delayed = new();
-
         public static void Post(Action action) => MainThread.Enqueue(action);
 
-        public static void PostDelayed(Action action, long delayMillis, object owner)
-        {
-            var cts = new CancellationTokenSource();
-            lock (delayed) delayed.Add((owner, cts));
-            Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis)), cts.Token).ContinueWith(t =>
-            {
-                lock (delayed) delayed.RemoveAll(d => d.cts == cts);
-                if (!t.IsCanceled) Post(action);
-            });
-        }
+        public static void PostDelayed(Action action, long delayMillis) =>
+            Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis))).ContinueWith(_ => Post(action));
     }
 
     public static class Process

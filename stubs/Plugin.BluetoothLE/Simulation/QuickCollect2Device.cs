@@ -32,7 +32,6 @@ public class QuickCollect2Device : SimulatedDevice
     readonly SerialDisposable run = new();
     readonly Random random = new();
     int batteryLevel = 87;
-    byte icpStatus;
 
     /// <param name="model">0 CMDT-392, 1 CMDT-392-EX, 2 CMDT-392W3.</param>
     /// <param name="coreFirmware">"major.minor.patch".</param>
@@ -95,7 +94,7 @@ public class QuickCollect2Device : SimulatedDevice
 
     static byte[] VersionBytes(string version) => version.Split('.').Select(byte.Parse).ToArray();
 
-    byte[] DiagnosticsValue() => new[] { (byte)batteryLevel, icpStatus };
+    byte[] DiagnosticsValue() => new[] { (byte)batteryLevel, (byte)0 }; // ICP status: no fault
 
     protected override void OnWrite(SimulatedCharacteristic characteristic, byte[] data)
     {
