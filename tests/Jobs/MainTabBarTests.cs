@@ -21,10 +21,7 @@ public class MainTabBarTests
 
         var populate = presenter.Populate();
         // The tab host shows the company selector; the user closes it without a choice.
-        for (var i = 0; i < 500 && screen.Of(nameof(IMainTabBarView.OnShowCompanySelector)).Count == 0; i++)
-        {
-            await Task.Delay(10);
-        }
+        await Wait.Until(() => screen.Of(nameof(IMainTabBarView.OnShowCompanySelector)).Count > 0);
         screen.Last<TaskCompletionSource<bool>>(nameof(IMainTabBarView.OnShowCompanySelector)).SetResult(false);
 
         Assert.False(await populate);
