@@ -21,12 +21,8 @@ public class AccountScreenTests
     /// <summary>Signed in against the server's stand-in, the routes downloaded, the pump's asset page open.</summary>
     static async Task<TestApp> PumpPage()
     {
-        var app = await TestApp.StartWithBackendAsync();
-        await SyncSteps.SignIn(app);
-        await OnHost.LaunchToTabs();
-        await OnHost.Download();
-        await OnHost.TapRow("recyclerView", "Pump P-101 round");
-        await Wait.Until(() => OnHost.View<View>("upload_button")?.Visibility == ViewStates.Gone);
+        var app = await OnHost.Downloaded();
+        await OnHost.OpenRoute("Pump P-101 round");
         await OnHost.TapRow("fl_list", "Pulp preparation");
         await OnHost.TapRow("recycler_view", "Refiner pump P-101");
         await OnHost.Until<PointsActivity>();

@@ -52,10 +52,7 @@ public class DialogScreenTests
     [Fact]
     public async Task LoginExpiredBannersLogInRefreshesTheSession()
     {
-        var app = await TestApp.StartWithBackendAsync();
-        await SyncSteps.SignIn(app);
-        await OnHost.LaunchToTabs();
-        await OnHost.Download();
+        var app = await OnHost.Downloaded();
         await OnHost.RoutesLoaded();
         // A week later, the app started again.
         await app.Get<ISQLiteSettingsRepository>().UpdateRefreshTokenTimestamp(SyncSteps.Email, DateTime.UtcNow.AddDays(-7));
@@ -78,10 +75,7 @@ public class DialogScreenTests
     [Fact]
     public async Task RewalkOfADownloadedTemplateOpensTheNewRoutesLocations()
     {
-        var app = await TestApp.StartWithBackendAsync();
-        await SyncSteps.SignIn(app);
-        await OnHost.LaunchToTabs();
-        await OnHost.Download();
+        var app = await OnHost.Downloaded();
         await OnHost.RoutesLoaded();
         await OnHost.Shows("Rewalk route");
         OnHost.Tap("rewalkRoutesButton");
@@ -143,7 +137,7 @@ public class DialogScreenTests
         OnHost.Back();
         await OnHost.Until<MainActivity>();
 
-        Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id("main_menu_toolbar_button_more")));
+        OnHost.Menu("main_menu_toolbar_button_more");
         await OnHost.Shows("Not monitored\n    Out of service");
         await OnHost.Pick("Out of service");
         await OnHost.Shows("Under maintenance");
@@ -157,10 +151,7 @@ public class DialogScreenTests
     [Fact]
     public async Task CollectedDataOfALocationShowsItsRowsAndDeleteRemovesThem()
     {
-        var app = await TestApp.StartWithBackendAsync();
-        await SyncSteps.SignIn(app);
-        await OnHost.LaunchToTabs();
-        await OnHost.Download();
+        var app = await OnHost.Downloaded();
         await OnHost.RoutesLoaded();
         var measurements = app.Get<BrilaNor.Core.Services.Measurements.IMeasurementService>();
         await measurements.SaveMeasurement(await measurements.CreateMeasurement(Seed.PtVel, "r-1", 6.2, 1480, MeasurementType.Velocity, null, null, "QC-7", false));

@@ -24,17 +24,6 @@ namespace BrilaNor.Tests.Screens;
 // numeric, single- and multi-choice points (J13-J15) and the upload (J23).
 public class RouteJobsScreenTests
 {
-    /// <summary>Signed in against the server's stand-in (and what more does), the routes downloaded from the routes tab.</summary>
-    static async Task<TestApp> Downloaded(Func<TestApp, Task> more = null)
-    {
-        var app = await TestApp.StartWithBackendAsync();
-        await SyncSteps.SignIn(app);
-        if (more != null) await more(app);
-        await OnHost.LaunchToTabs();
-        await OnHost.Download();
-        return app;
-    }
-
     /// <summary>The point of TestData's route on its page, opened from the tabs of the stored user.</summary>
     static async Task<TestApp> OnPoint(string point)
     {
@@ -58,7 +47,7 @@ public class RouteJobsScreenTests
     public async Task DownloadListsTheUsersRoutesAndStoresTheFilesTheSettingsAskFor()
     {
         // Asset images switched off in the download settings; additional files stay on.
-        var app = await Downloaded(app => app.Get<IUserSettings>().SetDownloadAssetImages(false));
+        var app = await OnHost.Downloaded(app => app.Get<IUserSettings>().SetDownloadAssetImages(false));
         Assert.Contains("Dryer check\n  Due by ", OnHost.Screen);
         Assert.Contains("Pump P-101 round\n  Due by ", OnHost.Screen);
         Assert.Contains("(Rewalk route)", OnHost.Screen);
@@ -105,7 +94,7 @@ public class RouteJobsScreenTests
     [Fact]
     public async Task AValueOnARoutesLocationSendsTheRouteInProgress()
     {
-        var app = await Downloaded();
+        var app = await OnHost.Downloaded();
         await OnHost.OpenRoute("Dryer check");
         Assert.Contains("Nordvik Mill / PM3 Paper Machine\n  Drying section", OnHost.Screen);
         await OnHost.TapRow("fl_list", "Drying section");
@@ -162,7 +151,7 @@ public class RouteJobsScreenTests
     [Fact]
     public async Task UploadButtonSendsWhatWasCollectedAndTheRouteStatuses()
     {
-        var app = await Downloaded();
+        var app = await OnHost.Downloaded();
         // Walked (stored on the device as the point, note, asset and QR screens store it) while the
         // pump round is open: the round finished with two values and a note, the fan out of service,
         // its code linked offline; then back to the list.

@@ -54,7 +54,7 @@ public class RouteScreenTests
     {
         var app = await OnHost.RoutesTab(Jobs.FilterTests.SecondRoute);
         await OnHost.Shows("Evening round");
-        Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id("action_filter")));
+        OnHost.Menu("action_filter");
         await OnHost.Until<FilterActivity>();
         await OnHost.Shows("North site");
         Assert.Equal("Company", OnHost.View<TextView>("companyNameText").Text);
@@ -87,10 +87,7 @@ public class RouteScreenTests
     public async Task AdditionalFileButtonOpensThePointsPdfAndCloseReturns()
     {
         // Signed in against the server's stand-in, the routes downloaded from the routes tab.
-        var app = await TestApp.StartWithBackendAsync();
-        await SyncSteps.SignIn(app);
-        await OnHost.LaunchToTabs();
-        await OnHost.Download();
+        var app = await OnHost.Downloaded();
         await OnHost.OpenRoute("Pump P-101 round");
         await OnHost.TapRow("fl_list", "Pulp preparation");
         await OnHost.TapRow("recycler_view", "Refiner pump P-101");

@@ -140,8 +140,6 @@ public class SensorScreenTests
         Assert.Contains("TotalQuantity: 2.339", OnHost.Screen);
     }
 
-    static void Menu(string id) => Host.Run(() => ((AndroidX.Activity.ComponentActivity)OnHost.Top).SelectMenuItem(OnHost.Id(id)));
-
     /// <summary>The status icon of the live reading's card, as a drawable's name.</summary>
     static bool Status(string card, string drawable) =>
         OnHost.View<Google.Android.Material.Card.MaterialCardView>(card).FindViewById<ImageView>(OnHost.Id("icon_status")).ImageResource ==
@@ -155,7 +153,7 @@ public class SensorScreenTests
         await Connect("CMDT-392");
         await OnHost.SelectTab("tab_live_reading");
         await OnHost.Shows("mm/s");
-        Menu("item_menu_settings");
+        OnHost.Menu("item_menu_settings");
         await OnHost.Shows("MACHINE ID");
         Host.Run(() => { var id = OnHost.View<EditText>("input"); id.Type("Fan 12"); id.ClearFocus(); });
 

@@ -90,6 +90,20 @@ public static class OnHost
         Host.Run(() => View<Google.Android.Material.BottomNavigation.BottomNavigationView>("bottomNavigation").SelectedItemId = Id(tab));
     }
 
+    /// <summary>Signed in against the server's stand-in (and what more does), the routes downloaded from the routes tab.</summary>
+    public static async Task<TestApp> Downloaded(Func<TestApp, Task> more = null)
+    {
+        var app = await TestApp.StartWithBackendAsync();
+        await SyncSteps.SignIn(app);
+        if (more != null) await more(app);
+        await LaunchToTabs();
+        await Download();
+        return app;
+    }
+
+    /// <summary>Picks the item of the top activity's options menu.</summary>
+    public static void Menu(string id) => Host.Run(() => ((AndroidX.Activity.ComponentActivity)Top).SelectMenuItem(Id(id)));
+
     /// <summary>The device's back button.</summary>
     public static void Back() => Host.Run(() => Top.OnBackPressed());
 
