@@ -247,10 +247,12 @@ namespace BrilaNor.Droid.Fragments.Devices.DeviceInfo.DeviceDebug
             if (parent.Id == Resource.Id.cmdSpinner)
             {
                 currentCommand = presenter.CommandsMap.Values.ToArray()[position];
-                // Enumerable.Range takes a start and a count, so the list holds MaxValue numbers
-                // beginning at MinValue. For example, Min 1 and Max 3 gives 1, 2, 3, while Min 0
-                // and Max 3 gives 0, 1, 2.
-                var values = Enumerable.Range(currentCommand.MinValue, currentCommand.MaxValue).Select(v => v.ToString()).ToArray();
+                // Enumerable.Range takes a start and a count, so the list holds every number
+                // from MinValue to MaxValue inclusive. For example, Min 1 and Max 3 gives 1, 2, 3,
+                // while Min 0 and Max 3 gives 0, 1, 2, 3. Payload-less commands get no values, so
+                // no selection gives them one.
+                var count = currentCommand.Type == CommandParameters.PayloadType.None ? 0 : currentCommand.MaxValue - currentCommand.MinValue + 1;
+                var values = Enumerable.Range(currentCommand.MinValue, count).Select(v => v.ToString()).ToArray();
                 // Payload-less commands reset the value to -1 so no payload is sent. For other
                 // commands, the previous value stays until the value spinner reports a selection.
                 if (currentCommand.Type == CommandParameters.PayloadType.None)
