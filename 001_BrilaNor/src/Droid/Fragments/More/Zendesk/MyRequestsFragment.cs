@@ -36,8 +36,8 @@ namespace BrilaNor.Droid.Fragments.More.Zendesk
 			myRequestsList.AddItemDecoration(new DividerItemDecoration(myRequestsList.Context, DividerItemDecoration.Vertical));
 			myRequestsList.SetLayoutManager(new LinearLayoutManager(view.Context));
 			myRequestsList.SetAdapter(this.adapter);
-			// Subscribed each time the view is created and removed in OnPause, so handlers do not
-			// pile up across view recreation.
+			// Subscribed each time the view is created, removed in OnPause and re-added in OnResume,
+			// so handlers do not pile up across view recreation.
 			this.adapter.OnTicketSelected += OnTicketSelected;
 
 			return view;
@@ -49,6 +49,14 @@ namespace BrilaNor.Droid.Fragments.More.Zendesk
 
             // Tickets are fetched again each time the view is created.
             await this.presenter.Populate();
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+
+            this.adapter.OnTicketSelected -= OnTicketSelected;
+            this.adapter.OnTicketSelected += OnTicketSelected;
         }
 
         public override void OnPause()
