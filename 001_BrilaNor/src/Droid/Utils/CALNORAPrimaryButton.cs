@@ -61,8 +61,7 @@ public class CALNORAPrimaryButton : MaterialButton
 		SetBackgroundResource(Resource.Drawable.rounded_solid_button);
 		InsetBottom = 32;
 		InsetTop = 32;
-		// Captures the label set during construction so StopLoading can restore it; later Text
-		// changes are not picked up here.
+		// Initial label; StartLoading captures the current label again before clearing it.
 		text = Text;
 	}
 
@@ -88,6 +87,8 @@ public class CALNORAPrimaryButton : MaterialButton
 		circularProgressIndicator.SetColorFilter(new PorterDuffColorFilter(Color.White, PorterDuff.Mode.DstAtop));
 
 		// Only the spinner shows, and clicks stay off until loading stops.
+		if (!loading)
+			text = Text;
 		Text = string.Empty;
 		Icon = circularProgressIndicator;
 		IconGravity = IconGravityTextEnd;
