@@ -162,15 +162,15 @@ namespace BrilaNor.XNative.Droid.Activities.Routes
             }
             else if (holder is MeasurementViewHolder normalHolder)
             {
-                // Single() throws unless the list holds exactly one entry. Empty lists land here
+                // SingleOrDefault() gives null for an empty list, which hides the card. Empty lists land here
                 // as single rows.
-                var viewModel = list.Single();
+                var viewModel = list.SingleOrDefault();
                 normalHolder.Setup(viewModel);
             }
             else if (holder is FailedMeasurementViewHolder failedHolder)
             {
-                var viewModel = list.Single();
-                // For failed rows, the entry must be a CollectedData and hold exactly one item.
+                var viewModel = list.First(m => m.Failed);
+                // For failed rows, the failed entry must be a CollectedData.
                 failedHolder.Title = ((CollectedData)viewModel).Title.Translate();
                 failedHolder.Subtitle = TK.Points.CollectedDataFailedLabel.Translate();
             }
