@@ -187,12 +187,12 @@ public class AccountScreenTests
         var image = (ImageView)group.GetChildAt(0);
         var marker = group.Children.OfType<MeasurementLocationButtonWithText>().Single();
         await Wait.Until(() => marker.TranslationX > 0);
-        // The picture is fitted into the image view, centred; the marker's centre (30 px in from
-        // its corner) is on the location.
+        // The picture is fitted into the image view, centred; the marker's centre (51 px in from
+        // the corner of its 102 px box) is on the location.
         var (w, h, bw, bh) = (image.Width, image.Height, image.Bitmap.Width, image.Bitmap.Height);
         var scale = Math.Min(w / (float)bw, h / (float)bh);
-        Assert.Equal((w - bw * scale) / 2 + bw * scale * 0.3 - 30, marker.TranslationX, 0.5);
-        Assert.Equal((h - bh * scale) / 2 + bh * scale * 0.45 - 30, marker.TranslationY, 0.5);
+        Assert.Equal((w - bw * scale) / 2 + bw * scale * 0.3 - 51, marker.TranslationX, 0.5);
+        Assert.Equal((h - bh * scale) / 2 + bh * scale * 0.45 - 51, marker.TranslationY, 0.5);
 
         OnHost.Tap("btn_close");
         await Wait.Until(() => OnHost.View<RelativeLayout>("relativeLayout1") == null);

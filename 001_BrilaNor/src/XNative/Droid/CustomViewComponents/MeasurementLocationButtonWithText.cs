@@ -106,6 +106,7 @@ public sealed class MeasurementLocationButtonWithText : View, View.IOnClickListe
         xPos = 0;
         yPos = 0;
         float scalar = 0;
+        var centre = LayoutParameters!.Width / 2f;
 
         this.coordinate = coordinate;
 
@@ -116,24 +117,24 @@ public sealed class MeasurementLocationButtonWithText : View, View.IOnClickListe
             if (bmpAspectRation <= ivAspectRation)
             {
                 // Example: view 600×800, bitmap 300×600 → scale 800/600, width 400, side offset
-                // 100, so X 0.5 lands at 100+200−30 = 270.
+                // 100, so X 0.5 lands at 100+200−51 = 249.
                 scalar = ivHeight / (float)bmpHeight;
                 realWidth = bmpWidth * scalar;
                 realHeight = ivHeight;
-                // The inner radius is subtracted to move from centre to corner, but the view box
-                // is larger than that radius, so the circle is not centred exactly on the point.
-                yPos = realHeight * coordinate.Y - OrangeInnerRadius;
+                // Half the view box is subtracted to move from centre to corner, so the circle
+                // is centred on the point.
+                yPos = realHeight * coordinate.Y - centre;
                 var offset = (ivWidth - realWidth) / 2;
-                xPos = offset + realWidth * coordinate.X - OrangeInnerRadius;
+                xPos = offset + realWidth * coordinate.X - centre;
             }
             else
             {
                 scalar = ivWidth / (float)bmpWidth;
                 realHeight = bmpHeight * scalar;
                 realWidth = ivWidth;
-                xPos = realWidth * coordinate.X - OrangeInnerRadius;
+                xPos = realWidth * coordinate.X - centre;
                 var offset = (ivHeight - realHeight) / 2;
-                yPos = offset + realHeight * coordinate.Y - OrangeInnerRadius;
+                yPos = offset + realHeight * coordinate.Y - centre;
             }
         }
         else
@@ -143,18 +144,18 @@ public sealed class MeasurementLocationButtonWithText : View, View.IOnClickListe
                 scalar = ivWidth / (float)bmpWidth;
                 realHeight = bmpHeight * scalar;
                 realWidth = ivWidth;
-                xPos = realWidth * coordinate.X - OrangeInnerRadius;
+                xPos = realWidth * coordinate.X - centre;
                 var offset = (ivHeight - realHeight) / 2;
-                yPos = offset + realHeight * coordinate.Y - OrangeInnerRadius;
+                yPos = offset + realHeight * coordinate.Y - centre;
             }
             else
             {
                 scalar = ivHeight / (float)bmpHeight;
                 realWidth = bmpWidth * scalar;
                 realHeight = ivHeight;
-                yPos = realHeight * coordinate.Y - OrangeInnerRadius;
+                yPos = realHeight * coordinate.Y - centre;
                 var offset = (ivWidth - realWidth) / 2;
-                xPos = offset + realWidth * coordinate.X - OrangeInnerRadius;
+                xPos = offset + realWidth * coordinate.X - centre;
             }
         }
         SetX((float)xPos);
