@@ -30,6 +30,7 @@ public static class ActivityExtensions
     private static EventHandler? cancelEventHandler;
     private static Button? okButton;
     private static EventHandler? okEventHandler;
+    private static PopupWindow? pendingWindow;
 
     /// <summary>
     /// Dismisses the current popup window and drops the static view and handler references so the
@@ -37,13 +38,14 @@ public static class ActivityExtensions
     /// </summary>
     public static void ClosePopup(this PopupActivity baseActivity)
     {
+        pendingWindow = null;
         baseActivity.PopupWindow?.Dismiss();
         ClearLayout();
     }
 
     /// <summary>
-    /// A null button text hides the cancel button; otherwise the handler runs the caller's callback
-    /// first and then closes the popup.
+    /// A null button text hides the cancel button; otherwise the handler closes the popup first and
+    /// then runs the caller's callback.
     /// </summary>
     private static void SetupCancelButton(this PopupActivity popupActivity, string? buttonText, EventHandler? eventHandler)
     {
@@ -57,16 +59,16 @@ public static class ActivityExtensions
             // The wrapper is kept in a field so ClearLayout can unsubscribe exactly this delegate.
             cancelEventHandler = (s, e) =>
             {
-                eventHandler?.Invoke(s, e);
                 popupActivity.ClosePopup();
+                eventHandler?.Invoke(s, e);
             };
             cancelButton.Click += cancelEventHandler;
         }
     }
 
     /// <summary>
-    /// Same rule as the cancel button: null text hides the OK button, and a click runs the callback
-    /// and then closes the popup.
+    /// Same rule as the cancel button: null text hides the OK button, and a click closes the popup
+    /// and then runs the callback.
     /// </summary>
     private static void SetupOKButton(this PopupActivity popupActivity, string? buttonText, EventHandler? eventHandler)
     {
@@ -79,8 +81,8 @@ public static class ActivityExtensions
             okButton!.Text = buttonText;
             okEventHandler = (s, e) =>
             {
-                eventHandler?.Invoke(s, e);
                 popupActivity.ClosePopup();
+                eventHandler?.Invoke(s, e);
             };
             okButton.Click += okEventHandler;
         }
@@ -228,16 +230,18 @@ public static class ActivityExtensions
         // dismissed.
         if (rootView != null)
         {
-            baseActivity.PopupWindow = new PopupWindow(popup, width, height, true);
+            var window = new PopupWindow(popup, width, height, true);
+            baseActivity.PopupWindow = window;
+            pendingWindow = window;
 
-            // The window is shown 250 ms later on the root view's thread, and only if the activity
-            // is still alive then, since showing a window over a finishing or destroyed activity
-            // fails.
+            // The window is shown 250 ms later on the root view's thread, and only if it has not
+            // been closed or replaced meanwhile and the activity is still alive then, since showing
+            // a window over a finishing or destroyed activity fails.
             Java.Lang.Runnable r = new Java.Lang.Runnable(() =>
             {
-                if (!baseActivity.IsDestroyed && !baseActivity.IsFinishing)
+                if (pendingWindow == window && !baseActivity.IsDestroyed && !baseActivity.IsFinishing)
                 {
-                    baseActivity.PopupWindow.ShowAtLocation(rootView, GravityFlags.Center, 0, 0);
+                    window.ShowAtLocation(rootView, GravityFlags.Center, 0, 0);
                 }
             });
             rootView.PostDelayed(r, 250);
