@@ -167,9 +167,13 @@ namespace BrilaNor.XNative.Droid.Fragments.Hierarchy
                 else if (plant.DownloadState == PlantDownloadState.Downloaded)
                 {
                     // Downloaded plants show an icon chosen from their download progress. Any
-                    // other state leaves the icon as it was last set on this recycled view.
+                    // other state hides the icon.
                     plantCell.ImageView.SetImageResource(GetImageForPlant(plant));
                     plantCell.ImageView.Visibility = ViewStates.Visible;
+                }
+                else
+                {
+                    plantCell.ImageView.Visibility = ViewStates.Gone;
                 }
 
                 //this button inside the row is used as a download button or cancel button depending on the state of the asset for each plant.
