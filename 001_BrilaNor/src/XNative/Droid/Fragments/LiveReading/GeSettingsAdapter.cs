@@ -92,8 +92,8 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
         {
             if (holder is GeInputRow geInput)
             {
-                // The handler is detached when the row is recycled. The constructor is the only
-                // place that attaches it, so a reused holder stops reporting edits.
+                // The handler is detached when the row is recycled and attached again when the
+                // holder is next bound.
                 geInput.Input.TextChanged -= geInput.InputOnTextChanged;
             }
 
@@ -111,6 +111,8 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
                     break;
 
                 case GeInputRow geInputRow:
+                    geInputRow.Input.TextChanged -= geInputRow.InputOnTextChanged;
+                    geInputRow.Input.TextChanged += geInputRow.InputOnTextChanged;
                     // A null value leaves any existing text in place. Setting Text raises
                     // TextChanged, which reports the value back.
                     if (geInputRow.Input != null && item.Value != null)
