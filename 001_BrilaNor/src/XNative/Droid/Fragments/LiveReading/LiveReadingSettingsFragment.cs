@@ -67,10 +67,10 @@ namespace BrilaNor.XNative.Droid.Fragments.LiveReading
 
         public override void OnClick(View v)
         {
-            // If the list is null, position stays null and the tap is ignored. A view that is not
-            // a child gives -1 instead, and -1 would fail as an index below.
+            // If the list is null, position stays null and the tap is ignored. A view without a
+            // valid layout position gives -1 instead, and that tap is ignored as well.
             var position = recyclerView?.GetChildLayoutPosition(v);
-            if (position == null)
+            if (position == null || position < 0)
             {
                 return;
             }
