@@ -155,6 +155,7 @@ namespace AndroidX.Fragment.App
         public string Tag { get; internal set; }
         public bool IsAdded => manager != null && !removing;
         public bool IsHidden { get; internal set; }
+        public bool IsResumed { get; internal set; }
         internal bool removing;
         public Lifecycle.Lifecycle Lifecycle { get; } = new Lifecycle.Lifecycle();
         public FragmentManager ParentFragmentManager => manager ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not associated with a fragment manager.");
@@ -346,8 +347,8 @@ namespace AndroidX.Fragment.App
                 if (f is DialogFragment { ShowsDialog: true } dialog) dialog.ShowDialog();
             }
             if (target.IsAtLeast(started) && !lc.CurrentState.IsAtLeast(started)) { f.OnStart(); lc.CurrentState = started; f.childDispatch(started); }
-            if (target.IsAtLeast(resumed) && !lc.CurrentState.IsAtLeast(resumed)) { f.OnResume(); lc.CurrentState = resumed; f.childDispatch(resumed); }
-            if (!target.IsAtLeast(resumed) && lc.CurrentState.IsAtLeast(resumed)) { f.OnPause(); lc.CurrentState = started; f.childDispatch(started); }
+            if (target.IsAtLeast(resumed) && !lc.CurrentState.IsAtLeast(resumed)) { f.IsResumed = true; f.OnResume(); lc.CurrentState = resumed; f.childDispatch(resumed); }
+            if (!target.IsAtLeast(resumed) && lc.CurrentState.IsAtLeast(resumed)) { f.IsResumed = false; f.OnPause(); lc.CurrentState = started; f.childDispatch(started); }
             if (!target.IsAtLeast(started) && lc.CurrentState.IsAtLeast(started)) { f.OnStop(); lc.CurrentState = created; f.childDispatch(created); }
             if ((viewToo || !target.IsAtLeast(created)) && f.View != null)
             {

@@ -96,6 +96,12 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes
             // The switch handler waits for InitView so loading the value does not fire the
             // presenter.
             await this.presenter.InitView();
+            if (!this.IsResumed)
+            {
+                return;
+            }
+
+            this.canCollectSwitch.CheckedChange -= this.OnCanCollectCheckedChange;
             this.canCollectSwitch.CheckedChange += this.OnCanCollectCheckedChange;
         }
 
