@@ -81,8 +81,14 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes;
         // The load is awaited before the adapter handlers are attached, so taps are ignored until
         // the list has loaded.
         await presenter.LoadFunctionalLocations();
+        if (!IsResumed)
+        {
+            return;
+        }
         // Handlers attached here are removed in OnPause; the pair must stay balanced or every
         // resume adds another call per tap.
+        mAdapter.OnSelectAtIndex -= OnClick;
+        mAdapter.ScanAssetQRCodeTapped -= OnScanAssetQRCodeTapped;
         mAdapter.OnSelectAtIndex += OnClick;
         mAdapter.ScanAssetQRCodeTapped += OnScanAssetQRCodeTapped;
 
