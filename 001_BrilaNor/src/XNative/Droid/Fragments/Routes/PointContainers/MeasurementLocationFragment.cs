@@ -173,7 +173,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
             {
                 if (result > 0)
                 {
-                    if (PointsActivity != null)
+                    if (PointsActivity != null && node != null)
                     {
                         PointsActivity.ParentAssetId = node.AssetId;
                         // The parsed value is stored on the activity together with the parent
