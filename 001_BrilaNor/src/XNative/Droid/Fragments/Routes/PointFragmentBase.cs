@@ -82,9 +82,9 @@ public class PointFragmentBase : BaseFragment
 
             if (measurementLocation != null)
             {
-                // The marker is created and added once, then reused, so repeat calls do not stack
-                // markers.
-                if (mlb is null)
+                // The marker is created and added once per view, then reused, so repeat calls do not
+                // stack markers.
+                if (mlb is null || mlb.Parent != assetImageViewGroup)
                 {
                     mlb = new MeasurementLocationButtonWithText(Activity);
                     assetImageViewGroup.AddView(mlb);
