@@ -78,6 +78,7 @@ namespace BrilaNor.XNative.Droid.Fragments.Sensors.SensorInfo
                     // Name and lubricant are limited to 8 characters. Grease density lowers this
                     // to 4 below.
                     textInputCell.SetTextInputLength(8);
+                    textInputCell.ValueEditText.InputType = InputTypes.ClassText;
                     // Holders are recycled across row types, so all three handlers are detached
                     // before one is attached. Otherwise a recycled field could report its edit as
                     // another row's value.
