@@ -74,11 +74,11 @@ namespace BrilaNor.XNative.Droid.Services
             if (fragType == null)
                 return false;
 
-            BaseFragment top=null;
+            BaseFragment top=fragType;
             // Popping continues until the target is on top; e.g. a match at index 2 in a stack of
             // 5 pops 2 entries.
             int index = IndexOfFragment(stack, fragType);
-            while (stack.Count > index)
+            while (index-- > 0)
             {
                 top = stack.ElementAt(1);
                 stack.Pop(); //Removes The top that has been backed to
