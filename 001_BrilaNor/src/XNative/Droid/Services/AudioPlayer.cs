@@ -11,9 +11,8 @@ namespace BrilaNor.XNative.Droid.Services
     {
         public IAudioPlayer Create(byte[] audioData, Action<double> onPlaybackTimeChanged, Action<IAudioPlayer> onPlaybackFinished)
         {
-            // Every player shares one fixed temp file, so creating a new player overwrites the
-            // audio of earlier ones.
-            var tempFilePath = Path.Combine(Path.GetTempPath(), "temp_playback.mp4");
+            // Every player gets its own temp file, so earlier players keep their audio.
+            var tempFilePath = Path.Combine(Path.GetTempPath(), "temp_playback_" + Guid.NewGuid().ToString("N") + ".mp4");
             File.WriteAllBytes(tempFilePath, audioData);
             return new AudioPlayer(tempFilePath, onPlaybackTimeChanged, onPlaybackFinished);
         }
