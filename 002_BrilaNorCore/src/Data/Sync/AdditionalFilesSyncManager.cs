@@ -144,7 +144,7 @@ namespace BrilaNor.Core.Data.Sync
             catch (Exception e)
             {
                 AddSyncError($"{nameof(GetRemoteFileMetadata)}()", null, e);
-                return new List<File>();
+                return null;
             }
         }
 
@@ -272,6 +272,10 @@ namespace BrilaNor.Core.Data.Sync
             try
             {
                 remoteFiles = await GetRemoteFileMetadata(pointIds, null);
+                if (remoteFiles == null)
+                {
+                    return;
+                }
             }
             catch (Exception e)
             {
