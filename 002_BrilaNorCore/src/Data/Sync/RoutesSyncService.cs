@@ -198,6 +198,11 @@ namespace BrilaNor.Core.Data.Sync
         public async Task<List<SyncErrorObject>> PerformDownload(Action<DownloadProgressMessageItem> downloadProgressAction,
                                                                  Action<IEnumerable<SyncErrorType>> onErrors)
         {
+            if (IsDownloading)
+            {
+                return new List<SyncErrorObject>();
+            }
+
             DownloadProgressAction = downloadProgressAction;
             try
             {
@@ -214,8 +219,7 @@ namespace BrilaNor.Core.Data.Sync
 
         private async Task<List<SyncErrorObject>> PerformDownloadInternal(Action<IEnumerable<SyncErrorType>> onErrors)
         {
-            // A second call while downloading returns an empty list at once, and its finally block
-            // still clears the running download's flag and progress callback.
+            // A second call while downloading returns an empty list at once.
             if (IsDownloading)
             {
                 return new List<SyncErrorObject>();
