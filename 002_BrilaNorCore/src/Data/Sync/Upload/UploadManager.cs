@@ -137,7 +137,11 @@ namespace BrilaNor.Core.Data.Sync.Upload {
             new Action(async () => {
                 OnUploadStarted?.Invoke();
                 logger.Debug("Started uploading measurements");
-                await worker;
+                try {
+                    await worker;
+                } catch (Exception e) {
+                    logger.Debug("Uploading measurements failed: " + e.Message);
+                }
                 logger.Debug("Finished uploading measurements");
                 OnUploadFinished?.Invoke();
             })();
