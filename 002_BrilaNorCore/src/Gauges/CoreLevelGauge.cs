@@ -123,11 +123,21 @@ namespace BrilaNor.Core.Gauges
         }
 
         /// <summary>
-        /// Reads a value from the Y position only, clamped to the rect: Bottom gives MinValue and
-        /// Top gives MaxValue. A zero-height rect returns 0 rather than dividing by zero.
+        /// Reads a value from the position along the bar, clamped to the rect: vertically Bottom gives
+        /// MinValue and Top gives MaxValue; horizontally Left gives MinValue and Right gives MaxValue.
+        /// A zero-length rect returns 0 rather than dividing by zero.
         /// </summary>
         protected override double GaugeValueOf(SKPoint point, SKRect rect)
         {
+            if (Orientation == GaugeOrientation.LeftToRight)
+            {
+                if (rect.Width.Equals(0f))
+                {
+                    return 0.0;
+                }
+                float fraction = (Math.Max(Math.Min(point.X, rect.Right), rect.Left) - rect.Left) / (rect.Right - rect.Left);
+                return MinValue + (MaxValue - MinValue) * (double)fraction;
+            }
             if (rect.Height.Equals(0f))
             {
                 return 0.0;
