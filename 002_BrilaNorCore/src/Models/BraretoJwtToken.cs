@@ -29,8 +29,15 @@ public class BraretoJwtToken
         if (token == null)
             return false;
 
-        // The JwtSecurityToken constructor throws on a malformed token instead of returning false.
-        decodedTokenInfo = DecodeToObject(token);
+        // The JwtSecurityToken constructor throws on a malformed token, which counts as a failed decode.
+        try
+        {
+            decodedTokenInfo = DecodeToObject(token);
+        }
+        catch (Exception)
+        {
+            decodedTokenInfo = null;
+        }
 
         return decodedTokenInfo != null;
     }
