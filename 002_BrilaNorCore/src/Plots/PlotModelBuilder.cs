@@ -256,7 +256,7 @@ public class PlotModelBuilder
         // instead, or 10 if every value is 0.
         if (diffValue == 0)
         {
-            diffValue = Math.Max(minValue, maxValue);
+            diffValue = Math.Max(Math.Abs(minValue), Math.Abs(maxValue));
             if (diffValue == 0)
             {
                 diffValue = 10;
