@@ -313,7 +313,7 @@ public class AssetAndPointsPresenter
         }
 
         // ordered
-        var allPoints = OrderedTreeListUtils.BuildOrderedTreeList(expectedPointOrder, nodes.ToDictionary(n => n.Id, n => n as INode))
+        var allPoints = OrderedTreeListUtils.BuildOrderedTreeList(expectedPointOrder, nodes.GroupBy(n => n.Id).ToDictionary(g => g.Key, g => g.First() as INode))
             .Aggregate(new List<AssetsViewNode>(), (allPoints, node) =>
             {
                 if (node.Type == NodeType.Asset)
