@@ -151,6 +151,7 @@ namespace BrilaNor.Core.Presenters
                             {
                                 await qcSensor.ResetWithoutQueue();
                                 isCheckingQcFirmware = false;
+                                UpdateView();
                                 return;
                             }
                             sectionViewModels = CreateQcModels(qcDiagnosticData);
@@ -212,9 +213,11 @@ namespace BrilaNor.Core.Presenters
                         if (qcLatestFirmware?.Cmdt392?.Version?.StartsWith("v") == true)
                         {
                             var fromVersionStr = qcLatestFirmware.Cmdt392.Version;
-                            var latestFwVersion = new Version(fromVersionStr.Substring(1, fromVersionStr.Length - 1));
-                            var deviceFwProcessor = new Version(qc2Sensor.Mk24CoreFirmwareRevision);
-                            hasFirmwareUpdate = latestFwVersion > deviceFwProcessor;
+                            if (Version.TryParse(fromVersionStr.Substring(1, fromVersionStr.Length - 1), out var latestFwVersion)
+                                && Version.TryParse(qc2Sensor.Mk24CoreFirmwareRevision, out var deviceFwProcessor))
+                            {
+                                hasFirmwareUpdate = latestFwVersion > deviceFwProcessor;
+                            }
                         }
                         // A QuickCollect2 update is handed off to the other app rather than done
                         // over OTA here; see PerformOtaClicked.
