@@ -169,7 +169,15 @@ public class DeviceOtaPresenter : IBluetoothSensorCallback
                         // go to a sensor that is restarting.
                         quickCollectOta?.Dispose();
                         quickCollectOta = null;
-                        await sensor.ResetWithoutQueue();
+                        onFailedCalled = true;
+                        try
+                        {
+                            await sensor.ResetWithoutQueue();
+                        }
+                        catch (Exception)
+                        {
+                            // The sensor may already be disconnected; the failure is still reported below.
+                        }
                         view.OnFailWithMessage(TK.Devices.OtaFailedPleaseRestartMsg);
                         break;
                     case QuickCollectConstants.OtaStatus.OtaErrorTimeout:
@@ -181,7 +189,14 @@ public class DeviceOtaPresenter : IBluetoothSensorCallback
                     case QuickCollectConstants.OtaStatus.OtaFibreFail:
                         quickCollectOta?.Dispose();
                         quickCollectOta = null;
-                        await sensor.ResetWithoutQueue();
+                        try
+                        {
+                            await sensor.ResetWithoutQueue();
+                        }
+                        catch (Exception)
+                        {
+                            // The sensor may already be disconnected; the failure is still reported below.
+                        }
                         // A disconnect caused by the reset also reaches OnConnectionStatus; the
                         // guard keeps the view from receiving two failures.
                         CallOnFailIfNeeded();
