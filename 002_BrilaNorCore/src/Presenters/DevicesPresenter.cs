@@ -130,6 +130,9 @@ namespace BrilaNor.Core.Presenters
             else if (status == AdapterStatus.PoweredOn)
             {
                 view.OnBluetoothEnabled();
+                sensorService.Scanning(view.OnScanning);
+                StartScan();
+                RefreshConnectionStatus();
             }
         }
 
@@ -238,6 +241,7 @@ namespace BrilaNor.Core.Presenters
             // disconnecting ones are dropped.
             availableSensorModels.RemoveAll(s => s.VmState == DeviceViewModel.State.NotConnected || s.VmState == DeviceViewModel.State.Disconnecting);
             view.OnDeviceListUpdated(availableSensorModels);
+            previousAvailableSensorModels?.Clear();
 
             sensorService.Scan(UpdateAvailableSensors);
         }
@@ -313,7 +317,7 @@ namespace BrilaNor.Core.Presenters
                 availableSensorModels.Remove(vm);
             }
 
-            foreach (var s in sensors.Where(s => !availableSensorModels.Any(vm => vm.Id == s.ID)).ToList())
+            foreach (var s in sensors.DistinctBy(s => s.ID).Where(s => !availableSensorModels.Any(vm => vm.Id == s.ID)).ToList())
             {
                 if (s.ConnectionStatus == ConnectionStatus.Connected)
                 {
