@@ -124,8 +124,8 @@ namespace BrilaNor.Core.Presenters.LiveReading
 
             Sensor?.StopOverallMeasurement();
 
-            // Status updates are ignored. The progress indicator is only hidden once
-            // OnAllInOneData arrives.
+            // Status updates are ignored. The progress indicator is hidden once
+            // OnAllInOneData arrives, or when the sensor reports an error or disconnects.
             Sensor?.StartAllInOneMeasurement(
                 "liveReading",
                 OnAllInOneData,
@@ -292,7 +292,10 @@ namespace BrilaNor.Core.Presenters.LiveReading
         public void OnConnectionStatus(IBluetoothSensor sensor, ConnectionStatus status)
         {
             if (status == ConnectionStatus.Disconnected)
+            {
+                view.OnShowProgress(false, Sensor != null);
                 view.OnSensorConnected(false);
+            }
         }
 
         public void OnException(IBluetoothSensor sensor, BluetoothDeviceException e)
@@ -300,6 +303,7 @@ namespace BrilaNor.Core.Presenters.LiveReading
             logger
                 .WithParams(e.SensorLogParameters)
                 .Warn(e.InnerException ?? e, "Live reading failed");
+            view.OnShowProgress(false, Sensor != null);
         }
 
         /// <summary>
