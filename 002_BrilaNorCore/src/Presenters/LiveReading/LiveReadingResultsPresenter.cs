@@ -212,7 +212,7 @@ namespace BrilaNor.Core.Presenters.LiveReading
             var temperature = appSettings.UseMetricUnit ? fftData.Temperature : MetricImperialConverter.CelciusToFahrenheit(fftData.Temperature);
 
             // threshold
-            if (temperatureThreshold?.InnerHigh > 0)
+            if (temperatureThreshold?.InnerHigh > 0 && temperatureThreshold.OuterHigh != null)
             {
                 // temperature threshold
                 var tempThresholdTemp = new AlarmThreshold
@@ -255,7 +255,7 @@ namespace BrilaNor.Core.Presenters.LiveReading
         }
 
         /// <summary>
-        /// Callers guard this with IsSet or InnerHigh &gt; 0. A null OuterHigh makes the cast to
+        /// Callers guard this with IsSet or InnerHigh &gt; 0 and a set OuterHigh. A null OuterHigh makes the cast to
         /// double throw.
         /// </summary>
         private void SetupGaugeThresholds(CoreLevelGauge gauge, ref AlarmThreshold threshold)
