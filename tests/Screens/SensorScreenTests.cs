@@ -6,6 +6,7 @@ using BrilaNor.Core.Models;
 using BrilaNor.Core.Models.Enums;
 using BrilaNor.Core.Services;
 using BrilaNor.Core.Services.Measurements;
+using BrilaNor.Core.Services.Users;
 using BrilaNor.Tests.Support;
 using BrilaNor.XNative.Droid;
 using Microsoft.Maui.ApplicationModel.Communication;
@@ -188,6 +189,20 @@ public class SensorScreenTests
         OnHost.Back();
         await Wait.Until(() => Status("card_velocity", "ic_alarm_danger_red") && Status("card_ge", "ic_alarm_none") && Status("card_temperature", "ic_alarm_alert_yellow"));
         Assert.Matches(@"Velocity\n  1[12]\.\d+ mm/s", OnHost.Screen);
+    }
+
+    [Fact]
+    public async Task TemperatureLimitTypedInFahrenheitIsStoredInCelsius()
+    {
+        var app = await OnTab("tab_live_reading", null);
+        app.Get<IAppSettings>().SetValue("USER_PREFERRED_UNIT", "IMPERIAL");
+        OnHost.Menu("item_menu_settings");
+        await OnHost.TapRow("liveReadingSettings_list", "Temperature (°F)");
+        var alert = await OnHost.InRow<EditText>("tempSettings_recyclerView", "[161.6]", "tempSettingsDigitRow_input");
+        Host.Run(() => alert.Type("86"));
+        OnHost.Back();
+        await OnHost.Shows("Temperature (°F)\n  Danger\n  179.6\n  Alert\n  86\n");
+        Assert.Equal(30, (await app.Get<IMachineService>().GetMachine()).TemperatureThresholds.InnerHigh.Value, 3);
     }
 
     [Fact]

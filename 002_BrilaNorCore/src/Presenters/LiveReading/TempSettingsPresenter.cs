@@ -59,9 +59,12 @@ namespace BrilaNor.Core.Presenters.LiveReading
 
         public async Task ChangeValue(string newValue, TempSettingTypes type)
         {
-            // Text that does not parse becomes 0 and is stored as such rather than rejected.
+            // Text that does not parse becomes 0 in the display unit and is stored rather than rejected.
             if (!double.TryParse(newValue, out double result))
                 result = 0;
+
+            if (!appSettings.UseMetricUnit)
+                result = MetricImperialConverter.FahrenheitToCelcius(result).Value;
 
             // Other setting types are ignored and nothing is saved.
             switch (type)
