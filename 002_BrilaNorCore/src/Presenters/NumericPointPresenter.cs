@@ -251,9 +251,7 @@ namespace BrilaNor.Core.Presenters
         private async Task CheckGauges()
         {
             thresholds = await AlarmService.GetAlarmThreshold(node.Node.Id, RouteId!.Id);
-            // Without thresholds no gauge is set up, and gaugeMin/Max stay 0, so IsOutOfRange
-            // rejects every value other than 0.
-            if (thresholds == null) return;
+            // Without thresholds the gauge is still set up, only without alarm bands.
 
             switch (node.Node.VisualizationType)
             {
@@ -265,7 +263,7 @@ namespace BrilaNor.Core.Presenters
                     {
                         circularGauge.GaugeValue = measurement.Value;
                     }
-                    if (thresholds.FromAlarm().IsSet())
+                    if (thresholds != null && thresholds.FromAlarm().IsSet())
                     {
                         circularGauge.AlarmThreshold = thresholds;
                     }
@@ -289,7 +287,7 @@ namespace BrilaNor.Core.Presenters
                     {
                         levelGauge.GaugeValue = measurement.Value;
                     }
-                    if (thresholds.FromAlarm().IsSet())
+                    if (thresholds != null && thresholds.FromAlarm().IsSet())
                     {
                         levelGauge.AlarmThreshold = thresholds;
                     }
