@@ -104,7 +104,7 @@ namespace BrilaNor.Core.Presenters
                 return;
             // Only the first node whose asset is listed is updated. That is the asset node itself
             // when assets are shown, because it precedes its points.
-            var assetNode = nodes?.Find(m => args.AssetIds.Contains(m.Node.AssetId));
+            var assetNode = nodes?.Find(m => m.Node != null && args.AssetIds.Contains(m.Node.AssetId));
             if (assetNode != null)
             {
                 // An asset counts as having compliance when the status is non-empty and not "OK".
@@ -138,7 +138,7 @@ namespace BrilaNor.Core.Presenters
         /// </summary>
         private async void OnMeasurementChanged(bool added, bool animateProgressChange)
         {
-            if (routeId == null || flocId == null || nodes[nodeIndex].IsSummary)
+            if (routeId == null || flocId == null || nodes.Count == 0 || nodes[nodeIndex].IsSummary)
                 return;
             var progress = await routesRepository.GetRouteProgress(routeId, flocId);
             // Continue is offered right after an add, always on an asset, and otherwise only if
