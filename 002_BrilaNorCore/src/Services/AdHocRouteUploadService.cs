@@ -32,6 +32,7 @@ public class AdHocRouteUploadService : IAdHocRouteUploadService
 
     public Action<AdHocRouteUploadStatus>? OnUploadProgressChanged { get; set; }
     private AdHocRouteUploadStatus? lastUploadStatus = null;
+    private int uploadPassActive;
     public AdHocRouteUploadStatus UploadProgress =>
         IsUploading ? lastUploadStatus ?? new AdHocRouteUploadStatus(isRunning: true) : new AdHocRouteUploadStatus(isRunning: false);
 
@@ -82,8 +83,25 @@ public class AdHocRouteUploadService : IAdHocRouteUploadService
 
     private async Task UploadRoutes()
     {
-        // The IsUploading check and the later IsUploading = true are separated by awaits. Two
-        // triggers arriving close together can both pass this check.
+        if (Interlocked.CompareExchange(ref uploadPassActive, 1, 0) != 0)
+        {
+            return;
+        }
+
+        try
+        {
+            await UploadRoutesOnce();
+        }
+        finally
+        {
+            Interlocked.Exchange(ref uploadPassActive, 0);
+        }
+    }
+
+    private async Task UploadRoutesOnce()
+    {
+        // The IsUploading check and the later IsUploading = true are separated by awaits. The
+        // guard in UploadRoutes ensures only one trigger at a time reaches this check.
         if (IsUploading || Connectivity.NetworkAccess != NetworkAccess.Internet)
         {
             return;
