@@ -86,9 +86,10 @@ namespace BrilaNor.Core.Services.AdditionalFiles
                     {
                         return fileService.GetFileInfos(nodeId);
                     })))
+                    .Where(xs => xs != null)
                     .SelectMany(xs => xs);
                 // SelectMany never returns null, so this always builds the list; a null result
-                // from GetFileInfos for any node would throw inside SelectMany.
+                // from GetFileInfos for any node is skipped before SelectMany.
                 return foundFileInfos != null ? this.CreateAdditionalFileViewModels(foundFileInfos) : null;
             }
 
