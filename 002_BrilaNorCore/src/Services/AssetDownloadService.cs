@@ -130,49 +130,59 @@ namespace BrilaNor.Core.Services
                 throw;
             }
 
-            // Local assets are read before DeleteHierarchy wipes them, so stale image files can
-            // still be matched to assets that vanished from the server.
-            var allLocalPlantAssets = (await this.assetsHierarchyRepository.GetAssetsForPlant(plantId)).ToList();
-
-            if (downloadAssetImages)
+            try
             {
-                var assetsWithNoImageInfo = nodes.Where(node => node.Type == "asset" && node.AssetImage == null);
-                foreach (var asset in assetsWithNoImageInfo)
-                {
-                    await this.fileService.DeleteImageAndInfo(asset.Id);
-                }
-            }
+                // Local assets are read before DeleteHierarchy wipes them, so stale image files can
+                // still be matched to assets that vanished from the server.
+                var allLocalPlantAssets = (await this.assetsHierarchyRepository.GetAssetsForPlant(plantId)).ToList();
 
-            // Assets present locally but missing from the new subtree have their image files and
-            // their points' files deleted. The point lookup must run before the hierarchy is
-            // deleted below.
-            var removedAssetIds = (allLocalPlantAssets.Select(a => a.Id)).Except(nodes.Where(n => n.Type == "asset").Select(n => n.Id)).ToList();
-            foreach (var assetId in removedAssetIds)
+                if (downloadAssetImages)
+                {
+                    var assetsWithNoImageInfo = nodes.Where(node => node.Type == "asset" && node.AssetImage == null);
+                    foreach (var asset in assetsWithNoImageInfo)
+                    {
+                        await this.fileService.DeleteImageAndInfo(asset.Id);
+                    }
+                }
+
+                // Assets present locally but missing from the new subtree have their image files and
+                // their points' files deleted. The point lookup must run before the hierarchy is
+                // deleted below.
+                var removedAssetIds = (allLocalPlantAssets.Select(a => a.Id)).Except(nodes.Where(n => n.Type == "asset").Select(n => n.Id)).ToList();
+                foreach (var assetId in removedAssetIds)
+                {
+                    await fileService.DeleteImageAndInfo(assetId);
+                    var points = (await assetsHierarchyRepository.GetPointsForAsset(assetId)).ToList();
+                    foreach (var point in points)
+                    {
+                        await this.fileService.DeleteImageAndInfo(point.Id);
+                    }
+                }
+
+                // The local hierarchy is replaced wholesale, so a failure in these writes leaves the
+                // plant partly stored. Rows are inserted parent types first: locations, assets,
+                // measurement locations, then points.
+                await this.assetsHierarchyRepository.DeleteHierarchy(plantId, true);
+                await this.assetsHierarchyRepository.InsertOrReplace(nodes.Where(n => n.Type == "functional_location").Select(fl => fl.ToFunctionalLocation()), plantId);
+                await this.assetsHierarchyRepository.InsertOrReplace(nodes.Where(n => n.Type == "asset").Select(n => n.ToAsset()), plantId);
+                var measurementLocations = nodes.Where(n => n.Type == "measurement_location").Select(n => n.ToMeasurementLocation()).ToList();
+                await this.assetsHierarchyRepository.InsertOrReplace(measurementLocations, plantId);
+
+                // Helper dictionary for quick lookup by ID
+                var mlDict = measurementLocations.ToDictionary(ml => ml.Id);
+
+                // Points whose parent is not a measurement location get a null parent tuple.
+                await this.assetsHierarchyRepository.InsertOrReplace(nodes.Where(n => Models.SQLite.PointTypeUtils.TryParse(n.Type, out _)).Select(n => n.ToPoint(FindMlData(n.ParentId, mlDict))));
+
+                await this.assetsHierarchyRepository.SetLastDownloadedUtcNow(plantId);
+            }
+            catch (Exception)
             {
-                await fileService.DeleteImageAndInfo(assetId);
-                var points = (await assetsHierarchyRepository.GetPointsForAsset(assetId)).ToList();
-                foreach (var point in points)
-                {
-                    await this.fileService.DeleteImageAndInfo(point.Id);
-                }
+                OnStateChanged?.Invoke(plantId, Models.PlantDownloadState.Downloaded);
+                this.CurrentPlantId = null;
+                this.IsDownloading = false;
+                throw;
             }
-
-            // The local hierarchy is replaced wholesale, so a failure in these writes leaves the
-            // plant partly stored. Rows are inserted parent types first: locations, assets,
-            // measurement locations, then points.
-            await this.assetsHierarchyRepository.DeleteHierarchy(plantId, true);
-            await this.assetsHierarchyRepository.InsertOrReplace(nodes.Where(n => n.Type == "functional_location").Select(fl => fl.ToFunctionalLocation()), plantId);
-            await this.assetsHierarchyRepository.InsertOrReplace(nodes.Where(n => n.Type == "asset").Select(n => n.ToAsset()), plantId);
-            var measurementLocations = nodes.Where(n => n.Type == "measurement_location").Select(n => n.ToMeasurementLocation()).ToList();
-            await this.assetsHierarchyRepository.InsertOrReplace(measurementLocations, plantId);
-
-            // Helper dictionary for quick lookup by ID
-            var mlDict = measurementLocations.ToDictionary(ml => ml.Id);
-
-            // Points whose parent is not a measurement location get a null parent tuple.
-            await this.assetsHierarchyRepository.InsertOrReplace(nodes.Where(n => Models.SQLite.PointTypeUtils.TryParse(n.Type, out _)).Select(n => n.ToPoint(FindMlData(n.ParentId, mlDict))));
-
-            await this.assetsHierarchyRepository.SetLastDownloadedUtcNow(plantId);
 
             OnStateChanged?.Invoke(plantId, Models.PlantDownloadState.Downloaded);
             this.CurrentPlantId = null;
