@@ -99,13 +99,13 @@ public class FileService : IFileService
                     }
                 };
 
-                responses.Add(info);
+                lock (responses) { responses.Add(info); }
             }
             else
             {
                 // No reference image found: the asset is reported with Deleted set so callers can
                 // drop any local copy.
-                responses.Add(new AssetImageInfo() { NodeID = assetId , Deleted = true});
+                lock (responses) { responses.Add(new AssetImageInfo() { NodeID = assetId , Deleted = true}); }
             }
             counter?.Increment(1);
         });
@@ -285,16 +285,18 @@ public class FileService : IFileService
     }
 
     /// <summary>
-    /// Keeps local-only fields (extension, node, local id, file name) from the stored row; expects
-    /// a row with newInfo.Id to exist already.
+    /// Keeps local-only fields (extension, node, local id, file name) from the stored row when a
+    /// row with newInfo.Id exists.
     /// </summary>
     private async Task<bool> UpdateFileInfo(IFileInfo newInfo) {
         // Replace params which are unavailable from remote
         var fileInfo = await fileInfoRepository.GetById(newInfo.Id);
-        newInfo.FilenameExtension = fileInfo.FilenameExtension;
-        newInfo.NodeId = fileInfo.NodeId;
-        newInfo.BrilaNorLocalId = fileInfo.BrilaNorLocalId;
-        newInfo.FileName = fileInfo.FileName;
+        if (fileInfo != null) {
+            newInfo.FilenameExtension = fileInfo.FilenameExtension;
+            newInfo.NodeId = fileInfo.NodeId;
+            newInfo.BrilaNorLocalId = fileInfo.BrilaNorLocalId;
+            newInfo.FileName = fileInfo.FileName;
+        }
         return await fileInfoRepository.AddOrUpdate(newInfo);
     }
 
@@ -354,9 +356,9 @@ public class FileService : IFileService
 
     public async Task<bool> Insert(IFileInfo fileInfo) {
         IFileInfo? oldFileInfo = await fileInfoRepository.GetById(fileInfo.Id);
-        // The old image bytes are deleted only when the stored info is newer than the incoming
+        // The old image bytes are deleted only when the incoming info is newer than the stored
         // one.
-        if (oldFileInfo != null && IsOutdated(oldFileInfo, fileInfo)) {
+        if (oldFileInfo != null && IsOutdated(fileInfo, oldFileInfo)) {
             this.fileRepository.DeleteAssetImage(oldFileInfo);
         }
 
