@@ -172,7 +172,7 @@ public class FilterStorageService : IFilterStorageService
         lock (cacheLock)
         {
             cachedFilterItems[selectedCompanyId] = filterItems;
-            return filterItems;
+            return CopyFilterItems(filterItems);
         }
     }
 
