@@ -38,13 +38,14 @@ namespace BrilaNor.Core.Services
             {
                 Machine = new StandAloneModeMachine();
 
-                // This path reads ActiveUser.Email directly, so it needs an active user, unlike
-                // FetchMachineFromRepo.
-                await objectRepository.AddOrUpdate(new StandAloneModeMachineObjectEntity
-                {
-                    StandAloneModeMachine = Machine,
-                    Id = userService.ActiveUser.Email
-                });
+                // This path reads ActiveUser.Email directly, so the default is stored only when a
+                // user is active.
+                if (userService.ActiveUser != null)
+                    await objectRepository.AddOrUpdate(new StandAloneModeMachineObjectEntity
+                    {
+                        StandAloneModeMachine = Machine,
+                        Id = userService.ActiveUser.Email
+                    });
             }
             return Machine;
         }
