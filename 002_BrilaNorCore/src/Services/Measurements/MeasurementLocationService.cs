@@ -401,8 +401,9 @@ public class MeasurementLocationService : IMeasurementLocationService
     private async Task<ISignatureData> GetSignatureMeasurement(string pointId, QuickCollectDataStatus settings, QuickCollectConstants.ExternalSensorUsage externalSensorUsage, CancellationToken cancellationToken)
     {
         var tcs = new TaskCompletionSource<ISignatureData>();
-        // If setup reports false the measurement is never started and this await does not complete
-        // on its own; cancellation does not complete it either.
+        // If setup reports false the measurement is never started and the task is faulted;
+        // cancellation cancels the pending task.
+        using var registration = cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken));
         if (await SetupSensor(pointId, externalSensorUsage, settings))
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -411,19 +412,30 @@ public class MeasurementLocationService : IMeasurementLocationService
                 onCompleted: d => tcs.TrySetResult(d),
                 onFailed: () => tcs.TrySetException(new Exception("SignatureMeasurementFailed")));
         }
+        else
+        {
+            tcs.TrySetException(new Exception("SignatureMeasurementFailed"));
+        }
         return await tcs.Task;
     }
 
     private async Task<QuickCollectFFTData> GetAllInOneMeasurement(string pointId, QuickCollectConstants.ExternalSensorUsage externalSensorUsage, CancellationToken cancellationToken)
     {
         var tcs = new TaskCompletionSource<QuickCollectFFTData>();
+        // As for the signature measurement: a failed setup faults the task, and cancellation
+        // cancels it.
+        using var registration = cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken));
         if (await SetupSensor(pointId, externalSensorUsage))
         {
             cancellationToken.ThrowIfCancellationRequested();
             sensor.StartAllInOneMeasurement(
                 guid: pointId,
-                onCompleted: data => tcs.SetResult(data),
-                onFailed: () => tcs.SetException(new Exception("AllInOneMeasurementFailed")));
+                onCompleted: data => tcs.TrySetResult(data),
+                onFailed: () => tcs.TrySetException(new Exception("AllInOneMeasurementFailed")));
+        }
+        else
+        {
+            tcs.TrySetException(new Exception("AllInOneMeasurementFailed"));
         }
         return await tcs.Task;
     }
