@@ -59,7 +59,7 @@ public class PlantDownloader : IPlantDownloader
                     Id = node.NodeId,
                     Name = node.Name,
                     SiteId = node.ParentNodeId,
-                    SiteName = assets.Find(s => s.NodeId == node.ParentNodeId).Name
+                    SiteName = assets.Find(s => s.NodeId == node.ParentNodeId)?.Name
                 };
 
                 plants.Add(plant);
