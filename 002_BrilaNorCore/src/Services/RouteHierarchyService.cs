@@ -32,10 +32,14 @@ namespace BrilaNor.Core.Services
                     // Throws if a point has no functional location among its ancestors.
                     var functionalLocation = pointWithAncestors.First(n => n.Type == NodeType.FunctionalLocation);
 
-                    functionalLocationsWithAncestors.Add(new NodeWithAncestors(functionalLocation,
-                        pointWithAncestors.SkipWhile(n => n.Id != functionalLocation.Id).Skip(1)
-                        .ToList()));
-                    flIdMap.Add(functionalLocation.Id, true);
+                    if (!flIdMap.ContainsKey(functionalLocation.Id))
+                    {
+                        functionalLocationsWithAncestors.Add(new NodeWithAncestors(functionalLocation,
+                            pointWithAncestors.SkipWhile(n => n.Id != functionalLocation.Id).Skip(1)
+                            .ToList()));
+                    }
+                    flIdMap[functionalLocation.Id] = true;
+                    flIdMap[point.FunctionalLocationId] = true;
                 }
             }
             return functionalLocationsWithAncestors;
