@@ -14,7 +14,8 @@ namespace BrilaNor.Core.Utils
 
 		/// <summary>
 		/// Select is lazy, so each task starts only when the loop reaches it. At most
-		/// maxDegreeOfConcurrency run at once, and every completed task is pruned after a wait.
+		/// maxDegreeOfConcurrency run at once, and every completed task is pruned after a wait; a
+		/// failed one ends the call with its exception.
 		/// </summary>
 		public static async Task RunWithConcurrency<T>(
 			int maxDegreeOfConcurrency,
@@ -33,6 +34,7 @@ namespace BrilaNor.Core.Utils
 				if (activeTasks.Count == maxDegreeOfConcurrency)
 				{
 					await Task.WhenAny(activeTasks.ToArray());
+					await Task.WhenAll(activeTasks.Where(t => t.IsCompleted).ToArray());
 					activeTasks.RemoveAll(t => t.IsCompleted);
 				}
 			}
