@@ -98,7 +98,7 @@ namespace BrilaNor.Core.Utils.CSVGenerator
                 // Empty values are required to ensure the upload site works
                 // Unit and sensortype is hardcoded in our case.
                 string sensor = (fileType == FileType.Ge) ? "gE" : metric ? "mm/s" : "in/s";
-                string csvHeaderData = string.Format(ARMCSVHeaderTemplate.Template,
+                string csvHeaderData = string.Format(CultureInfo.InvariantCulture, ARMCSVHeaderTemplate.Template,
                     DateTime.Now.ToString("dd MMM yyyy HH.mm.ss"),
                     machineId,
                     overload ? "YES" : "NO",
