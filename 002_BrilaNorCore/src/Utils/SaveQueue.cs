@@ -7,6 +7,7 @@ namespace BrilaNor.Core.Utils;
 public class SaveQueue<T>
 {
     private Task? worker;
+    private bool running;
     private readonly List<T> queue;
     private readonly Func<T, Task> asyncAction;
 
@@ -29,6 +30,7 @@ public class SaveQueue<T>
                 return true;
             }
 
+            running = false;
             value = default;
             return false;
         }
@@ -37,15 +39,28 @@ public class SaveQueue<T>
     public void Add(T value)
     {
         lock (queue)
+        {
             queue.Add(value);
-        // Starts a worker only when none is running, so at most one save runs at a time.
-        if (worker is null || worker.IsCompleted)
-            worker = DoWork();
+            // Starts a worker only when none is running, so at most one save runs at a time.
+            if (running)
+                return;
+            running = true;
+        }
+        worker = DoWork();
     }
 
     private async Task DoWork()
     {
-        while (TryDequeue(out var value))
-            await asyncAction.Invoke(value);
+        try
+        {
+            while (TryDequeue(out var value))
+                await asyncAction.Invoke(value);
+        }
+        catch
+        {
+            lock (queue)
+                running = false;
+            throw;
+        }
     }
 }
