@@ -234,14 +234,14 @@ namespace BrilaNor.Core.SQLite.Repositories
 
         public async Task<DateTimeOffset?> GetFirstCollectionTimestamp(string routeId)
         {
-            // Sorted descending with LIMIT 1, so this returns the newest timestamp for the route
-            // despite the method name. An empty route gives null.
+            // Sorted ascending with LIMIT 1, so this returns the oldest timestamp for the route.
+            // An empty route gives null.
             const string sql =
                 @"
                 SELECT MeasurementTimestamp
                 FROM measurements
                 WHERE RouteId = ?
-                ORDER BY MeasurementTimestamp DESC
+                ORDER BY MeasurementTimestamp ASC
                 LIMIT 1
             ";
 
