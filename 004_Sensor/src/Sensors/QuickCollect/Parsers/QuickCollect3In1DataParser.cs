@@ -216,10 +216,11 @@ internal class QuickCollect3In1DataParser
     }
 
     /// <summary>
-    /// Finished, the scale factors and the data bounds are not cleared here.
+    /// The scale factors and the data bounds are not cleared here.
     /// </summary>
     public void Reset()
     {
+        Finished = false;
         totalFFTBytesRecieved = 0;
         numberOfDataBlocks = 0;
         VelocityDataList = [];
