@@ -107,16 +107,16 @@ namespace BrilaNor.Core.Utils.EmailBuilder
         private Dictionary<string, string> GetEmailAttachements(AlarmStatus geAlarm, AlarmStatus velAlarm, QuickCollectFFTData quickCollectFFTData, StandAloneModeMachine machine)
         {
             var fileData = new Dictionary<string, string>();
-            (string csvGe, string fileNameGe) = aRMCSVGenerator.GetCsvFile(FileType.Ge, isMetric, quickCollectFFTData, machine, geAlarm);
-            (string csvVel, string fileNameVel) = aRMCSVGenerator.GetCsvFile(FileType.Velocity, isMetric, quickCollectFFTData, machine, velAlarm);
-            if (string.IsNullOrEmpty(csvGe) || string.IsNullOrEmpty(fileNameGe) || string.IsNullOrEmpty(csvVel) || string.IsNullOrEmpty(fileNameVel))
+            (string folderGe, string fileNameGe) = aRMCSVGenerator.GetCsvFile(FileType.Ge, isMetric, quickCollectFFTData, machine, geAlarm);
+            (string folderVel, string fileNameVel) = aRMCSVGenerator.GetCsvFile(FileType.Velocity, isMetric, quickCollectFFTData, machine, velAlarm);
+            if (string.IsNullOrEmpty(folderGe) || string.IsNullOrEmpty(fileNameGe) || string.IsNullOrEmpty(folderVel) || string.IsNullOrEmpty(fileNameVel))
             {
                 return null;
             }
             
             // Add throws if both files got the same name.
-            fileData.Add(fileNameGe, csvGe);
-            fileData.Add(fileNameVel, csvVel);
+            fileData.Add(fileNameGe, folderGe);
+            fileData.Add(fileNameVel, folderVel);
             return fileData;
         }
 
