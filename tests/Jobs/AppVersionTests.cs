@@ -5,7 +5,7 @@ using Foundation;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J43's branch beyond its screen test (Screens/BackgroundJobsTests, the forced update on login): a
+// The app-version check's branch beyond its screen test (Screens/BackgroundJobsTests, the forced update on login): a
 // newer version that is not required is offered by a banner on the tabs that links to the store.
 public class AppVersionTests
 {

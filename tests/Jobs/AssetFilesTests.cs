@@ -9,7 +9,7 @@ using static BrilaNor.Tests.Support.SyncSteps;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J45: with images and files left out of the download, the asset page fetches the asset image (a
+// With images and files left out of the download, the asset page fetches the asset image (a
 // measurement location's page shows it with that location's marker) and a point fetches its PDF
 // when opened; the file is on disk and handed to the view to open.
 public class AssetFilesTests

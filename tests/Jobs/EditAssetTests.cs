@@ -8,7 +8,7 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J21's paths beside its screen tests (AccountScreenTests: unlink and link online; RouteScreenTests,
+// Edit asset's paths beside its screen tests (AccountScreenTests: unlink and link online; RouteScreenTests,
 // HierarchyScreenTests: a scanned code opens its asset or a pick of two): offline, a scanned code
 // is linked locally (a code with ',' or '=' refused); an unknown code finds no asset.
 public class EditAssetTests

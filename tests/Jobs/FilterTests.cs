@@ -10,7 +10,7 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J25 (the plant picked on its screen: RouteScreenTests): a site picked in the filter leaves only its
+// The route filter (the plant picked on its screen: RouteScreenTests): a site picked in the filter leaves only its
 // plants' routes in the route list.
 public class FilterTests
 {

@@ -14,7 +14,7 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J28's rules the screen test (Screens/HierarchyScreenTests) does not take: a measured ad hoc
+// The ad hoc collection's rules the screen test (Screens/HierarchyScreenTests) does not take: a measured ad hoc
 // collection takes the point's copied threshold and is listed in the asset's status; a plant whose
 // access was removed is unselected with one alert.
 public class HierarchyTests

@@ -11,8 +11,8 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J3's rules beside its screen test (StartScreenTests): the user name is trimmed and matched without
-// case, a first login sets a new password, an SSO token is exchanged, tokens are renewed. J1: the
+// Login's rules beside its screen test (StartScreenTests): the user name is trimmed and matched without
+// case, a first login sets a new password, an SSO token is exchanged, tokens are renewed. The start: the
 // next start resumes the session (tabs) until the user logs out (login).
 public class LoginTests
 {

@@ -6,7 +6,7 @@ using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J2's branch the screen test (Screens/DialogScreenTests) does not take: a stored company the user
+// The tab bar's branch the screen test (Screens/DialogScreenTests) does not take: a stored company the user
 // no longer has access to asks for a company, and closing the selector keeps the app stopped.
 public class MainTabBarTests
 {

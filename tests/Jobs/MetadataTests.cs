@@ -7,7 +7,7 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J20's rule the screen test (Screens/DialogScreenTests) does not take: at most five photos under
+// The metadata sheet's rule the screen test (Screens/DialogScreenTests) does not take: at most five photos under
 // one asset.
 public class MetadataTests
 {

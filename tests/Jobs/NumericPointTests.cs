@@ -9,7 +9,7 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J13's alarm level beyond its screen test (Screens/RouteJobsScreenTests, a value in the danger
+// The numeric point's alarm level beyond its screen test (Screens/RouteJobsScreenTests, a value in the danger
 // window): a value at or above the window's high limit is an alert.
 public class NumericPointTests
 {

@@ -5,7 +5,7 @@ using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J12's rule beyond its screen test (Screens/RouteScreenTests): the points of an asset out of service
+// The points walk's rule beyond its screen test (Screens/RouteScreenTests): the points of an asset out of service
 // are skipped, so next closes the page.
 public class PointsWalkTests
 {

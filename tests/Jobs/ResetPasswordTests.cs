@@ -5,7 +5,7 @@ using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J4's error path beside its screen test (AccountScreenTests): a wrong code changes nothing.
+// Reset password's error path beside its screen test (AccountScreenTests): a wrong code changes nothing.
 public class ResetPasswordTests
 {
     [Fact]

@@ -10,7 +10,7 @@ using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J24's upload, which the screen test (Screens/DialogScreenTests) does not take: a route made on
+// The rewalked route's upload, which the screen test (Screens/DialogScreenTests) does not take: a route made on
 // the device from a rewalkable template, once walked and completed, is posted as a new instance.
 public class RewalkRouteTests
 {

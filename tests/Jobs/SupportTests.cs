@@ -9,7 +9,7 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J39's branches the screen tests (Screens/SupportScreenTests) do not take: a user with no requests
+// Support's branches the screen tests (Screens/SupportScreenTests) do not take: a user with no requests
 // is led to a new ticket, and a ticket made offline waits in the outbox until the network returns.
 public class SupportTests
 {

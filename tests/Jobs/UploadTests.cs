@@ -15,7 +15,7 @@ using static BrilaNor.Tests.Support.Wait;
 
 namespace BrilaNor.Tests.Jobs;
 
-// J23's rules beyond its screen test (Screens/RouteJobsScreenTests): a measurement of a point removed
+// The upload's rules beyond its screen test (Screens/RouteJobsScreenTests): a measurement of a point removed
 // on the server is dropped with a notice; QR codes linked offline meet a newer code on the server.
 public class UploadTests
 {

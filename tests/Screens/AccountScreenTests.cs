@@ -13,9 +13,9 @@ using Google.Android.Material.BottomNavigation;
 
 namespace BrilaNor.Tests.Screens;
 
-// The account's screens on the host: reset password (J4) and select company (J5); and the asset's:
-// its page with image and compliance (J11, J19), edit asset (J21), a point's trend (J22) and the
-// full-screen image with the location's marker (J45).
+// The account's screens on the host: reset password and select company; and the asset's:
+// its page with image and compliance, edit asset, a point's trend and the
+// full-screen image with the location's marker.
 public class AccountScreenTests
 {
     /// <summary>Signed in against the server's stand-in, the routes downloaded, the pump's asset page open.</summary>
@@ -43,7 +43,7 @@ public class AccountScreenTests
         }
     }
 
-    // J4: forgot password, the e-mailed code verified, a new password set; it logs in to the tabs.
+    // Forgot password, the e-mailed code verified, a new password set; it logs in to the tabs.
     [Fact]
     public async Task ForgotPasswordCodeSetsANewPasswordAndLogsIn()
     {
@@ -67,7 +67,7 @@ public class AccountScreenTests
         Assert.Equal("Renewed#2025", app.Backend.Data.Users.Single(u => u.Id == "u-1").Password);
     }
 
-    // J5: from the More tab the user with two companies picks the other; the tabs show its name.
+    // From the More tab the user with two companies picks the other; the tabs show its name.
     [Fact]
     public async Task PickedCompanyIsTheTabsSubtitle()
     {
@@ -87,7 +87,7 @@ public class AccountScreenTests
         Assert.Equal("c-2", await app.Get<IUserSettings>().GetSelectedCompanyId());
     }
 
-    // J11: the asset page shows the asset's image from the server, and its switch offers the
+    // The asset page shows the asset's image from the server, and its switch offers the
     // compliance categories.
     [Fact]
     public async Task AssetPageShowsItsImageAndTheSwitchOffersCompliance()
@@ -104,7 +104,7 @@ public class AccountScreenTests
         await OnHost.Shows("Not monitored\n    Out of service");
     }
 
-    // J19: the asset of the stored route set out of service from its page, under maintenance: stored,
+    // The asset of the stored route set out of service from its page, under maintenance: stored,
     // and its page shows it.
     [Fact]
     public async Task OutOfServiceSetFromTheAssetPageIsStoredAndShown()
@@ -130,7 +130,7 @@ public class AccountScreenTests
         Assert.True(await app.Get<IComplianceService>().HasCompliance(TestData.AssetId, TestData.RouteId));
     }
 
-    // J21: Edit asset from the asset page's menu: unlink the pump's code, then link a scanned one;
+    // Edit asset from the asset page's menu: unlink the pump's code, then link a scanned one;
     // each reaches the server's asset.
     [Fact]
     public async Task EditAssetUnlinksAndLinksTheScannedCode()
@@ -152,7 +152,7 @@ public class AccountScreenTests
         Assert.Equal("PUMP-0042", pump.Metadata.Single(m => m.Key == "customNodeId").Value);
     }
 
-    // J22: the trend of the bearing temperature from the point's menu: the server's readings plotted
+    // The trend of the bearing temperature from the point's menu: the server's readings plotted
     // with its alarm limits.
     [Fact]
     public async Task TrendOfAPointPlotsTheServersReadings()
@@ -173,7 +173,7 @@ public class AccountScreenTests
         await OnHost.Until<PointsActivity>();
     }
 
-    // J45: the motor's drive-end location shows the asset image; tapped, it opens full screen with
+    // The motor's drive-end location shows the asset image; tapped, it opens full screen with
     // the location's marker placed on the image (x 0.3, y 0.45 of the picture).
     [Fact]
     public async Task LocationImageOpensFullScreenWithItsMarkerPlaced()

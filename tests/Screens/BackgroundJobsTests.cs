@@ -16,8 +16,8 @@ using Microsoft.Maui.Networking;
 
 namespace BrilaNor.Tests.Screens;
 
-// The jobs without a screen of their own, joined to the app's start on the host: the ad hoc upload
-// (J29), the app-version check (J43) and the upload of the app's own logs (J44).
+// The jobs without a screen of their own, joined to the app's start on the host: the ad hoc upload,
+// the app-version check and the upload of the app's own logs.
 public class BackgroundJobsTests
 {
     /// <summary>An ad hoc collection of one value, saved as the hierarchy's summary saves it.</summary>

@@ -13,14 +13,14 @@ using BrilaNor.XNative.Droid.Activities.Routes;
 namespace BrilaNor.Tests.Screens;
 
 // The jobs whose screens end in a dialog's button or list item, and the tab shell around them:
-// J2 (login-expired prompt), J6 (what's new), J24 (rewalk), J26 (delete a route).
+// the login-expired prompt, what's new, rewalk and deleting a route.
 public class DialogScreenTests
 {
     /// <summary>Waits until the route's row is no longer dimmed (a route opens once no download or upload runs).</summary>
     static Task RouteEnabled(string route) => Wait.Until(() => OnHost.View<AndroidX.RecyclerView.Widget.RecyclerView>("recyclerView").Holders
         .Any(h => Host.Texts(h.ItemView).Contains(route) && h.ItemView.FindViewById<Android.Views.View>(OnHost.Id("routeName")).Alpha == 1));
 
-    // J6: the first start on the tabs shows what's new, page by page, once.
+    // The first start on the tabs shows what's new, page by page, once.
     [Fact]
     public async Task WhatsNewShowsItsPagesOnceAndGotItCloses()
     {
@@ -48,7 +48,7 @@ public class DialogScreenTests
         await OnHost.RoutesLoaded();
     }
 
-    // J2: a week after the last sign-in the tabs show the login-expired banner; its Log in asks for
+    // A week after the last sign-in the tabs show the login-expired banner; its Log in asks for
     // the password, and the sign-in it does removes the banner.
     [Fact]
     public async Task LoginExpiredBannersLogInRefreshesTheSession()
@@ -72,7 +72,7 @@ public class DialogScreenTests
         await OnHost.RoutesLoaded();
     }
 
-    // J24: the routes list's Rewalk route lists the downloaded templates; the confirmed pick
+    // The routes list's Rewalk route lists the downloaded templates; the confirmed pick
     // creates a route of the template on the device and opens its locations.
     [Fact]
     public async Task RewalkOfADownloadedTemplateOpensTheNewRoutesLocations()
@@ -92,7 +92,7 @@ public class DialogScreenTests
         Assert.Equal(8, (await app.Get<ISQLiteRoutePointRepository>().GetRoutePointIds(rewalk.Id)).Count);
     }
 
-    // J26: a long press on a route made on the device asks before it deletes it; a downloaded
+    // A long press on a route made on the device asks before it deletes it; a downloaded
     // route is not deleted.
     [Fact]
     public async Task LongPressDeletesALocallyMadeRouteOnceConfirmed()
@@ -120,7 +120,7 @@ public class DialogScreenTests
         Assert.DoesNotContain("Night shift round", OnHost.Screen);
     }
 
-    // J10: a location lists its asset with the point cards; a card opens its point, and the
+    // A location lists its asset with the point cards; a card opens its point, and the
     // location's menu leads to the compliance screen of the category picked.
     [Fact]
     public async Task LocationListsItsAssetsPointsAndItsMenuPicksACompliance()
@@ -148,7 +148,7 @@ public class DialogScreenTests
         Assert.Equal(TestData.AssetId, Assert.Single(compliance.AssetIds));
     }
 
-    // J18: the collected data of a measurement location, one row a point; Delete, confirmed,
+    // The collected data of a measurement location, one row a point; Delete, confirmed,
     // removes it and returns to the point.
     [Fact]
     public async Task CollectedDataOfALocationShowsItsRowsAndDeleteRemovesThem()
@@ -190,7 +190,7 @@ public class DialogScreenTests
         await OnHost.Until<MainActivity>();
     }
 
-    // J20: the point's metadata sheet: a note typed and saved, a photo taken, a clip recorded,
+    // The point's metadata sheet: a note typed and saved, a photo taken, a clip recorded,
     // each counted on the sheet.
     [Fact]
     public async Task MetadataSheetTakesANoteAPhotoAndAnAudioClip()

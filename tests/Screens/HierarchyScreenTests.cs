@@ -16,7 +16,7 @@ using ZXing.Mobile;
 
 namespace BrilaNor.Tests.Screens;
 
-// J27, J28 and J21's pick of an asset on the host: the hierarchy tab's root, select plant, plant
+// The hierarchy, its ad hoc collection and edit asset's pick of an asset on the host: the hierarchy tab's root, select plant, plant
 // details (update, remove), the assets-waiting popup, an asset's ad hoc collection to its summary,
 // and select asset after a scan.
 public class HierarchyScreenTests
@@ -142,7 +142,7 @@ public class HierarchyScreenTests
         Assert.Equal(Seed.Asset2, app.Get<IPointsPagePayload>().AssetId);
     }
 
-    // J28: an asset of the selected plant starts an ad hoc collection; its summary shows the
+    // An asset of the selected plant starts an ad hoc collection; its summary shows the
     // point left out as skipped, and the save's popup closes on the asset's collected data.
     [Fact]
     public async Task AdHocCollectionOfAnAssetShowsTheSkippedPointOnItsSummaryAndIsSaved()

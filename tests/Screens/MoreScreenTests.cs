@@ -16,8 +16,8 @@ using Sensor.Services;
 
 namespace BrilaNor.Tests.Screens;
 
-// The More tab on the host (J36) and the screens it opens: download settings (J37), units (J38),
-// debug support (J40), the legal pages (J41).
+// The More tab on the host and the screens it opens: download settings, units,
+// debug support, the legal pages.
 public class MoreScreenTests
 {
     /// <summary>The tabs for TestData's stored user (and what more puts on the device), on the More tab.</summary>

@@ -20,8 +20,8 @@ using Microsoft.Maui.Networking;
 
 namespace BrilaNor.Tests.Screens;
 
-// The routes tab's jobs on the host: download (J7), the list (J8), a route's locations (J9), the
-// numeric, single- and multi-choice points (J13-J15) and the upload (J23).
+// The routes tab's jobs on the host: download, the list, a route's locations, the
+// numeric, single- and multi-choice points and the upload.
 public class RouteJobsScreenTests
 {
     /// <summary>The point of TestData's route on its page, opened from the tabs of the stored user.</summary>
@@ -184,7 +184,7 @@ public class RouteJobsScreenTests
     }
 }
 
-// J42: the route list shows the next developer message once per app run. Runs first in the process
+// The route list shows the next developer message once per app run. Runs first in the process
 // (FirstRunFirst), so its route list is the run's first, as after a launch.
 public class DeveloperMessageTests
 {

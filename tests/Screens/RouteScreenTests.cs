@@ -9,8 +9,8 @@ using BrilaNor.XNative.Droid.Activities.Routes;
 
 namespace BrilaNor.Tests.Screens;
 
-// The route screens on the host: walking a route's points (J12), the filter (J25), the QR scanner (J21),
-// a point's PDF (J45).
+// The route screens on the host: walking a route's points, the filter, the QR scanner,
+// a point's PDF.
 public class RouteScreenTests
 {
     /// <summary>Taps the button once it is enabled (a point page blocks navigation while it loads).</summary>

@@ -14,9 +14,9 @@ using Plugin.BluetoothLE.Simulation;
 
 namespace BrilaNor.Tests.Screens;
 
-// The sensor jobs on the host, on the simulated radio with simulated sensors: the devices tab (J30),
-// device info (J31), the firmware update (J32), the grease gun's debug screen (J33), live reading
-// and its results (J34, J35), and the lubrication and vibration points of a route (J16, J17).
+// The sensor jobs on the host, on the simulated radio with simulated sensors: the devices tab,
+// device info, the firmware update, the grease gun's debug screen, live reading
+// and its results, and the lubrication and vibration points of a route.
 public class SensorScreenTests
 {
     /// <summary>Starts for a stored user (signed in at the server's stand-in when asked) and opens the tab.</summary>
@@ -279,7 +279,7 @@ public class SensorScreenTests
         Assert.Equal((3.51, "gram"), (Math.Round(stored.Value, 3), stored.Unit));
     }
 
-    /// <summary>J16 in demo mode: started with UseMockCGG (a launch flag, on for the rest of the process, so this runs last).</summary>
+    /// <summary>Lubrication in demo mode: started with UseMockCGG (a launch flag, on for the rest of the process, so this runs last).</summary>
     internal static async Task DemoGunDispensesThePlannedAmount()
     {
         AppFeatureFlags.SetFlags("app", new[] { "UseMockCGG" });
@@ -334,7 +334,7 @@ public class SensorScreenTests
     }
 }
 
-// J16 in demo mode, in its own class that the assembly's orderer runs last.
+// Lubrication in demo mode, in its own class that the assembly's orderer runs last.
 public class DemoModeTests
 {
     [Fact]

@@ -9,7 +9,7 @@ namespace BrilaNor.Tests.Screens;
 // The start and the login screen on the host.
 public class StartScreenTests
 {
-    // J1: the launcher opens login with no stored user, the tabs for a stored user.
+    // The start: the launcher opens login with no stored user, the tabs for a stored user.
     [Fact]
     public async Task LauncherShowsLoginThenTheRoutesTabForAStoredUser()
     {
@@ -27,7 +27,7 @@ public class StartScreenTests
         await OnHost.Shows("Morning round");
     }
 
-    // J3 on the host: the user types name and password on the login screen and taps Log in; a
+    // Login on the host: the user types name and password on the login screen and taps Log in; a
     // wrong password shows the error there, the masked password field keeps its text hidden.
     [Fact]
     public async Task TypedCredentialsLogInToTheTabs()

@@ -4,7 +4,7 @@ using BrilaNor.Tests.Support;
 
 namespace BrilaNor.Tests.Screens;
 
-// J39 on the host: the More tab's support: the dashboard, the knowledge base, my requests, a
+// Support on the host: the More tab's support: the dashboard, the knowledge base, my requests, a
 // ticket's details with a reply typed, and a new ticket typed with a photo taken.
 public class SupportScreenTests
 {

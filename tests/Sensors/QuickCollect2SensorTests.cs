@@ -14,7 +14,7 @@ using static Sensor.Sensors.QuickCollect.QuickCollectConstants;
 namespace BrilaNor.Tests.Sensors;
 
 // The QuickCollect 2 sensor class against the simulated CMDT-392 where no job's screen takes it (its
-// live overalls are J34's, SensorScreenTests): identity from the advertisement, a signature
+// live overalls are the live reading's, SensorScreenTests): identity from the advertisement, a signature
 // measurement with the settings written, and a link lost during a measurement.
 public class QuickCollect2SensorTests
 {

@@ -7,7 +7,7 @@ using Xunit.Abstractions;
 namespace BrilaNor.Tests.Support;
 
 /// <summary>
-/// Two rules hold once per process: J42's test runs before any other opens a route list, and the
+/// Two rules hold once per process: the developer message's test runs before any other opens a route list, and the
 /// demo mode, once on, stays on, so its test runs last.
 /// </summary>
 public class FirstRunFirst : ITestCollectionOrderer
