@@ -66,6 +66,21 @@ public class SensorScreenTests
     }
 
     [Fact]
+    public async Task DevicesTabFindsTheSensorOnceBluetoothIsSwitchedOn()
+    {
+        var app = await TestApp.StartAsync();
+        await TestData.SignedInUser(app);
+        var radio = (SimulatedAdapter)Plugin.BluetoothLE.CrossBleAdapter.Current;
+        radio.Power(false);
+        SensorSteps.SwitchOn(new QuickCollect1Device(Guid.NewGuid()));
+        await OnHost.LaunchToTabs();
+        await OnHost.SelectTab("tab_devices");
+        await Wait.Until(() => OnHost.View<TextView>("tv_empty_view")?.Visibility == Android.Views.ViewStates.Visible);
+        radio.Power(true);
+        await Connect("CMDT-391 100123");
+    }
+
+    [Fact]
     public async Task GunInfoShowsWhatItReportsAndWritesTheNameAndDensityEntered()
     {
         var gun = new TLGB20Device(Guid.NewGuid(), "TLGB20 Bay 7", "TL-20-0077");

@@ -15,6 +15,9 @@ public class SimulatedAdapter : IAdapter
 
     public AdapterStatus Status => status.Value;
 
+    /// <summary>Switches the radio on or off, as the phone's Bluetooth setting does.</summary>
+    public void Power(bool on) => status.OnNext(on ? AdapterStatus.PoweredOn : AdapterStatus.PoweredOff);
+
     public bool IsScanning => scans > 0;
 
     /// <summary>
