@@ -152,14 +152,21 @@ namespace BrilaNor.XNative.Droid.Fragments.Routes.PointContainers
         {
             base.OnResume();
             await presenter.Init();
+            if (!IsResumed)
+            {
+                return;
+            }
+
             // Focus handling is attached only after Init finishes, so focus changes before then
             // are not submitted.
+            NumericInput.FocusChange -= NumericInputOnFocusChange;
             NumericInput.FocusChange += NumericInputOnFocusChange;
 
             // Context is null or another activity when the fragment is detached or hosted
             // elsewhere; then no additional-info hook is wired.
             if (PointsActivity != null)
             {
+                PointsActivity.AdditionalInfoClickedAction -= AdditionalInfoClicked;
                 PointsActivity.AdditionalInfoClickedAction += AdditionalInfoClicked;
             }
         }
