@@ -27,13 +27,25 @@ public static class AppInfo
 public static class MainThread
 {
     static readonly BlockingCollection<Action> queue = new();
+    static MainThreadContext context = new();
     static readonly Thread thread = Start();
+
+    /// <summary>
+    /// A new process: what the earlier one left to resume on its main thread never runs, and what
+    /// the new one awaits there resumes in its own context.
+    /// </summary>
+    internal static void NewProcess()
+    {
+        var next = new MainThreadContext();
+        Interlocked.Exchange(ref context, next).Retired = true;
+        queue.Add(() => SynchronizationContext.SetSynchronizationContext(next));
+    }
 
     static Thread Start()
     {
         var t = new Thread(() =>
         {
-            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+            SynchronizationContext.SetSynchronizationContext(context);
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try
@@ -103,7 +115,9 @@ public static class MainThread
 
     sealed class MainThreadContext : SynchronizationContext
     {
-        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+        internal volatile bool Retired;
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add(() => { if (!Retired) d(state); });
     }
 }
 

@@ -34,7 +34,8 @@ namespace Android.App
                 Intent.CreateChooser(new Intent(Intent.ActionSend).SetType("text/plain").PutExtra(Intent.ExtraText, r.Text), r.Title), null, null);
             Plugin.BluetoothLE.GattCharacteristic.Platform = c => (new Android.Bluetooth.BluetoothGattCharacteristic(c),
                 new Plugin.BluetoothLE.Internals.DeviceContext { Gatt = new Android.Bluetooth.BluetoothGatt() });
-            // A new process: nothing of an earlier run is on screen.
+            // A new process: nothing of an earlier run is on screen, or left to run on the main thread.
+            MainThread.NewProcess();
             lock (stack) stack.Clear();
             lock (dialogs) dialogs.Clear();
             lock (ExternalIntents) ExternalIntents.Clear();
