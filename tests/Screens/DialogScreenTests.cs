@@ -45,7 +45,6 @@ public class DialogScreenTests
         Host.Launch(typeof(InitialActivity));
         await OnHost.Until<MainActivity>();
         Assert.DoesNotContain(Host.Activities, a => a is OnBoardingActivity);
-        await OnHost.RoutesLoaded();
     }
 
     // A week after the last sign-in the tabs show the login-expired banner; its Log in asks for
@@ -69,7 +68,6 @@ public class DialogScreenTests
         await Wait.Until(() => !OnHost.Screen.Contains("Login expired") && !OnHost.Screen.Contains("Logging in"));
         Assert.Empty(Host.Dialogs);
         Assert.False(await app.Get<BrilaNor.Core.Services.ISessionUserService>().HasActiveUserRefreshTokenExpired());
-        await OnHost.RoutesLoaded();
     }
 
     // The routes list's Rewalk route lists the downloaded templates; the confirmed pick
