@@ -30,7 +30,6 @@ public static class ActivityExtensions
     private static EventHandler? cancelEventHandler;
     private static Button? okButton;
     private static EventHandler? okEventHandler;
-    private static PopupWindow? pendingWindow;
 
     /// <summary>
     /// Dismisses the current popup window and drops the static view and handler references so the
@@ -38,8 +37,8 @@ public static class ActivityExtensions
     /// </summary>
     public static void ClosePopup(this PopupActivity baseActivity)
     {
-        pendingWindow = null;
         baseActivity.PopupWindow?.Dismiss();
+        baseActivity.PopupWindow = null;
         ClearLayout();
     }
 
@@ -232,14 +231,13 @@ public static class ActivityExtensions
         {
             var window = new PopupWindow(popup, width, height, true);
             baseActivity.PopupWindow = window;
-            pendingWindow = window;
 
             // The window is shown 250 ms later on the root view's thread, and only if it has not
             // been closed or replaced meanwhile and the activity is still alive then, since showing
             // a window over a finishing or destroyed activity fails.
             Java.Lang.Runnable r = new Java.Lang.Runnable(() =>
             {
-                if (pendingWindow == window && !baseActivity.IsDestroyed && !baseActivity.IsFinishing)
+                if (baseActivity.PopupWindow == window && !baseActivity.IsDestroyed && !baseActivity.IsFinishing)
                 {
                     window.ShowAtLocation(rootView, GravityFlags.Center, 0, 0);
                 }
