@@ -97,10 +97,7 @@ namespace BrilaNor.Core.Presenters
                 OnBluetoothStatus(AdapterStatus.PoweredOff);
                 return;
             }
-            view.OnBluetoothEnabled();
-            sensorService.Scanning(view.OnScanning);
-            StartScan();
-            RefreshConnectionStatus();
+            OnBluetoothStatus(AdapterStatus.PoweredOn);
         }
 
         public void Cleanup()
