@@ -49,9 +49,9 @@ namespace BrilaNor.XNative.Droid.Utils
         }
 
 
-        public static void ShowPromptDialogPositiveNegative(this Context context, XString title, XString message, XString positive, XString negative, Action positiveAction, Action negativeAction = null)
+        public static Android.App.Dialog ShowPromptDialogPositiveNegative(this Context context, XString title, XString message, XString positive, XString negative, Action positiveAction, Action negativeAction = null)
         {
-            new AlertDialog.Builder(context)
+            return new AlertDialog.Builder(context)
                 .SetTitle(title != null ? title.Translate() : string.Empty)
                 .SetMessage(message != null ? message.Translate() : string.Empty)
                 .SetPositiveButton(positive.Translate(), (s, a) => positiveAction?.Invoke())

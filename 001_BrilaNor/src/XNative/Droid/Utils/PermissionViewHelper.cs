@@ -19,12 +19,13 @@ namespace BrilaNor.XNative.Droid.Utils
 
             var tcs = new TaskCompletionSource<bool>();
                    
-            // Only OK completes the task; Cancel or dismissal leaves it pending.
+            // OK, Cancel and dismissal all complete the task, so the permission request follows.
             activity.ShowPromptDialogPositiveNegative(null, 
                 rationale,
                 TK.OKButtonTitle, 
                 TK.CancelButtonTitle, 
-                ()=>tcs.SetResult(true));
+                ()=>tcs.TrySetResult(true))
+                .DismissEvent += (_, _) => tcs.TrySetResult(false);
 
             return tcs.Task;
          }
