@@ -221,6 +221,19 @@ public class SensorScreenTests
     }
 
     [Fact]
+    public async Task TabsLeftAndReopenedListenForBannersOnce()
+    {
+        var app = await OnTab("tab_live_reading", null);
+        var banners = app.Get<BrilaNor.Core.Interfaces.IBannerMessageService>();
+        var listeners = (System.Collections.IList)banners.GetType().GetField("listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(banners);
+        var count = listeners.Count;
+        await OnHost.SelectTab("tab_devices");
+        await OnHost.Shows("Searching for devices");
+        await OnHost.SelectTab("tab_live_reading");
+        Assert.Equal(count, listeners.Count);
+    }
+
+    [Fact]
     public async Task CollectedReadingsAreShownAndMailedAsCsv()
     {
         await OnTab("tab_devices", new QuickCollect1Device(Guid.NewGuid()) { Velocity = 8 });

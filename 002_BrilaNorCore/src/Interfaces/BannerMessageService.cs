@@ -28,6 +28,14 @@ public class BannerMessageService : IBannerMessageService
         }
     }
 
+    public void RemoveListener(IBannerMessageListener listener)
+    {
+        lock(messageLock)
+        {
+            listeners.Remove(listener);
+        }
+    }
+
     public void RemoveAllListeners()
     {
         lock(messageLock)

@@ -8,6 +8,7 @@ namespace BrilaNor.Core.Interfaces
     public interface IBannerMessageService
     {
         void AddListener(IBannerMessageListener listener);
+        void RemoveListener(IBannerMessageListener listener);
         void RemoveAllListeners();
         void ShowBanner(BannerMessage message);
         void RemoveMessage(string id);

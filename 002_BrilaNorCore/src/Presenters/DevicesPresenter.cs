@@ -108,6 +108,7 @@ namespace BrilaNor.Core.Presenters
                 sensor.UnsetCallback(this);
             }
             sensorService.UnsetBluetoothStatusChanged(OnBluetoothStatus);
+            bannerMessageService.RemoveListener(this);
             // Clear the scanning callback so the view is no longer notified.
             sensorService.Scanning(null);
             sensorService.StopScan();

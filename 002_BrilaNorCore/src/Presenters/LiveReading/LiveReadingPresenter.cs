@@ -105,11 +105,12 @@ namespace BrilaNor.Core.Presenters.LiveReading
         }
 
         /// <summary>
-        /// Unsetting the callback first stops connection and error events from reaching a view that
-        /// is going away.
+        /// Unsetting the callback and the banner listener first stops connection, error and banner
+        /// events from reaching a view that is going away.
         /// </summary>
         public void StopLiveReadings()
         {
+            bannerMessageService.RemoveListener(this);
             Sensor?.UnsetCallback(this);
             Sensor?.StopOverallMeasurement();
         }
