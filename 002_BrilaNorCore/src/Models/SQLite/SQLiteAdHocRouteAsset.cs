@@ -42,7 +42,7 @@ public class SQLiteAdHocRouteAsset
 	}
 
 	/// <summary>
-	/// An unknown or null node type falls back to OtherPoint instead of failing.
+	/// An unknown or null node type falls back to Point instead of failing.
 	/// </summary>
 	public AdHocRouteAsset BusinessObject => new()
 	{
