@@ -221,6 +221,19 @@ public class SensorScreenTests
     }
 
     [Fact]
+    public async Task LiveReadingInFahrenheitLeavesTheMachinesLimitsInCelsius()
+    {
+        var app = await OnTab("tab_devices", new QuickCollect1Device(Guid.NewGuid()));
+        app.Get<IAppSettings>().SetValue("USER_PREFERRED_UNIT", "IMPERIAL");
+        await Connect("CMDT-391 100123");
+        await OnHost.SelectTab("tab_live_reading");
+        // The default machine has no velocity limits: the gauge is hidden once the limits are read.
+        await Wait.Until(() => OnHost.View<Google.Android.Material.Card.MaterialCardView>("card_velocity").FindViewById<Android.Views.View>(OnHost.Id("gauge")).Visibility == Android.Views.ViewStates.Gone);
+        OnHost.Menu("item_menu_settings");
+        await OnHost.Shows("Temperature (°F)\n  Danger\n  179.6\n  Alert\n  161.6\n");
+    }
+
+    [Fact]
     public async Task TabsLeftAndReopenedListenForBannersOnce()
     {
         var app = await OnTab("tab_live_reading", null);

@@ -80,6 +80,8 @@ public class AlarmRanges
                            OuterLow != null ||
                            InnerLow != null ||
                            InnerHigh != null;
+
+    public AlarmRanges Copy() => (AlarmRanges)MemberwiseClone();
 }
 
 public static class AlarmExtensions

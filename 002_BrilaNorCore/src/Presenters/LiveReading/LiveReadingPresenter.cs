@@ -136,7 +136,8 @@ namespace BrilaNor.Core.Presenters.LiveReading
 
         /// <summary>
         /// A missing machine gives an empty map, and OnThresholdsReceived then hides all three
-        /// gauges.
+        /// gauges. The ranges are copies, so converting them to imperial leaves the machine's own
+        /// limits in metric.
         /// </summary>
         private Dictionary<ThresholdTypes, AlarmRanges?> GetThresholdMapFromMachine(StandAloneModeMachine machine)
         {
@@ -145,9 +146,9 @@ namespace BrilaNor.Core.Presenters.LiveReading
 
             return new Dictionary<ThresholdTypes, AlarmRanges?>
             {
-                {ThresholdTypes.Velocity, machine.VelocityThresholds},
-                {ThresholdTypes.Ge, machine.AccelerationEnvelopeThresholds},
-                {ThresholdTypes.Temp, machine.TemperatureThresholds},
+                {ThresholdTypes.Velocity, machine.VelocityThresholds?.Copy()},
+                {ThresholdTypes.Ge, machine.AccelerationEnvelopeThresholds?.Copy()},
+                {ThresholdTypes.Temp, machine.TemperatureThresholds?.Copy()},
             };
         }
 
